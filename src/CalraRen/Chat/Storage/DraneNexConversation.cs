@@ -1,6 +1,6 @@
 using SQLite;
 using System;
-using static CalraRen.Chat.UI.Chat;
+using CalraRen.Chat.UI.Chat;
 
 namespace CalraRen.Chat.Storage
 {

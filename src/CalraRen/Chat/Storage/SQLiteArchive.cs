@@ -73,13 +73,14 @@ namespace CalraRen.Chat.Storage
         }
 
         /// <summary>
-        /// Creates a database object but never opens it and drops it at once; only the prior
-        /// connection is actually closed.
+        /// Closes the prior connection, then creates a database object only to delete its file,
+        /// never opening it.
         /// </summary>
         public void EraseUser(string userEmail)
         {
             sqLiteDatabase?.Dispose();
             sqLiteDatabase = new SQLiteDatabase(platform, "archive", 0, null, accountEmail: userEmail);
+            sqLiteDatabase.Erase();
             sqLiteDatabase = null;
         }
 

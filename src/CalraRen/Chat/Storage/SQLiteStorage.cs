@@ -10,7 +10,6 @@ using SQLite;
 using chat.Shared.API.Models;
 using chat.Shared.Model;
 using chat.Shared.Models;
-using chat.Shared.UI.Search;
 using chat.SQLite;
 using CalraRen.Chat;
 using CalraRen.Chat.Crypto;
@@ -59,6 +58,18 @@ namespace CalraRen.Chat.Storage
         public SQLiteStorage(IPlatform platform)
         {
             this.platform = platform;
+            // Every version from 11 to 19 needs a step, or the file is rebuilt. A version with no
+            // step of its own brings the tables up to their mapped classes.
+            for (var v = 11; v <= 19; v++)
+            {
+                schemaUpdate[v] = CreateTables;
+            }
+
+            schemaUpdate[11] = UpdateSchemaV10ToV11;
+            schemaUpdate[13] = UpdateSchemaV11ToV13;
+            schemaUpdate[14] = UpdateSchemaV13ToV14;
+            schemaUpdate[16] = UpdateSchemaV15ToV16;
+            schemaUpdate[18] = UpdateSchemaV17ToV18;
         }
 
         /// <summary>
@@ -332,13 +343,14 @@ namespace CalraRen.Chat.Storage
         }
 
         /// <summary>
-        /// Builds a SQLiteDatabase for the email with version 0 and no table callbacks, then drops
-        /// the reference without keeping it open.
+        /// Builds a SQLiteDatabase for the email with version 0 and no table callbacks, only to
+        /// delete its file, then drops the reference without opening it.
         /// </summary>
         public void EraseUser(string userEmail)
         {
             sqLiteDatabase?.Dispose();
             sqLiteDatabase = new SQLiteDatabase(platform, "storage", 0, null, null, userEmail);
+            sqLiteDatabase.Erase();
             sqLiteDatabase = null;
         }
 

@@ -1,0 +1,54 @@
+using CalraRen.Chat.Utils;
+
+namespace CalraRen.Chat.Model
+{
+    /// <summary>
+    /// The kinds of entity an archive record changes; stored as a number.
+    /// </summary>
+    public enum EntityType
+    {
+    }
+
+    /// <summary>
+    /// One record of the user's event archive. Id is the local record number that the sync points
+    /// (USP) count.
+    /// </summary>
+    public class ArchiveItem
+    {
+        public int Id { get; private set; }
+        public long EventId { get; private set; }
+        public string KeyId { get; private set; }
+        public string Data { get; private set; }
+        public string ShareWith { get; private set; }
+        public string[] StopShares { get; private set; }
+        public string Attachment { get; private set; }
+        public string FloatId { get; private set; }
+        public EntityType EntityType { get; private set; }
+        public string EntityId { get; private set; }
+        public long EraseEvent { get; private set; }
+        public bool EraseChain { get; private set; }
+        public bool Silent { get; private set; }
+
+        public static ArchiveItem FromArchiveStorage(int id, long eventId, string keyId, string data, string shareWith,
+            string stopShares, string attachment, string floatId, EntityType entityType, string entityId,
+            long eraseEvent, bool eraseChain, bool silent)
+        {
+            return new ArchiveItem
+            {
+                Id = id,
+                EventId = eventId,
+                KeyId = keyId,
+                Data = data,
+                ShareWith = shareWith,
+                StopShares = StringExtensions.DeserializeStringArray(stopShares),
+                Attachment = attachment,
+                FloatId = floatId,
+                EntityType = entityType,
+                EntityId = entityId,
+                EraseEvent = eraseEvent,
+                EraseChain = eraseChain,
+                Silent = silent
+            };
+        }
+    }
+}
