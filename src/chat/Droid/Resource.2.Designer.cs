@@ -5,7 +5,7 @@ namespace chat.Droid {
 	
 	public partial class Resource {
 		
-		public class Layout {
+		public partial class Layout {
 			
 			// aapt resource value: 0x7f0a0000
 			public const int abc_action_bar_title_item = 2131427328;
@@ -603,7 +603,7 @@ namespace chat.Droid {
 			}
 		}
 
-		public class Menu {
+		public partial class Menu {
 			
 			// aapt resource value: 0x7f0d0000
 			public const int add_participants_menu = 2131492864;
@@ -670,7 +670,7 @@ namespace chat.Droid {
 			}
 		}	
 
-		public class Mipmap {
+		public partial class Mipmap {
 			
 			// aapt resource value: 0x7f0f0000
 			public const int app_icon = 2131558400;
@@ -686,7 +686,7 @@ namespace chat.Droid {
 			}
 		}
 		
-		public class Raw {
+		public partial class Raw {
 			
 			// aapt resource value: 0x7f100000
 			public const int dranenex = 2131623936;

@@ -4,7 +4,7 @@ namespace chat.Droid {
 	
 	public partial class Resource {
 		
-		public class Xml {
+		public partial class Xml {
 			public const int DebugSettings = 2131886080;
 			
 			public const int provider_paths = 2131886081;

@@ -53,7 +53,7 @@ namespace chat.Droid.App
             this.BitmapImageUtils = new BitmapImageUtils(application.ApplicationContext);
 
             // ANDROID_ID is read from secure settings and used as the device id for the whole app.
-            var deviceId = Settings.Secure.GetString(application.ApplicationContext.ContentResolver, Settings.Secure.AndroidId);
+            var deviceId = Android.Provider.Settings.Secure.GetString(application.ApplicationContext.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
             this.DeviceId = deviceId;
 
 			var density = application.Resources.DisplayMetrics.Density;

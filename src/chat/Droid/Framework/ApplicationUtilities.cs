@@ -217,7 +217,7 @@ namespace chat.Droid.Framework
             });
         }
 
-        public static void SetBottomBarStatusDynamically(Context context, View view, Action initAction, Action<bool> layoutAction)
+        public static void SetBottomBarStatusDynamically(this Context context, View view, Action initAction, Action<bool> layoutAction)
         {
             initAction?.Invoke();
             // The listener is never removed, so layoutAction runs on every global layout pass for
@@ -1003,13 +1003,13 @@ namespace chat.Droid.Framework
             ivAvatar.SetImageDrawable(layerList);
         }
 
-        public static bool CanIntentBeHandled(Context context, Intent intent)
+        public static bool CanIntentBeHandled(this Context context, Intent intent)
         {
             return context.PackageManager.QueryIntentActivities(intent,
                 PackageInfoFlags.MatchDefaultOnly).Count > 0;
         }
 
-        public static void ShowConversation(Context context, string conversationId)
+        public static void ShowConversation(this Context context, string conversationId)
         {
             var chatIntent = new Intent(context, typeof(ConversationActivity));
             chatIntent.PutExtra("conversationId", conversationId);

@@ -16,7 +16,6 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using chat.Droid.App.Common.Extensions;
-using chat.Droid.Extensions;
 using CalraRen.Chat;
 using CalraRen.Chat.Logging;
 using CalraRen.Chat.Model;

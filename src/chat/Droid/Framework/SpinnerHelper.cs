@@ -28,7 +28,7 @@ namespace chat.Droid.Framework
 
         internal static float ScaledFactor;
 
-        public static void SpinnerChoices<T>(Context context, Spinner spinner, T[] choices, System.Func<T, string> choiceSelector, ITheme theme = null, bool shouldCustomizeSpinnerItem = false, bool hideFirstItem = false, int selectedPaddingStart = 0)
+        public static void SpinnerChoices<T>(this Context context, Spinner spinner, T[] choices, System.Func<T, string> choiceSelector, ITheme theme = null, bool shouldCustomizeSpinnerItem = false, bool hideFirstItem = false, int selectedPaddingStart = 0)
         {
             // Resets shared styling so a new spinner does not inherit colour or scale from an
             // earlier one; ApplySpinnerTextColor and ScaleTextAccordingly must be called after

@@ -14,7 +14,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using chat.Droid.App.Common;
 using chat.Droid.App.Common.Adapters;
-using chat.Droid.App.Common.ChatMessageViews;
 using chat.Droid.App.Common.Extensions;
 using chat.Droid.App.Common.Views;
 using chat.Droid.App.Conversation;

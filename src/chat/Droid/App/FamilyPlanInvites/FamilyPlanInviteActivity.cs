@@ -45,7 +45,7 @@ namespace chat.Droid.App.FamilyPlanInvites
 
             var layoutMain = FindViewById<LinearLayout>(Resource.Id.main_linearLayout);
 
-            this.SetupToolbar("fp_invites".Tr(), clickHandler: true);
+            this.SetupToolbar("fp_invites".Tr(), showToolbar: true);
 
             ThemeHelper.ApplyBackgroundImage(layoutMain, this, ApplicationUtilities.GetInstance(this).CurrentTheme);
 

@@ -12,12 +12,13 @@ using Android.Text.Method;
 using Android.Text.Style;
 using Android.Views;
 using Android.Widget;
+using chat.Droid.App.Login;
 using chat.Droid.Framework;
 using CalraRen.Chat;
 using CalraRen.Chat.UI.Login;
 using Plugin.CurrentActivity;
 
-namespace chat.Droid.App.Login
+namespace chat.Droid.App.Common.SharedScreens
 {
     /// <summary>
     /// Lets the user create a security question and answer, with a current master password field

@@ -408,7 +408,7 @@ namespace chat.Droid.App.SharedFromHandler
             var theme = ChatApp.Instance.ThemeManager.CurrentTheme;
             var rootView = FindViewById<ViewGroup>(Resource.Id.header);
             rootView.ApplyBackgroundImage(this, theme);
-            rootView.ApplyForegroundColors(theme.NavigationForegroundColor.GetColor(), tintStatusBar: false);
+            rootView.ApplyForegroundColors(theme.NavigationForegroundColor.GetColor(), false);
 
             FindViewById<LinearLayout>(Resource.Id.container).Visibility = ViewStates.Visible;
             progressOverlay.Show(false);

@@ -33,7 +33,7 @@ namespace chat.Droid.App.TwoFactorAuthentication
 
             RequestWindowFeature(WindowFeatures.NoTitle);
             SetContentView(Resource.Layout.activity_2facontainer);
-            this.SetupToolbar("security_two_factor_title".Tr(), clickHandler: true);
+            this.SetupToolbar("security_two_factor_title".Tr(), showToolbar: true);
 
             twoFactorAuthenticationBody = SupportFragmentManager.FindFragmentByTag(FragmentKey) as TwoFactorAuthenticationBodyFragment;
             // A fragment already restored by tag is reused, so the extras and the enforcement

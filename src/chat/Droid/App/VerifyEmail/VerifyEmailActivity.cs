@@ -92,7 +92,7 @@ namespace chat.Droid.App.VerifyEmail
             // FindViewById calls below only work after the content view is set.
             SetContentView(containerLayout);
 
-            this.SetupToolbar(emailVerificationVm.Title, clickHandler: true);
+            this.SetupToolbar(emailVerificationVm.Title, showToolbar: true);
 
             Common.Extensions.ThemeHelper.ApplyBackgroundImage(containerLayout, this, ApplicationUtilities.GetInstance(this).CurrentTheme);
 

@@ -212,7 +212,7 @@ namespace chat.Droid.App.Common.Adapters
         private void ShowPlayer()
         {
             var videoUrl = GetUriFromHttpListener();
-            (CalraRen.Chat.ChatApp.Instance.Platform as Droid.Framework.AndroidPlatform).BeginInvokeOnMainThread(() =>
+            (CalraRen.Chat.ChatApp.Instance.Platform as AndroidPlatform).BeginInvokeOnMainThread(() =>
             {
                 playVideo(videoUrl);
             });
@@ -301,7 +301,7 @@ namespace chat.Droid.App.Common.Adapters
                     {
                         vh.TouchWebViewClientRef.Reload = () =>
                         {
-                            (CalraRen.Chat.ChatApp.Instance.Platform as Droid.Framework.AndroidPlatform).BeginInvokeOnMainThread(() =>
+                            (CalraRen.Chat.ChatApp.Instance.Platform as AndroidPlatform).BeginInvokeOnMainThread(() =>
                             {
                                 vh.wvMedia.LoadUrl(GetUriFromHttpListener());
                             });

@@ -27,7 +27,7 @@ namespace chat.Droid.App.Common.Extensions
 		/// A navigationIcon of -1 or lower selects the default back drawable; the layout must hold
 		/// toolbar, rlTitleView and appbar ids.
 		/// </summary>
-		public static Android.Support.V7.Widget.Toolbar SetupToolbar(AppCompatActivity appCompatActivity, string title, int navigationIcon = -1, bool showToolbar = true)
+		public static Android.Support.V7.Widget.Toolbar SetupToolbar(this AppCompatActivity appCompatActivity, string title, int navigationIcon = -1, bool showToolbar = true)
 		{
 			var toolbar = appCompatActivity.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
 			toolbar.SetTitleTextAppearance(appCompatActivity, Resource.Style.ToolbarStyleOverride);
@@ -73,7 +73,7 @@ namespace chat.Droid.App.Common.Extensions
 			return toolbar;
 		}
 
-		public static void SetToolbarTitle(AppCompatActivity appCompatActivity, string title)
+		public static void SetToolbarTitle(this AppCompatActivity appCompatActivity, string title)
 		{
 			var tvTitle = appCompatActivity.FindViewById<TextView>(global::Android.Resource.Id.Text1);
 			tvTitle.Text = title;
@@ -118,7 +118,7 @@ namespace chat.Droid.App.Common.Extensions
 				?.SetTextColor(ApplicationUtilities.GetInstance(toolbar.Context).CurrentTheme.TextColor.GetColor());
 		}
 
-		public static Android.Support.V7.Widget.Toolbar RemoveToolbarTitle(AppCompatActivity appCompatActivity)
+		public static Android.Support.V7.Widget.Toolbar RemoveToolbarTitle(this AppCompatActivity appCompatActivity)
 		{
 			var toolbar = appCompatActivity.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbar);
 
@@ -185,7 +185,7 @@ namespace chat.Droid.App.Common.Extensions
 			return null;
 		}
 
-		public static SearchView GetSearchView(Context context, IMenu menu, int id)
+		public static SearchView GetSearchView(this Context context, IMenu menu, int id)
 		{
 			var searchManager = SearchManager.FromContext(context);
 			var searchMenuItem = menu.FindItem(id);

@@ -21,7 +21,6 @@ using chat.Droid.App.Main;
 using chat.Droid.App.Main.Fragments;
 using chat.Droid.App.NewEditContact;
 using chat.Droid.Framework;
-using chat.Droid.Framework.Elements;
 using CalraRen.Chat;
 using CalraRen.Chat.Logging;
 using CalraRen.Chat.Model;

@@ -12,7 +12,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using chat.Droid.App.Common.Extensions;
-using chat.Droid.App.PosterComponents;
 using chat.Droid.Framework;
 using chat.Shared.ViewModels;
 using DraneNex.ViewModels;

@@ -59,7 +59,7 @@ namespace chat.Droid.App.Main.Adapters
 						fragment = new ConversationsFragment();
 						break;
 					case 1:
-						fragment = ContactsFragment.NewInstance(showHeader: true, addVmNotifier: false);
+						fragment = ContactsFragment.NewInstance(showInvites: true, newConversation: false, editable: true, includeHeaders: true);
 						break;
 					case 2:
 						fragment = new GalleryFragment();

@@ -22,7 +22,6 @@ using chat.Droid.App.Common.Extensions;
 using chat.Droid.App.Duo;
 using chat.Droid.App.TwoFactorAuthentication.Adapters;
 using chat.Droid.Framework;
-using chat.Droid.Framework.Views;
 using CalraRen.API.Evdavan;
 using CalraRen.Chat;
 using CalraRen.Chat.Logging;

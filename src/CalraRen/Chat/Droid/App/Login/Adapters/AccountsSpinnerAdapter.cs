@@ -3,6 +3,7 @@ using System.Linq;
 using Android.Views;
 using Android.Widget;
 using CalraRen.Chat.Model;
+using chat.Droid;
 
 namespace CalraRen.Chat.Droid.App.Login.Adapters
 {
