@@ -11,6 +11,7 @@ namespace CalraRen.Chat.Crypto
     {
         private const int GcmNonceSize = 12;
         private const int GcmTagBits = 128;
+        private const int RsaKeyBits = 2048;
 
         public static string Base64UrlEncode(byte[] data)
         {
@@ -77,9 +78,65 @@ namespace CalraRen.Chat.Crypto
         }
 
         /// <summary>
+        /// A new 2048-bit RSA key pair: Item1 the public key (SubjectPublicKeyInfo, DER), Item2 the
+        /// private key (PKCS#8, DER).
+        /// </summary>
+        public static Tuple<byte[], byte[]> GenerateKeyPair()
+        {
+            using (var rsa = RSA.Create(RsaKeyBits))
+            {
+                return Tuple.Create(rsa.ExportSubjectPublicKeyInfo(), rsa.ExportPkcs8PrivateKey());
+            }
+        }
+
+        /// <summary>
+        /// True for an RSA public key (SubjectPublicKeyInfo, DER) of at least 2048 bits.
+        /// </summary>
+        public static bool IsValidPublicKey(byte[] publicKey)
+        {
+            if (publicKey == null || publicKey.Length == 0)
+            {
+                return false;
+            }
+            try
+            {
+                using (var rsa = RSA.Create())
+                {
+                    rsa.ImportSubjectPublicKeyInfo(publicKey, out var read);
+                    return read == publicKey.Length && rsa.KeySize >= RsaKeyBits;
+                }
+            }
+            catch (CryptographicException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// RSA-OAEP with SHA-256.
+        /// </summary>
+        public static byte[] PublicKeyEncrypt(byte[] publicKey, byte[] plain)
+        {
+            using (var rsa = RSA.Create())
+            {
+                rsa.ImportSubjectPublicKeyInfo(publicKey, out _);
+                return rsa.Encrypt(plain, RSAEncryptionPadding.OaepSHA256);
+            }
+        }
+
+        public static byte[] PrivateKeyDecrypt(byte[] privateKey, byte[] cipher)
+        {
+            using (var rsa = RSA.Create())
+            {
+                rsa.ImportPkcs8PrivateKey(privateKey, out _);
+                return rsa.Decrypt(cipher, RSAEncryptionPadding.OaepSHA256);
+            }
+        }
+
+        /// <summary>
         /// SHA-256 of the UTF-8 text, as base64url when urlSafe, else as lower-case hex.
         /// </summary>
-        public static string HashSha256(string text, bool urlSafe)
+        public static string HashSha256(string text, bool urlSafe = false)
         {
             var hash = SHA256.HashData(Encoding.UTF8.GetBytes(text ?? ""));
             return urlSafe ? Base64UrlEncode(hash) : Convert.ToHexString(hash).ToLowerInvariant();

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using CalraRen.Chat.Crypto;
+using CalraRen.Chat.Storage;
 using CalraRen.Chat.UI.Chat;
 using SkiaSharp;
 
@@ -12,6 +14,23 @@ namespace CalraRen.Chat.Model
         public string PublicKeyHash { get; set; }
         public string DisplayName { get; set; }
         public bool IsRemoved { get; set; }
+
+        /// <summary>
+        /// The stored contact by public-key hash, else by contact id; null when neither is stored.
+        /// </summary>
+        public ChatContact LookupContact(IStorage storage)
+        {
+            ChatContact contact = null;
+            if (!string.IsNullOrEmpty(PublicKeyHash))
+            {
+                contact = storage.GetContactByPubKeyHash(PublicKeyHash);
+            }
+            if (contact == null && !string.IsNullOrEmpty(ContactId))
+            {
+                contact = storage.GetContact(ContactId);
+            }
+            return contact;
+        }
     }
 
     public class Conversation
@@ -39,6 +58,26 @@ namespace CalraRen.Chat.Model
         public ConversationParticipant[] Participants { get; }
 
         public IList<ConversationParticipant> AllParticipants => Participants.ToList();
+
+        /// <summary>
+        /// The participants still in the conversation.
+        /// </summary>
+        public ConversationParticipant[] ActiveParticipants => Participants.Where(x => !x.IsRemoved).ToArray();
+
+        public string ParticipantsAsString => string.Join(", ", ActiveParticipants.Select(x => x.DisplayName));
+        public bool HasDraft => !string.IsNullOrEmpty(Draft);
+
+        /// <summary>
+        /// Set for the service's own channel, whose messages are notices.
+        /// </summary>
+        public bool IsEvdavanChannel { get; set; }
+
+        public bool IsReadOnly { get; set; }
+
+        /// <summary>
+        /// Rows of conversations that everyone else has left are dimmed.
+        /// </summary>
+        public float OpacityAlpha => Participants.Length > 0 && ActiveParticipants.Length == 0 ? 0.5f : 1f;
         public DateTime InvitedOn { get; }
         public string LastMessage { get; set; }
         public ProtectionState LastMessageProtectionState { get; set; }
@@ -60,13 +99,20 @@ namespace CalraRen.Chat.Model
     /// </summary>
     public class ConversationExtra
     {
+        private readonly SKBitmap avatar;
+
         public ConversationExtra(byte[] avatar, string name)
         {
-            Avatar = avatar != null && avatar.Length > 0 ? SKBitmap.Decode(avatar) : null;
+            this.avatar = avatar != null && avatar.Length > 0 ? SKBitmap.Decode(avatar) : null;
             Name = name;
         }
 
-        public SKBitmap Avatar { get; }
+        /// <summary>
+        /// The avatar, with a border drawn round it when BorderAvatar is set.
+        /// </summary>
+        public SKBitmap Avatar => BorderAvatar && avatar != null ? avatar.BorderedBitmap() : avatar;
+
+        public bool BorderAvatar { get; set; }
         public string Name { get; }
     }
 
@@ -94,6 +140,15 @@ namespace CalraRen.Chat.Model
         {
             return (ChatMessageAttachment) MemberwiseClone();
         }
+
+        public ChatAttachmentType AttachmentType() => MediaTypes.AttachmentTypeOf(MediaType);
+
+        /// <summary>
+        /// The name of the attachment's file in the local cache.
+        /// </summary>
+        public string FileName() => Id + MediaTypes.ExtensionOf(MediaType);
+
+        public byte[] KeyBytes() => string.IsNullOrEmpty(Key) ? null : EvdavanCrypto.Base64UrlDecode(Key);
     }
 
     public class ChatMessageData
@@ -121,5 +176,46 @@ namespace CalraRen.Chat.Model
         public string LocalId { get; set; }
         public bool IsFavorite { get; set; }
         public string MediaType { get; set; }
+
+        /// <summary>
+        /// The key of the item's thumbnail in the image cache.
+        /// </summary>
+        public string ThumbnailImageName => Id;
+
+        public ChatAttachmentType AttachmentType() => MediaTypes.AttachmentTypeOf(MediaType);
+    }
+
+    public enum ChatAttachmentType
+    {
+        Image,
+        Video
+    }
+
+    internal static class MediaTypes
+    {
+        public static ChatAttachmentType AttachmentTypeOf(string mediaType)
+        {
+            return mediaType != null && mediaType.StartsWith("video", StringComparison.OrdinalIgnoreCase)
+                ? ChatAttachmentType.Video
+                : ChatAttachmentType.Image;
+        }
+
+        public static string ExtensionOf(string mediaType)
+        {
+            switch (mediaType?.ToLowerInvariant())
+            {
+                case "image/jpeg":
+                case "image/jpg":
+                    return ".jpg";
+                case "image/png":
+                    return ".png";
+                case "image/gif":
+                    return ".gif";
+                case "video/mp4":
+                    return ".mp4";
+                default:
+                    return "";
+            }
+        }
     }
 }

@@ -138,11 +138,11 @@ namespace chat.Droid.Framework
             HasRefreshedBadge = false;
         }
 
-        public static DraneNex GetInstance(this Context context)
+        public static chat.Droid.App.DraneNex GetInstance(this Context context)
         {
             // This throws InvalidCastException if the application object is not a DraneNex, so
             // every caller depends on the manifest application class.
-            return (DraneNex)context.ApplicationContext;
+            return (chat.Droid.App.DraneNex)context.ApplicationContext;
         }
 
         public static BitmapDrawable SnapBackgroundView(this Context context, View rootView)
@@ -401,7 +401,7 @@ namespace chat.Droid.Framework
             return bmpCircle;
         }
 
-        public static Bitmap GetNotificationIcon(int dp, bool isBordered = false)
+        public static Bitmap GetNotificationIcon(int dp = 14, bool isBordered = false)
         {
             // The dp parameter is not used; the icon is always 14 dp.
             var pixelHeight = ConvertDpToPixels(14);
@@ -771,7 +771,7 @@ namespace chat.Droid.Framework
             return newMessage.ToString();
         }
 
-        public static void StyleActionButtonSettings(this TextView tvBtn, double rad, Color btnColor = default, Typeface tf = null)
+        public static void StyleActionButtonSettings(this TextView tvBtn, double rad = 2.5, Color btnColor = default, Typeface tf = null)
         {
             var radius = ConvertDpToPixels(rad);
             // Eight radii give all four corners the same x and y radius.

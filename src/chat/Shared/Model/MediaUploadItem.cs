@@ -1,12 +1,24 @@
+using System;
+using System.IO;
+using System.Reactive.Subjects;
 using chat.Shared.Models;
 using CalraRen.Chat.Crypto;
 using Newtonsoft.Json;
+using SkiaSharp;
 
 namespace chat.Shared.Model
 {
     public enum UploadType
     {
         Unknown
+    }
+
+    public enum UploadState
+    {
+        Queued,
+        Uploading,
+        Done,
+        Fail
     }
 
     /// <summary>
@@ -41,6 +53,28 @@ namespace chat.Shared.Model
 
         public string OriginalFileMd5Hash { get; set; }
         public string OriginalFileName { get; set; }
+
+        [JsonIgnore]
+        public SKBitmap Thumbnail => File.Exists(ThumbnailPath) ? SKBitmap.Decode(ThumbnailPath) : null;
+
+        [JsonIgnore]
+        public double PercentComplete { get; set; }
+
+        [JsonIgnore]
+        public IObservable<UploadState> WhenStateChanged => whenStateChanged;
+
+        [JsonIgnore]
+        private readonly Subject<UploadState> whenStateChanged = new Subject<UploadState>();
+
+        public void Cancel()
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Retry()
+        {
+            throw new NotImplementedException();
+        }
 
         public override string ToString()
         {

@@ -1,3 +1,7 @@
+using System;
+using chat.Shared.Model;
+using SkiaSharp;
+
 namespace chat.Shared.Models
 {
     /// <summary>
@@ -7,5 +11,15 @@ namespace chat.Shared.Models
     {
         string AccountId { get; }
         string OriginalFileName { get; }
+        SKBitmap Thumbnail { get; }
+
+        /// <summary>
+        /// How much is sent, from 0 to 1.
+        /// </summary>
+        double PercentComplete { get; }
+
+        IObservable<UploadState> WhenStateChanged { get; }
+        void Cancel();
+        void Retry();
     }
 }

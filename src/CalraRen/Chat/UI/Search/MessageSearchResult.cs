@@ -5,5 +5,6 @@ namespace CalraRen.Chat.UI.Search
         public string Id { get; set; }
         public string ConversationId { get; set; }
         public string Text { get; set; }
+        public string SearchText { get; set; }
     }
 }

@@ -58,7 +58,7 @@ namespace chat.Droid.App.EditProfile
             }
             else
             {
-                ProfileVM = ApplicationUtilities.GetInstance(this).RetrieveObject<ProfileVm>(savedInstanceState.GetString(ProfileVmGuidKey), allowConsuming: false);
+                ProfileVM = ApplicationUtilities.GetInstance(this).RetrieveObject<ProfileVm>(savedInstanceState.GetString(ProfileVmGuidKey), keep: true);
             }
         }
 

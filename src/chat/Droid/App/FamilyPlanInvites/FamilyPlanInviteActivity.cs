@@ -50,7 +50,7 @@ namespace chat.Droid.App.FamilyPlanInvites
             ThemeHelper.ApplyBackgroundImage(layoutMain, this, ApplicationUtilities.GetInstance(this).CurrentTheme);
 
             var themeMainForegroundColor = ThemeHelper.GetColor(ApplicationUtilities.GetInstance(this).CurrentTheme.TextColor);
-            ThemeHelper.ApplyForegroundColors(layoutMain, themeMainForegroundColor, preserveVisibilities: false);
+            ThemeHelper.ApplyForegroundColors(layoutMain, themeMainForegroundColor, false);
 
             FindViewById<TextView>(Resource.Id.tvAvailableInvites).Text = "ChatInvitations".Tr();
             FindViewById<TextView>(Resource.Id.tvNoOfInvites).Text = FamilyPlanVm.InvitesAvailableString;

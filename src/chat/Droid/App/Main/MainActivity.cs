@@ -16,6 +16,7 @@ using Android.Widget;
 using Android.Support.Design.Widget;
 using Android.Support.V4.Content;
 using Android.Support.V4.Widget;
+using Android.Support.V4.View;
 using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using AlertDialog = Android.Support.V7.App.AlertDialog;
@@ -219,7 +220,7 @@ namespace chat.Droid.App.Main
             encryptedOnButton.SetTextColor(ContextCompat.GetColorStateList(this, Resource.Color.blue));
             encryptedOnButton.Text = "encryption_on".Tr();
 
-            var layout = new ActionBar.LayoutParams(ActionBar.LayoutParams.WrapContent, ActionBar.LayoutParams.WrapContent)
+            var layout = new Android.Support.V7.App.ActionBar.LayoutParams(Android.Support.V7.App.ActionBar.LayoutParams.WrapContent, Android.Support.V7.App.ActionBar.LayoutParams.WrapContent)
             {
                 Gravity = (int) GravityFlags.CenterVertical
             };
@@ -1115,7 +1116,7 @@ namespace chat.Droid.App.Main
 					selectedFragment = FindFragment<HelpContentBodyFragment>(true);
                     break;
 				case Resource.Id.nav_privacy:
-					ApplicationUtilities.LaunchTermsOrPrivacyActivity(this, ApplicationUtilities.TermsOrPrivacy.Privacy);
+					ApplicationUtilities.LaunchTermsOrPrivacyActivity(this, ApplicationUtilities.PrivacyPolicyType);
                     break;
 				case Resource.Id.nav_rate:
                     (ChatApp.Instance.Platform as AndroidPlatform).NavigateToStore(StoreUrl.Support);

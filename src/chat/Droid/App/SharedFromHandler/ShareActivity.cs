@@ -30,6 +30,7 @@ using Android.Support.V4.Content;
 using Android.Support.Media;
 using chat.UI.Login;
 using Uri = Android.Net.Uri;
+using SkiaSharp.Views.Android;
 
 namespace chat.Droid.App.SharedFromHandler
 {

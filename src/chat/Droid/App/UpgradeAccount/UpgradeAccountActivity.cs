@@ -75,7 +75,7 @@ namespace chat.Droid.App.UpgradeAccount
             var selectedValue = System.Array.IndexOf(Enum.GetValues(upgradeVM.SelectedPlanGroup.GetType()), upgradeVM.SelectedPlanGroup);
 
             llContainer = FindViewById<LinearLayout>(Resource.Id.llContainer);
-            llContainer.ApplyBackgroundImage(this, GetInstance(this).CurrentTheme);
+            llContainer.ApplyBackgroundImage(this, ApplicationUtilities.GetInstance(this).CurrentTheme);
 
             flInformation = FindViewById<FrameLayout>(Resource.Id.flInformation);
             ShowRelevantDescription();
@@ -101,7 +101,7 @@ namespace chat.Droid.App.UpgradeAccount
             // whole page scrolls as one.
             ViewCompat.SetNestedScrollingEnabled(rvPlans, false);
 
-            llContainer.ApplyForegroundColors(ThemeHelper.GetColor(GetInstance(this).CurrentTheme.TextColor), false);
+            llContainer.ApplyForegroundColors(ThemeHelper.GetColor(ApplicationUtilities.GetInstance(this).CurrentTheme.TextColor), false);
 
             if (upgradeVM.IsPlanGroupSelectorVisible)
             {
@@ -129,13 +129,13 @@ namespace chat.Droid.App.UpgradeAccount
 
             var upgradeButton = FindViewById<TextView>(Resource.Id.tvUpgrade);
             upgradeButton.Text = upgradeVM.ActionButtonTitle;
-            upgradeButton.SetTextColor(ThemeHelper.GetColor(GetInstance(this).CurrentTheme.ActionForegroundColor));
+            upgradeButton.SetTextColor(ThemeHelper.GetColor(ApplicationUtilities.GetInstance(this).CurrentTheme.ActionForegroundColor));
             upgradeButton.Click += (object sender, EventArgs e) => upgradeVM.Upgrade();
 
             var res = ContextCompat.GetDrawable(this, Resource.Drawable.bg_upgrade_button).Mutate();
             if (res is GradientDrawable bgDrawable)
             {
-                bgDrawable.SetColor(ThemeHelper.GetColor(GetInstance(this).CurrentTheme.ActionBackgroundColor));
+                bgDrawable.SetColor(ThemeHelper.GetColor(ApplicationUtilities.GetInstance(this).CurrentTheme.ActionBackgroundColor));
                 bgDrawable.SetCornerRadius(ConvertDpToPixels(5));
                 upgradeButton.Background = bgDrawable;
             }
@@ -165,7 +165,7 @@ namespace chat.Droid.App.UpgradeAccount
         protected override void OnSaveInstanceState(Bundle outState)
         {
             base.OnSaveInstanceState(outState);
-            var serialisedData = GetInstance(this).SaveObject(upgradeVM);
+            var serialisedData = ApplicationUtilities.GetInstance(this).SaveObject(upgradeVM);
             outState.PutString(UpgradeVmKey, serialisedData);
         }
 
@@ -188,7 +188,7 @@ namespace chat.Droid.App.UpgradeAccount
 
             // Billing results are forwarded only after a purchase was started from here. The
             // screen then closes whatever the outcome.
-            if (GetInstance(this).PurchaseClicked)
+            if (ApplicationUtilities.GetInstance(this).PurchaseClicked)
             {
                 InAppBillingImplementation.HandleActivityResult(requestCode, resultCode, data);
                 OnBackPressed();

@@ -83,7 +83,7 @@ namespace chat.Droid.App.ViewProfile
             // Uses a fixed two-factor label regardless of the contact.
             FindViewById(Resource.Id.two_factor_detail_layout).FindViewById<TextView>(Resource.Id.tv_detail).Text = "two_factor_contact_info".Tr();
             SetupProfile(true);
-            this.toolbar = this.SetupToolbar("ChatProfile".Tr(), enableBack: true);
+            this.toolbar = this.SetupToolbar("ChatProfile".Tr(), showToolbar: true);
             rvAttachments = FindViewById<RecyclerView>(Resource.Id.rv_attachments);
             // The same column count goes to the grid layout manager and the PhotoAdapter so cells
             // match the grid.

@@ -39,7 +39,7 @@ namespace chat.Droid.App.Common.Adapters
         private readonly IChatContacts contactsVM;
         public List<Object> Results;
         private SearchResults searchResults;
-        private readonly Conversation[] conversations;
+        private readonly CalraRen.Chat.Model.Conversation[] conversations;
 
         /// <summary>
         /// Rebuilt from the activity on every access, so it always reflects the current selection;

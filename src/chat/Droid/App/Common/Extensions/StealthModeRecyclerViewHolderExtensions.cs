@@ -33,7 +33,7 @@ namespace chat.Droid.App.Common.Extensions
         /// </summary>
         public View GetView()
         {
-            blurringView = new EvdavanBlurView(container.Context, 11F, 3, Color.Transparent)
+            blurringView = new EvdavanBlurView(container.Context, 11, 3, Color.Transparent)
             {
                 LayoutParameters = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent,
                     ViewGroup.LayoutParams.MatchParent)

@@ -3,13 +3,13 @@ using Android.Graphics;
 
 namespace chat.Droid.App.Common.Extensions
 {
-    class SwitchExtensions
+    static class SwitchExtensions
     {
         /// <summary>
         /// State lists are matched in order, so checked gives the on colour. Unchecked, and the
         /// empty fallback set, give the off colour.
         /// </summary>
-        public static ColorStateList SwitchColorStateList(Color onColor, Color offColor)
+        public static ColorStateList SwitchColorStateList(this Color onColor, Color offColor)
         {
             return new ColorStateList(
                 new [] {

@@ -38,7 +38,7 @@ namespace chat.Droid.App.Common.Helpers
 
         public static void FromMarkDown(this LinearLayout layout, string md, Action<string> clickHandler)
         {
-            layout.Orientation = Orientation.Vertical;
+            layout.Orientation = Android.Widget.Orientation.Vertical;
             // Existing children are removed first, so calling this again replaces the content
             // instead of appending to it.
             layout.RemoveAllViews();
@@ -66,7 +66,7 @@ namespace chat.Droid.App.Common.Helpers
                 else if (ln.StartsWith("* ", StringComparison.OrdinalIgnoreCase))
                 {
                     var stripe = new LinearLayout(layout.Context);
-                    stripe.Orientation = Orientation.Horizontal;
+                    stripe.Orientation = Android.Widget.Orientation.Horizontal;
                     var stripeLp = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent,
                         ViewGroup.LayoutParams.WrapContent);
                     stripeLp.Gravity = GravityFlags.Start;

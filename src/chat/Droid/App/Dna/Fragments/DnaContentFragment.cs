@@ -66,9 +66,9 @@ namespace chat.Droid.App.Dna.Fragments
             var header = LayoutInflater.From(Activity).Inflate(Resource.Layout.item_dna_header, null);
             view.FindViewById<ListView>(Resource.Id.listView).AddHeaderView(header);
             ((RelativeLayout)view).ApplyForegroundColors(ThemeHelper.GetColor(ApplicationUtilities.GetInstance(Activity).CurrentTheme.TextColor),
-                useAccent: false);
+                false);
 
-            ((RelativeLayout)header).ApplyForegroundColors(ThemeHelper.GetColor(ApplicationUtilities.GetInstance(Activity).CurrentTheme.TextColor), useAccent: false);
+            ((RelativeLayout)header).ApplyForegroundColors(ThemeHelper.GetColor(ApplicationUtilities.GetInstance(Activity).CurrentTheme.TextColor), false);
             ((BitmapDrawable)header.FindViewById<ImageView>(Resource.Id.imageView).Drawable).ClearColorFilter();
             // Semi-transparent white backing (alpha 0x55, about 33%), the same as the fingerprint
             // row.

@@ -88,7 +88,7 @@ namespace chat.Droid.App.EditProfile.Fragments
             // the activity property.
             profileVM = savedInstanceState == null ?
                 (Activity as ProfileActivity).ProfileVM :
-                ApplicationUtilities.GetInstance(Activity).RetrieveObject<ProfileVm>(savedInstanceState.GetString(ProfileVmKey), allowConsuming: false);
+                ApplicationUtilities.GetInstance(Activity).RetrieveObject<ProfileVm>(savedInstanceState.GetString(ProfileVmKey), keep: true);
 
             RefreshData(ChatApp.Instance.LicenseManager.License);
         }

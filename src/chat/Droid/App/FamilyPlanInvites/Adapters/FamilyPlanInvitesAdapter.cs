@@ -81,7 +81,7 @@ namespace chat.Droid.App.FamilyPlanInvites.Adapters
         {
             // The member is found by display name, so with duplicate names the first match is
             // revoked; with no match, item is null.
-            var name = args.ViewHolder.ContactName.Text;
+            var name = ((InvitedContactViewHolder) args.ViewHolder).ContactName.Text;
             var item = familyPlanInviteActivity.FamilyPlanVm.FamilyMembers.FirstOrDefault(x => x.DisplayName == name);
             // The view model's Email is set to the display name before Delete is called.
             familyPlanInviteActivity.FamilyPlanVm.Email = name;

@@ -99,7 +99,7 @@ namespace chat.Droid.App.Login.Fragments
 					// The meter shows the score of the current password and is tinted with its
 					// score colour.
 					pbPasswordStrength.Progress = sysaTro.Score;
-					pbPasswordStrength.ProgressDrawable.SetColorFilter(sysaTro.ScoreColor.ToColor(), Android.Graphics.PorterDuff.Mode.SrcAtop);
+					pbPasswordStrength.ProgressDrawable.SetColorFilter(sysaTro.ScoreColor.GetColor(), Android.Graphics.PorterDuff.Mode.SrcAtop);
 				}
 				else
 				{

@@ -35,7 +35,7 @@ namespace chat.Droid.App.Main.Adapters
 	internal class ConversationsRecyclerAdapter : RecyclerView.Adapter
 	{
 		public IConversations Conversations;
-		private IList<Conversation> conversationsEnumerable;
+		private IList<CalraRen.Chat.Model.Conversation> conversationsEnumerable;
 		private readonly Context context;
 		private Android.Support.V4.App.Fragment fragment;
 
@@ -64,7 +64,7 @@ namespace chat.Droid.App.Main.Adapters
 			// old list and the new list at the same time.
 			var oldConversationsEnumerable = conversationsEnumerable.ToList();
 			conversationsEnumerable = Conversations.GetConversations().ToList();
-			var diff = DiffUtil.CalculateDiff(new DiffUtilCallback<Conversation>(oldConversationsEnumerable, conversationsEnumerable));
+			var diff = DiffUtil.CalculateDiff(new DiffUtilCallback<CalraRen.Chat.Model.Conversation>(oldConversationsEnumerable, conversationsEnumerable));
 			// Rv is set only in OnAttachedToRecyclerView, so calling this before the adapter is
 			// attached throws.
 			diff.DispatchUpdatesTo(this);
@@ -88,7 +88,7 @@ namespace chat.Droid.App.Main.Adapters
 		public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType) =>
 			new ConversationsRecyclerViewHolder(inflater.Inflate(Resource.Layout.conversations_card, parent, false));
 
-		public Conversation this[int position] => conversationsEnumerable[position];
+		public CalraRen.Chat.Model.Conversation this[int position] => conversationsEnumerable[position];
 
 		public override void OnBindViewHolder(RecyclerView.ViewHolder viewHolder, int position)
 		{

@@ -138,7 +138,7 @@ namespace chat.Droid.App.Main.Fragments
             {
                 View headerView = LayoutInflater.From(Activity).Inflate(Resource.Layout.view_gallery_header, container, false);
                 headerView.SetBackgroundColor(Color.ParseColor("#14000000"));
-                headerView.ApplyForegroundColors(ThemeHelper.GetColor(currentTheme.NavigationForegroundColor));
+                ((ViewGroup)headerView).ApplyForegroundColors(ThemeHelper.GetColor(currentTheme.NavigationForegroundColor));
                 rlHeaders.AddView(headerView);
                 SetupOptions(headerView);
             }

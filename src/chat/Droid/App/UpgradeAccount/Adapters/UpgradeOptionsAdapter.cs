@@ -13,6 +13,7 @@ using Android.Widget;
 using chat.Droid.App.Common;
 using chat.Shared.ViewModels;
 using chat.Droid.App.Common.Extensions;
+using chat.Droid.Framework;
 using System;
 using System.Collections.ObjectModel;
 using static chat.Droid.Framework.ApplicationUtilities;
@@ -45,7 +46,7 @@ namespace chat.Droid.App.UpgradeAccount.Adapters
                 var res = ContextCompat.GetDrawable(LlUpgradeOptionItem.Context, Resource.Drawable.bg_upgrade_option_item).Mutate();
                 if (res is GradientDrawable bgDrawable)
                 {
-                    bgDrawable.SetStroke(ConvertDpToPixels(1), GetColor(GetInstance(itemView.Context).CurrentTheme.TextColor));
+                    bgDrawable.SetStroke(ConvertDpToPixels(1), ThemeHelper.GetColor(ApplicationUtilities.GetInstance(itemView.Context).CurrentTheme.TextColor));
                     bgDrawable.SetCornerRadius(ConvertDpToPixels(5));
                     bgDrawable.SetColor(Color.Transparent);
                     LlUpgradeOptionItem.Background = bgDrawable;
@@ -79,11 +80,11 @@ namespace chat.Droid.App.UpgradeAccount.Adapters
 
                 if (LlUpgradeOptionItem.Background is GradientDrawable bgDrawable)
                 {
-                    bgDrawable.SetColor (GetColor (GetInstance (ItemView.Context).CurrentTheme.TextColor));
+                    bgDrawable.SetColor (ThemeHelper.GetColor (ApplicationUtilities.GetInstance (ItemView.Context).CurrentTheme.TextColor));
                 }
 
-                TvStorageAmt.SetTextColor(GetColor(GetInstance(ItemView.Context).CurrentTheme.ComplimentaryColor));
-                TvPricing.SetTextColor(GetColor(GetInstance(ItemView.Context).CurrentTheme.ComplimentaryColor));
+                TvStorageAmt.SetTextColor(ThemeHelper.GetColor(ApplicationUtilities.GetInstance(ItemView.Context).CurrentTheme.ComplimentaryColor));
+                TvPricing.SetTextColor(ThemeHelper.GetColor(ApplicationUtilities.GetInstance(ItemView.Context).CurrentTheme.ComplimentaryColor));
 
                 if(!isBoundToViewHolder)
                 {
@@ -165,11 +166,11 @@ namespace chat.Droid.App.UpgradeAccount.Adapters
 
         internal void ResetColor(AccountOptionViewHolder vh)
         {
-            vh.TvStorageAmt.SetTextColor(GetColor(GetInstance(vh.ItemView.Context).CurrentTheme.TextColor));
-            vh.TvPricing.SetTextColor(GetColor(GetInstance(vh.ItemView.Context).CurrentTheme.TextColor));
+            vh.TvStorageAmt.SetTextColor(ThemeHelper.GetColor(ApplicationUtilities.GetInstance(vh.ItemView.Context).CurrentTheme.TextColor));
+            vh.TvPricing.SetTextColor(ThemeHelper.GetColor(ApplicationUtilities.GetInstance(vh.ItemView.Context).CurrentTheme.TextColor));
             if (vh.LlUpgradeOptionItem.Background is GradientDrawable bgDrawable)
             {
-                bgDrawable.SetStroke (ConvertDpToPixels (1), GetColor (GetInstance (vh.ItemView.Context).CurrentTheme.TextColor));
+                bgDrawable.SetStroke (ConvertDpToPixels (1), ThemeHelper.GetColor (ApplicationUtilities.GetInstance (vh.ItemView.Context).CurrentTheme.TextColor));
                 bgDrawable.SetCornerRadius (ConvertDpToPixels (5));
                 bgDrawable.SetColor (Color.Transparent);
             }

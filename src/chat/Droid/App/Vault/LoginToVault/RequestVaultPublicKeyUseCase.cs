@@ -63,8 +63,8 @@ namespace chat.Droid.App.Vault.LoginToVault
         {
             var vaultPackageName = GetVaultPackageName();
             Log.Debug("IsVaultAppFingerprintValid: vaultPackageName = " + vaultPackageName);
-            // The signature is compared with a fingerprint fixed at build time through
-            // BuildConfig.
+            // The signature is compared with the expected vault signature of the
+            // environment (EvdavanEnvironment).
             return appValidator.IsAppSignatureValid(vaultPackageName, GetExpectedVaultFingerprint());
         }
 
@@ -102,7 +102,7 @@ namespace chat.Droid.App.Vault.LoginToVault
 
         private string GetExpectedVaultFingerprint()
         {
-            return BuildConfig.VAULT_APP_FINGERPRINT;
+            return EvdavanEnvironment.EvdavanSignature;
         }
     }
 }

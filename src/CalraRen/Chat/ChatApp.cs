@@ -1,0 +1,127 @@
+using System;
+using System.Reactive.Subjects;
+using CalraRen.API.Evdavan;
+using CalraRen.Chat.API;
+using CalraRen.Chat.Logging;
+using CalraRen.Chat.Model;
+using CalraRen.Chat.Storage;
+
+namespace CalraRen.Chat
+{
+    /// <summary>
+    /// The core of the app, one per process: the platform, the storages and the managers, wired
+    /// by Initialize when the app starts.
+    /// </summary>
+    public class ChatApp
+    {
+        private static readonly Logger Log = new Logger(typeof(ChatApp));
+
+        /// <summary>
+        /// The push token of this device and the service that issued it.
+        /// </summary>
+        public class PushInfo
+        {
+            public PushInfo(string token, PushPlatform platform)
+            {
+                Token = token;
+                Platform = platform;
+            }
+
+            public string Token { get; }
+            public PushPlatform Platform { get; }
+        }
+
+        private readonly Subject<Exception> whenException = new Subject<Exception>();
+        private readonly Subject<Account> whenLogin = new Subject<Account>();
+        private IPlatform platform;
+        private DateTime lastActivity = DateTime.UtcNow;
+
+        public static ChatApp Instance { get; } = new ChatApp();
+
+        private ChatApp()
+        {
+            EvdavanApp = new EvdavanApp();
+        }
+
+        public EvdavanApp EvdavanApp { get; }
+
+        /// <summary>
+        /// The platform given to Initialize, when it is a full platform.
+        /// </summary>
+        public IGenericPlatform<IBiometrics, IKeyStore> Platform => platform as IGenericPlatform<IBiometrics, IKeyStore>;
+
+        public ICommonStorage CommonStorage { get; private set; }
+        public IStorageService ExternalStorage { get; set; }
+        public PushInfo PushInformation { get; set; }
+
+        public AccountManager AccountManager { get; private set; }
+        public SyncManager Sync { get; private set; }
+        public Messenger Messenger { get; private set; }
+        public ThemeManager ThemeManager { get; private set; }
+        public ChatCache Cache { get; private set; }
+        public ContactsManager ContactsManager { get; private set; }
+        public LicenseManager LicenseManager { get; private set; }
+        public EnterpriseManager EnterpriseManager { get; private set; }
+        public PopupQueue PopupQueue { get; private set; }
+
+        /// <summary>
+        /// Errors of the core's background work.
+        /// </summary>
+        public IObservable<Exception> WhenException => whenException;
+
+        /// <summary>
+        /// The account each time a sign-in completes.
+        /// </summary>
+        public IObservable<Account> WhenLogin => whenLogin;
+
+        public void Initialize(IPlatform platform, ICommonStorage commonStorage, IStorage storage, IArchive archive)
+        {
+            this.platform = platform;
+            CommonStorage = commonStorage;
+
+            Messenger = new Messenger();
+            Sync = new SyncManager(storage, archive);
+            AccountManager = new AccountManager(commonStorage);
+            ThemeManager = new ThemeManager(commonStorage, Messenger);
+            Cache = new ChatCache(ThemeManager);
+            ContactsManager = new ContactsManager(storage);
+            LicenseManager = new LicenseManager(storage);
+            EnterpriseManager = new EnterpriseManager(storage, commonStorage, AccountManager);
+            PopupQueue = new PopupQueue();
+            Log.Info("Initialized");
+        }
+
+        /// <summary>
+        /// The text of the notification a push event gives, or null for none.
+        /// </summary>
+        public string ProcessPushEvent(string category, string info, bool silent, bool appIsActive)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Marks the user as active now; CheckAutoLogout counts from here.
+        /// </summary>
+        public void CreateAutoLogoutTimestamp()
+        {
+            lastActivity = DateTime.UtcNow;
+        }
+
+        /// <summary>
+        /// True when a user is signed in and has been away longer than the auto-logout time:
+        /// the user's setting (ticks), else the platform's default (seconds); zero means never.
+        /// </summary>
+        public bool CheckAutoLogout()
+        {
+            if (AccountManager?.CurrentAccount == null)
+            {
+                return false;
+            }
+            var ticks = Sync.Storage.GetAutoLogoutDuration();
+            var duration = ticks > 0
+                ? TimeSpan.FromTicks(ticks)
+                : TimeSpan.FromSeconds(Platform?.AutologoutDefaultSeconds ?? 0);
+            return duration > TimeSpan.Zero && DateTime.UtcNow - lastActivity > duration;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace CalraRen.Chat.Proto
+{
+    /// <summary>
+    /// Why the server refused a sign-in step.
+    /// </summary>
+    public enum LoginErrorType
+    {
+        Unknown,
+        AccessTokenExpired
+    }
+}

@@ -1,0 +1,277 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reactive;
+using System.Threading.Tasks;
+using CalraRen.Chat.Model;
+using CalraRen.Chat.UI.Chat.Contacts;
+using CalraRen.Chat.Utils;
+
+namespace CalraRen.Chat.UI.Chat
+{
+    public enum MessageStatus
+    {
+        Sending,
+        Sent,
+        Delivered,
+        Error
+    }
+
+    /// <summary>
+    /// A message as a conversation screen shows it.
+    /// </summary>
+    public class ChatMessage
+    {
+        public ChatMessage(ChatMessageData data, MessageStatus status, bool isAvatar, string dateHeader)
+        {
+            Data = data;
+            Status = status;
+            IsAvatar = isAvatar;
+            DateHeader = dateHeader;
+        }
+
+        public ChatMessageData Data { get; }
+        public MessageStatus Status { get; }
+
+        /// <summary>
+        /// True on the first message of a run from one sender, which shows the sender's picture.
+        /// </summary>
+        public bool IsAvatar { get; }
+
+        /// <summary>
+        /// The day, on the first message of each day; otherwise null.
+        /// </summary>
+        public string DateHeader { get; }
+
+        public ChatMessageAttachment Attachment => Data.Attachment;
+        public string Text => Data.Text;
+        public string SenderPubHash => Data.SenderPubHash;
+        public string TimeString => Data.Created.ToLocalTime().ToString("t", CultureInfo.CurrentCulture);
+        public bool IsSticker => Text.IsSticker();
+
+        /// <summary>
+        /// A message that is only the address of a GIF picture.
+        /// </summary>
+        public bool IsGif => Uri.TryCreate(Text, UriKind.Absolute, out var uri)
+                             && (uri.Scheme == Uri.UriSchemeHttps || uri.Scheme == Uri.UriSchemeHttp)
+                             && uri.AbsolutePath.EndsWith(".gif", StringComparison.OrdinalIgnoreCase);
+
+        public bool IsInlineMessage(ref ChatInLineMessages inline)
+        {
+            return StringExtensions.IsInlineMessage(Text, ref inline);
+        }
+    }
+
+    /// <summary>
+    /// Whether and how a message can be read now.
+    /// </summary>
+    public class ProtectionStatus
+    {
+        public ProtectionStatus(ProtectionState state, bool isViewable, string statusText, float? remainingTimeFraction)
+        {
+            State = state;
+            IsViewable = isViewable;
+            StatusText = statusText;
+            RemainingTimeFraction = remainingTimeFraction;
+        }
+
+        public ProtectionState State { get; }
+        public bool IsViewable { get; }
+        public string StatusText { get; }
+
+        /// <summary>
+        /// The part of a self-destruct message's time still left, from 1 to 0; null for others.
+        /// </summary>
+        public float? RemainingTimeFraction { get; }
+    }
+
+    /// <summary>
+    /// The self-destruct timer's slider: Score from 0 to 1 picks one of the intervals.
+    /// </summary>
+    public class TimerScore
+    {
+        private static readonly int[] Intervals = {1, 5, 10, 30, 60, 6 * 60, 12 * 60, 24 * 60, 7 * 24 * 60};
+        private float score;
+
+        public float Score
+        {
+            get => score;
+            set => score = Math.Max(0, Math.Min(1, value));
+        }
+
+        public int IntervalMinutes => Intervals[(int) Math.Round(score * (Intervals.Length - 1))];
+
+        public string IntervalText
+        {
+            get
+            {
+                var minutes = IntervalMinutes;
+                if (minutes < 60)
+                {
+                    return "TimerMinutesXXX".TrXXX("XXX min", minutes.ToString(CultureInfo.CurrentCulture));
+                }
+                if (minutes < 24 * 60)
+                {
+                    return "TimerHoursXXX".TrXXX("XXX h", (minutes / 60).ToString(CultureInfo.CurrentCulture));
+                }
+                return "TimerDaysXXX".TrXXX("XXX d", (minutes / (24 * 60)).ToString(CultureInfo.CurrentCulture));
+            }
+        }
+    }
+
+    /// <summary>
+    /// How far a blob transfer has got.
+    /// </summary>
+    public class TransferProgress
+    {
+        public TransferProgress(StorageTransferStatus status, float fraction)
+        {
+            Status = status;
+            Fraction = fraction;
+        }
+
+        public StorageTransferStatus Status { get; }
+        public float Fraction { get; }
+    }
+
+    /// <summary>
+    /// Attachments kept on the device, encrypted, and fetched from the server when missing.
+    /// </summary>
+    public class GalleryCache
+    {
+        public bool HasLocalAttachment(string attachmentId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public string CachedAttachmentFileName(string attachmentId)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Starts fetching the attachment; null when it is already here.
+        /// </summary>
+        public Task DownloadAttachment(string attachmentId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IObservable<TransferProgress> GetTransferProgress(Task transfer)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<Stream> LoadAttachment(string fileName, byte[] key)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>
+    /// One conversation: its messages, what is being written and sending.
+    /// </summary>
+    public interface IConversation : IDisposable
+    {
+        Conversation Conversation { get; }
+        GalleryCache GalleryCache { get; }
+        string MessageText { set; }
+        int MinutesToDestroy { set; }
+        void AddAttachments(IEnumerable<IAttachment> attachments);
+        void RemoveAttachments(IEnumerable<IAttachment> attachments);
+        void Send();
+        void RetrySend();
+        void SendSticker(string stickerKey);
+        void SendGif(string url);
+        void SelfDestructMessage(string messageId, int minutes);
+        void AddContacts(string[] contactIds);
+        void RetractSentMessages(bool? all);
+        void DisplayProtectedMessage(ChatMessage message);
+        ProtectionStatus GetProtectionStatus(ChatMessage message);
+        bool IsMessageFromMe(ChatMessage message);
+        ChatContact LookupContact(ConversationParticipant participant);
+        ChatContact LookupContactByHash(string publicKeyHash);
+        Task<Stream> GetImage(ChatMessageAttachment attachment);
+        Task<Stream> GetThumbnail(ChatMessageAttachment attachment);
+        Task<Stream> GetThumbnail(GalleryItem galleryItem);
+        void PerformStandardAction(string action);
+    }
+
+    public class ConversationVM : IConversation
+    {
+        public Conversation Conversation => throw new NotImplementedException();
+        public GalleryCache GalleryCache => throw new NotImplementedException();
+        public IEnumerable<ChatMessageData> ConversationAttachments => throw new NotImplementedException();
+        public IObservable<IEnumerable<ItemUpdate>> WhenMessagesChanged => throw new NotImplementedException();
+
+        public string MessageText
+        {
+            set => throw new NotImplementedException();
+        }
+
+        public int MinutesToDestroy
+        {
+            set => throw new NotImplementedException();
+        }
+
+        public void Refresh() => throw new NotImplementedException();
+        public void FavoriteMedia(ChatMessageAttachment attachment) => throw new NotImplementedException();
+        public void AddAttachments(IEnumerable<IAttachment> attachments) => throw new NotImplementedException();
+        public void RemoveAttachments(IEnumerable<IAttachment> attachments) => throw new NotImplementedException();
+        public void Send() => throw new NotImplementedException();
+        public void RetrySend() => throw new NotImplementedException();
+        public void SendSticker(string stickerKey) => throw new NotImplementedException();
+        public void SendGif(string url) => throw new NotImplementedException();
+        public void SelfDestructMessage(string messageId, int minutes) => throw new NotImplementedException();
+        public void AddContacts(string[] contactIds) => throw new NotImplementedException();
+        public void RetractSentMessages(bool? all) => throw new NotImplementedException();
+        public void DisplayProtectedMessage(ChatMessage message) => throw new NotImplementedException();
+        public ProtectionStatus GetProtectionStatus(ChatMessage message) => throw new NotImplementedException();
+        public bool IsMessageFromMe(ChatMessage message) => throw new NotImplementedException();
+        public ChatContact LookupContact(ConversationParticipant participant) => throw new NotImplementedException();
+        public ChatContact LookupContactByHash(string publicKeyHash) => throw new NotImplementedException();
+        public Task<Stream> GetImage(ChatMessageAttachment attachment) => throw new NotImplementedException();
+        public Task<Stream> GetThumbnail(ChatMessageAttachment attachment) => throw new NotImplementedException();
+        public Task<Stream> GetThumbnail(GalleryItem galleryItem) => throw new NotImplementedException();
+        public void PerformStandardAction(string action) => throw new NotImplementedException();
+        public void Dispose() => throw new NotImplementedException();
+    }
+
+    /// <summary>
+    /// The list of conversations.
+    /// </summary>
+    public interface IConversations
+    {
+        int NumberOfNewMessages { get; }
+        IObservable<IEnumerable<ItemUpdate>> WhenConversationsChanged { get; }
+        IEnumerable<Conversation> GetConversations();
+        ConversationExtra GetConversationExtra(string conversationId);
+        void DeleteConversation(string conversationId);
+        IObservable<Unit> ForceSync();
+        ChatContact LookupContact(ConversationParticipant participant);
+    }
+
+    /// <summary>
+    /// One attachment or gallery item opened full screen.
+    /// </summary>
+    public interface IMedia
+    {
+        ChatMessageAttachment Attachment { get; }
+        ChatMessageData AsChatMessageData { get; }
+        GalleryCache GalleryCache { get; }
+        bool IsFavorite { get; }
+        bool IsSaveEnabled { get; }
+        IObservable<Unit> WhenMediaRemoved { get; }
+        void SetGalleryItem(GalleryItem galleryItem);
+        void SetMessage(ChatMessageData message);
+
+        /// <summary>
+        /// The download's progress (0 to 1), completing once the media is here.
+        /// </summary>
+        IObservable<float> DownloadMedia();
+
+        void SaveToGallery();
+        void Delete(ConversationVM conversation);
+    }
+}

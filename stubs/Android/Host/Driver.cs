@@ -1,0 +1,624 @@
+// Part of the Android host stand-in: what the device program and tests call to look at the screen and act on it (tap, type, items, dialogs).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Android.Support.Design.Widget;
+using Android.Support.V4.View;
+using Android.Support.V7.Widget;
+using Android.Views;
+using Android.Widget;
+
+namespace Android.App
+{
+    public sealed partial class AndroidHost
+    {
+        /// <summary>The window on top: a popup, else a dialog, else the top activity's.</summary>
+        public Window TopWindow => Invoke(() => openPopups.LastOrDefault()?.Window ?? TopDialog?.Window ?? TopActivity?.Window);
+
+        /// <summary>
+        /// A view on screen by id name ("btnLogin", "android:button1"), searched in the top window first, then
+        /// the windows below; when no id matches, a shown view whose text (or hint, or content description) equals it.
+        /// </summary>
+        public View FindView(string idOrText) => Invoke(() => FindViewOnUi(idOrText));
+
+        private IEnumerable<Window> WindowsTopFirst()
+        {
+            foreach (var p in openPopups.AsEnumerable().Reverse())
+            {
+                yield return p.Window;
+            }
+            foreach (var d in openDialogs.AsEnumerable().Reverse())
+            {
+                yield return d.Window;
+            }
+            if (TopActivity != null)
+            {
+                yield return TopActivity.Window;
+            }
+        }
+
+        private View FindViewOnUi(string idOrText)
+        {
+            var id = IdFor(idOrText);
+            foreach (var w in WindowsTopFirst())
+            {
+                var views = VisibleViews(w.DecorView).ToList();
+                var byId = id == 0 ? null : views.FirstOrDefault(v => v.Id == id);
+                if (byId != null)
+                {
+                    return byId;
+                }
+                var byText = views.FirstOrDefault(v => v is TextView t && (t.Text == idOrText || (string.IsNullOrEmpty(t.Text) && t.Hint == idOrText)))
+                    ?? views.FirstOrDefault(v => v.ContentDescription == idOrText);
+                if (byText != null)
+                {
+                    return byText;
+                }
+            }
+            return null;
+        }
+
+        private int IdFor(string name)
+        {
+            if (string.IsNullOrEmpty(name))
+            {
+                return 0;
+            }
+            if (name.StartsWith("android:"))
+            {
+                return Resources.GetIdentifier(name.Substring(8), "id", "android");
+            }
+            if (name.StartsWith("0x") && int.TryParse(name.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out var raw))
+            {
+                return raw;
+            }
+            return Resources.GetIdentifier(name, "id", PackageName);
+        }
+
+        /// <summary>Views a user can see: not gone or invisible themselves or through a parent; a pager shows only its current page.</summary>
+        private static IEnumerable<View> VisibleViews(View root)
+        {
+            if (root.Visibility != ViewStates.Visible)
+            {
+                yield break;
+            }
+            yield return root;
+            if (root is ViewGroup group)
+            {
+                IEnumerable<View> children = group.Children.ToArray();
+                if (group is ViewPager pager && pager.CurrentPageView is View page)
+                {
+                    children = new[] { page };
+                }
+                if (group is Android.Support.V4.Widget.DrawerLayout drawer)
+                {
+                    children = children.Where(c => !IsClosedDrawer(drawer, c)).ToArray();
+                }
+                foreach (var child in children)
+                {
+                    foreach (var v in VisibleViews(child))
+                    {
+                        yield return v;
+                    }
+                }
+            }
+        }
+
+        private View Require(string idOrText)
+        {
+            var view = FindViewOnUi(idOrText);
+            if (view == null)
+            {
+                throw new InvalidOperationException("No view \"" + idOrText + "\" is shown.");
+            }
+            return view;
+        }
+
+        /// <summary>Taps a view: item touch listeners of a list around it, then its touch listener, then its click (a disabled view ignores it).</summary>
+        public void Tap(string idOrText)
+        {
+            Invoke(() => TapView(Require(idOrText), false));
+            WaitForIdle();
+        }
+
+        /// <summary>Long-taps a view (held for 600 ms).</summary>
+        public void LongTap(string idOrText)
+        {
+            Invoke(() => TapView(Require(idOrText), true));
+            WaitForIdle();
+        }
+
+        /// <summary>Taps a view object directly (tests that hold a view).</summary>
+        public void TapView(View view, bool longPress)
+        {
+            if (!view.Enabled)
+            {
+                return;
+            }
+            var rv = Ancestors(view).OfType<RecyclerView>().FirstOrDefault();
+            if (rv != null)
+            {
+                var holder = rv.FindContainingViewHolder(view);
+                if (holder != null && TouchItem(rv, holder.AdapterPosition, longPress))
+                {
+                    return;
+                }
+            }
+            var down = MotionEvent.Obtain(0, 0, MotionEventActions.Down, 1, 1, 0);
+            var up = MotionEvent.Obtain(0, longPress ? 600 : 100, MotionEventActions.Up, 1, 1, 0);
+            if (view.DispatchTouchEvent(down))
+            {
+                if (longPress)
+                {
+                    PumpFor(600);
+                }
+                view.DispatchTouchEvent(up);
+                return;
+            }
+            if (longPress)
+            {
+                view.PerformLongClick();
+            }
+            else
+            {
+                view.PerformClick();
+            }
+        }
+
+        /// <summary>A drawer child (one with a layout_gravity) that is not open is off screen.</summary>
+        private static bool IsClosedDrawer(Android.Support.V4.Widget.DrawerLayout drawer, View child) =>
+            child.LayoutParameters is Android.Support.V4.Widget.DrawerLayout.LayoutParams lp && lp.Gravity != 0 && !drawer.IsDrawerOpen(child);
+
+        private static IEnumerable<View> Ancestors(View view)
+        {
+            for (var p = view.Parent as View; p != null; p = p.Parent as View)
+            {
+                yield return p;
+            }
+        }
+
+        /// <summary>Runs the UI queue on this (UI) thread for the given time, as a held finger lets time pass.</summary>
+        private void PumpFor(int millis)
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(millis);
+            while (DateTime.UtcNow < until)
+            {
+                MainLooper.RunPending();
+                Thread.Sleep(10);
+            }
+            MainLooper.RunPending();
+        }
+
+        /// <summary>A finger on a list item: the item touch listeners first; true when one of them took it.</summary>
+        private bool TouchItem(RecyclerView rv, int position, bool longPress)
+        {
+            var r = rv.ItemRect(position);
+            if (r == null)
+            {
+                return false;
+            }
+            var x = (r.Left + r.Right) / 2f;
+            var y = (r.Top + r.Bottom) / 2f;
+            var down = MotionEvent.Obtain(0, 0, MotionEventActions.Down, x, y, 0);
+            var took = rv.DispatchItemTouch(down);
+            if (longPress)
+            {
+                PumpFor(600);
+            }
+            var up = MotionEvent.Obtain(0, longPress ? 600 : 100, MotionEventActions.Up, x, y, 0);
+            took |= rv.DispatchItemTouch(up);
+            return took;
+        }
+
+        /// <summary>
+        /// Acts on item INDEX of a list-like view: a RecyclerView item is touched (then clicked when no listener
+        /// takes the touch), a ListView/GridView item clicked, a Spinner item selected, a ViewPager page turned,
+        /// a TabLayout tab selected, a NavigationView menu item chosen.
+        /// </summary>
+        public void SelectItem(string listIdOrText, int index, bool longPress = false)
+        {
+            Invoke(() =>
+            {
+                var list = Require(listIdOrText);
+                switch (list)
+                {
+                    case RecyclerView rv:
+                        rv.LayoutPass();
+                        var holder = rv.FindViewHolderForAdapterPosition(index) ?? throw new InvalidOperationException($"{listIdOrText} has no item {index}.");
+                        if (!TouchItem(rv, index, longPress))
+                        {
+                            if (longPress)
+                            {
+                                holder.ItemView.PerformLongClick();
+                            }
+                            else
+                            {
+                                holder.ItemView.PerformClick();
+                            }
+                        }
+                        break;
+                    case Spinner spinner:
+                        if (index < 0 || index >= spinner.Count)
+                        {
+                            throw new InvalidOperationException($"{listIdOrText} has no item {index}.");
+                        }
+                        spinner.SetSelection(index);
+                        break;
+                    case AdapterView av:
+                        var lv = av as ListView;
+                        var view = av.ViewForPositionPublic(index) ?? throw new InvalidOperationException($"{listIdOrText} has no item {index}.");
+                        var id = av.RawAdapter.GetItemId(index);
+                        if (longPress)
+                        {
+                            av.PerformItemLongClick(view, index + (lv?.HeaderViewsCount ?? 0), id);
+                        }
+                        else
+                        {
+                            av.PerformItemClick(view, index + (lv?.HeaderViewsCount ?? 0), id);
+                        }
+                        break;
+                    case ViewPager pager:
+                        pager.CurrentItem = index;
+                        break;
+                    case TabLayout tabs:
+                        (tabs.GetTabAt(index) ?? throw new InvalidOperationException($"{listIdOrText} has no tab {index}.")).Select();
+                        break;
+                    case NavigationView nav:
+                        var items = ((Menu)nav.Menu).Items.Where(i => i.IsVisible).ToList();
+                        if (index < 0 || index >= items.Count)
+                        {
+                            throw new InvalidOperationException($"{listIdOrText} has no item {index}.");
+                        }
+                        nav.PerformItemSelected(items[index]);
+                        break;
+                    default:
+                        throw new InvalidOperationException($"{listIdOrText} is a {list.GetType().Name}, not a list.");
+                }
+            });
+            WaitForIdle();
+        }
+
+        /// <summary>Types into an edit text: it takes focus and its text becomes TEXT (text watchers run).</summary>
+        public void TypeText(string idOrText, string text)
+        {
+            Invoke(() =>
+            {
+                var view = Require(idOrText);
+                if (!(view is EditText edit))
+                {
+                    throw new InvalidOperationException($"\"{idOrText}\" is a {view.GetType().Name}, not an edit text.");
+                }
+                edit.RequestFocus();
+                edit.Text = text;
+            });
+            WaitForIdle();
+        }
+
+        /// <summary>Presses the keyboard's action key (Done, Next, Search, ...) on an edit text.</summary>
+        public void PressImeAction(string idOrText, Android.Views.InputMethods.ImeAction action = Android.Views.InputMethods.ImeAction.Done)
+        {
+            Invoke(() => ((TextView)Require(idOrText)).OnEditorAction(action));
+            WaitForIdle();
+        }
+
+        /// <summary>Taps a link (ClickableSpan) in a text view: the one whose text is SPANTEXT, else the first.</summary>
+        public void TapLink(string idOrText, string spanText = null)
+        {
+            Invoke(() =>
+            {
+                var view = (TextView)Require(idOrText);
+                var text = view.TextFormatted;
+                IEnumerable<(Java.Lang.Object what, int start, int end, Android.Text.SpanTypes flags)> spans = (text as Android.Text.SpannableStringBuilder)?.Spans
+                    ?? (IEnumerable<(Java.Lang.Object, int, int, Android.Text.SpanTypes)>)Array.Empty<(Java.Lang.Object, int, int, Android.Text.SpanTypes)>();
+                var plain = text.ToString();
+                var links = spans.Where(s => s.what is Android.Text.Style.ClickableSpan).ToList();
+                var link = spanText == null ? links.FirstOrDefault() : links.FirstOrDefault(s => plain.Substring(s.start, s.end - s.start) == spanText);
+                if (link.what == null)
+                {
+                    throw new InvalidOperationException($"\"{idOrText}\" has no link" + (spanText == null ? "." : $" \"{spanText}\"."));
+                }
+                ((Android.Text.Style.ClickableSpan)link.what).OnClick(view);
+            });
+            WaitForIdle();
+        }
+
+        /// <summary>
+        /// Presses a button of the top dialog: "positive"/"negative"/"neutral", or a button's text; for a dialog
+        /// list, an item's text chooses that item.
+        /// </summary>
+        public void PressDialogButton(string which)
+        {
+            Invoke(() =>
+            {
+                var dialog = TopDialog ?? throw new InvalidOperationException("No dialog is shown.");
+                var root = dialog.Window.DecorView;
+                var views = VisibleViews(root).ToList();
+                var id = which.ToLowerInvariant() switch
+                {
+                    "positive" => Android.Resource.Id.Button1,
+                    "negative" => Android.Resource.Id.Button2,
+                    "neutral" => Android.Resource.Id.Button3,
+                    _ => 0,
+                };
+                var button = id != 0 ? views.FirstOrDefault(v => v.Id == id) : views.OfType<Button>().FirstOrDefault(b => string.Equals(b.Text, which, StringComparison.OrdinalIgnoreCase));
+                if (button != null)
+                {
+                    TapView(button, false);
+                    return;
+                }
+                foreach (var list in views.OfType<AdapterView>())
+                {
+                    for (var i = 0; i < list.Count; i++)
+                    {
+                        var item = list.ViewForPositionPublic(i);
+                        if (item != null && VisibleViews(item).OfType<TextView>().Any(t => string.Equals(t.Text, which, StringComparison.OrdinalIgnoreCase)))
+                        {
+                            list.PerformItemClick(item, i, list.RawAdapter.GetItemId(i));
+                            return;
+                        }
+                    }
+                }
+                var other = views.FirstOrDefault(v => v is TextView t && string.Equals(t.Text, which, StringComparison.OrdinalIgnoreCase) && (v.Clickable || v.HasOnClickListeners));
+                if (other != null)
+                {
+                    TapView(other, false);
+                    return;
+                }
+                throw new InvalidOperationException($"The dialog has no button \"{which}\".");
+            });
+            WaitForIdle();
+        }
+
+        /// <summary>Presses the action of the snackbar shown last.</summary>
+        public void PressSnackbarAction()
+        {
+            Invoke(() =>
+            {
+                var bar = snackbars.LastOrDefault() ?? throw new InvalidOperationException("No snackbar is shown.");
+                if (!bar.PerformAction())
+                {
+                    throw new InvalidOperationException("The snackbar has no action.");
+                }
+            });
+            WaitForIdle();
+        }
+
+        // ---------------------------------------------------------------- listing
+
+        /// <summary>
+        /// The screen as text: the top activity and its title, its view tree (id names, types, texts, states),
+        /// open dialogs and popups with their views, the options menu, and the recent toasts and snackbars.
+        /// </summary>
+        public string DescribeScreen(int recentMessages = 5) => Invoke(() =>
+        {
+            var sb = new StringBuilder();
+            var top = TopActivity;
+            if (top == null || InBackground)
+            {
+                sb.AppendLine(top == null ? "(no activity)" : $"(in background; top activity {top.GetType().FullName})");
+            }
+            else
+            {
+                sb.AppendLine("activity " + top.GetType().FullName + (ScreenTitle(top) is string title ? " \"" + title + "\"" : ""));
+                DescribeView(sb, top.Window.DecorView, 1);
+                if (top.OptionsMenu is Menu menu && menu.Items.Any(i => i.IsVisible))
+                {
+                    sb.AppendLine("menu: " + string.Join(", ", menu.Items.Where(i => i.IsVisible).Select(i => (Resources.IdName(i.ItemId) ?? "-") + (i.Title == null ? "" : " \"" + i.Title + "\""))));
+                }
+            }
+            foreach (var d in openDialogs)
+            {
+                sb.AppendLine("dialog " + d.GetType().Name + (d.Title != null ? " \"" + d.Title + "\"" : ""));
+                DescribeView(sb, d.Window.DecorView, 1);
+            }
+            foreach (var p in openPopups)
+            {
+                sb.AppendLine("popup");
+                DescribeView(sb, p.Window.DecorView, 1);
+            }
+            lock (Messages)
+            {
+                foreach (var m in Messages.Skip(Math.Max(0, Messages.Count - recentMessages)))
+                {
+                    sb.AppendLine(m.ToString());
+                }
+            }
+            return sb.ToString();
+        });
+
+        private static string ScreenTitle(Activity activity)
+        {
+            if (activity is Android.Support.V7.App.AppCompatActivity compat && compat.SupportActionBar is Android.Support.V7.App.ActionBar bar && bar.Title != null)
+            {
+                return bar.Title;
+            }
+            return activity.Title;
+        }
+
+        /// <summary>One line per shown view, indented by depth.</summary>
+        public string DescribeView(View root) => Invoke(() =>
+        {
+            var sb = new StringBuilder();
+            DescribeView(sb, root, 0);
+            return sb.ToString();
+        });
+
+        private void DescribeView(StringBuilder sb, View view, int depth)
+        {
+            if (view.Visibility == ViewStates.Gone)
+            {
+                return;
+            }
+            var line = Line(view);
+            if (line != null)
+            {
+                sb.Append(' ', depth * 2).AppendLine(line);
+                depth++;
+            }
+            if (!(view is ViewGroup group) || view.Visibility != ViewStates.Visible)
+            {
+                return;
+            }
+            IEnumerable<View> children = group.Children.ToArray();
+            if (group is ViewPager pager)
+            {
+                children = pager.CurrentPageView is View page ? new[] { page } : new View[0];
+            }
+            if (group is Android.Support.V4.Widget.DrawerLayout drawer)
+            {
+                children = children.Where(c => !IsClosedDrawer(drawer, c)).ToArray();
+            }
+            if (group is RecyclerView rv)
+            {
+                for (var i = 0; i < rv.Holders.Count; i++)
+                {
+                    if (rv.Holders[i]?.ItemView is View item && item.Visibility != ViewStates.Gone)
+                    {
+                        sb.Append(' ', depth * 2).AppendLine("[" + i + "]");
+                        DescribeView(sb, item, depth + 1);
+                    }
+                }
+                return;
+            }
+            if (group is AdapterView av && !(group is Spinner))
+            {
+                var lv = av as ListView;
+                var index = 0;
+                foreach (var child in children)
+                {
+                    var position = av.GetPositionForView(child);
+                    if (position >= 0)
+                    {
+                        sb.Append(' ', depth * 2).AppendLine("[" + position + "]");
+                        DescribeView(sb, child, depth + 1);
+                    }
+                    else
+                    {
+                        DescribeView(sb, child, depth);
+                    }
+                    index++;
+                }
+                return;
+            }
+            foreach (var child in children)
+            {
+                DescribeView(sb, child, depth);
+            }
+        }
+
+        /// <summary>A view's line; plain unnamed layouts give null and their children move up a level.</summary>
+        private string Line(View v)
+        {
+            var name = Resources.IdName(v.Id);
+            var parts = new List<string>();
+            var type = v.GetType();
+            var plainLayout = name == null && (type == typeof(LinearLayout) || type == typeof(FrameLayout) || type == typeof(RelativeLayout) || type == typeof(ScrollView)
+                || type.FullName == "Android.Support.Design.Widget.CoordinatorLayout" || type.FullName == "Android.Support.V4.Widget.NestedScrollView");
+            if (plainLayout)
+            {
+                return null;
+            }
+            parts.Add(type.Name);
+            if (name != null)
+            {
+                parts.Add("#" + name);
+            }
+            switch (v)
+            {
+                case EditText e:
+                    parts.Add("\"" + e.Text + "\"");
+                    if (!string.IsNullOrEmpty(e.Hint))
+                    {
+                        parts.Add("hint=\"" + e.Hint + "\"");
+                    }
+                    if ((e.InputType & Android.Text.InputTypes.TextVariationPassword) == Android.Text.InputTypes.TextVariationPassword && e.TransformationMethod != null)
+                    {
+                        parts.Add("password");
+                    }
+                    break;
+                case TextView t:
+                    if (!string.IsNullOrEmpty(t.Text))
+                    {
+                        parts.Add("\"" + t.Text + "\"");
+                    }
+                    else if (!string.IsNullOrEmpty(t.Hint))
+                    {
+                        parts.Add("hint=\"" + t.Hint + "\"");
+                    }
+                    break;
+                case TextInputLayout til when til.Hint != null:
+                    parts.Add("hint=\"" + til.Hint + "\"");
+                    if (til.Error != null)
+                    {
+                        parts.Add("error=\"" + til.Error + "\"");
+                    }
+                    break;
+                case ImageView iv:
+                    if (iv.ImageResourceId != 0)
+                    {
+                        parts.Add("src=" + Resources.IdName(iv.ImageResourceId));
+                    }
+                    else if (iv.Drawable != null)
+                    {
+                        parts.Add("image" + (iv.Drawable.SourceName != null ? "=" + iv.Drawable.SourceName : ""));
+                    }
+                    break;
+                case ProgressBar pb when !pb.Indeterminate:
+                    parts.Add("progress=" + pb.Progress + "/" + pb.Max);
+                    break;
+                case Spinner sp:
+                    var selected = sp.SelectedView == null ? null : VisibleViews(sp.SelectedView).OfType<TextView>().FirstOrDefault(x => !string.IsNullOrEmpty(x.Text))?.Text;
+                    parts.Add("selected=" + sp.SelectedItemPosition + (selected != null ? " \"" + selected + "\"" : "") + " of " + sp.Count);
+                    break;
+                case ViewPager vp:
+                    parts.Add("page=" + vp.CurrentItem + (vp.Adapter != null ? " of " + vp.Adapter.Count : ""));
+                    break;
+                case Android.Webkit.WebView wv:
+                    parts.Add("url=" + wv.Url);
+                    break;
+                case Android.Support.V7.Widget.Toolbar tb when tb.Title != null:
+                    parts.Add("\"" + tb.Title + "\"");
+                    break;
+            }
+            if (v is CompoundButton cb)
+            {
+                parts.Add(cb.Checked ? "checked" : "unchecked");
+            }
+            if (v is CheckedTextView ctv && ctv.Checked)
+            {
+                parts.Add("checked");
+            }
+            if (v.Visibility == ViewStates.Invisible)
+            {
+                parts.Add("invisible");
+            }
+            if (!v.Enabled)
+            {
+                parts.Add("disabled");
+            }
+            if (v.IsFocused)
+            {
+                parts.Add("focused");
+            }
+            if (v.Selected)
+            {
+                parts.Add("selected");
+            }
+            if (v.HasOnClickListeners && !(v is Button) && !(v is CompoundButton))
+            {
+                parts.Add("clickable");
+            }
+            if (v is Android.Support.V4.Widget.DrawerLayout drawer)
+            {
+                parts.Add(drawer.IsDrawerOpen((int)GravityFlags.Start) ? "drawer-open" : "drawer-closed");
+            }
+            if (v is NavigationView nav)
+            {
+                parts.Add("menu: " + string.Join(", ", ((Menu)nav.Menu).Items.Where(i => i.IsVisible).Select(i => (Resources.IdName(i.ItemId) ?? "-") + (i.Title == null ? "" : " \"" + i.Title + "\"") + (i.IsChecked ? " (checked)" : ""))));
+            }
+            return string.Join(" ", parts);
+        }
+    }
+}

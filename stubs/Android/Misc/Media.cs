@@ -1,0 +1,330 @@
+// Part of the Android host stand-in: EXIF orientation from JPEG files, the media retriever, fingerprint (no sensor) and small namespaces the app imports.
+using System;
+using System.IO;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+
+namespace Android.Media
+{
+    public enum Orientation
+    {
+        Undefined = 0,
+        Normal = 1,
+        FlipHorizontal = 2,
+        Rotate180 = 3,
+        FlipVertical = 4,
+        Transpose = 5,
+        Rotate90 = 6,
+        Transverse = 7,
+        Rotate270 = 8,
+    }
+
+    public enum MetadataKey
+    {
+        Duration = 9,
+        VideoWidth = 18,
+        VideoHeight = 19,
+        VideoRotation = 24,
+        Mimetype = 12,
+    }
+
+    public enum Option
+    {
+        PreviousSync = 0,
+        NextSync = 1,
+        ClosestSync = 2,
+        Closest = 3,
+    }
+
+    /// <summary>Reads the orientation tag of a JPEG's EXIF block (the only tag the app reads).</summary>
+    public class ExifInterface : Java.Lang.Object
+    {
+        public const string TagOrientation = "Orientation";
+        public const int OrientationNormal = 1;
+        public const int OrientationRotate90 = 6;
+        public const int OrientationRotate180 = 3;
+        public const int OrientationRotate270 = 8;
+
+        private readonly int? orientation;
+
+        public ExifInterface(string filename)
+        {
+            using (var s = File.OpenRead(filename))
+            {
+                orientation = ExifReader.ReadOrientation(s);
+            }
+        }
+
+        public ExifInterface(Stream inputStream)
+        {
+            orientation = ExifReader.ReadOrientation(inputStream);
+        }
+
+        public int GetAttributeInt(string tag, int defaultValue) => tag == TagOrientation && orientation.HasValue ? orientation.Value : defaultValue;
+
+        public string GetAttribute(string tag) => tag == TagOrientation && orientation.HasValue ? orientation.Value.ToString() : null;
+    }
+
+    internal static class ExifReader
+    {
+        /// <summary>Finds APP1 "Exif", then tag 0x0112 in IFD0; null when the file has none.</summary>
+        public static int? ReadOrientation(Stream stream)
+        {
+            var r = new BinaryReader(stream);
+            try
+            {
+                if (r.ReadByte() != 0xFF || r.ReadByte() != 0xD8)
+                {
+                    return null;
+                }
+                while (true)
+                {
+                    if (r.ReadByte() != 0xFF)
+                    {
+                        return null;
+                    }
+                    var marker = r.ReadByte();
+                    var length = (r.ReadByte() << 8) | r.ReadByte();
+                    if (marker == 0xDA || marker == 0xD9)
+                    {
+                        return null;
+                    }
+                    var segment = r.ReadBytes(length - 2);
+                    if (marker == 0xE1 && segment.Length > 14 && segment[0] == 'E' && segment[1] == 'x' && segment[2] == 'i' && segment[3] == 'f')
+                    {
+                        return FromTiff(segment, 6);
+                    }
+                }
+            }
+            catch (EndOfStreamException)
+            {
+                return null;
+            }
+        }
+
+        private static int? FromTiff(byte[] d, int start)
+        {
+            var little = d[start] == 'I';
+            int U16(int o) => little ? d[o] | (d[o + 1] << 8) : (d[o] << 8) | d[o + 1];
+            int U32(int o) => little ? d[o] | (d[o + 1] << 8) | (d[o + 2] << 16) | (d[o + 3] << 24) : (d[o] << 24) | (d[o + 1] << 16) | (d[o + 2] << 8) | d[o + 3];
+            var ifd = start + U32(start + 4);
+            if (ifd + 2 > d.Length)
+            {
+                return null;
+            }
+            var count = U16(ifd);
+            for (var i = 0; i < count; i++)
+            {
+                var e = ifd + 2 + i * 12;
+                if (e + 12 > d.Length)
+                {
+                    return null;
+                }
+                if (U16(e) == 0x0112)
+                {
+                    return U16(e + 8);
+                }
+            }
+            return null;
+        }
+    }
+
+    /// <summary>No media decoder runs here: frames and metadata are not available.</summary>
+    public class MediaMetadataRetriever : Java.Lang.Object
+    {
+        private string source;
+
+        public void SetDataSource(string path)
+        {
+            if (!File.Exists(path))
+            {
+                throw new Java.Lang.IllegalArgumentException("No such file: " + path);
+            }
+            source = path;
+        }
+
+        public void SetDataSource(Context context, Android.Net.Uri uri) => SetDataSource(AndroidHost.Current.ContentResolver.LocalPath(uri));
+
+        public string ExtractMetadata(MetadataKey keyCode) => throw new NotImplementedException("The stand-in has no media decoder (" + source + ").");
+
+        public Android.Graphics.Bitmap GetFrameAtTime(long timeUs, Option option) => throw new NotImplementedException("The stand-in has no media decoder (" + source + ").");
+
+        public Android.Graphics.Bitmap GetScaledFrameAtTime(long timeUs, Option option, int dstWidth, int dstHeight) => throw new NotImplementedException("The stand-in has no media decoder (" + source + ").");
+
+        public void Release() => source = null;
+    }
+}
+
+namespace Android.Support.Media
+{
+    public class ExifInterface : Java.Lang.Object
+    {
+        public const string TagOrientation = "Orientation";
+        public const int OrientationUndefined = 0;
+        public const int OrientationNormal = 1;
+        public const int OrientationRotate90 = 6;
+        public const int OrientationRotate180 = 3;
+        public const int OrientationRotate270 = 8;
+
+        private readonly int? orientation;
+
+        public ExifInterface(string filename)
+        {
+            using (var s = File.OpenRead(filename))
+            {
+                orientation = Android.Media.ExifReader.ReadOrientation(s);
+            }
+        }
+
+        public ExifInterface(Stream inputStream)
+        {
+            orientation = Android.Media.ExifReader.ReadOrientation(inputStream);
+        }
+
+        public int GetAttributeInt(string tag, int defaultValue) => tag == TagOrientation && orientation.HasValue ? orientation.Value : defaultValue;
+
+        public string GetAttribute(string tag) => tag == TagOrientation && orientation.HasValue ? orientation.Value.ToString() : null;
+    }
+}
+
+namespace Android.Support.V4.Hardware.Fingerprint
+{
+    /// <summary>The stand-in phone has no fingerprint sensor.</summary>
+    public sealed class FingerprintManagerCompat : Java.Lang.Object
+    {
+        public const int FingerprintErrorHwUnavailable = 1;
+
+        private FingerprintManagerCompat()
+        {
+        }
+
+        public static FingerprintManagerCompat From(Context context) => new FingerprintManagerCompat();
+
+        public bool IsHardwareDetected => false;
+
+        public bool HasEnrolledFingerprints => false;
+
+        /// <summary>Reports the missing sensor to the callback, as a phone without one does.</summary>
+        public void Authenticate(CryptoObject crypto, int flags, Android.Support.V4.OS.CancellationSignal cancel, AuthenticationCallback callback, Handler handler)
+        {
+            Looper.MainLooper?.Post(() => callback?.OnAuthenticationError(FingerprintErrorHwUnavailable, new Java.Lang.String("Fingerprint hardware not available.")));
+        }
+
+        public abstract class AuthenticationCallback : Java.Lang.Object
+        {
+            public virtual void OnAuthenticationError(int errMsgId, Java.Lang.ICharSequence errString)
+            {
+            }
+
+            public virtual void OnAuthenticationFailed()
+            {
+            }
+
+            public virtual void OnAuthenticationHelp(int helpMsgId, Java.Lang.ICharSequence helpString)
+            {
+            }
+
+            public virtual void OnAuthenticationSucceeded(AuthenticationResult result)
+            {
+            }
+        }
+
+        public sealed class AuthenticationResult : Java.Lang.Object
+        {
+            internal AuthenticationResult(CryptoObject crypto)
+            {
+                CryptoObject = crypto;
+            }
+
+            public CryptoObject CryptoObject { get; }
+        }
+
+        public sealed class CryptoObject : Java.Lang.Object
+        {
+            public CryptoObject(Javax.Crypto.Cipher cipher)
+            {
+                Cipher = cipher;
+            }
+
+            public Javax.Crypto.Cipher Cipher { get; }
+        }
+    }
+}
+
+namespace Android.Text.Format
+{
+    public static class Formatter
+    {
+        /// <summary>A size as a phone writes it (1000-based units, as Android 8+ does).</summary>
+        public static string FormatFileSize(Context context, long sizeBytes)
+        {
+            string[] units = { "B", "kB", "MB", "GB", "TB" };
+            double value = sizeBytes;
+            var unit = 0;
+            while (Math.Abs(value) >= 900 && unit < units.Length - 1)
+            {
+                value /= 1000;
+                unit++;
+            }
+            return (unit == 0 ? value.ToString("0") : value.ToString(value < 100 ? "0.00" : "0")) + " " + units[unit];
+        }
+    }
+}
+
+namespace Android.Locations
+{
+    public class Location : Java.Lang.Object
+    {
+        public Location(string provider)
+        {
+            Provider = provider;
+        }
+
+        public string Provider { get; }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+    }
+}
+
+namespace Android.OS.Storage
+{
+    public class StorageManager : Java.Lang.Object
+    {
+    }
+}
+
+namespace Android.Hardware
+{
+    public enum SensorType
+    {
+        Accelerometer = 1,
+        Proximity = 8,
+    }
+}
+
+namespace Android.Bluetooth
+{
+    public class BluetoothAdapter : Java.Lang.Object
+    {
+        /// <summary>The stand-in phone has no Bluetooth.</summary>
+        public static BluetoothAdapter DefaultAdapter => null;
+    }
+}
+
+namespace Android.Support.V7.Widget.Helper
+{
+    public class ItemTouchHelper : Java.Lang.Object
+    {
+    }
+}
+
+namespace Android.App
+{
+    public class ActivityOptions : Java.Lang.Object
+    {
+        public Bundle ToBundle() => new Bundle();
+
+        public static ActivityOptions MakeBasic() => new ActivityOptions();
+    }
+}

@@ -1,0 +1,193 @@
+// Part of the Android host stand-in: input method, telephony, window manager and media pieces the app names.
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+
+namespace Android.Views.InputMethods
+{
+    public enum ImeAction
+    {
+        Unspecified = 0,
+        None = 1,
+        Go = 2,
+        Search = 3,
+        Send = 4,
+        Next = 5,
+        Done = 6,
+        Previous = 7,
+        ImeNull = 0,
+        ImeMaskAction = 255,
+    }
+
+    [Flags]
+    public enum HideSoftInputFlags
+    {
+        None = 0,
+        ImplicitOnly = 1,
+        NotAlways = 2,
+    }
+
+    [Flags]
+    public enum ShowFlags
+    {
+        Implicit = 1,
+        Forced = 2,
+    }
+
+    [Flags]
+    public enum ShowSoftInputFlags
+    {
+        None = 0,
+        Implicit = 1,
+        Forced = 2,
+    }
+
+    /// <summary>The soft keyboard: shown and hidden as state only.</summary>
+    public class InputMethodManager : Java.Lang.Object
+    {
+        internal static readonly InputMethodManager Instance = new InputMethodManager();
+
+        public bool IsAcceptingText => KeyboardShown;
+
+        /// <summary>Whether the app last asked to show the keyboard.</summary>
+        public bool KeyboardShown { get; private set; }
+
+        public static InputMethodManager FromContext(Context context) => (InputMethodManager)context.GetSystemService(Context.InputMethodService);
+
+        public bool ShowSoftInput(View view, ShowFlags flags)
+        {
+            KeyboardShown = true;
+            return true;
+        }
+
+        public bool ShowSoftInput(View view, ShowSoftInputFlags flags)
+        {
+            KeyboardShown = true;
+            return true;
+        }
+
+        public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags)
+        {
+            var was = KeyboardShown;
+            KeyboardShown = false;
+            return was;
+        }
+
+        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) => KeyboardShown = !KeyboardShown;
+
+        public bool IsActive(View view) => view != null && view.IsFocused;
+
+        public bool IsActive() => true;
+    }
+}
+
+namespace Android.Telephony
+{
+    /// <summary>No SIM: country codes are empty.</summary>
+    public class TelephonyManager : Java.Lang.Object
+    {
+        public string NetworkCountryIso => "";
+
+        public string SimCountryIso => "";
+
+        public string NetworkOperatorName => "";
+
+        public PhoneType PhoneType => PhoneType.None;
+
+        public CallState CallState => CallState.Idle;
+    }
+
+    public enum PhoneType
+    {
+        None = 0,
+        Gsm = 1,
+        Cdma = 2,
+        Sip = 3,
+    }
+
+    public enum CallState
+    {
+        Idle = 0,
+        Ringing = 1,
+        Offhook = 2,
+    }
+}
+
+namespace Android.App
+{
+    internal sealed class WindowManager : Java.Lang.Object, IWindowManager
+    {
+        private readonly List<View> views = new List<View>();
+
+        public Display DefaultDisplay { get; } = new Display();
+
+        public void AddView(View view, ViewGroup.LayoutParams @params) => views.Add(view);
+
+        public void RemoveView(View view) => views.Remove(view);
+
+        public void UpdateViewLayout(View view, ViewGroup.LayoutParams @params) => view.LayoutParameters = @params;
+    }
+}
+
+namespace Android.Media
+{
+    public enum AudioUsageKind
+    {
+        Unknown = 0,
+        Media = 1,
+        VoiceCommunication = 2,
+        Alarm = 4,
+        Notification = 5,
+        NotificationRingtone = 6,
+        NotificationCommunicationRequest = 7,
+        NotificationCommunicationInstant = 8,
+        NotificationCommunicationDelayed = 9,
+        NotificationEvent = 10,
+    }
+
+    public enum AudioContentType
+    {
+        Unknown = 0,
+        Speech = 1,
+        Music = 2,
+        Movie = 3,
+        Sonification = 4,
+    }
+
+    public class AudioAttributes : Java.Lang.Object
+    {
+        internal AudioAttributes(AudioUsageKind usage, AudioContentType contentType)
+        {
+            Usage = usage;
+            ContentType = contentType;
+        }
+
+        public AudioUsageKind Usage { get; }
+
+        public AudioContentType ContentType { get; }
+
+        public class Builder : Java.Lang.Object
+        {
+            private AudioUsageKind usage;
+            private AudioContentType contentType;
+
+            public Builder SetUsage([GeneratedEnum] AudioUsageKind usage)
+            {
+                this.usage = usage;
+                return this;
+            }
+
+            public Builder SetContentType([GeneratedEnum] AudioContentType contentType)
+            {
+                this.contentType = contentType;
+                return this;
+            }
+
+            public AudioAttributes Build() => new AudioAttributes(usage, contentType);
+        }
+    }
+}
