@@ -151,10 +151,10 @@ namespace Android.App
             }
         }
 
-        /// <summary>Stops the UI thread (activities are left as they are, as when a phone's process is killed).</summary>
+        /// <summary>Drops the UI thread's queued work (activities are left as they are, as when a phone's process is killed).</summary>
         public void Dispose()
         {
-            MainLooper.Quit();
+            MainLooper.Reset();
             if (Current == this)
             {
                 Current = null;

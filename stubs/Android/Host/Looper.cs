@@ -42,10 +42,17 @@ namespace Android.OS
         /// <summary>Called by the host when an action on the UI thread throws.</summary>
         public event Action<Exception> UnhandledException;
 
-        /// <summary>Starts a new main looper on its own thread and installs its SynchronizationContext there.</summary>
+        /// <summary>
+        /// Starts the main looper on its own thread and installs its SynchronizationContext there. A
+        /// process has one main thread, so a later host takes over the running one, with an empty queue.
+        /// </summary>
         public static Looper StartMainLooper()
         {
-            mainLooper?.Quit();
+            if (mainLooper != null && !mainLooper.quit)
+            {
+                mainLooper.Reset();
+                return mainLooper;
+            }
             var looper = new Looper();
             var started = new ManualResetEventSlim();
             var thread = new Thread(() =>
@@ -216,6 +223,16 @@ namespace Android.OS
                 System.Threading.Thread.Sleep(10);
             }
             return false;
+        }
+
+        /// <summary>Drops the queued work and the exception handlers of the host that used this looper.</summary>
+        public void Reset()
+        {
+            lock (gate)
+            {
+                queue.Clear();
+            }
+            UnhandledException = null;
         }
 
         public void Quit()

@@ -1,6 +1,10 @@
 using System;
+using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using CalraRen.Chat;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace CalraRen.API.Evdavan
 {
@@ -29,12 +33,41 @@ namespace CalraRen.API.Evdavan
             }
         }
 
+        private static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+
         /// <summary>
-        /// True when the server no longer accepts this version of the app.
+        /// Sends a command with its input as JSON, with the user's locale, and returns the server's
+        /// JSON answer. A server that can't be reached, or no server set, ends in
+        /// HttpRequestException.
         /// </summary>
-        public Task<bool> IsChatObsolete()
+        public async Task<JObject> Command(string name, object input)
         {
-            throw new NotImplementedException();
+            var baseUrl = ChatBaseUrl ?? throw new HttpRequestException("No server address is set.");
+            var body = JObject.FromObject(input);
+            body["locale"] = EvdavanCommand.CurrentLocale;
+            var content = new StringContent(body.ToString(Formatting.None), Encoding.UTF8, "application/json");
+            using (var response = await Http.PostAsync(baseUrl.TrimEnd('/') + "/command/" + name, content))
+            {
+                response.EnsureSuccessStatusCode();
+                return JObject.Parse(await response.Content.ReadAsStringAsync());
+            }
+        }
+
+        /// <summary>
+        /// True when the server no longer accepts this version of the app. When the server can't be
+        /// reached the app goes on offline, so the answer is false.
+        /// </summary>
+        public async Task<bool> IsChatObsolete()
+        {
+            try
+            {
+                var answer = await Command("version", new { clientVersion = ChatApp.Instance.Platform?.ClientVersion });
+                return answer.Value<bool>("obsolete");
+            }
+            catch (HttpRequestException)
+            {
+                return false;
+            }
         }
     }
 

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Net.Http;
+using System.Net.Mail;
 using System.Reactive.Subjects;
+using System.Threading.Tasks;
 using CalraRen.API.Evdavan;
 using CalraRen.Chat.Model;
 using CalraRen.Chat.Proto;
@@ -61,10 +64,16 @@ namespace CalraRen.Chat.UI.Login
             this.accountManager = accountManager;
             this.popupQueue = popupQueue;
             this.platform = platform;
+            steps.Push(new EmailStep(this));
         }
 
-        public object State => throw new NotImplementedException();
-        public bool CanGoBack => throw new NotImplementedException();
+        /// <summary>
+        /// The steps taken so far; the current one on top.
+        /// </summary>
+        private readonly Stack<LoginStep> steps = new Stack<LoginStep>();
+
+        public object State => steps.Peek();
+        public bool CanGoBack => steps.Count > 1;
         public IObservable<object> WhenState => whenState;
         public IObservable<LoginError> WhenError => whenError;
         public IObservable<bool> WhenProgress => whenProgress;
@@ -73,17 +82,92 @@ namespace CalraRen.Chat.UI.Login
 
         public void Next()
         {
-            throw new NotImplementedException();
+            steps.Peek().Next();
         }
 
         public void Back()
         {
-            throw new NotImplementedException();
+            if (!CanGoBack) return;
+            steps.Pop();
+            whenState.OnNext(State);
         }
 
+        /// <summary>
+        /// Ends any progress and shows the error: an unreachable server or a timeout by name, any
+        /// other error by its message.
+        /// </summary>
         public void HandleError(Exception exception)
         {
-            throw new NotImplementedException();
+            string message;
+            switch (exception)
+            {
+                case TaskCanceledException _:
+                    message = "ChatTimeoutError".Tr("The server took too long to answer. Please try again.");
+                    break;
+                case HttpRequestException _:
+                    message = "ChatServerUnreachable".Tr("The server can't be reached. Please check your connection and try again.");
+                    break;
+                default:
+                    message = exception.Message;
+                    break;
+            }
+
+            ShowError(message);
+        }
+
+        private void ShowError(string message)
+        {
+            whenProgress.OnNext(false);
+            whenError.OnNext(new LoginError(LoginErrorType.Unknown, "Error".Tr("Error"), message));
+        }
+
+        /// <summary>
+        /// The first step: the user's email. A malformed one is refused here; a well-formed one is
+        /// looked up on the server, whose answer leads to the password or the sign-up step.
+        /// </summary>
+        private class EmailStep : LoginStep, ILoginEmail
+        {
+            private readonly LoginVM vm;
+
+            public EmailStep(LoginVM vm)
+            {
+                this.vm = vm;
+            }
+
+            public string Email { get; set; }
+
+            public void UseEnterpriseLogin()
+            {
+                throw new NotImplementedException();
+            }
+
+            public override void Next()
+            {
+                var email = Email?.Trim();
+                if (string.IsNullOrEmpty(email) || !MailAddress.TryCreate(email, out var address) ||
+                    address.Address != email || !address.Host.Contains("."))
+                {
+                    vm.ShowError("Email_invalidError".Tr("Please enter a valid email address."));
+                    return;
+                }
+
+                LookUp(email);
+            }
+
+            private async void LookUp(string email)
+            {
+                vm.whenProgress.OnNext(true);
+                try
+                {
+                    await vm.evdavanApp.Command("lookupAccount", new { email });
+                    // The password and sign-up steps that follow come with the sign-in job.
+                    throw new NotImplementedException();
+                }
+                catch (Exception e)
+                {
+                    vm.HandleError(e);
+                }
+            }
         }
 
         public void ShowLoginPassword()

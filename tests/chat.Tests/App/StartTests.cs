@@ -1,0 +1,46 @@
+using Xunit;
+
+namespace chat.Tests.App
+{
+    [Collection("Device")]
+    public class StartTests : DeviceTest
+    {
+        [Fact]
+        public void TheAppStartsOnTheEmailStep()
+        {
+            var screen = Host.DescribeScreen();
+            Assert.Empty(Host.Crashes);
+            Assert.StartsWith("activity chat.Droid.App.Login.LoginActivity", screen);
+            Assert.Contains("TextView #tvScreenTitle \"Welcome\"", screen);
+            Assert.Contains("TextInputLayout #til_email hint=\"Enter Your Email Address\"", screen);
+            Assert.Contains("TextInputEditText #etEmail", screen);
+            Assert.Contains("TextView #tvNext \"Next\"", screen);
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("bob@@example")]
+        public void NextWithAMalformedEmailShowsTheMessage(string email)
+        {
+            Host.TypeText("etEmail", email);
+            Host.Tap("tvNext");
+
+            var screen = Host.DescribeScreen();
+            Assert.Contains("dialog AlertDialog", screen);
+            Assert.Contains("\"Please enter a valid email address.\"", screen);
+            Assert.Empty(Host.Crashes);
+        }
+
+        [Fact]
+        public void NextWithAnEmailAndNoServerShowsThatTheServerCantBeReached()
+        {
+            Host.TypeText("etEmail", "bob@example.com");
+            Host.Tap("tvNext");
+            Host.Wait(200);
+
+            Assert.Contains("\"The server can't be reached. Please check your connection and try again.\"", Host.DescribeScreen());
+            Host.PressDialogButton("positive");
+            Assert.DoesNotContain("dialog AlertDialog", Host.DescribeScreen());
+        }
+    }
+}
