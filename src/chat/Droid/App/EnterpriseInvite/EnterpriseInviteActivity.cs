@@ -12,7 +12,6 @@ using CalraRen.Chat.Logging;
 using CalraRen.Chat.Model;
 using CalraRen.Chat.UI.Chat;
 using CalraRen.Chat.UI.Dna.TwoFactor;
-using CalraRen.Chat.UI.Enterprise;
 using CalraRen.Chat.UI.Popups;
 using System;
 using System.Reactive.Linq;

@@ -46,7 +46,6 @@ using CalraRen.Chat;
 using CalraRen.Chat.Crypto;
 using CalraRen.Chat.Logging;
 using CalraRen.Chat.Model;
-using CalraRen.Chat.Shared;
 using CalraRen.Chat.UI;
 using CalraRen.Chat.UI.Chat;
 using CalraRen.Chat.UI.Contacts;

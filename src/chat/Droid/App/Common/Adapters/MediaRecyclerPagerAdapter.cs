@@ -23,7 +23,6 @@ using chat.Droid.Framework;
 using CalraRen.Chat.Logging;
 using CalraRen.Chat.Model;
 using CalraRen.Chat.UI.Chat;
-using CalraRen.Chat.UI.Components;
 using CalraRen.Chat.UI.Gallery;
 using Newtonsoft.Json;
 using SkiaSharp;
@@ -32,7 +31,6 @@ using Utils = chat.Shared.Utils;
 using chat.Shared.Crypto;
 using CalraRen.Chat;
 using CalraRen.Chat.Utils;
-using CalraRen.Chat.UI.Attachment;
 
 namespace chat.Droid.App.Common.Adapters
 {

@@ -14,7 +14,6 @@ using Android.Widget;
 using chat.Droid.App.Common.Extensions;
 using chat.Droid.Framework;
 using chat.Shared.ViewModels;
-using DraneNex.ViewModels;
 using CalraRen.Chat;
 using CalraRen.Chat.Logging;
 using CalraRen.Chat.Model;

@@ -18,7 +18,6 @@ using chat.Droid.Framework;
 using CalraRen.Chat;
 using CalraRen.Chat.Logging;
 using CalraRen.Chat.UI.Chat;
-using CalraRen.Chat.UI.Main;
 using CalraRen.Chat.Utils;
 using Fragment = Android.Support.V4.App.Fragment;
 

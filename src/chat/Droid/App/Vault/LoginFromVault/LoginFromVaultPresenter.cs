@@ -7,7 +7,6 @@ using CalraRen.Chat.Logging;
 using CalraRen.Chat.UI.Login;
 using CalraRen.Chat.Model;
 using chat.Droid.Framework;
-using CalraRen.Chat.Rx;
 using System.Reactive.Linq;
 
 namespace chat.Droid.App.Vault.LoginFromVault
