@@ -118,20 +118,6 @@ namespace Microsoft.AppCenter
             }
         }
 
-        /// <summary>Forgets the configuration, the started services and every record (for tests).</summary>
-        public static void ResetForTests()
-        {
-            lock (Sync)
-            {
-                appSecret = null;
-                userId = null;
-                startedServices.Clear();
-                LogLevel = LogLevel.Assert;
-                Analytics.Analytics.ClearRecords();
-                Crashes.Crashes.ClearRecords();
-            }
-        }
-
         internal static bool IsStarted(Type service)
         {
             lock (Sync)
@@ -262,14 +248,6 @@ namespace Microsoft.AppCenter.Analytics
             }
             AppCenter.Log(LogLevel.Verbose, $"Event tracked: {name}");
         }
-
-        internal static void ClearRecords()
-        {
-            lock (AppCenter.Sync)
-            {
-                events.Clear();
-            }
-        }
     }
 }
 
@@ -327,14 +305,6 @@ namespace Microsoft.AppCenter.Crashes
                 errors.Add(tracked);
             }
             AppCenter.Log(LogLevel.Verbose, $"Error tracked: {exception.GetType().FullName}: {exception.Message}");
-        }
-
-        internal static void ClearRecords()
-        {
-            lock (AppCenter.Sync)
-            {
-                errors.Clear();
-            }
         }
     }
 }

@@ -59,18 +59,6 @@ namespace SkiaSharp.Views.Android
         /// <summary>The size in pixels of the surface the next paint gets.</summary>
         public SKSize CanvasSize => new SKSize(Width, Height);
 
-        /// <summary>The pixels of the last paint (null before the first), for a host or a test to look at.</summary>
-        public SKBitmap LastPaintedBitmap
-        {
-            get
-            {
-                lock (sync)
-                {
-                    return bitmap?.Copy();
-                }
-            }
-        }
-
         public new void Invalidate()
         {
             SchedulePaint();
