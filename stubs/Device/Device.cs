@@ -21,7 +21,7 @@ namespace Device
             var host = new AndroidHost(Path.GetFullPath(dataDir), typeof(chat.Droid.Resource).Assembly, typeof(chat.Droid.Resource));
             host.Boot();
             // The start screen plays an intro of a few seconds before it takes input.
-            host.WaitForIdle(10000, 3000);
+            host.WaitForIdle(30000, 3000);
             return host;
         }
 
