@@ -220,6 +220,23 @@ namespace Android.Views
             }
         }
 
+        /// <summary>The height of the tallest shown child, for layouts that stack their children.</summary>
+        internal int MaxChildHeight
+        {
+            get
+            {
+                var max = 0;
+                foreach (var child in children)
+                {
+                    if (child.Visibility != ViewStates.Gone)
+                    {
+                        max = Math.Max(max, child.Height);
+                    }
+                }
+                return max;
+            }
+        }
+
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;

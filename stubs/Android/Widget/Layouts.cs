@@ -56,15 +56,7 @@ namespace Android.Widget
         {
             get
             {
-                var max = 0;
-                foreach (var child in Children)
-                {
-                    if (child.Visibility != ViewStates.Gone)
-                    {
-                        max = Math.Max(max, child.Height);
-                    }
-                }
-                return max;
+                return MaxChildHeight;
             }
         }
 
@@ -113,15 +105,7 @@ namespace Android.Widget
                 {
                     return base.WrapHeight;
                 }
-                var max = 0;
-                foreach (var child in Children)
-                {
-                    if (child.Visibility != ViewStates.Gone)
-                    {
-                        max = Math.Max(max, child.Height);
-                    }
-                }
-                return max;
+                return MaxChildHeight;
             }
         }
 
