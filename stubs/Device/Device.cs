@@ -8,16 +8,18 @@ using Android.Content;
 namespace Device
 {
     /// <summary>
-    /// One command a line: screen, type ID TEXT, tap ID, longtap ID, item LIST INDEX [tap|longtap],
-    /// menu ITEM, dialog BUTTON, back, intent ACTIVITY [key=value ...], wait MS, quit.
+    /// One command a line: screen, type ID TEXT, tap ID, longtap ID, link ID [TEXT], item LIST INDEX [tap|longtap],
+    /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY [key=value ...], wait MS, quit.
     /// </summary>
     public static class Device
     {
         public static AndroidHost Boot(string dataDir)
         {
             Directory.CreateDirectory(dataDir);
-            // On a phone the app's personal folder is its own data folder.
+            // On a phone the app's personal folder is in its own data folder; .NET gives it as
+            // HOME/Documents, and only when that folder exists.
             Environment.SetEnvironmentVariable("HOME", Path.GetFullPath(dataDir));
+            Directory.CreateDirectory(Path.Combine(dataDir, "Documents"));
             var host = new AndroidHost(Path.GetFullPath(dataDir), typeof(chat.Droid.Resource).Assembly, typeof(chat.Droid.Resource));
             host.Boot();
             // The start screen plays an intro of a few seconds before it takes input.
@@ -49,6 +51,9 @@ namespace Device
                 case "longtap":
                     host.LongTap(parts[1]);
                     break;
+                case "link":
+                    host.TapLink(parts[1], parts.Length > 2 ? parts[2] : null);
+                    break;
                 case "item":
                     var rest = parts[2].Split(' ');
                     host.SelectItem(parts[1], int.Parse(rest[0]), rest.Length > 1 && rest[1] == "longtap");
@@ -64,6 +69,12 @@ namespace Device
                     break;
                 case "back":
                     host.Back();
+                    break;
+                case "home":
+                    // Home, a pause of MS, then the app's icon.
+                    host.Home();
+                    host.Wait(int.Parse(parts[1]));
+                    host.BringToFront();
                     break;
                 case "intent":
                     host.StartFromOutside(ExternalIntent(host, line.Trim().Split(' ').Skip(1).ToArray()));

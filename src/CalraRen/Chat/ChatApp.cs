@@ -32,7 +32,6 @@ namespace CalraRen.Chat
         }
 
         private readonly Subject<Exception> whenException = new Subject<Exception>();
-        private readonly Subject<Account> whenLogin = new Subject<Account>();
         private IPlatform platform;
         private DateTime lastActivity = DateTime.UtcNow;
 
@@ -72,7 +71,7 @@ namespace CalraRen.Chat
         /// <summary>
         /// The account each time a sign-in completes.
         /// </summary>
-        public IObservable<Account> WhenLogin => whenLogin;
+        public IObservable<Account> WhenLogin => AccountManager.WhenLogin;
 
         public void Initialize(IPlatform platform, ICommonStorage commonStorage, IStorage storage, IArchive archive)
         {
@@ -80,8 +79,8 @@ namespace CalraRen.Chat
             CommonStorage = commonStorage;
 
             Messenger = new Messenger();
-            Sync = new SyncManager(storage, archive);
-            AccountManager = new AccountManager(commonStorage);
+            Sync = new SyncManager(storage, archive, EvdavanApp);
+            AccountManager = new AccountManager(commonStorage, storage, archive, EvdavanApp, Messenger);
             ThemeManager = new ThemeManager(commonStorage, Messenger);
             Cache = new ChatCache(ThemeManager);
             ContactsManager = new ContactsManager(storage);

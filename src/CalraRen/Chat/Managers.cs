@@ -5,9 +5,18 @@ using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Reactive.Threading.Tasks;
+using System.Net.Http;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
+using CalraRen.API.Evdavan;
+using CalraRen.Chat.Crypto;
+using CalraRen.Chat.Logging;
 using CalraRen.Chat.Model;
 using CalraRen.Chat.Storage;
+using CalraRen.Chat.UI.Chat.Contacts;
+using CalraRen.Chat.UI.Login;
+using Newtonsoft.Json.Linq;
 
 namespace CalraRen.Chat
 {
@@ -34,7 +43,9 @@ namespace CalraRen.Chat
     }
 
     /// <summary>
-    /// The accounts of this device and the signed-in one.
+    /// The accounts of this device and the signed-in one. The master password never leaves the
+    /// device: a key derived from it wraps the account's data key, the data key wraps the private
+    /// key, and the server keeps these wrapped keys and a verifier derived from the password.
     /// </summary>
     public class AccountManager
     {
@@ -42,12 +53,27 @@ namespace CalraRen.Chat
         private const string FingerprintEnabledSetting = "FingerprintEnabled:";
 
         private readonly ICommonStorage commonStorage;
+        private readonly IStorage storage;
+        private readonly IArchive archive;
+        private readonly EvdavanApp evdavanApp;
+        private readonly Messenger messenger;
         private readonly Subject<InvitesUpdate> whenInvites = new Subject<InvitesUpdate>();
+        private readonly Subject<Account> whenLogin = new Subject<Account>();
         private string pendingLogoutUrl;
 
-        public AccountManager(ICommonStorage commonStorage)
+        /// <summary>
+        /// The key of the password of the sign-in that waits for its second step.
+        /// </summary>
+        private byte[] pendingWrapKey;
+
+        public AccountManager(ICommonStorage commonStorage, IStorage storage, IArchive archive, EvdavanApp evdavanApp,
+            Messenger messenger)
         {
             this.commonStorage = commonStorage;
+            this.storage = storage;
+            this.archive = archive;
+            this.evdavanApp = evdavanApp;
+            this.messenger = messenger;
         }
 
         /// <summary>
@@ -57,6 +83,11 @@ namespace CalraRen.Chat
 
         public ICollection<Invite> CurrentInvites { get; } = new List<Invite>();
         public IObservable<InvitesUpdate> WhenInvites => whenInvites;
+
+        /// <summary>
+        /// The account each time a sign-in completes.
+        /// </summary>
+        public IObservable<Account> WhenLogin => whenLogin;
 
         /// <summary>
         /// The accounts that have signed in on this device, latest first.
@@ -77,6 +108,8 @@ namespace CalraRen.Chat
 
         public bool LogoutStarted { get; private set; }
 
+        private static string DeviceId => ChatApp.Instance.Platform?.DeviceId;
+
         public bool IsFingerprintEnabledFor(string email)
         {
             return !string.IsNullOrEmpty(email) && commonStorage.Booleans[FingerprintEnabledSetting + email];
@@ -92,29 +125,217 @@ namespace CalraRen.Chat
             return url;
         }
 
-        public void Logout()
+        /// <summary>
+        /// Checks the master password (or an SSO provider's password with its session) with the
+        /// server. Null once the account is signed in; else the server's answer with the pending
+        /// sign-in and the verification it asks for on this device.
+        /// </summary>
+        public async Task<JObject> Login(string email, string password, string ssoSessionId = null)
         {
-            throw new NotImplementedException();
+            var found = await evdavanApp.Command("lookupAccount", new {email});
+            if (!found.Value<bool>("exists"))
+            {
+                throw new EvdavanException("unknown_account", "ChatUnknownAccount".Tr("There is no account with this email."));
+            }
+            var keys = EvdavanCrypto.DeriveKeys(password, EvdavanCrypto.Base64UrlDecode(found.Value<string>("salt")),
+                found.Value<int>("iterations"));
+            var answer = await evdavanApp.Command("login", new {email, verifier = keys.Verifier, deviceId = DeviceId, ssoSessionId});
+            if (answer["session"] is JObject session)
+            {
+                SignIn(Unlock(session, keys.WrapKey));
+                return null;
+            }
+            pendingWrapKey = keys.WrapKey;
+            return answer;
+        }
+
+        /// <summary>
+        /// Finishes the pending sign-in with the code the user got (empty for an approved push).
+        /// </summary>
+        public async Task VerifyLogin(string pending, string code)
+        {
+            var answer = await evdavanApp.Command("verifyLogin", new {pending, code});
+            SignIn(Unlock((JObject) answer["session"], pendingWrapKey));
+        }
+
+        /// <summary>
+        /// Creates the account with new keys: a random data key wrapped with the password's key, and
+        /// a key pair whose private key is wrapped with the data key. Gives the account, not yet
+        /// signed in, and the verification of the phone when the server sent it a code.
+        /// </summary>
+        public async Task<(Account Account, JObject Verification)> Register(string email, string password, string fullName,
+            string phone, string enterpriseDomain = null, string ssoSessionId = null)
+        {
+            var salt = RandomNumberGenerator.GetBytes(16);
+            var keys = EvdavanCrypto.DeriveKeys(password, salt, EvdavanCrypto.DefaultIterations);
+            var dataKey = NorleRex.NewKey();
+            var keyPair = EvdavanCrypto.GenerateKeyPair();
+            var answer = await evdavanApp.Command("register", new
+            {
+                email,
+                fullName,
+                phone,
+                salt = EvdavanCrypto.Base64UrlEncode(salt),
+                iterations = EvdavanCrypto.DefaultIterations,
+                verifier = keys.Verifier,
+                encryptedDataKey = Wrap(keys.WrapKey, dataKey),
+                encryptedPrivateKey = Wrap(dataKey, keyPair.Item2),
+                publicKey = EvdavanCrypto.Base64UrlEncode(keyPair.Item1),
+                deviceId = DeviceId,
+                enterpriseDomain,
+                ssoSessionId
+            });
+            return (Unlock((JObject) answer["session"], keys.WrapKey), answer["verification"] as JObject);
+        }
+
+        /// <summary>
+        /// Forgot password: the security answer unwraps the backup of the data key that the server
+        /// keeps. Gives the token that lets ResetPassword set a new password, and the data key.
+        /// </summary>
+        public async Task<(string RecoveryToken, byte[] DataKey)> Recover(string email, string answer, JObject question)
+        {
+            var keys = EvdavanCrypto.DeriveKeys(SecurityQuestionVM.Normalize(answer),
+                EvdavanCrypto.Base64UrlDecode(question.Value<string>("answerSalt")), question.Value<int>("answerIterations"));
+            var recovery = await evdavanApp.Command("recoverAccount", new {email, answerVerifier = keys.Verifier});
+            var dataKey = EvdavanCrypto.VerifiedDecrypt(keys.WrapKey,
+                EvdavanCrypto.Base64UrlDecode(recovery.Value<string>("encryptedDataKeyBackup")));
+            return (recovery.Value<string>("recoveryToken"), dataKey);
+        }
+
+        /// <summary>
+        /// Wraps the same data key with a new master password, so the data stays readable.
+        /// </summary>
+        public Task ResetPassword(string recoveryToken, byte[] dataKey, string password)
+        {
+            var salt = RandomNumberGenerator.GetBytes(16);
+            var keys = EvdavanCrypto.DeriveKeys(password, salt, EvdavanCrypto.DefaultIterations);
+            return evdavanApp.Command("resetPassword", new
+            {
+                recoveryToken,
+                salt = EvdavanCrypto.Base64UrlEncode(salt),
+                iterations = EvdavanCrypto.DefaultIterations,
+                verifier = keys.Verifier,
+                encryptedDataKey = Wrap(keys.WrapKey, dataKey)
+            });
+        }
+
+        /// <summary>
+        /// Makes the account the signed-in one: opens its storage and archive and tells the app.
+        /// </summary>
+        public void SignIn(Account account)
+        {
+            storage.SetUser(account);
+            archive.SetUser(account.Email);
+            commonStorage.LastSuccessfulLogin = account.Email;
+            LogoutStarted = false;
+            CurrentAccount = account;
+            messenger.Authenticated();
+            whenLogin.OnNext(account);
+            ChatApp.Instance.Sync.Sync().Subscribe(_ => { }, e => { });
+        }
+
+        /// <summary>
+        /// Ends the session on the server and closes the user's storage; the account stays known on
+        /// this device.
+        /// </summary>
+        public async void Logout()
+        {
+            var account = CurrentAccount;
+            if (account == null)
+            {
+                return;
+            }
+            LogoutStarted = true;
+            CurrentAccount = null;
+            storage.Disconnect();
+            archive.SetUser(null);
+            try
+            {
+                await evdavanApp.Command("logout", new {authorization = account.Authorization});
+            }
+            catch (Exception e) when (e is HttpRequestException || e is EvdavanException)
+            {
+                // The session ends on the server when it can be reached; the device is signed out anyway.
+            }
+        }
+
+        /// <summary>
+        /// True when the password unwraps the signed-in account's data key as kept on this device.
+        /// </summary>
+        public bool IsMasterPassword(string password)
+        {
+            var record = CurrentAccount == null ? null : commonStorage.GetAccountKeys(CurrentAccount.Email);
+            if (record == null)
+            {
+                return false;
+            }
+            var keys = EvdavanCrypto.DeriveKeys(password, EvdavanCrypto.Base64UrlDecode(record.Salt), record.Iterations);
+            try
+            {
+                EvdavanCrypto.VerifiedDecrypt(keys.WrapKey, EvdavanCrypto.Base64UrlDecode(record.EncryptedDataKey));
+                return true;
+            }
+            catch (Org.BouncyCastle.Crypto.InvalidCipherTextException)
+            {
+                return false;
+            }
         }
 
         public void SendEmailVerificationCode(bool resend)
         {
             throw new NotImplementedException();
         }
+
+        /// <summary>
+        /// The account of a session the server opened, its data key unwrapped with the password's
+        /// key; its wrapped keys are kept on this device for the next sign-in.
+        /// </summary>
+        private Account Unlock(JObject session, byte[] wrapKey)
+        {
+            var email = session.Value<string>("email");
+            var domain = session.Value<string>("enterpriseDomain");
+            var encryptedDataKey = session.Value<string>("encryptedDataKey");
+            var dataKey = EvdavanCrypto.VerifiedDecrypt(wrapKey, EvdavanCrypto.Base64UrlDecode(encryptedDataKey));
+            commonStorage.SaveAccountKeys(new AccountRecord(email, domain, encryptedDataKey, session.Value<string>("salt"),
+                session.Value<int>("iterations"), session.Value<string>("encryptedPrivateKey")));
+            return new Account(email, dataKey)
+            {
+                Authorization = session.Value<string>("authorization"),
+                EmailVerified = session.Value<bool>("emailVerified"),
+                IsSsoUser = !string.IsNullOrEmpty(domain),
+                PublicKeyHash = EvdavanCrypto.HashSha256(session.Value<string>("publicKey"), true),
+                KeyChain = new AccountKeyChain(dataKey)
+            };
+        }
+
+        private static string Wrap(byte[] key, byte[] data)
+        {
+            return EvdavanCrypto.Base64UrlEncode(EvdavanCrypto.VerifiedEncrypt(key, data));
+        }
     }
 
     /// <summary>
-    /// Keeps the user's storage in step with the server.
+    /// Keeps the user's storage in step with the server: a sync pulls what changed after the last
+    /// one (the profile and the licence the server keeps) into the storage, then reports the
+    /// lists that changed. WhenSyncStatus goes Syncing, Completed, then Enforcements once the
+    /// screens may check the organisation's rules.
     /// </summary>
     public class SyncManager
     {
+        private static readonly Logger Log = new Logger(typeof(SyncManager));
         private readonly BehaviorSubject<SyncStatus> syncStatus = new BehaviorSubject<SyncStatus>(SyncStatus.Done);
+        private readonly Subject<IEnumerable<ItemUpdate>> whenConversationsChanged = new Subject<IEnumerable<ItemUpdate>>();
+        private readonly Subject<IEnumerable<ItemUpdate>> whenContactsChanged = new Subject<IEnumerable<ItemUpdate>>();
+        private readonly Subject<IEnumerable<ItemUpdate>> whenGalleryChanged = new Subject<IEnumerable<ItemUpdate>>();
         private readonly IArchive archive;
+        private readonly EvdavanApp evdavanApp;
+        private Task running;
 
-        public SyncManager(IStorage storage, IArchive archive)
+        public SyncManager(IStorage storage, IArchive archive, EvdavanApp evdavanApp)
         {
             Storage = storage;
             this.archive = archive;
+            this.evdavanApp = evdavanApp;
         }
 
         public IStorage Storage { get; }
@@ -124,6 +345,61 @@ namespace CalraRen.Chat
         /// Each change of SyncStatus, starting with the current one.
         /// </summary>
         public IObservable<SyncStatus> WhenSyncStatus => syncStatus;
+
+        public IObservable<IEnumerable<ItemUpdate>> WhenConversationsChanged => whenConversationsChanged;
+        public IObservable<IEnumerable<ItemUpdate>> WhenContactsChanged => whenContactsChanged;
+        public IObservable<IEnumerable<ItemUpdate>> WhenGalleryChanged => whenGalleryChanged;
+
+        /// <summary>
+        /// Pulls the signed-in user's changes; a sync asked for while one runs joins it. It
+        /// completes when the storage holds them, and fails with the error that stopped it.
+        /// </summary>
+        public IObservable<Unit> Sync()
+        {
+            lock (syncStatus)
+            {
+                if (running == null || running.IsCompleted)
+                {
+                    running = Task.Run(Pull);
+                }
+                return running.ToObservable();
+            }
+        }
+
+        private async Task Pull()
+        {
+            var account = ChatApp.Instance.AccountManager.CurrentAccount;
+            if (account == null)
+            {
+                return;
+            }
+            syncStatus.OnNext(SyncStatus.Syncing);
+            try
+            {
+                var answer = await evdavanApp.Command("sync", new {authorization = account.Authorization, after = archive.SyncPoint});
+                if (account != ChatApp.Instance.AccountManager.CurrentAccount)
+                {
+                    return;
+                }
+                var profile = answer["profile"];
+                Storage.Profile = new ChatProfile {Name = profile?.Value<string>("fullName"), StatusMessage = profile?.Value<string>("status")};
+                ChatApp.Instance.LicenseManager.Update(new ChatLicense(answer["license"]?.ToString(Newtonsoft.Json.Formatting.None), null));
+                syncStatus.OnNext(SyncStatus.Completed);
+            }
+            catch (Exception e)
+            {
+                Log.Error(e);
+                syncStatus.OnNext(SyncStatus.Done);
+                throw;
+            }
+            finally
+            {
+                if (syncStatus.Value == SyncStatus.Completed)
+                {
+                    syncStatus.OnNext(SyncStatus.Enforcements);
+                }
+            }
+        }
     }
 
     /// <summary>
@@ -147,6 +423,11 @@ namespace CalraRen.Chat
         public void PostMessage(object message)
         {
             messages.OnNext(message);
+        }
+
+        internal void Authenticated()
+        {
+            whenAuthenticated.OnNext(Unit.Default);
         }
 
         internal void ThemeUpdated()
@@ -324,6 +605,15 @@ namespace CalraRen.Chat
 
         public ChatLicense License => storage.License;
         public IObservable<ChatLicense> WhenLicenseChanged => whenLicenseChanged;
+
+        /// <summary>
+        /// Keeps the licence the server sent and tells the screens.
+        /// </summary>
+        internal void Update(ChatLicense license)
+        {
+            storage.License = license;
+            whenLicenseChanged.OnNext(license);
+        }
 
         public void RefreshEvdavanLicense()
         {

@@ -15,7 +15,7 @@ namespace CalraRen.Chat
     {
         public static IChatContacts CreateContactsVM(ContactSource source)
         {
-            throw new NotImplementedException();
+            return new ContactsVM(ChatApp.Instance.Sync, ChatApp.Instance.ContactsManager);
         }
 
         public static INativeContacts CreateNativeContactsVM(NativeContact[] contacts)
@@ -35,12 +35,12 @@ namespace CalraRen.Chat
 
         public static IConversations CreateConversationsVM()
         {
-            throw new NotImplementedException();
+            return new ConversationsVM(ChatApp.Instance.Sync);
         }
 
         public static IGallery CreateGalleryVM()
         {
-            throw new NotImplementedException();
+            return new GalleryVM(ChatApp.Instance.Sync, ChatApp.Instance.LicenseManager);
         }
 
         public static IMedia CreateMediaVM()
@@ -50,7 +50,7 @@ namespace CalraRen.Chat
 
         public static IMediaUpload CreateMediaUploadVm()
         {
-            throw new NotImplementedException();
+            return new MediaUpload();
         }
 
         public static ISearch CreateSearchVM(SearchCategory category)

@@ -585,8 +585,6 @@ namespace chat.Droid
             public const int fragment_tag = 2131690654;
             public const int keyMessage = 2131690655;
             public const int keyTitle = 2131690656;
-            public const int lblXmlParserContents = 2131690657;
-            public const int lblXmlParserHeaderTitle = 2131690658;
             public const int placeholder_search = 2131690659;
             public const int PreviousActivity = 2131690660;
             public const int terms = 2131690661;

@@ -580,6 +580,13 @@ namespace Android.App
             return true;
         }
 
+        /// <summary>Presses Home: the task goes to the background, its top activity paused and stopped.</summary>
+        public void Home()
+        {
+            MoveTaskToBack();
+            WaitForIdle();
+        }
+
         /// <summary>Brings the task back to the front (as tapping the app icon does when it runs in the background).</summary>
         public void BringToFront()
         {

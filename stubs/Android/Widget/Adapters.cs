@@ -776,10 +776,11 @@ namespace Android.Widget
     /// <summary>A spinner: every item is bound (only the selected one is visible); the first item is selected when data arrives.</summary>
     public class Spinner : AbsSpinner
     {
-        public Spinner(Context context) : base(context) { }
-        public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Spinner(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public Spinner(Context context, SpinnerMode mode) : base(context) { }
+        // A phone's spinner has its theme's background (the underline and arrow) unless the layout sets one.
+        public Spinner(Context context) : base(context) { Background = new Android.Graphics.Drawables.StateListDrawable(); }
+        public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { Background ??= new Android.Graphics.Drawables.StateListDrawable(); }
+        public Spinner(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Background ??= new Android.Graphics.Drawables.StateListDrawable(); }
+        public Spinner(Context context, SpinnerMode mode) : this(context) { }
         protected Spinner(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public int DropDownWidth { get; set; }

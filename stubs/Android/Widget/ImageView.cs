@@ -141,7 +141,8 @@ namespace Android.Widget
 
         public bool Indeterminate { get; set; }
 
-        public Drawable ProgressDrawable { get; set; }
+        // The theme's bar drawable unless one is set.
+        public Drawable ProgressDrawable { get; set; } = new LayerDrawable(new Drawable[0]);
 
         public Drawable IndeterminateDrawable { get; set; }
 

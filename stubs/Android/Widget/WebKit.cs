@@ -378,8 +378,22 @@ namespace Android.Webkit
             Looper.MainLooper.Post(() => Finish(generation, url, data, null, null));
         }
 
-        /// <summary>No script engine runs here.</summary>
-        public void EvaluateJavascript(string script, IValueCallback resultCallback) => throw new NotImplementedException("The stand-in WebView runs no JavaScript.");
+        /// <summary>
+        /// Runs the page's inline scripts, then the given script, in Jint; the callback gets the
+        /// result as JSON ("null" for undefined) on the UI thread's next turn, as a phone gives it.
+        /// </summary>
+        public void EvaluateJavascript(string script, IValueCallback resultCallback)
+        {
+            var engine = new Jint.Engine();
+            foreach (System.Text.RegularExpressions.Match page in System.Text.RegularExpressions.Regex.Matches(Content ?? "",
+                "<script[^>]*>(.*?)</script>", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline))
+            {
+                engine.Execute(page.Groups[1].Value);
+            }
+            var result = engine.Evaluate("JSON.stringify(" + script + ")");
+            var json = result.Type == Jint.Runtime.Types.String ? result.ToString() : "null";
+            Looper.MainLooper.Post(() => resultCallback?.OnReceiveValue(new Java.Lang.String(json)));
+        }
 
         public void AddJavascriptInterface(Java.Lang.Object obj, string interfaceName)
         {

@@ -1,6 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Threading.Tasks;
 using Android.App;
+using CalraRen.Chat;
+using CalraRen.Chat.UI.Login;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Server;
 using Xunit;
 
 namespace chat.Tests.App
@@ -14,23 +24,106 @@ namespace chat.Tests.App
     }
 
     /// <summary>
-    /// Boots the app on the stand-in host in a new data folder, with no server set.
+    /// Boots the app on the stand-in host in a new data folder; with a server, the backend
+    /// replacement runs in process on a free loopback port and the app is pointed at it.
     /// </summary>
     public abstract class DeviceTest : IDisposable
     {
-        private readonly string dataDir = Path.Combine(Path.GetTempPath(), "chat-device-" + Guid.NewGuid().ToString("N"));
-        protected readonly AndroidHost Host;
+        private readonly List<string> dirs = new List<string>();
+        protected readonly WebApplication Server;
+        protected AndroidHost Host;
 
-        protected DeviceTest()
+        protected DeviceTest(bool withServer = false, params string[] serverArgs)
         {
-            Environment.SetEnvironmentVariable("DRANENEX_SERVER_URL", null);
-            Host = global::Device.Device.Boot(dataDir);
+            string url = null;
+            if (withServer)
+            {
+                Server = ServerProgram.Build(new[] {"--urls", "http://127.0.0.1:0", "--data", NewDir()}.Concat(serverArgs).ToArray());
+                Server.StartAsync().Wait();
+                url = ServerProgram.Address(Server);
+            }
+            Environment.SetEnvironmentVariable("DRANENEX_SERVER_URL", url);
+            Host = global::Device.Device.Boot(NewDir());
+        }
+
+        /// <summary>
+        /// The code the server last sent to the address.
+        /// </summary>
+        protected string LastCode(string address) =>
+            Server.Services.GetRequiredService<Outbox>().Messages.Last(m => m.Address == address).Code;
+
+        /// <summary>
+        /// Turns the phone off and starts another with a data folder of its own.
+        /// </summary>
+        protected void NewDevice()
+        {
+            Host.Dispose();
+            Host = global::Device.Device.Boot(NewDir());
+        }
+
+        /// <summary>
+        /// Makes an account, with its phone checked and its security question set, as sign-up does.
+        /// </summary>
+        protected void CreateAccount(string email, string password, string phone = "+15550001111")
+        {
+            var (account, _) = ChatApp.Instance.AccountManager.Register(email, password, "Ann Lee", phone).GetAwaiter().GetResult();
+            ChatApp.Instance.EvdavanApp.Command("verifyPhone", new {authorization = account.Authorization, code = LastCode(phone)}).Wait();
+            var question = new SecurityQuestionVM(account.Authorization, ChatApp.Instance.EvdavanApp, account.KeyChain.DataKey,
+                Observer.Create<string>(e => throw new Exception(e)), Observer.Create<bool>(_ => { }), false)
+            {
+                SecurityQuestion = "First pet?",
+                SecurityAnswer = "Rex",
+                SecurityAnswerConfirm = "Rex"
+            };
+            var created = question.WhenBackupCreated.FirstAsync().ToTask();
+            question.OnResetSecurityQuestion();
+            Assert.True(created.Wait(10000));
+        }
+
+        /// <summary>
+        /// Types into the fields, taps Next and waits until the screen shows the text.
+        /// </summary>
+        protected string Step(string expected, params (string Id, string Text)[] fields)
+        {
+            foreach (var (id, text) in fields)
+            {
+                Host.TypeText(id, text);
+            }
+            Host.Tap("tvNext");
+            return WaitFor(expected);
+        }
+
+        /// <summary>
+        /// The screen once it shows the text (the server's answers come in the background).
+        /// </summary>
+        protected string WaitFor(string expected)
+        {
+            var screen = "";
+            for (var waited = 0; waited < 15000 && !screen.Contains(expected); waited += 100)
+            {
+                Host.Wait(100);
+                screen = Host.DescribeScreen();
+            }
+            Assert.Empty(Host.Crashes);
+            Assert.Contains(expected, screen);
+            return screen;
+        }
+
+        private string NewDir()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "chat-device-" + Guid.NewGuid().ToString("N"));
+            dirs.Add(dir);
+            return dir;
         }
 
         public void Dispose()
         {
             Host.Dispose();
-            Directory.Delete(dataDir, true);
+            Server?.StopAsync().Wait();
+            foreach (var dir in dirs.Where(Directory.Exists))
+            {
+                Directory.Delete(dir, true);
+            }
         }
     }
 }

@@ -38,7 +38,8 @@ namespace CalraRen.API.Evdavan
         /// <summary>
         /// Sends a command with its input as JSON, with the user's locale, and returns the server's
         /// JSON answer. A server that can't be reached, or no server set, ends in
-        /// HttpRequestException.
+        /// HttpRequestException; a refusal the server explains ({error, message}) in
+        /// EvdavanException.
         /// </summary>
         public async Task<JObject> Command(string name, object input)
         {
@@ -48,8 +49,17 @@ namespace CalraRen.API.Evdavan
             var content = new StringContent(body.ToString(Formatting.None), Encoding.UTF8, "application/json");
             using (var response = await Http.PostAsync(baseUrl.TrimEnd('/') + "/command/" + name, content))
             {
-                response.EnsureSuccessStatusCode();
-                return JObject.Parse(await response.Content.ReadAsStringAsync());
+                var text = await response.Content.ReadAsStringAsync();
+                if (!response.IsSuccessStatusCode)
+                {
+                    var error = text.StartsWith("{") ? JObject.Parse(text) : null;
+                    if (error?["error"] != null)
+                    {
+                        throw new EvdavanException(error.Value<string>("error"), error.Value<string>("message"));
+                    }
+                    response.EnsureSuccessStatusCode();
+                }
+                return JObject.Parse(text);
             }
         }
 
@@ -69,6 +79,20 @@ namespace CalraRen.API.Evdavan
                 return false;
             }
         }
+    }
+
+    /// <summary>
+    /// A command the server refused, with its reason: Code for the program (e.g. "wrong_password"),
+    /// Message for the user.
+    /// </summary>
+    public class EvdavanException : Exception
+    {
+        public EvdavanException(string code, string message) : base(message)
+        {
+            Code = code;
+        }
+
+        public string Code { get; }
     }
 
     /// <summary>

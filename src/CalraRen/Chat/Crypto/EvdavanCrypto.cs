@@ -13,6 +13,11 @@ namespace CalraRen.Chat.Crypto
         private const int GcmTagBits = 128;
         private const int RsaKeyBits = 2048;
 
+        /// <summary>
+        /// PBKDF2 rounds for a new master password or security answer.
+        /// </summary>
+        public const int DefaultIterations = 100000;
+
         public static string Base64UrlEncode(byte[] data)
         {
             return Convert.ToBase64String(data).TrimEnd('=').Replace('+', '-').Replace('/', '_');
@@ -131,6 +136,18 @@ namespace CalraRen.Chat.Crypto
                 rsa.ImportPkcs8PrivateKey(privateKey, out _);
                 return rsa.Decrypt(cipher, RSAEncryptionPadding.OaepSHA256);
             }
+        }
+
+        /// <summary>
+        /// Stretches a secret (a master password or a security answer) with PBKDF2-SHA256: the first
+        /// 32 bytes are the key that wraps the account's data key, and the last 32, as base64url, are
+        /// the verifier the server checks. The secret itself and the wrapping key never leave the
+        /// device.
+        /// </summary>
+        public static (byte[] WrapKey, string Verifier) DeriveKeys(string secret, byte[] salt, int iterations)
+        {
+            var bytes = Rfc2898DeriveBytes.Pbkdf2(secret ?? "", salt, iterations, HashAlgorithmName.SHA256, 64);
+            return (bytes[..32], Base64UrlEncode(bytes[32..]));
         }
 
         /// <summary>

@@ -262,5 +262,24 @@ namespace CalraRen.Chat.Model
         public string RegionPrefix { get; }
         public string Name { get; }
         public string Caption => $"{Name} (+{RegionPrefix})";
+
+        /// <summary>
+        /// The regions the phone fields offer.
+        /// </summary>
+        public static PhoneRegion[] All { get; } =
+        {
+            new PhoneRegion("US", "1", "United States"),
+            new PhoneRegion("CA", "1", "Canada"),
+            new PhoneRegion("GB", "44", "United Kingdom"),
+            new PhoneRegion("IE", "353", "Ireland"),
+            new PhoneRegion("IL", "972", "Israel"),
+            new PhoneRegion("DE", "49", "Germany"),
+            new PhoneRegion("FR", "33", "France"),
+            new PhoneRegion("ES", "34", "Spain"),
+            new PhoneRegion("IT", "39", "Italy"),
+            new PhoneRegion("NL", "31", "Netherlands"),
+            new PhoneRegion("IN", "91", "India"),
+            new PhoneRegion("AU", "61", "Australia")
+        };
     }
 }

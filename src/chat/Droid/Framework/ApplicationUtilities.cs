@@ -835,8 +835,8 @@ namespace chat.Droid.Framework
 
             var html = new Intent(context, typeof(XmlParserActivity));
             html.PutExtra("UseWebView", true);
-            html.PutExtra(context.GetString(Resource.String.lblXmlParserContents), contents);
-            html.PutExtra(context.GetString(Resource.String.lblXmlParserHeaderTitle), header);
+            html.PutExtra(context.GetString(Resource.String.keyMessage), contents);
+            html.PutExtra(context.GetString(Resource.String.keyTitle), header);
             // requestCode 0 means no result is expected; any other value requires the context to
             // be an Activity.
             if (requestCode == 0)

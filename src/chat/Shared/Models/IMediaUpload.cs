@@ -15,4 +15,20 @@ namespace chat.Shared.Models
         IObservable<Unit> WhenUploadsChanged { get; }
         Task Upload(string fileName, Stream body, Stream thumbnail);
     }
+
+    /// <summary>
+    /// The uploads of this session, in the order they were started.
+    /// </summary>
+    public class MediaUpload : IMediaUpload
+    {
+        private readonly System.Reactive.Subjects.Subject<Unit> whenUploadsChanged = new System.Reactive.Subjects.Subject<Unit>();
+
+        public ObservableCollection<IMediaUploadItem> Uploads { get; } = new ObservableCollection<IMediaUploadItem>();
+        public IObservable<Unit> WhenUploadsChanged => whenUploadsChanged;
+
+        public Task Upload(string fileName, Stream body, Stream thumbnail)
+        {
+            throw new NotImplementedException();
+        }
+    }
 }

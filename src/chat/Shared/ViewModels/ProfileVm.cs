@@ -1,5 +1,6 @@
 using System;
 using System.Reactive;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using CalraRen.API.Evdavan;
@@ -32,23 +33,19 @@ namespace chat.Shared.ViewModels
             this.storage = storage;
             this.platform = platform;
             this.errors = errors;
+            ChatApp.Instance.Sync.WhenSyncStatus.Where(x => x == SyncStatus.Completed).Subscribe(_ => Reload());
         }
 
-        public string Name
-        {
-            get => throw new NotImplementedException();
-            set => throw new NotImplementedException();
-        }
+        /// <summary>
+        /// The name and status as last loaded from the storage, changed here until saved.
+        /// </summary>
+        public string Name { get; set; }
 
-        public string StatusMessage
-        {
-            get => throw new NotImplementedException();
-            set => throw new NotImplementedException();
-        }
+        public string StatusMessage { get; set; }
 
-        public string Email => throw new NotImplementedException();
+        public string Email => accountManager.CurrentAccount?.Email;
         public string PhoneNumber => throw new NotImplementedException();
-        public bool IsEmailVerified => throw new NotImplementedException();
+        public bool IsEmailVerified => accountManager.CurrentAccount?.EmailVerified ?? false;
         public bool IsPhoneVerified => throw new NotImplementedException();
 
         /// <summary>
@@ -56,11 +53,21 @@ namespace chat.Shared.ViewModels
         /// </summary>
         public IObservable<byte[]> WhenPhoto => whenPhoto;
 
+        /// <summary>
+        /// Each time the profile is loaded, also after each sync.
+        /// </summary>
         public IObservable<Unit> WhenProfileFetched => whenProfileFetched;
 
+        /// <summary>
+        /// Loads the profile that sync keeps in the storage.
+        /// </summary>
         public void Reload()
         {
-            throw new NotImplementedException();
+            var profile = accountManager.CurrentAccount == null ? null : storage.Profile;
+            Name = profile?.Name;
+            StatusMessage = profile?.StatusMessage;
+            whenProfileFetched.OnNext(Unit.Default);
+            whenPhoto.OnNext(null);
         }
 
         public Task SaveProfile()

@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Linq;
 using System.Linq;
 using CalraRen.Chat;
 using CalraRen.Chat.Model;
@@ -37,7 +38,12 @@ namespace chat.UI.Invites
         /// </summary>
         public static IObservable<IInvites> CheckInvites(ChatApp chatApp)
         {
-            throw new NotImplementedException();
+            return Observable.FromAsync(async () =>
+            {
+                var answer = await chatApp.EvdavanApp.Command("invites",
+                    new {authorization = chatApp.AccountManager.CurrentAccount?.Authorization});
+                return FromInvites(chatApp, answer["received"].ToObject<Invite[]>());
+            });
         }
     }
 }

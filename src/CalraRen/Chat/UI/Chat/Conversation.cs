@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reactive;
 using System.Threading.Tasks;
 using CalraRen.Chat.Model;
@@ -250,6 +251,38 @@ namespace CalraRen.Chat.UI.Chat
         void DeleteConversation(string conversationId);
         IObservable<Unit> ForceSync();
         ChatContact LookupContact(ConversationParticipant participant);
+    }
+
+    /// <summary>
+    /// The conversations in the user's storage, newest first, kept current by sync.
+    /// </summary>
+    public class ConversationsVM : IConversations
+    {
+        private readonly SyncManager sync;
+
+        public ConversationsVM(SyncManager sync)
+        {
+            this.sync = sync;
+        }
+
+        public int NumberOfNewMessages => sync.Storage.NumberOfNewMessages;
+        public IObservable<IEnumerable<ItemUpdate>> WhenConversationsChanged => sync.WhenConversationsChanged;
+
+        public IEnumerable<Conversation> GetConversations()
+        {
+            return sync.Storage.GetAllConversations().OrderByDescending(x => x.TimeStamp);
+        }
+
+        public ConversationExtra GetConversationExtra(string conversationId) => sync.Storage.GetConversationExtra(conversationId);
+
+        public void DeleteConversation(string conversationId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public IObservable<Unit> ForceSync() => sync.Sync();
+
+        public ChatContact LookupContact(ConversationParticipant participant) => participant.LookupContact(sync.Storage);
     }
 
     /// <summary>

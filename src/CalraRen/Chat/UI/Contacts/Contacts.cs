@@ -40,6 +40,66 @@ namespace CalraRen.Chat.UI.Contacts
     }
 
     /// <summary>
+    /// The user's contacts from the storage, A to Z under their first letter, kept current by sync.
+    /// The filter "enterprise" keeps the contacts of the user's organisation.
+    /// </summary>
+    public class ContactsVM : IChatContacts
+    {
+        public const string AllFilter = "all";
+        public const string EnterpriseFilter = "enterprise";
+
+        private readonly SyncManager sync;
+        private readonly ContactsManager contactsManager;
+
+        public ContactsVM(SyncManager sync, ContactsManager contactsManager)
+        {
+            this.sync = sync;
+            this.contactsManager = contactsManager;
+        }
+
+        public Choice<string>[] ContactFilters { get; } =
+        {
+            new Choice<string>("ContactsFilterAll".Tr("All Contacts"), AllFilter),
+            new Choice<string>("ContactsFilterEnterprise".Tr("Enterprise"), EnterpriseFilter)
+        };
+
+        public string SelectedFilter { get; set; } = AllFilter;
+        public IObservable<IEnumerable<ItemUpdate>> WhenContactsChanged => sync.WhenContactsChanged;
+
+        /// <summary>
+        /// The ids of the contacts whose name or email holds the text, grouped by the name's
+        /// first letter ("#" for anything else).
+        /// </summary>
+        public IEnumerable<IGrouping<string, string>> GetContacts(string filter)
+        {
+            var contacts = SelectedFilter == EnterpriseFilter
+                ? sync.Storage.GetEnterpriseContacts()
+                : sync.Storage.GetAllContacts().AllContacts;
+            return contacts
+                .Where(x => string.IsNullOrEmpty(filter) || (x.DisplayName ?? "").IndexOf(filter, StringComparison.CurrentCultureIgnoreCase) >= 0
+                            || (x.Email ?? "").IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0)
+                .OrderBy(x => x.DisplayName, StringComparer.CurrentCultureIgnoreCase)
+                .GroupBy(x => char.IsLetter((x.DisplayName ?? "#").FirstOrDefault()) ? x.DisplayName.Substring(0, 1).ToUpperInvariant() : "#", x => x.Id)
+                .OrderBy(x => x.Key == "#" ? "\uffff" : x.Key, StringComparer.Ordinal)
+                .ToArray();
+        }
+
+        public BaseContact GetContactById(string contactId) => sync.Storage.GetContact(contactId);
+
+        public string GetConversationFor(BaseContact contact) => contactsManager.GetConversationFor(contact.Id);
+
+        public void Delete(string contactId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void ReInvite(ChatContact contact)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    /// <summary>
     /// The device's address book, to invite from.
     /// </summary>
     public interface INativeContacts

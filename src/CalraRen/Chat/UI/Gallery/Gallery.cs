@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using CalraRen.Chat.Model;
 using CalraRen.Chat.UI.Chat.Contacts;
@@ -67,5 +68,62 @@ namespace CalraRen.Chat.UI.Gallery
         void ToggleFavorite(string[] itemIds);
         void Upload(IAttachment attachment);
         void Upload(IList<IAttachment> attachments);
+    }
+
+    /// <summary>
+    /// The user's gallery from the storage, newest day first, kept current by sync; its storage
+    /// line comes from the licence.
+    /// </summary>
+    public class GalleryVM : IGallery
+    {
+        private readonly SyncManager sync;
+        private readonly LicenseManager licenseManager;
+
+        public GalleryVM(SyncManager sync, LicenseManager licenseManager)
+        {
+            this.sync = sync;
+            this.licenseManager = licenseManager;
+        }
+
+        public Choice<GalleryFilter>[] Filters { get; } =
+        {
+            new Choice<GalleryFilter>("GalleryFilterAll".Tr("All"), GalleryFilter.All),
+            new Choice<GalleryFilter>("GalleryFilterImages".Tr("Images"), GalleryFilter.images)
+        };
+
+        /// <summary>
+        /// E.g. "1.2 MB of 1 GB used".
+        /// </summary>
+        public string StorageStatus
+        {
+            get
+            {
+                var license = licenseManager.License;
+                return "GalleryStorageXXX".TrXXX("XXX of XXX used", license?.UsedStorageString ?? ChatLicense.FormatBytes(0),
+                    license?.TotalStorageSpaceString ?? ChatLicense.FormatBytes(0));
+            }
+        }
+
+        public IObservable<string> WhenStorageStatusChanged => licenseManager.WhenLicenseChanged.Select(_ => StorageStatus);
+        public IObservable<IEnumerable<ItemUpdate>> WhenGalleryItemsChanged => sync.WhenGalleryChanged;
+
+        public IEnumerable<GalleryItemGroup> GetImages(GalleryFilter filter)
+        {
+            return sync.Storage.GetAllGalleryItems()
+                .Where(x => filter == GalleryFilter.All || x.AttachmentType() == ChatAttachmentType.Image)
+                .OrderByDescending(x => x.Created)
+                .GroupBy(x => new GalleryGroupHeader(x.Created.ToLocalTime()))
+                .Select(x => new GalleryItemGroup(x.Key, x.ToList()))
+                .ToArray();
+        }
+
+        public Task<Stream> GetThumbnail(GalleryItem item) => throw new NotImplementedException();
+        public Task<Stream> GetMedia(GalleryItem item) => throw new NotImplementedException();
+        public BaseContact LookupContact(GalleryItem item) => throw new NotImplementedException();
+        public void Delete(string itemId) => throw new NotImplementedException();
+        public void Delete(string[] itemIds) => throw new NotImplementedException();
+        public void ToggleFavorite(string[] itemIds) => throw new NotImplementedException();
+        public void Upload(IAttachment attachment) => throw new NotImplementedException();
+        public void Upload(IList<IAttachment> attachments) => throw new NotImplementedException();
     }
 }

@@ -1,12 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Mail;
+using System.Reactive;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using CalraRen.API.Evdavan;
+using CalraRen.Chat.Crypto;
 using CalraRen.Chat.Model;
 using CalraRen.Chat.Proto;
+using Newtonsoft.Json.Linq;
 
 namespace CalraRen.Chat.UI.Login
 {
@@ -29,6 +35,12 @@ namespace CalraRen.Chat.UI.Login
         void ShowLoginPassword();
     }
 
+    /// <summary>
+    /// The sign-in and sign-up flow. It starts on the email step, or on the password step when the
+    /// device knows accounts; each step's Next talks to the server and moves on. Sign-up goes from
+    /// the register step through the phone code to the security question; a sign-in that the
+    /// server doesn't let in at once goes through the code or push/SMS/call step.
+    /// </summary>
     public class LoginVM : ILogin
     {
         public class LoginError
@@ -56,6 +68,11 @@ namespace CalraRen.Chat.UI.Login
         private readonly Subject<SsoProviderInfo> whenSsoLogin = new Subject<SsoProviderInfo>();
         private readonly Subject<SsoLoginToken> onSsoLoginToken = new Subject<SsoLoginToken>();
 
+        /// <summary>
+        /// The steps taken so far; the current one on top.
+        /// </summary>
+        private readonly Stack<LoginStep> steps = new Stack<LoginStep>();
+
         public LoginVM(Messenger messenger, EvdavanApp evdavanApp, AccountManager accountManager, PopupQueue popupQueue,
             IGenericPlatform<IBiometrics, IKeyStore> platform)
         {
@@ -64,13 +81,13 @@ namespace CalraRen.Chat.UI.Login
             this.accountManager = accountManager;
             this.popupQueue = popupQueue;
             this.platform = platform;
-            steps.Push(new EmailStep(this));
+            var quickLoginEmail = accountManager.QuickLoginEmail;
+            var account = string.IsNullOrEmpty(quickLoginEmail)
+                ? accountManager.KnownAccounts.FirstOrDefault()
+                : new AccountId(quickLoginEmail);
+            steps.Push(account == null ? new EmailStep(this) : (LoginStep) new PasswordStep(this, account));
+            onSsoLoginToken.Subscribe(OnSsoToken);
         }
-
-        /// <summary>
-        /// The steps taken so far; the current one on top.
-        /// </summary>
-        private readonly Stack<LoginStep> steps = new Stack<LoginStep>();
 
         public object State => steps.Peek();
         public bool CanGoBack => steps.Count > 1;
@@ -93,26 +110,35 @@ namespace CalraRen.Chat.UI.Login
         }
 
         /// <summary>
-        /// Ends any progress and shows the error: an unreachable server or a timeout by name, any
-        /// other error by its message.
+        /// Shows the current step again, e.g. for a step's screen that lost its view model.
+        /// </summary>
+        public void ShowLoginPassword()
+        {
+            whenState.OnNext(State);
+        }
+
+        /// <summary>
+        /// Ends any progress and shows the error: an unreachable server or a timeout by name, a
+        /// wrong master password as such (with the way to reset it), any other error by its message.
         /// </summary>
         public void HandleError(Exception exception)
         {
-            string message;
             switch (exception)
             {
+                case EvdavanException e when e.Code == "wrong_password":
+                    whenProgress.OnNext(false);
+                    whenError.OnNext(new LoginError(LoginErrorType.AccessTokenExpired, "Error".Tr("Error"), e.Message));
+                    return;
                 case TaskCanceledException _:
-                    message = "ChatTimeoutError".Tr("The server took too long to answer. Please try again.");
-                    break;
+                    ShowError("ChatTimeoutError".Tr("The server took too long to answer. Please try again."));
+                    return;
                 case HttpRequestException _:
-                    message = "ChatServerUnreachable".Tr("The server can't be reached. Please check your connection and try again.");
-                    break;
+                    ShowError("ChatServerUnreachable".Tr("The server can't be reached. Please check your connection and try again."));
+                    return;
                 default:
-                    message = exception.Message;
-                    break;
+                    ShowError(exception.Message);
+                    return;
             }
-
-            ShowError(message);
         }
 
         private void ShowError(string message)
@@ -120,6 +146,125 @@ namespace CalraRen.Chat.UI.Login
             whenProgress.OnNext(false);
             whenError.OnNext(new LoginError(LoginErrorType.Unknown, "Error".Tr("Error"), message));
         }
+
+        private void Push(LoginStep step)
+        {
+            steps.Push(step);
+            whenState.OnNext(step);
+        }
+
+        /// <summary>
+        /// Runs a step's server work with the progress shown; an error ends it and is shown.
+        /// </summary>
+        private async void Run(Func<Task> work)
+        {
+            whenProgress.OnNext(true);
+            try
+            {
+                await work();
+                whenProgress.OnNext(false);
+            }
+            catch (Exception e)
+            {
+                HandleError(e);
+            }
+        }
+
+        /// <summary>
+        /// Signs in with the password; when the server asks more of this device, the code step or
+        /// the push/SMS/call step follows.
+        /// </summary>
+        private async Task SignIn(string email, string password, string ssoSessionId = null)
+        {
+            var challenge = await accountManager.Login(email, password, ssoSessionId);
+            if (challenge == null)
+            {
+                return;
+            }
+            var pending = challenge.Value<string>("pending");
+            var verification = (JObject) challenge["verification"];
+            if (verification.Value<string>("method") == "duo")
+            {
+                Push(new DuoStep(this, pending, verification));
+                return;
+            }
+            var reason = verification.Value<string>("reason") == "secondFactor" ? VerificationReason.SecondFactor : VerificationReason.DeviceApproval;
+            Push(new CodeStep(this, reason, verification, code => accountManager.VerifyLogin(pending, code),
+                () => evdavanApp.Command("resendCode", new {pending})));
+        }
+
+        /// <summary>
+        /// The rest of a sign-up once the account exists: the phone's code when one was sent, then
+        /// the security question, and then the new account is signed in.
+        /// </summary>
+        private void ContinueSignUp(Account account, JObject verification)
+        {
+            if (verification != null)
+            {
+                Push(new CodeStep(this, VerificationReason.DeviceApproval, verification,
+                    async code =>
+                    {
+                        await evdavanApp.Command("verifyPhone", new {authorization = account.Authorization, code});
+                        ContinueSignUp(account, null);
+                    },
+                    () => evdavanApp.Command("resendCode", new {authorization = account.Authorization})));
+                return;
+            }
+            var question = new SecurityQuestionVM(account.Authorization, evdavanApp, account.KeyChain.DataKey,
+                Observer.Create<string>(ShowError), whenProgress, false);
+            question.WhenBackupCreated.Subscribe(_ => accountManager.SignIn(account));
+            Push(question);
+        }
+
+        /// <summary>
+        /// Opens the organisation's single sign-on page; its token comes back through OnSsoLoginToken.
+        /// </summary>
+        private void StartSso(string domain)
+        {
+            Run(async () =>
+            {
+                var provider = await evdavanApp.Command("ssoProvider", new {domain});
+                whenSsoLogin.OnNext(new SsoProviderInfo("login", provider.Value<string>("loginUrl")));
+            });
+        }
+
+        /// <summary>
+        /// The provider's answer: a member with an account signs in with the provider's password;
+        /// a new member gives a name and phone first, and the account is made with that password.
+        /// </summary>
+        private void OnSsoToken(SsoLoginToken token)
+        {
+            if (token == null)
+            {
+                whenProgress.OnNext(false);
+                return;
+            }
+            if (token.Result != "success")
+            {
+                ShowError(token.Message);
+                return;
+            }
+            Run(async () =>
+            {
+                var found = await evdavanApp.Command("lookupAccount", new {email = token.Email});
+                if (found.Value<bool>("exists"))
+                {
+                    await SignIn(token.Email, token.Password, token.SessionId);
+                }
+                else
+                {
+                    Push(new AddInfoStep(this, token));
+                }
+            });
+        }
+
+        private static string FullPhone(PhoneRegion region, string number)
+        {
+            var digits = new string((number ?? "").Where(char.IsDigit).ToArray());
+            return digits.Length == 0 ? null : "+" + region.RegionPrefix + digits;
+        }
+
+        private static string NoPasswordMessage => "ChatEnterPassword".Tr("Please enter your master password.");
 
         /// <summary>
         /// The first step: the user's email. A malformed one is refused here; a well-formed one is
@@ -138,7 +283,7 @@ namespace CalraRen.Chat.UI.Login
 
             public void UseEnterpriseLogin()
             {
-                throw new NotImplementedException();
+                vm.Push(new EnterpriseStep(vm));
             }
 
             public override void Next()
@@ -151,28 +296,370 @@ namespace CalraRen.Chat.UI.Login
                     return;
                 }
 
-                LookUp(email);
+                vm.Run(async () =>
+                {
+                    var found = await vm.evdavanApp.Command("lookupAccount", new {email});
+                    vm.Push(found.Value<bool>("exists")
+                        ? new PasswordStep(vm, new AccountId(email, found.Value<string>("enterpriseDomain")))
+                        : (LoginStep) new RegisterStep(vm, email));
+                });
+            }
+        }
+
+        /// <summary>
+        /// The organisation's domain, whose single sign-on page signs the user in.
+        /// </summary>
+        private class EnterpriseStep : LoginStep, ILoginEnterprise
+        {
+            private readonly LoginVM vm;
+
+            public EnterpriseStep(LoginVM vm)
+            {
+                this.vm = vm;
             }
 
-            private async void LookUp(string email)
+            public string EnterpriseDomain { private get; set; }
+
+            public override void Next()
             {
-                vm.whenProgress.OnNext(true);
-                try
+                if (string.IsNullOrWhiteSpace(EnterpriseDomain))
                 {
-                    await vm.evdavanApp.Command("lookupAccount", new { email });
-                    // The password and sign-up steps that follow come with the sign-in job.
-                    throw new NotImplementedException();
+                    vm.ShowError("ChatEnterDomain".Tr("Please enter your enterprise domain."));
+                    return;
                 }
-                catch (Exception e)
+                vm.StartSso(EnterpriseDomain.Trim().ToLowerInvariant());
+            }
+        }
+
+        /// <summary>
+        /// The master password of an account, chosen among the device's accounts; an enterprise
+        /// account signs in through its single sign-on page instead.
+        /// </summary>
+        private class PasswordStep : LoginStep, ILoginPassword, ILoginAccount
+        {
+            private readonly LoginVM vm;
+            private string password;
+
+            public PasswordStep(LoginVM vm, IAccountId account)
+            {
+                this.vm = vm;
+                AccountId = account;
+            }
+
+            public ILoginAccount Account => this;
+            public IAccountId AccountId { get; set; }
+
+            /// <summary>
+            /// The device's accounts, with the one being signed in to when the device doesn't know it yet.
+            /// </summary>
+            public IEnumerable<IAccountId> KnownAccounts
+            {
+                get
                 {
-                    vm.HandleError(e);
+                    var known = vm.accountManager.KnownAccounts.ToList();
+                    if (AccountId != null && known.All(x => x.Email != AccountId.Email))
+                    {
+                        known.Insert(0, AccountId);
+                    }
+                    return known;
+                }
+            }
+
+            public bool HasBiometricPassword => vm.accountManager.IsFingerprintEnabledFor(AccountId?.Email);
+            public bool ShouldShowBiometricPrompt { get; set; } = true;
+
+            public void SetPassword(string password, bool fromUser = true)
+            {
+                this.password = password;
+            }
+
+            public void ForgotPassword()
+            {
+                var email = AccountId.Email;
+                vm.Run(async () =>
+                {
+                    var question = await vm.evdavanApp.Command("securityQuestion", new {email});
+                    vm.Push(new AnswerSecurityQuestionStep(vm, email, question));
+                });
+            }
+
+            public void GoToNewAccount()
+            {
+                vm.steps.Clear();
+                vm.Push(new EmailStep(vm));
+            }
+
+            public IObservable<string> GetBiometricPassword()
+            {
+                throw new NotImplementedException();
+            }
+
+            public override void Next()
+            {
+                if (!string.IsNullOrEmpty(AccountId.EnterpriseDomain))
+                {
+                    vm.StartSso(AccountId.EnterpriseDomain);
+                    return;
+                }
+                if (string.IsNullOrEmpty(password))
+                {
+                    vm.ShowError(NoPasswordMessage);
+                    return;
+                }
+                var email = AccountId.Email;
+                var typed = password;
+                vm.Run(() => vm.SignIn(email, typed));
+            }
+        }
+
+        /// <summary>
+        /// Sign-up: name, master password and phone; the phone gets a code.
+        /// </summary>
+        private class RegisterStep : LoginStep, ILoginRegister
+        {
+            private readonly LoginVM vm;
+            private readonly string email;
+
+            public RegisterStep(LoginVM vm, string email)
+            {
+                this.vm = vm;
+                this.email = email;
+                PhoneRegion = PhoneRegions.FirstOrDefault(x => x.CountryCode == Region.DefaultCountryCode) ?? PhoneRegions[0];
+            }
+
+            public string FullName { get; set; }
+            public string Password { get; set; }
+            public string PhoneNumber { get; set; }
+            public PhoneRegion PhoneRegion { get; set; }
+            public PhoneRegion[] PhoneRegions => PhoneRegion.All;
+
+            public override void Next()
+            {
+                var phone = FullPhone(PhoneRegion, PhoneNumber);
+                if (string.IsNullOrWhiteSpace(FullName))
+                {
+                    vm.ShowError("ChatEnterName".Tr("Please enter your name."));
+                }
+                else if (string.IsNullOrEmpty(Password))
+                {
+                    vm.ShowError(NoPasswordMessage);
+                }
+                else if (phone == null)
+                {
+                    vm.ShowError("ChatEnterPhone".Tr("Please enter your phone number."));
+                }
+                else
+                {
+                    vm.Run(async () =>
+                    {
+                        var (account, verification) = await vm.accountManager.Register(email, Password, FullName.Trim(), phone);
+                        vm.ContinueSignUp(account, verification);
+                    });
                 }
             }
         }
 
-        public void ShowLoginPassword()
+        /// <summary>
+        /// A new member of an organisation: the name and, if the user wants, a phone, before the
+        /// account is made with the single sign-on provider's password.
+        /// </summary>
+        private class AddInfoStep : LoginStep, ILoginAddInfo
         {
-            throw new NotImplementedException();
+            private readonly LoginVM vm;
+            private readonly SsoLoginToken token;
+            private string fullName;
+            private string phoneNumber;
+            private PhoneRegion phoneRegion;
+
+            public AddInfoStep(LoginVM vm, SsoLoginToken token)
+            {
+                this.vm = vm;
+                this.token = token;
+            }
+
+            public string FullName { set => fullName = value; }
+            public string PhoneNumber { set => phoneNumber = value; }
+            public PhoneRegion PhoneRegion { set => phoneRegion = value; }
+            public PhoneRegion[] PhoneRegions => PhoneRegion.All;
+
+            public override void Next()
+            {
+                if (string.IsNullOrWhiteSpace(fullName))
+                {
+                    vm.ShowError("ChatEnterName".Tr("Please enter your name."));
+                    return;
+                }
+                var phone = phoneRegion == null ? null : FullPhone(phoneRegion, phoneNumber);
+                vm.Run(async () =>
+                {
+                    var (account, verification) = await vm.accountManager.Register(token.Email, token.Password, fullName.Trim(), phone,
+                        token.EnterpriseDomain, token.SessionId);
+                    vm.ContinueSignUp(account, verification);
+                });
+            }
+        }
+
+        /// <summary>
+        /// A code the server sent to the user's phone or email: to approve this device, as the
+        /// account's second factor, or to check the phone at sign-up.
+        /// </summary>
+        private class CodeStep : LoginStep, ILoginTwoFactor
+        {
+            private readonly LoginVM vm;
+            private readonly Func<string, Task> verify;
+            private readonly Func<Task> resend;
+            private string code;
+
+            public CodeStep(LoginVM vm, VerificationReason reason, JObject verification, Func<string, Task> verify, Func<Task> resend)
+            {
+                this.vm = vm;
+                this.verify = verify;
+                this.resend = resend;
+                Reason = reason;
+                Phone = verification.Value<string>("address");
+                Prompt = verification.Value<string>("method") == "email"
+                    ? "two_factor_channel_email".Tr("Enter the code sent to your email.")
+                    : "two_factor_channel_sms".Tr("Enter the code sent to your phone by text message.");
+            }
+
+            public string Code { set => code = value; }
+            public string Prompt { get; }
+            public string Phone { get; }
+            public bool CanResend => true;
+            public VerificationReason Reason { get; }
+
+            public void ResendCode()
+            {
+                vm.Run(resend);
+            }
+
+            public override void Next()
+            {
+                if (string.IsNullOrWhiteSpace(code))
+                {
+                    vm.ShowError("ChatEnterCode".Tr("Please enter the code."));
+                    return;
+                }
+                var typed = code.Trim();
+                vm.Run(() => verify(typed));
+            }
+        }
+
+        /// <summary>
+        /// The account's second factor by push, text message or call: a mode sends the prompt, and
+        /// Next signs in once the push is approved or with the code that came.
+        /// </summary>
+        private class DuoStep : LoginStep, ILoginDuo
+        {
+            private readonly LoginVM vm;
+            private readonly string pending;
+            private string code;
+
+            public DuoStep(LoginVM vm, string pending, JObject verification)
+            {
+                this.vm = vm;
+                this.pending = pending;
+                AvailableModes = verification["modes"]?.Values<string>()
+                    .Aggregate(TwoFAModes.None, (modes, mode) => modes | (Enum.TryParse<TwoFAModes>(mode, true, out var m) ? m : TwoFAModes.None))
+                    ?? TwoFAModes.None;
+            }
+
+            public TwoFAModes AvailableModes { get; }
+            public string Prompt => "duo_prompt".Tr("Choose how to confirm this sign-in, then tap Done.");
+            public string Code { set => code = value; }
+
+            public void Send2FA(TwoFAMode mode)
+            {
+                var name = mode == TwoFAMode.Push ? "push" : mode == TwoFAMode.Call ? "call" : "sms";
+                vm.Run(() => vm.evdavanApp.Command("sendSecondFactor", new {pending, mode = name}));
+            }
+
+            public override void Next()
+            {
+                var typed = code?.Trim();
+                vm.Run(() => vm.accountManager.VerifyLogin(pending, typed));
+            }
+        }
+
+        /// <summary>
+        /// Forgot password: the answer to the account's security question.
+        /// </summary>
+        private class AnswerSecurityQuestionStep : LoginStep, ILoginAnswerSecurityQuestion
+        {
+            private readonly LoginVM vm;
+            private readonly string email;
+            private readonly JObject question;
+            private string answer;
+
+            public AnswerSecurityQuestionStep(LoginVM vm, string email, JObject question)
+            {
+                this.vm = vm;
+                this.email = email;
+                this.question = question;
+            }
+
+            public string SecurityQuestion => question.Value<string>("question");
+            public string SecurityAnswer { set => answer = value; }
+
+            public override void Next()
+            {
+                if (string.IsNullOrWhiteSpace(answer))
+                {
+                    vm.ShowError("ChatEnterAnswer".Tr("Please enter your answer."));
+                    return;
+                }
+                var typed = answer;
+                vm.Run(async () =>
+                {
+                    var (recoveryToken, dataKey) = await vm.accountManager.Recover(email, typed, question);
+                    vm.Push(new ChangeMasterPasswordStep(vm, email, recoveryToken, dataKey));
+                });
+            }
+        }
+
+        /// <summary>
+        /// Forgot password: the new master password, which then signs in.
+        /// </summary>
+        private class ChangeMasterPasswordStep : LoginStep, ILoginChangeMasterPassword
+        {
+            private readonly LoginVM vm;
+            private readonly string email;
+            private readonly string recoveryToken;
+            private readonly byte[] dataKey;
+            private string password;
+            private string confirmPassword;
+
+            public ChangeMasterPasswordStep(LoginVM vm, string email, string recoveryToken, byte[] dataKey)
+            {
+                this.vm = vm;
+                this.email = email;
+                this.recoveryToken = recoveryToken;
+                this.dataKey = dataKey;
+            }
+
+            public string Password { set => password = value; }
+            public string ConfirmPassword { set => confirmPassword = value; }
+
+            public override void Next()
+            {
+                if (string.IsNullOrEmpty(password))
+                {
+                    vm.ShowError(NoPasswordMessage);
+                }
+                else if (password != confirmPassword)
+                {
+                    vm.ShowError("ChatPasswordsDiffer".Tr("The passwords do not match."));
+                }
+                else
+                {
+                    var typed = password;
+                    vm.Run(async () =>
+                    {
+                        await vm.accountManager.ResetPassword(recoveryToken, dataKey, typed);
+                        await vm.SignIn(email, typed);
+                    });
+                }
+            }
         }
 
         public void Dispose()
@@ -331,9 +818,12 @@ namespace CalraRen.Chat.UI.Login
     }
 
     /// <summary>
-    /// Sets the question and answer that let the user reset a forgotten master password.
+    /// Sets the question and answer that let the user reset a forgotten master password: a key
+    /// derived from the answer wraps a backup of the data key, which the server keeps with the
+    /// question and a verifier of the answer. When it resets the question of a signed-in user, the
+    /// current master password is checked first.
     /// </summary>
-    public class SecurityQuestionVM : ILoginChooseSecurityQuestion
+    public class SecurityQuestionVM : LoginStep, ILoginChooseSecurityQuestion
     {
         private readonly string authorization;
         private readonly EvdavanApp evdavanApp;
@@ -360,9 +850,61 @@ namespace CalraRen.Chat.UI.Login
         public string SecurityAnswerConfirm { get; set; }
         public IObservable<System.Reactive.Unit> WhenBackupCreated => whenBackupCreated;
 
-        public void OnResetSecurityQuestion()
+        /// <summary>
+        /// Answers are compared without case and surrounding spaces.
+        /// </summary>
+        public static string Normalize(string answer)
         {
-            throw new NotImplementedException();
+            return (answer ?? "").Trim().ToLowerInvariant();
+        }
+
+        public override void Next()
+        {
+            OnResetSecurityQuestion();
+        }
+
+        public async void OnResetSecurityQuestion()
+        {
+            if (string.IsNullOrWhiteSpace(SecurityQuestion) || string.IsNullOrWhiteSpace(SecurityAnswer))
+            {
+                errors.OnNext("ChatEnterQuestion".Tr("Please enter a question and its answer."));
+                return;
+            }
+            if (Normalize(SecurityAnswer) != Normalize(SecurityAnswerConfirm))
+            {
+                errors.OnNext("ChatAnswersDiffer".Tr("The answers do not match."));
+                return;
+            }
+            if (isReset && !ChatApp.Instance.AccountManager.IsMasterPassword(CurrentMasterPassword))
+            {
+                errors.OnNext("ChatWrongPassword".Tr("The master password is not correct."));
+                return;
+            }
+
+            progress.OnNext(true);
+            try
+            {
+                var salt = RandomNumberGenerator.GetBytes(16);
+                var keys = EvdavanCrypto.DeriveKeys(Normalize(SecurityAnswer), salt, EvdavanCrypto.DefaultIterations);
+                await evdavanApp.Command("setSecurityQuestion", new
+                {
+                    authorization,
+                    question = SecurityQuestion.Trim(),
+                    answerSalt = EvdavanCrypto.Base64UrlEncode(salt),
+                    answerIterations = EvdavanCrypto.DefaultIterations,
+                    answerVerifier = keys.Verifier,
+                    encryptedDataKeyBackup = EvdavanCrypto.Base64UrlEncode(EvdavanCrypto.VerifiedEncrypt(keys.WrapKey, dataKey))
+                });
+                progress.OnNext(false);
+                whenBackupCreated.OnNext(System.Reactive.Unit.Default);
+            }
+            catch (Exception e)
+            {
+                progress.OnNext(false);
+                errors.OnNext(e is HttpRequestException
+                    ? "ChatServerUnreachable".Tr("The server can't be reached. Please check your connection and try again.")
+                    : e.Message);
+            }
         }
 
         /// <summary>

@@ -1,0 +1,47 @@
+// Stand-in for the app's account server (stubs/Server): the codes it would text, e-mail, call or push.
+using System;
+using System.Collections.Generic;
+
+namespace Server
+{
+    /// <summary>
+    /// Logs each message as one line and keeps it in memory for in-process tests.
+    /// </summary>
+    public sealed class Outbox
+    {
+        private readonly List<(string Address, string Code)> messages = new List<(string Address, string Code)>();
+
+        /// <summary>
+        /// A copy of what was sent so far, oldest first; Code is null for a push.
+        /// </summary>
+        public IReadOnlyList<(string Address, string Code)> Messages
+        {
+            get
+            {
+                lock (messages)
+                {
+                    return messages.ToArray();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sends by prompt "sms", "email", "call" or "push" (code null).
+        /// </summary>
+        internal void Add(string prompt, string address, string code)
+        {
+            var line = prompt switch
+            {
+                "sms" => $"SMS to {address}: {code}",
+                "email" => $"Email to {address}: {code}",
+                "call" => $"Call to {address}: {code}",
+                _ => $"Push to {address}: approve with POST /admin/approve-push",
+            };
+            lock (messages)
+            {
+                messages.Add((address, code));
+                Console.WriteLine(line);
+            }
+        }
+    }
+}

@@ -1,0 +1,147 @@
+// Stand-in for the app's account server (stubs/Server): its SQLite tables in DIR/server.db.
+using System;
+using System.Buffers.Text;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using SQLite;
+
+namespace Server
+{
+    /// <summary>
+    /// An account, keyed by its lower-case email; verifiers are kept only as SHA-256 hashes.
+    /// </summary>
+    internal sealed class Account
+    {
+        [PrimaryKey]
+        public string Email { get; set; }
+        /// <summary>
+        /// The user's number, as contacts and invitations name the user.
+        /// </summary>
+        public int Id { get; set; }
+        public string FullName { get; set; }
+        public string Phone { get; set; }
+        public bool PhoneVerified { get; set; }
+        public bool EmailVerified { get; set; }
+        public string EnterpriseDomain { get; set; }
+        public string SecondFactor { get; set; }
+        public string StatusMessage { get; set; }
+        public DateTime Created { get; set; }
+
+        public string Salt { get; set; }
+        public int Iterations { get; set; }
+        public string VerifierHash { get; set; }
+        public string EncryptedDataKey { get; set; }
+        public string EncryptedPrivateKey { get; set; }
+        public string PublicKey { get; set; }
+
+        public string Question { get; set; }
+        public string AnswerSalt { get; set; }
+        public int AnswerIterations { get; set; }
+        public string AnswerVerifierHash { get; set; }
+        public string EncryptedDataKeyBackup { get; set; }
+    }
+
+    internal sealed class TrustedDevice
+    {
+        [PrimaryKey, AutoIncrement]
+        public int Id { get; set; }
+        [Indexed]
+        public string Email { get; set; }
+        public string DeviceId { get; set; }
+    }
+
+    /// <summary>
+    /// A signed-in session; Code is the phone verification code last texted to CodePhone.
+    /// </summary>
+    internal sealed class Session
+    {
+        [PrimaryKey]
+        public string Token { get; set; }
+        [Indexed]
+        public string Email { get; set; }
+        public string Code { get; set; }
+        public string CodePhone { get; set; }
+    }
+
+    /// <summary>
+    /// A login waiting for a code; Prompt is how the last code went out ("sms", "email", "call" or "push").
+    /// </summary>
+    internal sealed class Pending
+    {
+        [PrimaryKey]
+        public string Token { get; set; }
+        [Indexed]
+        public string Email { get; set; }
+        public string DeviceId { get; set; }
+        public string Reason { get; set; }
+        public string Method { get; set; }
+        public string Prompt { get; set; }
+        public string Code { get; set; }
+        public bool PushApproved { get; set; }
+        public DateTime Expires { get; set; }
+    }
+
+    /// <summary>
+    /// An invitation to become contacts; Response is null until it is answered.
+    /// </summary>
+    internal sealed class Invitation
+    {
+        [PrimaryKey, AutoIncrement]
+        public int Id { get; set; }
+        [Indexed]
+        public string ToEmail { get; set; }
+        public string FromEmail { get; set; }
+        public string Response { get; set; }
+    }
+
+    internal sealed class Recovery
+    {
+        [PrimaryKey]
+        public string Token { get; set; }
+        public string Email { get; set; }
+        public DateTime Expires { get; set; }
+    }
+
+    /// <summary>
+    /// The open database; callers hold Gate for each request, so one connection serves all.
+    /// </summary>
+    internal sealed class Store : IDisposable
+    {
+        public readonly object Gate = new object();
+
+        public SQLiteConnection Db { get; }
+
+        public Store(string dataDir)
+        {
+            Directory.CreateDirectory(dataDir);
+            Db = new SQLiteConnection(Path.Combine(dataDir, "server.db"));
+            Db.CreateTable<Account>();
+            Db.CreateTable<TrustedDevice>();
+            Db.CreateTable<Session>();
+            Db.CreateTable<Pending>();
+            Db.CreateTable<Recovery>();
+            Db.CreateTable<Invitation>();
+        }
+
+        public void Dispose()
+        {
+            Db.Dispose();
+        }
+
+        /// <summary>
+        /// 32 random bytes, base64url.
+        /// </summary>
+        public static string NewToken() => Base64Url.EncodeToString(RandomNumberGenerator.GetBytes(32));
+
+        public static string NewCode() => RandomNumberGenerator.GetInt32(1000000).ToString("D6");
+
+        /// <summary>
+        /// SHA-256 of the verifier's UTF-8 text, base64url.
+        /// </summary>
+        public static string Hash(string verifier) => Base64Url.EncodeToString(SHA256.HashData(Encoding.UTF8.GetBytes(verifier)));
+
+        public static bool Matches(string verifier, string hash) =>
+            hash != null && CryptographicOperations.FixedTimeEquals(Encoding.ASCII.GetBytes(Hash(verifier)), Encoding.ASCII.GetBytes(hash));
+    }
+}
