@@ -341,7 +341,8 @@ namespace Android.App
             var type = ResolveActivityType(intent);
             if (type == null)
             {
-                if (intent.Action == Intent.ActionChooser)
+                // The phone's browser opens web addresses.
+                if (intent.Action == Intent.ActionChooser || (intent.Action == Intent.ActionView && intent.Data?.Scheme?.StartsWith("http") == true))
                 {
                     lock (ExternalIntents)
                     {

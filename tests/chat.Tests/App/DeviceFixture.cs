@@ -62,6 +62,15 @@ namespace chat.Tests.App
         }
 
         /// <summary>
+        /// Turns the phone off and on again.
+        /// </summary>
+        protected void Reboot()
+        {
+            Host.Dispose();
+            Host = global::Device.Device.Boot(dirs.Last());
+        }
+
+        /// <summary>
         /// Makes an account, with its phone checked and its security question set, as sign-up does.
         /// </summary>
         protected void CreateAccount(string email, string password, string phone = "+15550001111")
@@ -105,7 +114,7 @@ namespace chat.Tests.App
                 screen = Host.DescribeScreen();
             }
             Assert.Empty(Host.Crashes);
-            Assert.Contains(expected, screen);
+            Assert.True(screen.Contains(expected), screen);
             return screen;
         }
 

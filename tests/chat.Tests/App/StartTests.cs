@@ -42,5 +42,31 @@ namespace chat.Tests.App
             Host.PressDialogButton("positive");
             Assert.DoesNotContain("dialog AlertDialog", Host.DescribeScreen());
         }
+
+        [Fact]
+        public void TheLogoTappedFiveTimesShowsTheVersion()
+        {
+            for (var i = 0; i < 5; i++)
+            {
+                Host.Tap("skcvLogo");
+            }
+            Assert.Contains("Package version: 1.0.0, version code: 10000", Host.DescribeScreen());
+        }
+    }
+
+    [Collection("Device")]
+    public class UpdateGateTests : ServerTest
+    {
+        public UpdateGateTests() : base("--min-version", "9.0")
+        {
+        }
+
+        [Fact]
+        public void AnAppBelowTheServersMinimumVersionAsksForTheUpdate()
+        {
+            WaitFor("\"Please update DraneNex to the latest version.\"");
+            Host.PressDialogButton("Update the app");
+            Assert.Contains("https://play.google.com/store/apps/details?id=com.gallarel.android_apps.evdavan", Host.ExternalIntents[^1].Data.ToString());
+        }
     }
 }

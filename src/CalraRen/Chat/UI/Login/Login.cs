@@ -127,7 +127,8 @@ namespace CalraRen.Chat.UI.Login
             {
                 case EvdavanException e when e.Code == "wrong_password":
                     whenProgress.OnNext(false);
-                    whenError.OnNext(new LoginError(LoginErrorType.AccessTokenExpired, "Error".Tr("Error"), e.Message));
+                    whenError.OnNext(new LoginError(LoginErrorType.AccessTokenExpired, "Error".Tr("Error"),
+                        "ChatWrongPassword".Tr("The master password is not correct.")));
                     return;
                 case TaskCanceledException _:
                     ShowError("ChatTimeoutError".Tr("The server took too long to answer. Please try again."));
