@@ -8,7 +8,7 @@ using Android.Content;
 namespace Device
 {
     /// <summary>
-    /// One command a line: screen, type ID TEXT, tap ID, longtap ID, link ID [TEXT], item LIST INDEX [tap|longtap],
+    /// One command a line: screen, type ID TEXT, tap ID, longtap ID, link ID [TEXT], pull ID, item LIST INDEX [tap|longtap],
     /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY [key=value ...], wait MS, quit.
     /// </summary>
     public static class Device
@@ -50,6 +50,9 @@ namespace Device
                     break;
                 case "longtap":
                     host.LongTap(parts[1]);
+                    break;
+                case "pull":
+                    host.PullToRefresh(parts[1]);
                     break;
                 case "link":
                     host.TapLink(parts[1], parts.Length > 2 ? parts[2] : null);

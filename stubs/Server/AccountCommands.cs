@@ -161,6 +161,7 @@ namespace Server
             }
 
             db.Insert(account);
+            ProfileChanged(account);
             Trust(account.Email, deviceId);
             var session = NewSession(account);
             var answer = new JsonObject { ["session"] = SessionJson(account, session) };
@@ -196,10 +197,13 @@ namespace Server
             var account = db.Find<Account>(session.Email);
             var fullName = Opt(b, "fullName");
             var phone = Opt(b, "phone");
+            var status = Opt(b, "status");
             var answer = new JsonObject();
-            if (fullName != null)
+            if ((fullName != null && fullName != account.FullName) || (status != null && status != account.StatusMessage))
             {
-                account.FullName = fullName;
+                account.FullName = fullName ?? account.FullName;
+                account.StatusMessage = status ?? account.StatusMessage;
+                ProfileChanged(account);
             }
 
             // An empty phone removes it; a different one is unverified until its code comes back.
@@ -523,6 +527,7 @@ namespace Server
                 ["publicKey"] = account.PublicKey,
                 ["fullName"] = account.FullName,
                 ["phone"] = account.Phone,
+                ["phoneVerified"] = account.PhoneVerified,
                 ["emailVerified"] = account.EmailVerified,
                 ["hasSecurityQuestion"] = account.Question != null,
             };

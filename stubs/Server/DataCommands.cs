@@ -14,6 +14,13 @@ namespace Server
 
         private const long TrialStorage = 1L << 30;
 
+        private const int EventsPage = 200;
+
+        /// <summary>
+        /// The client's EntityType numbers of the events the server writes itself.
+        /// </summary>
+        private const int ProfileEntity = 1;
+
         /// <summary>
         /// The invitations to the user that wait for an answer.
         /// </summary>
@@ -30,14 +37,25 @@ namespace Server
         }
 
         /// <summary>
-        /// The user's profile and licence as the server holds them.
+        /// The user's events after the one given (those the asking device pushed left out), at
+        /// most a page, with "more" when others follow; and the licence.
         /// </summary>
         private JsonObject Sync(JsonObject b)
         {
             var account = FindAccount(FindSession(b).Email);
+            var after = b["after"]?.GetValue<long>() ?? 0;
+            var streamId = Opt(b, "streamId");
+            var events = db.Table<Event>().Where(x => x.Owner == account.Email && x.Id > after && (x.StreamId == null || x.StreamId != streamId))
+                .OrderBy(x => x.Id).Take(EventsPage + 1).ToList();
             return new JsonObject
             {
-                ["profile"] = new JsonObject { ["fullName"] = account.FullName, ["status"] = account.StatusMessage },
+                ["events"] = new JsonArray(events.Take(EventsPage).Select(x => (JsonNode) new JsonObject
+                {
+                    ["id"] = x.Id, ["entityType"] = x.EntityType, ["entityId"] = x.EntityId, ["keyId"] = x.KeyId, ["floatId"] = x.FloatId,
+                    ["data"] = x.Data, ["author"] = x.Author, ["attachment"] = x.Attachment, ["eraseEvent"] = x.EraseEvent,
+                    ["eraseChain"] = x.EraseChain, ["silent"] = x.Silent, ["created"] = x.Created.ToString("o"),
+                }).ToArray()),
+                ["more"] = events.Count > EventsPage,
                 ["license"] = new JsonObject
                 {
                     ["status"] = "trial",
@@ -46,6 +64,23 @@ namespace Server
                     ["usedStorage"] = 0,
                 },
             };
+        }
+
+        /// <summary>
+        /// Tells the user's devices the new name and status, as a Profile event of the server.
+        /// </summary>
+        private void ProfileChanged(Account account)
+        {
+            Append(account.Email, ProfileEntity, account.Email,
+                new JsonObject { ["fullName"] = account.FullName, ["status"] = account.StatusMessage }.ToJsonString(), null);
+        }
+
+        private void Append(string owner, int entityType, string entityId, string data, string author)
+        {
+            db.Insert(new Event
+            {
+                Owner = owner, EntityType = entityType, EntityId = entityId, Data = data, Author = author, Created = DateTime.UtcNow
+            });
         }
     }
 }

@@ -95,6 +95,31 @@ namespace Server
         public string Response { get; set; }
     }
 
+    /// <summary>
+    /// One event of a user's stream (Owner), in the order of Id. Data is what the client sent,
+    /// encrypted under KeyId, or for the server's own events (no KeyId) plain JSON. StreamId is the
+    /// device stream that pushed it, whose own pulls skip it.
+    /// </summary>
+    internal sealed class Event
+    {
+        [PrimaryKey, AutoIncrement]
+        public long Id { get; set; }
+        [Indexed]
+        public string Owner { get; set; }
+        public int EntityType { get; set; }
+        public string EntityId { get; set; }
+        public string KeyId { get; set; }
+        public string FloatId { get; set; }
+        public string Data { get; set; }
+        public string Author { get; set; }
+        public string StreamId { get; set; }
+        public string Attachment { get; set; }
+        public long EraseEvent { get; set; }
+        public bool EraseChain { get; set; }
+        public bool Silent { get; set; }
+        public DateTime Created { get; set; }
+    }
+
     internal sealed class Recovery
     {
         [PrimaryKey]
@@ -122,6 +147,7 @@ namespace Server
             Db.CreateTable<Pending>();
             Db.CreateTable<Recovery>();
             Db.CreateTable<Invitation>();
+            Db.CreateTable<Event>();
         }
 
         public void Dispose()

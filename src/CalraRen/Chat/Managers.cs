@@ -59,11 +59,13 @@ namespace CalraRen.Chat
         private readonly Messenger messenger;
         private readonly Subject<InvitesUpdate> whenInvites = new Subject<InvitesUpdate>();
         private readonly Subject<Account> whenLogin = new Subject<Account>();
+        private readonly Subject<Unit> whenLogout = new Subject<Unit>();
         private string pendingLogoutUrl;
 
         /// <summary>
-        /// The key of the password of the sign-in that waits for its second step.
+        /// The password, and its key, of the sign-in that waits for its second step.
         /// </summary>
+        private string pendingPassword;
         private byte[] pendingWrapKey;
 
         public AccountManager(ICommonStorage commonStorage, IStorage storage, IArchive archive, EvdavanApp evdavanApp,
@@ -88,6 +90,11 @@ namespace CalraRen.Chat
         /// The account each time a sign-in completes.
         /// </summary>
         public IObservable<Account> WhenLogin => whenLogin;
+
+        /// <summary>
+        /// Each time the signed-in user logs out.
+        /// </summary>
+        public IObservable<Unit> WhenLogout => whenLogout;
 
         /// <summary>
         /// The accounts that have signed in on this device, latest first.
@@ -142,9 +149,10 @@ namespace CalraRen.Chat
             var answer = await evdavanApp.Command("login", new {email, verifier = keys.Verifier, deviceId = DeviceId, ssoSessionId});
             if (answer["session"] is JObject session)
             {
-                SignIn(Unlock(session, keys.WrapKey));
+                SignIn(Unlock(session, keys.WrapKey, password));
                 return null;
             }
+            pendingPassword = password;
             pendingWrapKey = keys.WrapKey;
             return answer;
         }
@@ -155,7 +163,7 @@ namespace CalraRen.Chat
         public async Task VerifyLogin(string pending, string code)
         {
             var answer = await evdavanApp.Command("verifyLogin", new {pending, code});
-            SignIn(Unlock((JObject) answer["session"], pendingWrapKey));
+            SignIn(Unlock((JObject) answer["session"], pendingWrapKey, pendingPassword));
         }
 
         /// <summary>
@@ -185,7 +193,7 @@ namespace CalraRen.Chat
                 enterpriseDomain,
                 ssoSessionId
             });
-            return (Unlock((JObject) answer["session"], keys.WrapKey), answer["verification"] as JObject);
+            return (Unlock((JObject) answer["session"], keys.WrapKey, password), answer["verification"] as JObject);
         }
 
         /// <summary>
@@ -249,6 +257,7 @@ namespace CalraRen.Chat
             CurrentAccount = null;
             storage.Disconnect();
             archive.SetUser(null);
+            whenLogout.OnNext(Unit.Default);
             try
             {
                 await evdavanApp.Command("logout", new {authorization = account.Authorization});
@@ -290,7 +299,7 @@ namespace CalraRen.Chat
         /// The account of a session the server opened, its data key unwrapped with the password's
         /// key; its wrapped keys are kept on this device for the next sign-in.
         /// </summary>
-        private Account Unlock(JObject session, byte[] wrapKey)
+        private Account Unlock(JObject session, byte[] wrapKey, string password)
         {
             var email = session.Value<string>("email");
             var domain = session.Value<string>("enterpriseDomain");
@@ -298,10 +307,12 @@ namespace CalraRen.Chat
             var dataKey = EvdavanCrypto.VerifiedDecrypt(wrapKey, EvdavanCrypto.Base64UrlDecode(encryptedDataKey));
             commonStorage.SaveAccountKeys(new AccountRecord(email, domain, encryptedDataKey, session.Value<string>("salt"),
                 session.Value<int>("iterations"), session.Value<string>("encryptedPrivateKey")));
-            return new Account(email, dataKey)
+            return new Account(email, dataKey, password)
             {
                 Authorization = session.Value<string>("authorization"),
                 EmailVerified = session.Value<bool>("emailVerified"),
+                Phone = session.Value<string>("phone"),
+                PhoneVerified = session.Value<bool>("phoneVerified"),
                 IsSsoUser = !string.IsNullOrEmpty(domain),
                 PublicKeyHash = EvdavanCrypto.HashSha256(session.Value<string>("publicKey"), true),
                 KeyChain = new AccountKeyChain(dataKey)
@@ -315,14 +326,16 @@ namespace CalraRen.Chat
     }
 
     /// <summary>
-    /// Keeps the user's storage in step with the server: a sync pulls what changed after the last
-    /// one (the profile and the licence the server keeps) into the storage, then reports the
-    /// lists that changed. WhenSyncStatus goes Syncing, Completed, then Enforcements once the
-    /// screens may check the organisation's rules.
+    /// Keeps the user's storage in step with the server. A sync pulls the events of the user's
+    /// stream after the last one this device has, applies each to the storage, keeps it in the
+    /// archive, and reports the lists that changed, with the licence. It runs at sign-in, when a
+    /// screen asks, and every few seconds while a screen of the app is in front. WhenSyncStatus goes
+    /// Syncing, Completed, then Enforcements once the screens may check the organisation's rules.
     /// </summary>
     public class SyncManager
     {
         private static readonly Logger Log = new Logger(typeof(SyncManager));
+        private static readonly TimeSpan Period = TimeSpan.FromSeconds(5);
         private readonly BehaviorSubject<SyncStatus> syncStatus = new BehaviorSubject<SyncStatus>(SyncStatus.Done);
         private readonly Subject<IEnumerable<ItemUpdate>> whenConversationsChanged = new Subject<IEnumerable<ItemUpdate>>();
         private readonly Subject<IEnumerable<ItemUpdate>> whenContactsChanged = new Subject<IEnumerable<ItemUpdate>>();
@@ -336,10 +349,17 @@ namespace CalraRen.Chat
             Storage = storage;
             this.archive = archive;
             this.evdavanApp = evdavanApp;
+            Observable.Interval(Period).Where(_ => InFront && ChatApp.Instance.Sync == this && ChatApp.Instance.AccountManager.CurrentAccount != null)
+                .Subscribe(_ => Sync().Subscribe(x => { }, e => { }));
         }
 
         public IStorage Storage { get; }
         public SyncStatus SyncStatus => syncStatus.Value;
+
+        /// <summary>
+        /// Set while a screen of the app is in front; the periodic sync runs only then.
+        /// </summary>
+        public bool InFront { get; set; }
 
         /// <summary>
         /// Each change of SyncStatus, starting with the current one.
@@ -376,15 +396,29 @@ namespace CalraRen.Chat
             syncStatus.OnNext(SyncStatus.Syncing);
             try
             {
-                var answer = await evdavanApp.Command("sync", new {authorization = account.Authorization, after = archive.SyncPoint});
-                if (account != ChatApp.Instance.AccountManager.CurrentAccount)
+                JObject answer;
+                do
                 {
-                    return;
-                }
-                var profile = answer["profile"];
-                Storage.Profile = new ChatProfile {Name = profile?.Value<string>("fullName"), StatusMessage = profile?.Value<string>("status")};
+                    answer = await evdavanApp.Command("sync",
+                        new {authorization = account.Authorization, after = Math.Max(0, archive.SyncPoint), streamId = archive.StreamId});
+                    if (account != ChatApp.Instance.AccountManager.CurrentAccount)
+                    {
+                        return;
+                    }
+                    var events = answer["events"].Select(x => (JObject) x).ToArray();
+                    foreach (var item in events)
+                    {
+                        Apply(account, item);
+                    }
+                    if (events.Length > 0)
+                    {
+                        archive.AddItems(events.Select(ToArchiveItem).ToArray());
+                        archive.SyncPoint = events.Last().Value<long>("id");
+                    }
+                } while (answer.Value<bool>("more"));
                 ChatApp.Instance.LicenseManager.Update(new ChatLicense(answer["license"]?.ToString(Newtonsoft.Json.Formatting.None), null));
                 syncStatus.OnNext(SyncStatus.Completed);
+                syncStatus.OnNext(SyncStatus.Enforcements);
             }
             catch (Exception e)
             {
@@ -392,13 +426,27 @@ namespace CalraRen.Chat
                 syncStatus.OnNext(SyncStatus.Done);
                 throw;
             }
-            finally
+        }
+
+        /// <summary>
+        /// Brings one event into the storage.
+        /// </summary>
+        private void Apply(Account account, JObject item)
+        {
+            switch ((EntityType) item.Value<int>("entityType"))
             {
-                if (syncStatus.Value == SyncStatus.Completed)
-                {
-                    syncStatus.OnNext(SyncStatus.Enforcements);
-                }
+                case EntityType.Profile when item.Value<string>("entityId") == account.Email:
+                    var profile = JObject.Parse(item.Value<string>("data"));
+                    Storage.Profile = new ChatProfile {Name = profile.Value<string>("fullName"), StatusMessage = profile.Value<string>("status")};
+                    break;
             }
+        }
+
+        private static ArchiveItem ToArchiveItem(JObject item)
+        {
+            return ArchiveItem.FromArchiveStorage(0, item.Value<long>("id"), item.Value<string>("keyId"), item.Value<string>("data"), null, null,
+                item.Value<string>("attachment"), item.Value<string>("floatId"), (EntityType) item.Value<int>("entityType"),
+                item.Value<string>("entityId"), item.Value<long>("eraseEvent"), item.Value<bool>("eraseChain"), item.Value<bool>("silent"));
         }
     }
 

@@ -13,5 +13,10 @@ namespace CalraRen.Chat
         {
             return !commonStorage.Booleans[SoundOffSetting + email];
         }
+
+        public static void SetSoundOn(this ICommonStorage commonStorage, string email, bool on)
+        {
+            commonStorage.Booleans[SoundOffSetting + email] = !on;
+        }
     }
 }

@@ -123,6 +123,13 @@ namespace Android.App
             WaitForIdle();
         }
 
+        /// <summary>Pulls a list down to refresh it (a SwipeRefreshLayout).</summary>
+        public void PullToRefresh(string idOrText)
+        {
+            Invoke(() => ((Android.Support.V4.Widget.SwipeRefreshLayout)Require(idOrText)).PerformRefresh());
+            WaitForIdle();
+        }
+
         /// <summary>Long-taps a view (held for 600 ms).</summary>
         public void LongTap(string idOrText)
         {
@@ -145,6 +152,12 @@ namespace Android.App
                 {
                     return;
                 }
+            }
+            // A finger on a view that takes no clicks lands on the nearest ancestor that does (a list row, say).
+            if (!longPress && !view.HasOnClickListeners && !view.Clickable &&
+                Ancestors(view).TakeWhile(a => !(a is AdapterView)).FirstOrDefault(a => a.HasOnClickListeners) is View clickable)
+            {
+                view = clickable;
             }
             var down = MotionEvent.Obtain(0, 0, MotionEventActions.Down, 1, 1, 0);
             var up = MotionEvent.Obtain(0, longPress ? 600 : 100, MotionEventActions.Up, 1, 1, 0);
@@ -405,7 +418,8 @@ namespace Android.App
                 DescribeView(sb, top.Window.DecorView, 1);
                 if (top.OptionsMenu is Menu menu && menu.Items.Any(i => i.IsVisible))
                 {
-                    sb.AppendLine("menu: " + string.Join(", ", menu.Items.Where(i => i.IsVisible).Select(i => (Resources.IdName(i.ItemId) ?? "-") + (i.Title == null ? "" : " \"" + i.Title + "\""))));
+                    sb.AppendLine("menu: " + string.Join(", ", menu.Items.Where(i => i.IsVisible).Select(i => (Resources.IdName(i.ItemId) ?? "-") + (i.Title == null ? "" : " \"" + i.Title + "\"")
+                        + (i.Icon?.SourceName == null ? "" : " icon=" + i.Icon.SourceName))));
                 }
             }
             foreach (var d in openDialogs)
@@ -578,7 +592,7 @@ namespace Android.App
                 case Android.Webkit.WebView wv:
                     parts.Add("url=" + wv.Url);
                     break;
-                case Android.Support.V7.Widget.Toolbar tb when tb.Title != null:
+                case Android.Support.V7.Widget.Toolbar tb when tb.Title != null && tb.TitleShown:
                     parts.Add("\"" + tb.Title + "\"");
                     break;
             }

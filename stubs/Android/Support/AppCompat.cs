@@ -242,17 +242,49 @@ namespace Android.Support.V7.App
 
         public void SetTitle(int resId) => Title = Context.GetString(resId);
 
-        public void SetCustomView(View view) => CustomView = view;
+        public void SetCustomView(View view)
+        {
+            CustomView = view;
+            ShowOnToolbar();
+        }
 
         public void SetCustomView(View view, LayoutParams layoutParams)
         {
             view.LayoutParameters = layoutParams;
-            CustomView = view;
+            SetCustomView(view);
         }
 
-        public void SetCustomView(int resId) => CustomView = LayoutInflater.From(Context).Inflate(resId, null, false);
+        public void SetCustomView(int resId) => SetCustomView(LayoutInflater.From(Context).Inflate(resId, null, false));
 
-        private void Option(Android.App.ActionBarDisplayOptions option, bool on) => DisplayOptions = on ? DisplayOptions | option : DisplayOptions & ~option;
+        private void Option(Android.App.ActionBarDisplayOptions option, bool on)
+        {
+            DisplayOptions = on ? DisplayOptions | option : DisplayOptions & ~option;
+            ShowOnToolbar();
+        }
+
+        /// <summary>A toolbar that serves as the action bar shows its title and custom view as the display options say.</summary>
+        private void ShowOnToolbar()
+        {
+            if (toolbar == null)
+            {
+                return;
+            }
+            toolbar.TitleShown = (DisplayOptions & Android.App.ActionBarDisplayOptions.ShowTitle) != 0;
+            var custom = (DisplayOptions & Android.App.ActionBarDisplayOptions.ShowCustom) != 0 ? CustomView : null;
+            if (toolbar.ShownCustomView != custom)
+            {
+                if (toolbar.ShownCustomView != null)
+                {
+                    toolbar.RemoveView(toolbar.ShownCustomView);
+                }
+                (custom?.Parent as ViewGroup)?.RemoveView(custom);
+                if (custom != null)
+                {
+                    toolbar.AddView(custom);
+                }
+                toolbar.ShownCustomView = custom;
+            }
+        }
 
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => Option(Android.App.ActionBarDisplayOptions.HomeAsUp, showHomeAsUp);
 
@@ -416,6 +448,10 @@ namespace Android.Support.V7.Widget
 {
     public class Toolbar : ViewGroup
     {
+        /// <summary>Whether the title shows, and the custom view shown, when it serves as the action bar.</summary>
+        internal bool TitleShown { get; set; } = true;
+        internal View ShownCustomView { get; set; }
+
         private readonly Menu menu;
         private string title;
 

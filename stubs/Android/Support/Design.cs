@@ -18,6 +18,10 @@ namespace Android.Support.Design.Widget
     {
         private string hint;
 
+        // The hint colours under the support library's own field names, which apps set by reflection.
+        private ColorStateList mDefaultTextColor;
+        private ColorStateList mFocusedTextColor;
+
         public TextInputLayout(Context context) : this(context, null) { }
 
         public TextInputLayout(Context context, IAttributeSet attrs)
@@ -503,6 +507,11 @@ namespace Android.Support.Design.Widget
                 {
                     (view.Parent as ViewGroup)?.RemoveView(view);
                     View.AddView(view);
+                    // As on a phone, the custom view's text1 shows the tab's text.
+                    if (view.FindViewById(Android.Resource.Id.Text1) is TextView text)
+                    {
+                        text.Text = Text;
+                    }
                 }
                 return this;
             }

@@ -534,8 +534,9 @@ namespace Android.Widget
         public Switch(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected Switch(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public Drawable ThumbDrawable { get; set; }
-        public Drawable TrackDrawable { get; set; }
+        // The theme's thumb and track unless set.
+        public Drawable ThumbDrawable { get; set; } = new StateListDrawable();
+        public Drawable TrackDrawable { get; set; } = new StateListDrawable();
         public ColorStateList ThumbTintList { get; set; }
         public ColorStateList TrackTintList { get; set; }
         public string TextOn { get; set; }

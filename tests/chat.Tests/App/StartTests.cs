@@ -66,7 +66,7 @@ namespace chat.Tests.App
         {
             WaitFor("\"Please update DraneNex to the latest version.\"");
             Host.PressDialogButton("Update the app");
-            Assert.Contains("https://play.google.com/store/apps/details?id=com.gallarel.android_apps.evdavan", Host.ExternalIntents[^1].Data.ToString());
+            Assert.Contains("market://details?id=com.gallarel.android_apps.evdavan", Host.ExternalIntents[^1].Data.ToString());
         }
     }
 }

@@ -4,22 +4,26 @@ using CalraRen.Chat.Crypto;
 namespace CalraRen.Chat.Model
 {
     /// <summary>
-    /// The signed-in user. The master key is kept wrapped in memory with a key of this session and
-    /// unwrapped only when asked for.
+    /// The signed-in user. The master key and password are kept wrapped in memory with a key of this
+    /// session and unwrapped only when asked for.
     /// </summary>
     public class Account
     {
         private readonly EvdavanKey sessionKey = EvdavanKey.NewKey("session", false);
         private readonly byte[] wrappedMasterKey;
+        private readonly byte[] wrappedMasterPassword;
 
-        public Account(string email, byte[] masterKey)
+        public Account(string email, byte[] masterKey, string masterPassword = null)
         {
             Email = email;
             wrappedMasterKey = sessionKey.EncryptBytes(masterKey);
+            wrappedMasterPassword = masterPassword == null ? null : sessionKey.Encrypt(masterPassword);
         }
 
         public string Email { get; }
         public bool EmailVerified { get; set; }
+        public string Phone { get; set; }
+        public bool PhoneVerified { get; set; }
         public bool IsSsoUser { get; set; }
 
         /// <summary>
@@ -39,9 +43,12 @@ namespace CalraRen.Chat.Model
             return sessionKey.DecryptToBytes(wrappedMasterKey);
         }
 
+        /// <summary>
+        /// The master password this session signed in with; null when it signed in without one.
+        /// </summary>
         public string DecryptMasterPassword()
         {
-            throw new NotImplementedException();
+            return wrappedMasterPassword == null ? null : sessionKey.Decrypt(wrappedMasterPassword);
         }
 
         /// <summary>

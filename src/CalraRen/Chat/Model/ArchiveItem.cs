@@ -7,6 +7,12 @@ namespace CalraRen.Chat.Model
     /// </summary>
     public enum EntityType
     {
+        None = 0,
+
+        /// <summary>
+        /// A user's name and status, written by the server: {fullName, status}.
+        /// </summary>
+        Profile = 1
     }
 
     /// <summary>

@@ -66,6 +66,20 @@ namespace chat.Droid.Framework
         public const int TermsType = 0;
         public const int PrivacyPolicyType = 1;
 
+        /// <summary>
+        /// The pages LaunchTermsOrPrivacyActivity shows, by their numbers.
+        /// </summary>
+        public enum TermsOrPrivacy
+        {
+            Terms = TermsType,
+            Privacy = PrivacyPolicyType
+        }
+
+        public static void LaunchTermsOrPrivacyActivity(this Context context, TermsOrPrivacy type, int requestCode = 0)
+        {
+            LaunchTermsOrPrivacyActivity(context, (int) type, requestCode);
+        }
+
         public static CalraRen.Chat.LicenseManager LicenseManager
         {
             get

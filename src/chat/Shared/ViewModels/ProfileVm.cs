@@ -44,9 +44,9 @@ namespace chat.Shared.ViewModels
         public string StatusMessage { get; set; }
 
         public string Email => accountManager.CurrentAccount?.Email;
-        public string PhoneNumber => throw new NotImplementedException();
+        public string PhoneNumber => accountManager.CurrentAccount?.Phone;
         public bool IsEmailVerified => accountManager.CurrentAccount?.EmailVerified ?? false;
-        public bool IsPhoneVerified => throw new NotImplementedException();
+        public bool IsPhoneVerified => accountManager.CurrentAccount?.PhoneVerified ?? false;
 
         /// <summary>
         /// The picture (PNG) each time it is loaded or changed; null when there is none.

@@ -48,8 +48,15 @@ namespace CalraRen.Chat.UI.Dna
             this.accountManager = accountManager;
         }
 
-        public IEnumerable<DnaItem> DnaItems => throw new NotImplementedException();
-        public bool IsFingerprintEnabled => throw new NotImplementedException();
+        public IEnumerable<DnaItem> DnaItems { get; } = new[]
+        {
+            new DnaItem("dna_fingerprint".Tr("Fingerprint"), "dna_fingerprint_desc".Tr("Sign in with your fingerprint instead of your master password."),
+                DnaItemTypes.Fingerprint),
+            new DnaItem("dna_two_factor".Tr("Two-Factor Authentication"), "otp_oneline_desc".Tr("Use a one-time code as a second step when you sign in."),
+                DnaItemTypes.TwoFactor)
+        };
+
+        public bool IsFingerprintEnabled => accountManager.IsFingerprintEnabledFor(accountManager.CurrentAccount?.Email);
 
         public void FingerprintAuthenticationClicked()
         {

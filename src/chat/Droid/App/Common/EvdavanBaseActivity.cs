@@ -11,8 +11,9 @@ namespace chat.Droid.App.Common
 {
     /// <summary>
     /// Base of the screens that open after sign-in. It finishes itself when no account is signed
-    /// in, keeps the stealth-mode state that blurred rows read, and guards against launching the
-    /// next screen twice. The toolbar is set up by ToolbarExtensions.
+    /// in, and at logout, when the first screen of the task opens the sign-in screen. It keeps the
+    /// stealth-mode state that blurred rows read, and guards against launching the next screen
+    /// twice. The toolbar is set up by ToolbarExtensions.
     /// </summary>
     public class EvdavanBaseActivity : AppCompatActivity
     {
@@ -23,6 +24,7 @@ namespace chat.Droid.App.Common
         private static readonly StealthModeMessage SharedStealthModeMessage = new StealthModeMessage();
 
         private IDisposable stealthModeSubscription;
+        private IDisposable logoutSubscription;
 
         public StealthModeMessage StealthModeMessage => SharedStealthModeMessage;
 
@@ -46,7 +48,24 @@ namespace chat.Droid.App.Common
             if (ChatApp.Instance.AccountManager.CurrentAccount == null)
             {
                 Finish();
+                return;
             }
+            logoutSubscription = ChatApp.Instance.AccountManager.WhenLogout
+                .ObserveOn(SynchronizationContext.Current)
+                .Subscribe(_ =>
+                {
+                    if (IsTaskRoot)
+                    {
+                        StartActivity(typeof(Login.LoginActivity));
+                    }
+                    Finish();
+                });
+        }
+
+        protected override void OnDestroy()
+        {
+            logoutSubscription?.Dispose();
+            base.OnDestroy();
         }
 
         protected override void OnStart()
@@ -63,6 +82,13 @@ namespace chat.Droid.App.Common
         {
             base.OnResume();
             NextActivityLaunching = false;
+            ChatApp.Instance.Sync.InFront = true;
+        }
+
+        protected override void OnPause()
+        {
+            ChatApp.Instance.Sync.InFront = false;
+            base.OnPause();
         }
 
         protected override void OnStop()

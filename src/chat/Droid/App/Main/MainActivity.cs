@@ -1115,7 +1115,7 @@ namespace chat.Droid.App.Main
 					selectedFragment = FindFragment<HelpContentBodyFragment>(true);
                     break;
 				case Resource.Id.nav_privacy:
-					ApplicationUtilities.LaunchTermsOrPrivacyActivity(this, ApplicationUtilities.PrivacyPolicyType);
+					ApplicationUtilities.LaunchTermsOrPrivacyActivity(this, ApplicationUtilities.TermsOrPrivacy.Privacy);
                     break;
 				case Resource.Id.nav_rate:
                     (ChatApp.Instance.Platform as AndroidPlatform).NavigateToStore(StoreUrl.Support);

@@ -124,7 +124,7 @@ namespace chat.Droid.App.Help.Adapters
             switch (helpItemType)
             {
                 case HelpItemType.PrivacyPolicy:
-                    ApplicationUtilities.LaunchTermsOrPrivacyActivity(helpContentBodyFragment.Activity, 0, 0);
+                    ApplicationUtilities.LaunchTermsOrPrivacyActivity(helpContentBodyFragment.Activity, ApplicationUtilities.PrivacyPolicyType, 0);
                     break;
 
                 case HelpItemType.Support:

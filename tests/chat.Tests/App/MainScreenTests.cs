@@ -1,0 +1,87 @@
+using CalraRen.Chat;
+using Xunit;
+
+namespace chat.Tests.App
+{
+    /// <summary>
+    /// Ann signed in on the main screen.
+    /// </summary>
+    [Collection("Device")]
+    public class MainScreenTests : ServerTest
+    {
+        public MainScreenTests()
+        {
+            CreateAccount("ann@example.com", "correct horse 42");
+            Step("Welcome Back", ("etEmail", "ann@example.com"));
+            Step("activity chat.Droid.App.Main.MainActivity", ("etPassword", "correct horse 42"));
+        }
+
+        [Fact]
+        public void TheMainScreenShowsTheTabsAndTheUsersNameInTheDrawer()
+        {
+            var screen = WaitFor("TextView \"ENCRYPTION ON\"");
+            Assert.Contains("TextView #android:text1 \"Chat\"", screen);
+            Assert.Contains("TextView #android:text1 \"Contacts\"", screen);
+            Assert.Contains("TextView #android:text1 \"Gallery\"", screen);
+            Host.SelectMenuItem("home");
+            Assert.Contains("EditText #all_uis_full_name \"Ann Lee\"", WaitFor("drawer-open"));
+        }
+
+        [Fact]
+        public void PullToRefreshBringsAChangeOnTheServerToTheDrawer()
+        {
+            var account = ChatApp.Instance.AccountManager.CurrentAccount;
+            ChatApp.Instance.EvdavanApp.Command("setProfile", new {authorization = account.Authorization, fullName = "Ann Brook", status = "On leave"}).Wait();
+            Host.PullToRefresh("swlConversations");
+            Host.SelectMenuItem("home");
+            Assert.Contains("On leave", WaitFor("EditText #all_uis_full_name \"Ann Brook\""));
+        }
+
+        [Fact]
+        public void StealthModeTurnsOnAndOff()
+        {
+            Assert.Contains("menu_stealth_mode \"Stealth Mode\" icon=new_ghost_off", Host.DescribeScreen());
+            Host.SelectMenuItem("menu_stealth_mode");
+            Assert.Contains("menu_stealth_mode \"Stealth Mode\" icon=new_ghost\n", WaitFor("icon=new_ghost\n"));
+            Host.SelectMenuItem("menu_stealth_mode");
+            WaitFor("icon=new_ghost_off");
+        }
+
+        [Theory]
+        [InlineData("nav_edit_vault", "\"Get the Vault\"")]
+        [InlineData("nav_dna", "\"Two-Factor Authentication\"")]
+        [InlineData("nav_settings", "\"Auto Logout\"")]
+        [InlineData("nav_account", "activity chat.Droid.App.EditProfile.ProfileActivity")]
+        [InlineData("nav_help", "\"Support\"")]
+        [InlineData("nav_privacy", "\"Privacy Policy\"")]
+        public void EachDrawerItemOpensItsScreen(string item, string expected)
+        {
+            Host.SelectMenuItem(item);
+            WaitFor(expected);
+        }
+
+        [Fact]
+        public void RateOpensTheStorePage()
+        {
+            Host.SelectMenuItem("nav_rate");
+            Assert.Equal("market://details?id=com.calraren.chat", Host.ExternalIntents[^1].Data.ToString());
+        }
+
+        [Fact]
+        public void HelpsPrivacyItemOpensThePrivacyPage()
+        {
+            Host.SelectMenuItem("nav_help");
+            WaitFor("\"Privacy Policy\"");
+            Host.Tap("Privacy Policy");
+            Assert.Contains("TextView #android:text1 \"Privacy Policy\"", WaitFor("XmlParserActivity"));
+        }
+
+        [Fact]
+        public void LogOutGoesBackToThePasswordStepWithTheAccountListed()
+        {
+            Host.SelectMenuItem("nav_logout");
+            Assert.Contains("Spinner #sAccounts selected=0 \"ann@example.com\" of 2", WaitFor("Welcome Back"));
+            Assert.Null(ChatApp.Instance.AccountManager.CurrentAccount);
+        }
+    }
+}
