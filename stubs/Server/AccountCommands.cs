@@ -69,12 +69,22 @@ namespace Server
                 ["logout"] = (b, r) => Logout(b),
                 ["sync"] = (b, r) => Sync(b),
                 ["invites"] = (b, r) => Invites(b),
+                ["push"] = (b, r) => Push(b),
+                ["invite"] = (b, r) => Invite(b),
+                ["saveContact"] = (b, r) => SaveContact(b),
+                ["deleteContact"] = (b, r) => DeleteContact(b),
+                ["respondInvite"] = (b, r) => RespondInvite(b),
+                ["enterpriseInvites"] = (b, r) => EnterpriseInvites(b),
+                ["respondEnterpriseInvite"] = (b, r) => RespondEnterpriseInvite(b),
+                ["requestEnterpriseInvite"] = (b, r) => RequestEnterpriseInvite(b),
             };
             admin = new Dictionary<string, Func<JsonObject, HttpRequest, JsonObject>>
             {
                 ["enterprise"] = (b, r) => Enterprise(b),
                 ["approve-push"] = (b, r) => ApprovePush(b),
                 ["second-factor"] = (b, r) => SetSecondFactor(b),
+                ["popup"] = (b, r) => Popup(b),
+                ["enterprise-invite"] = (b, r) => InviteToEnterprise(b),
             };
         }
 

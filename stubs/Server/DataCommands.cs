@@ -8,7 +8,7 @@ namespace Server
     internal sealed partial class AccountCommands
     {
         /// <summary>
-        /// The server grants no paid plan: every account is on a trial of this length from sign-up.
+        /// Every account is on a trial of this length from sign-up until it joins an enterprise.
         /// </summary>
         private static readonly TimeSpan TrialLength = TimeSpan.FromDays(30);
 
@@ -19,21 +19,29 @@ namespace Server
         /// <summary>
         /// The client's EntityType numbers of the events the server writes itself.
         /// </summary>
-        private const int ProfileEntity = 1;
+        private const int ProfileEntity = 1, ContactEntity = 2, InvitationEntity = 3, PopupEntity = 9;
 
         /// <summary>
-        /// The invitations to the user that wait for an answer.
+        /// The client's ContactStatus of an accepted contact (0 is invited).
+        /// </summary>
+        private const int AcceptedStatus = 2;
+
+        /// <summary>
+        /// The invitations to and from the user that wait for an answer.
         /// </summary>
         private JsonObject Invites(JsonObject b)
         {
             var email = FindSession(b).Email;
-            var received = new JsonArray();
-            foreach (var invitation in db.Table<Invitation>().Where(x => x.ToEmail == email && x.Response == null))
+            var received = db.Table<Invitation>().Where(x => x.ToEmail == email && x.Response == null).ToList();
+            var sent = db.Table<Invitation>().Where(x => x.FromEmail == email && x.Response == null).ToList();
+            return new JsonObject
             {
-                var from = FindAccount(invitation.FromEmail);
-                received.Add(new JsonObject { ["userId"] = from.Id, ["username"] = from.FullName, ["email"] = from.Email });
-            }
-            return new JsonObject { ["received"] = received };
+                ["received"] = new JsonArray(received.Select(x => (JsonNode) InviterJson(FindAccount(x.FromEmail))).ToArray()),
+                ["sent"] = new JsonArray(sent.Select(x => (JsonNode) new JsonObject
+                {
+                    ["userId"] = db.Find<Account>(x.ToEmail)?.Id ?? 0, ["username"] = Entry(email, x.ToEmail).Name ?? x.ToEmail, ["email"] = x.ToEmail,
+                }).ToArray()),
+            };
         }
 
         /// <summary>
@@ -43,6 +51,7 @@ namespace Server
         private JsonObject Sync(JsonObject b)
         {
             var account = FindAccount(FindSession(b).Email);
+            var paid = account.Plan == "enterprise";
             var after = b["after"]?.GetValue<long>() ?? 0;
             var streamId = Opt(b, "streamId");
             var events = db.Table<Event>().Where(x => x.Owner == account.Email && x.Id > after && (x.StreamId == null || x.StreamId != streamId))
@@ -58,8 +67,8 @@ namespace Server
                 ["more"] = events.Count > EventsPage,
                 ["license"] = new JsonObject
                 {
-                    ["status"] = "trial",
-                    ["expiration"] = (account.Created + TrialLength).ToString("o"),
+                    ["status"] = paid ? "paid" : "trial",
+                    ["expiration"] = (paid ? account.PlanExpires : account.Created + TrialLength).ToString("o"),
                     ["totalStorage"] = TrialStorage,
                     ["usedStorage"] = 0,
                 },
@@ -67,19 +76,27 @@ namespace Server
         }
 
         /// <summary>
-        /// Tells the user's devices the new name and status, as a Profile event of the server.
+        /// Tells the user's devices, and those of each user who accepted them as a contact, the new
+        /// name and status, as a Profile event of the server.
         /// </summary>
         private void ProfileChanged(Account account)
         {
-            Append(account.Email, ProfileEntity, account.Email,
-                new JsonObject { ["fullName"] = account.FullName, ["status"] = account.StatusMessage }.ToJsonString(), null);
+            var profile = new JsonObject { ["fullName"] = account.FullName, ["status"] = account.StatusMessage };
+            var owners = db.Table<ContactEntry>().Where(x => x.Email == account.Email && x.Status == AcceptedStatus).ToList().Select(x => x.Owner);
+            foreach (var owner in owners.Prepend(account.Email).Distinct())
+            {
+                Append(owner, ProfileEntity, account.Email, profile);
+            }
         }
 
-        private void Append(string owner, int entityType, string entityId, string data, string author)
+        /// <summary>
+        /// Appends an event of the server (plain JSON, no author) to the owner's stream.
+        /// </summary>
+        private void Append(string owner, int entityType, string entityId, JsonObject data, string floatId = null)
         {
             db.Insert(new Event
             {
-                Owner = owner, EntityType = entityType, EntityId = entityId, Data = data, Author = author, Created = DateTime.UtcNow
+                Owner = owner, EntityType = entityType, EntityId = entityId, FloatId = floatId, Data = data.ToJsonString(), Created = DateTime.UtcNow
             });
         }
     }

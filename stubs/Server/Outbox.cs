@@ -26,15 +26,16 @@ namespace Server
         }
 
         /// <summary>
-        /// Sends by prompt "sms", "email", "call" or "push" (code null).
+        /// Sends by prompt "sms", "email", "call", "push" (code null) or "invite" (code null, from the inviter's email).
         /// </summary>
-        internal void Add(string prompt, string address, string code)
+        internal void Add(string prompt, string address, string code, string from = null)
         {
             var line = prompt switch
             {
                 "sms" => $"SMS to {address}: {code}",
                 "email" => $"Email to {address}: {code}",
                 "call" => $"Call to {address}: {code}",
+                "invite" => $"Invitation to {address} from {from}",
                 _ => $"Push to {address}: approve with POST /admin/approve-push",
             };
             lock (messages)

@@ -27,6 +27,11 @@ namespace Server
         public string SecondFactor { get; set; }
         public string StatusMessage { get; set; }
         public DateTime Created { get; set; }
+        /// <summary>
+        /// Null on the trial; "enterprise" once the user joined one, paid until PlanExpires.
+        /// </summary>
+        public string Plan { get; set; }
+        public DateTime PlanExpires { get; set; }
 
         public string Salt { get; set; }
         public int Iterations { get; set; }
@@ -93,6 +98,37 @@ namespace Server
         public string ToEmail { get; set; }
         public string FromEmail { get; set; }
         public string Response { get; set; }
+        public DateTime Created { get; set; }
+    }
+
+    /// <summary>
+    /// One of Owner's contacts, by the contact's lower-case Email; Status is 0 (invited) or 2 (accepted).
+    /// </summary>
+    internal sealed class ContactEntry
+    {
+        [PrimaryKey]
+        public string Id { get; set; }
+        [Indexed]
+        public string Owner { get; set; }
+        public string Email { get; set; }
+        public string Name { get; set; }
+        public string Phone { get; set; }
+        public int Status { get; set; }
+    }
+
+    /// <summary>
+    /// An invitation to join an enterprise; Code is the one last e-mailed, Response null, "yes" or "no".
+    /// </summary>
+    internal sealed class EnterpriseInvite
+    {
+        [PrimaryKey]
+        public string Id { get; set; }
+        [Indexed]
+        public string Email { get; set; }
+        public string Domain { get; set; }
+        public string CompanyName { get; set; }
+        public string Code { get; set; }
+        public string Response { get; set; }
     }
 
     /// <summary>
@@ -118,6 +154,16 @@ namespace Server
         public bool EraseChain { get; set; }
         public bool Silent { get; set; }
         public DateTime Created { get; set; }
+
+        /// <summary>
+        /// The same event, unsaved, for another user's stream.
+        /// </summary>
+        public Event CopyFor(string owner)
+        {
+            var copy = (Event) MemberwiseClone();
+            copy.Owner = owner;
+            return copy;
+        }
     }
 
     internal sealed class Recovery
@@ -148,6 +194,8 @@ namespace Server
             Db.CreateTable<Recovery>();
             Db.CreateTable<Invitation>();
             Db.CreateTable<Event>();
+            Db.CreateTable<ContactEntry>();
+            Db.CreateTable<EnterpriseInvite>();
         }
 
         public void Dispose()

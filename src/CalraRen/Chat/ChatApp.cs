@@ -83,7 +83,7 @@ namespace CalraRen.Chat
             AccountManager = new AccountManager(commonStorage, storage, archive, EvdavanApp, Messenger);
             ThemeManager = new ThemeManager(commonStorage, Messenger);
             Cache = new ChatCache(ThemeManager);
-            ContactsManager = new ContactsManager(storage);
+            ContactsManager = new ContactsManager(Sync, EvdavanApp, AccountManager);
             LicenseManager = new LicenseManager(storage);
             EnterpriseManager = new EnterpriseManager(storage, commonStorage, AccountManager);
             PopupQueue = new PopupQueue();

@@ -290,6 +290,19 @@ namespace CalraRen.Chat
             }
         }
 
+        /// <summary>
+        /// The invitations to the user that wait for an answer, as the server last listed them.
+        /// </summary>
+        internal void InvitesChanged(Invite[] received)
+        {
+            CurrentInvites.Clear();
+            foreach (var invite in received)
+            {
+                CurrentInvites.Add(invite);
+            }
+            whenInvites.OnNext(new InvitesUpdate(received));
+        }
+
         public void SendEmailVerificationCode(bool resend)
         {
             throw new NotImplementedException();
@@ -315,138 +328,14 @@ namespace CalraRen.Chat
                 PhoneVerified = session.Value<bool>("phoneVerified"),
                 IsSsoUser = !string.IsNullOrEmpty(domain),
                 PublicKeyHash = EvdavanCrypto.HashSha256(session.Value<string>("publicKey"), true),
-                KeyChain = new AccountKeyChain(dataKey)
+                KeyChain = new AccountKeyChain(dataKey, EvdavanCrypto.VerifiedDecrypt(dataKey,
+                    EvdavanCrypto.Base64UrlDecode(session.Value<string>("encryptedPrivateKey"))), session.Value<string>("publicKey"))
             };
         }
 
         private static string Wrap(byte[] key, byte[] data)
         {
             return EvdavanCrypto.Base64UrlEncode(EvdavanCrypto.VerifiedEncrypt(key, data));
-        }
-    }
-
-    /// <summary>
-    /// Keeps the user's storage in step with the server. A sync pulls the events of the user's
-    /// stream after the last one this device has, applies each to the storage, keeps it in the
-    /// archive, and reports the lists that changed, with the licence. It runs at sign-in, when a
-    /// screen asks, and every few seconds while a screen of the app is in front. WhenSyncStatus goes
-    /// Syncing, Completed, then Enforcements once the screens may check the organisation's rules.
-    /// </summary>
-    public class SyncManager
-    {
-        private static readonly Logger Log = new Logger(typeof(SyncManager));
-        private static readonly TimeSpan Period = TimeSpan.FromSeconds(5);
-        private readonly BehaviorSubject<SyncStatus> syncStatus = new BehaviorSubject<SyncStatus>(SyncStatus.Done);
-        private readonly Subject<IEnumerable<ItemUpdate>> whenConversationsChanged = new Subject<IEnumerable<ItemUpdate>>();
-        private readonly Subject<IEnumerable<ItemUpdate>> whenContactsChanged = new Subject<IEnumerable<ItemUpdate>>();
-        private readonly Subject<IEnumerable<ItemUpdate>> whenGalleryChanged = new Subject<IEnumerable<ItemUpdate>>();
-        private readonly IArchive archive;
-        private readonly EvdavanApp evdavanApp;
-        private Task running;
-
-        public SyncManager(IStorage storage, IArchive archive, EvdavanApp evdavanApp)
-        {
-            Storage = storage;
-            this.archive = archive;
-            this.evdavanApp = evdavanApp;
-            Observable.Interval(Period).Where(_ => InFront && ChatApp.Instance.Sync == this && ChatApp.Instance.AccountManager.CurrentAccount != null)
-                .Subscribe(_ => Sync().Subscribe(x => { }, e => { }));
-        }
-
-        public IStorage Storage { get; }
-        public SyncStatus SyncStatus => syncStatus.Value;
-
-        /// <summary>
-        /// Set while a screen of the app is in front; the periodic sync runs only then.
-        /// </summary>
-        public bool InFront { get; set; }
-
-        /// <summary>
-        /// Each change of SyncStatus, starting with the current one.
-        /// </summary>
-        public IObservable<SyncStatus> WhenSyncStatus => syncStatus;
-
-        public IObservable<IEnumerable<ItemUpdate>> WhenConversationsChanged => whenConversationsChanged;
-        public IObservable<IEnumerable<ItemUpdate>> WhenContactsChanged => whenContactsChanged;
-        public IObservable<IEnumerable<ItemUpdate>> WhenGalleryChanged => whenGalleryChanged;
-
-        /// <summary>
-        /// Pulls the signed-in user's changes; a sync asked for while one runs joins it. It
-        /// completes when the storage holds them, and fails with the error that stopped it.
-        /// </summary>
-        public IObservable<Unit> Sync()
-        {
-            lock (syncStatus)
-            {
-                if (running == null || running.IsCompleted)
-                {
-                    running = Task.Run(Pull);
-                }
-                return running.ToObservable();
-            }
-        }
-
-        private async Task Pull()
-        {
-            var account = ChatApp.Instance.AccountManager.CurrentAccount;
-            if (account == null)
-            {
-                return;
-            }
-            syncStatus.OnNext(SyncStatus.Syncing);
-            try
-            {
-                JObject answer;
-                do
-                {
-                    answer = await evdavanApp.Command("sync",
-                        new {authorization = account.Authorization, after = Math.Max(0, archive.SyncPoint), streamId = archive.StreamId});
-                    if (account != ChatApp.Instance.AccountManager.CurrentAccount)
-                    {
-                        return;
-                    }
-                    var events = answer["events"].Select(x => (JObject) x).ToArray();
-                    foreach (var item in events)
-                    {
-                        Apply(account, item);
-                    }
-                    if (events.Length > 0)
-                    {
-                        archive.AddItems(events.Select(ToArchiveItem).ToArray());
-                        archive.SyncPoint = events.Last().Value<long>("id");
-                    }
-                } while (answer.Value<bool>("more"));
-                ChatApp.Instance.LicenseManager.Update(new ChatLicense(answer["license"]?.ToString(Newtonsoft.Json.Formatting.None), null));
-                syncStatus.OnNext(SyncStatus.Completed);
-                syncStatus.OnNext(SyncStatus.Enforcements);
-            }
-            catch (Exception e)
-            {
-                Log.Error(e);
-                syncStatus.OnNext(SyncStatus.Done);
-                throw;
-            }
-        }
-
-        /// <summary>
-        /// Brings one event into the storage.
-        /// </summary>
-        private void Apply(Account account, JObject item)
-        {
-            switch ((EntityType) item.Value<int>("entityType"))
-            {
-                case EntityType.Profile when item.Value<string>("entityId") == account.Email:
-                    var profile = JObject.Parse(item.Value<string>("data"));
-                    Storage.Profile = new ChatProfile {Name = profile.Value<string>("fullName"), StatusMessage = profile.Value<string>("status")};
-                    break;
-            }
-        }
-
-        private static ArchiveItem ToArchiveItem(JObject item)
-        {
-            return ArchiveItem.FromArchiveStorage(0, item.Value<long>("id"), item.Value<string>("keyId"), item.Value<string>("data"), null, null,
-                item.Value<string>("attachment"), item.Value<string>("floatId"), (EntityType) item.Value<int>("entityType"),
-                item.Value<string>("entityId"), item.Value<long>("eraseEvent"), item.Value<bool>("eraseChain"), item.Value<bool>("silent"));
         }
     }
 
@@ -599,29 +488,63 @@ namespace CalraRen.Chat
     }
 
     /// <summary>
-    /// Contacts and the conversations with them.
+    /// Contacts and the conversations with them. Inviting, editing and deleting go through the
+    /// server, whose Contact events bring the result into the storage at the sync that follows. A
+    /// new conversation gets a key of its own (its id is the conversation's), shared with each
+    /// participant wrapped with their public key.
     /// </summary>
     public class ContactsManager
     {
-        private readonly IStorage storage;
+        private static readonly Logger Log = new Logger(typeof(ContactsManager));
+        private readonly SyncManager sync;
+        private readonly EvdavanApp evdavanApp;
+        private readonly AccountManager accountManager;
 
-        public ContactsManager(IStorage storage)
+        public ContactsManager(SyncManager sync, EvdavanApp evdavanApp, AccountManager accountManager)
         {
-            this.storage = storage;
+            this.sync = sync;
+            this.evdavanApp = evdavanApp;
+            this.accountManager = accountManager;
         }
 
         /// <summary>
-        /// The id of the conversation with exactly these contacts.
+        /// The id of the conversation with exactly these contacts, started when there is none yet;
+        /// null when a contact has not accepted yet, so nothing can be shared with them.
         /// </summary>
         public string GetConversationFor(params string[] contactIds)
         {
+            var storage = sync.Storage;
             var conversation = storage.GetConversationForContacts(contactIds, false);
             if (conversation != null)
             {
                 return conversation.Id;
             }
-            // A new conversation is started on the server.
-            throw new NotImplementedException();
+            var contacts = contactIds.Select(storage.GetContact).ToArray();
+            if (contacts.Any(x => string.IsNullOrEmpty(x?.PublicKey)))
+            {
+                return null;
+            }
+            var account = accountManager.CurrentAccount;
+            var id = Guid.NewGuid().ToString("N");
+            var created = DateTime.UtcNow;
+            var members = contacts.Select(x => (x.Email, x.PublicKey, Name: x.DisplayName))
+                .Append((account.Email, account.KeyChain.PublicKey, storage.Profile?.Name)).ToArray();
+            var keyRecords = sync.NewKey(account, id, members.Select(x => (x.Email, x.PublicKey)));
+            var data = new JObject
+            {
+                ["id"] = id,
+                ["created"] = created,
+                ["participants"] = new JArray(members.Select(x => new JObject
+                {
+                    ["email"] = x.Email, ["publicKeyHash"] = EvdavanCrypto.HashSha256(x.PublicKey, true), ["name"] = x.Name
+                }))
+            };
+            storage.StoreConversation(new Conversation(id, contacts.Select(x => new ConversationParticipant
+            {
+                ContactId = x.Id, PublicKeyHash = EvdavanCrypto.HashSha256(x.PublicKey, true), DisplayName = x.DisplayName
+            }).ToArray(), created, null, default, 0, created, storage.Profile?.Name, null));
+            sync.Send(keyRecords.Append(sync.NewRecord(EntityType.Conversation, id, id, data.ToString(), members.Select(x => x.Email), id)).ToArray());
+            return id;
         }
 
         public string GetConversationFor(ChatContact contact)
@@ -634,7 +557,38 @@ namespace CalraRen.Chat
         /// </summary>
         public string Invite(NativeContact contact)
         {
-            throw new NotImplementedException();
+            var id = Guid.NewGuid().ToString("N");
+            Invite(contact.Email, contact.FullName, contact.Phone, id).ContinueWith(x => Log.Error(x.Exception), TaskContinuationOptions.OnlyOnFaulted);
+            return id;
+        }
+
+        /// <summary>
+        /// Saves the contact and sends the invitation (again, for a contact the user has).
+        /// </summary>
+        public Task Invite(string email, string name, string phone, string contactId = null)
+        {
+            return Command("invite", new {email, name, phone, contactId});
+        }
+
+        public Task SaveContact(string contactId, string name, string phone)
+        {
+            return Command("saveContact", new {contactId, name, phone});
+        }
+
+        public Task DeleteContact(string contactId)
+        {
+            return Command("deleteContact", new {contactId});
+        }
+
+        /// <summary>
+        /// Runs a command of the signed-in user, then syncs to bring its result in.
+        /// </summary>
+        private async Task Command(string name, object input)
+        {
+            var body = JObject.FromObject(input);
+            body["authorization"] = accountManager.CurrentAccount.Authorization;
+            await evdavanApp.Command(name, body);
+            await sync.Sync();
         }
     }
 

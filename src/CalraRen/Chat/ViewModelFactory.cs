@@ -20,12 +20,12 @@ namespace CalraRen.Chat
 
         public static INativeContacts CreateNativeContactsVM(NativeContact[] contacts)
         {
-            throw new NotImplementedException();
+            return new NativeContactsVM(contacts, ChatApp.Instance.ContactsManager);
         }
 
         public static IContactProfile CreateContactProfileVm(ChatContact contact)
         {
-            throw new NotImplementedException();
+            return new ContactProfileVM(contact, ChatApp.Instance.Sync, ChatApp.Instance.ContactsManager);
         }
 
         public static ConversationVM CreateConversationVM(string conversationId)

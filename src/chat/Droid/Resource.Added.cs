@@ -453,6 +453,8 @@ namespace chat.Droid
             public const int vseparator = 2131297239;
             public const int webView_frame = 2131297240;
             public const int wv_message_body = 2131297241;
+            public const int rvInvitations = 2131297242;
+            public const int tvNoInvitations = 2131297243;
         }
 
         public partial class Layout
@@ -553,6 +555,7 @@ namespace chat.Droid
             public const int view_search_message = 2131427617;
             public const int view_search_native_contact = 2131427618;
             public const int view_webview_dialog = 2131427619;
+            public const int invitations_fragment = 2131427620;
         }
 
         public partial class Menu

@@ -380,7 +380,7 @@ namespace Android.Content.PM
 
 namespace Android.Content
 {
-    /// <summary>No content providers are installed: contacts and media queries return empty cursors; file and resource URIs open.</summary>
+    /// <summary>The phone book is the one content provider installed; media queries return empty cursors; file and resource URIs open.</summary>
     public class ContentResolver : Java.Lang.Object
     {
         public const string SchemeContent = "content";
@@ -430,6 +430,10 @@ namespace Android.Content
 
         public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
         {
+            if (uri?.Authority == "com.android.contacts")
+            {
+                return PhoneBook(uri, projection ?? new string[0]);
+            }
             var path = LocalPath(uri);
             if (path != null && File.Exists(path))
             {
@@ -438,6 +442,29 @@ namespace Android.Content
                     new[] { new object[] { info.Name, info.Length, path, Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(info.Extension.TrimStart('.')) } });
             }
             return new Android.Database.MatrixCursor(projection ?? new string[0], new object[0][]);
+        }
+
+        /// <summary>
+        /// The phone book: contacts.json in the data folder, an array of {id, name, phone, email}.
+        /// Its phones and its emails come as the contacts provider's data rows.
+        /// </summary>
+        private Android.Database.ICursor PhoneBook(Android.Net.Uri uri, string[] projection)
+        {
+            var file = Path.Combine(host.DataDir, "contacts.json");
+            var entries = File.Exists(file) ? System.Text.Json.JsonDocument.Parse(File.ReadAllText(file)).RootElement.EnumerateArray().ToArray()
+                : new System.Text.Json.JsonElement[0];
+            var kind = uri.Path.EndsWith("phones") ? "phone" : "email";
+            string Field(System.Text.Json.JsonElement e, string name) => e.TryGetProperty(name, out var v) ? v.ToString() : null;
+            var rows = entries.Where(e => Field(e, kind) != null).Select(e => projection.Select(column => (object)(column switch
+            {
+                "contact_id" => Field(e, "id"),
+                "display_name" => Field(e, "name"),
+                "data1" => Field(e, kind),
+                "data2" => "2",
+                "has_phone_number" => Field(e, "phone") == null ? "0" : "1",
+                _ => null
+            })).ToArray()).ToArray();
+            return new Android.Database.MatrixCursor(projection, rows);
         }
 
         public int Delete(Android.Net.Uri url, string where, string[] selectionArgs)

@@ -341,8 +341,9 @@ namespace Android.App
             var type = ResolveActivityType(intent);
             if (type == null)
             {
-                // The phone's browser opens web addresses, and its store app the market: ones.
-                if (intent.Action == Intent.ActionChooser || (intent.Action == Intent.ActionView &&
+                // The phone's browser opens web addresses, its store app the market: ones, and its
+                // contacts app adds a contact.
+                if (intent.Action == Intent.ActionChooser || intent.Action == "android.intent.action.INSERT" || (intent.Action == Intent.ActionView &&
                     (intent.Data?.Scheme?.StartsWith("http") == true || intent.Data?.Scheme == "market")))
                 {
                     lock (ExternalIntents)

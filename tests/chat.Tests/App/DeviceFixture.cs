@@ -43,7 +43,7 @@ namespace chat.Tests.App
                 url = ServerProgram.Address(Server);
             }
             Environment.SetEnvironmentVariable("DRANENEX_SERVER_URL", url);
-            Host = global::Device.Device.Boot(NewDir());
+            Host = global::Device.Device.Boot(DeviceDir = NewDir());
         }
 
         /// <summary>
@@ -53,29 +53,33 @@ namespace chat.Tests.App
             Server.Services.GetRequiredService<Outbox>().Messages.Last(m => m.Address == address).Code;
 
         /// <summary>
+        /// The data folder of the phone in use.
+        /// </summary>
+        protected string DeviceDir { get; private set; }
+
+        /// <summary>
         /// Turns the phone off and starts another with a data folder of its own.
         /// </summary>
         protected void NewDevice()
         {
-            Host.Dispose();
-            Host = global::Device.Device.Boot(NewDir());
+            Reboot(NewDir());
         }
 
         /// <summary>
-        /// Turns the phone off and on again.
+        /// Turns the phone off and on again, or starts the phone of that data folder instead.
         /// </summary>
-        protected void Reboot()
+        protected void Reboot(string dir = null)
         {
             Host.Dispose();
-            Host = global::Device.Device.Boot(dirs.Last());
+            Host = global::Device.Device.Boot(DeviceDir = dir ?? DeviceDir);
         }
 
         /// <summary>
         /// Makes an account, with its phone checked and its security question set, as sign-up does.
         /// </summary>
-        protected void CreateAccount(string email, string password, string phone = "+15550001111")
+        protected void CreateAccount(string email, string password, string phone = "+15550001111", string name = "Ann Lee")
         {
-            var (account, _) = ChatApp.Instance.AccountManager.Register(email, password, "Ann Lee", phone).GetAwaiter().GetResult();
+            var (account, _) = ChatApp.Instance.AccountManager.Register(email, password, name, phone).GetAwaiter().GetResult();
             ChatApp.Instance.EvdavanApp.Command("verifyPhone", new {authorization = account.Authorization, code = LastCode(phone)}).Wait();
             var question = new SecurityQuestionVM(account.Authorization, ChatApp.Instance.EvdavanApp, account.KeyChain.DataKey,
                 Observer.Create<string>(e => throw new Exception(e)), Observer.Create<bool>(_ => { }), false)
@@ -87,6 +91,20 @@ namespace chat.Tests.App
             var created = question.WhenBackupCreated.FirstAsync().ToTask();
             question.OnResetSecurityQuestion();
             Assert.True(created.Wait(10000));
+        }
+
+        /// <summary>
+        /// Signs in from the sign-in screen, on a device that the account already uses.
+        /// </summary>
+        protected void SignIn(string email, string password)
+        {
+            var accounts = System.Text.RegularExpressions.Regex.Match(WaitFor("LoginActivity"), "Spinner #sAccounts .* of (\\d+)");
+            if (accounts.Success)
+            {
+                Host.SelectItem("sAccounts", int.Parse(accounts.Groups[1].Value) - 1);
+            }
+            Step("Welcome Back", ("etEmail", email));
+            Step("activity chat.Droid.App.Main.MainActivity", ("etPassword", password));
         }
 
         /// <summary>

@@ -75,15 +75,19 @@ namespace CalraRen.Chat.Model
     }
 
     /// <summary>
-    /// The account's keys once unwrapped.
+    /// The account's keys once unwrapped, and its public key (SubjectPublicKeyInfo, base64url).
     /// </summary>
     public class AccountKeyChain
     {
-        public AccountKeyChain(byte[] dataKey)
+        public AccountKeyChain(byte[] dataKey, byte[] privateKey = null, string publicKey = null)
         {
             DataKey = dataKey;
+            PrivateKey = privateKey;
+            PublicKey = publicKey;
         }
 
         public byte[] DataKey { get; }
+        public byte[] PrivateKey { get; }
+        public string PublicKey { get; }
     }
 }

@@ -10,9 +10,31 @@ namespace CalraRen.Chat.Model
         None = 0,
 
         /// <summary>
-        /// A user's name and status, written by the server: {fullName, status}.
+        /// A user's name and status, written by the server: {fullName, status}; the entity is the
+        /// user's email.
         /// </summary>
-        Profile = 1
+        Profile = 1,
+
+        /// <summary>
+        /// One of the user's contacts, written by the server: {id, name, email, phone, status,
+        /// userId, publicKey, profileName, enterprise, deleted}.
+        /// </summary>
+        Contact = 2,
+
+        /// <summary>
+        /// The invitations to the user changed (written by the server).
+        /// </summary>
+        Invitation = 3,
+
+        /// <summary>
+        /// A shared key for the user, wrapped with the user's public key; the entity is its id.
+        /// </summary>
+        Key = 4,
+
+        /// <summary>
+        /// A conversation with its participants, encrypted with its key.
+        /// </summary>
+        Conversation = 5
     }
 
     /// <summary>

@@ -264,6 +264,15 @@ namespace CalraRen.Chat.Model
         public string Caption => $"{Name} (+{RegionPrefix})";
 
         /// <summary>
+        /// The number with this region's dialling code, e.g. "+15550001234"; null when it has no digits.
+        /// </summary>
+        public string FullNumber(string number)
+        {
+            var digits = new string((number ?? "").Where(char.IsDigit).ToArray());
+            return digits.Length == 0 ? null : "+" + RegionPrefix + digits;
+        }
+
+        /// <summary>
         /// The regions the phone fields offer.
         /// </summary>
         public static PhoneRegion[] All { get; } =

@@ -17,6 +17,15 @@ namespace CalraRen.Chat.Utils
         /// <summary>
         /// JSON text of the array; null stays null.
         /// </summary>
+        /// <summary>
+        /// True for one plain address such as "ann@example.com".
+        /// </summary>
+        public static bool IsEmail(this string text)
+        {
+            return !string.IsNullOrEmpty(text) && System.Net.Mail.MailAddress.TryCreate(text, out var address) &&
+                   address.Address == text && address.Host.Contains(".");
+        }
+
         public static string SerializeStringArray(string[] values)
         {
             return values == null ? null : JsonConvert.SerializeObject(values);

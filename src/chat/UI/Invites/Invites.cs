@@ -1,5 +1,6 @@
 using System;
 using System.Reactive.Linq;
+using System.Threading.Tasks;
 using System.Linq;
 using CalraRen.Chat;
 using CalraRen.Chat.Model;
@@ -19,13 +20,20 @@ namespace chat.UI.Invites
     {
         private readonly ChatApp chatApp;
 
-        private InvitesVM(ChatApp chatApp, Invite[] invites)
+        private InvitesVM(ChatApp chatApp, Invite[] invites, Invite[] sent = null)
         {
             this.chatApp = chatApp;
             Invites = invites ?? new Invite[0];
+            Sent = sent ?? new Invite[0];
         }
 
         public Invite[] Invites { get; }
+
+        /// <summary>
+        /// The user's own invitations that wait for an answer.
+        /// </summary>
+        public Invite[] Sent { get; }
+
         public int TotalInvites => Invites.Length;
 
         public static IInvites FromInvites(ChatApp chatApp, Invite[] invites)
@@ -42,8 +50,23 @@ namespace chat.UI.Invites
             {
                 var answer = await chatApp.EvdavanApp.Command("invites",
                     new {authorization = chatApp.AccountManager.CurrentAccount?.Authorization});
-                return FromInvites(chatApp, answer["received"].ToObject<Invite[]>());
+                return (IInvites) new InvitesVM(chatApp, answer["received"].ToObject<Invite[]>(), answer["sent"]?.ToObject<Invite[]>());
             });
+        }
+
+        /// <summary>
+        /// Accepts or declines the invitation; accepting makes the two users contacts of each other
+        /// at their next sync.
+        /// </summary>
+        public static async Task Respond(ChatApp chatApp, Invite invite, bool accept)
+        {
+            await chatApp.EvdavanApp.Command("respondInvite", new
+            {
+                authorization = chatApp.AccountManager.CurrentAccount.Authorization,
+                userId = invite.UserId,
+                response = accept ? "accepted" : "declined"
+            });
+            await chatApp.Sync.Sync();
         }
     }
 }

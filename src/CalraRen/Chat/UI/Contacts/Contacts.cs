@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using CalraRen.Chat.Model;
 using CalraRen.Chat.UI.Chat;
 using CalraRen.Chat.UI.Chat.Contacts;
+using CalraRen.Chat.Utils;
 using DraneNex.Models;
 
 namespace CalraRen.Chat.UI.Contacts
@@ -66,15 +69,20 @@ namespace CalraRen.Chat.UI.Contacts
         public string SelectedFilter { get; set; } = AllFilter;
         public IObservable<IEnumerable<ItemUpdate>> WhenContactsChanged => sync.WhenContactsChanged;
 
-        /// <summary>
-        /// The ids of the contacts whose name or email holds the text, grouped by the name's
-        /// first letter ("#" for anything else).
-        /// </summary>
         public IEnumerable<IGrouping<string, string>> GetContacts(string filter)
         {
             var contacts = SelectedFilter == EnterpriseFilter
                 ? sync.Storage.GetEnterpriseContacts()
                 : sync.Storage.GetAllContacts().AllContacts;
+            return Grouped(contacts, filter);
+        }
+
+        /// <summary>
+        /// The ids of the contacts whose name or email holds the text, A to Z under their name's
+        /// first letter ("#" for anything else, last).
+        /// </summary>
+        internal static IEnumerable<IGrouping<string, string>> Grouped(IEnumerable<BaseContact> contacts, string filter)
+        {
             return contacts
                 .Where(x => string.IsNullOrEmpty(filter) || (x.DisplayName ?? "").IndexOf(filter, StringComparison.CurrentCultureIgnoreCase) >= 0
                             || (x.Email ?? "").IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0)
@@ -90,12 +98,21 @@ namespace CalraRen.Chat.UI.Contacts
 
         public void Delete(string contactId)
         {
-            throw new NotImplementedException();
+            Run(contactsManager.DeleteContact(contactId));
         }
 
         public void ReInvite(ChatContact contact)
         {
-            throw new NotImplementedException();
+            Run(contactsManager.Invite(contact.Email, contact.FullName, contact.Phone, contact.Id));
+        }
+
+        /// <summary>
+        /// The server's work goes on in the background; its failure shows as the app's errors.
+        /// </summary>
+        internal static void Run(System.Threading.Tasks.Task work)
+        {
+            work.ContinueWith(x => ChatApp.Instance.Platform?.Dialogs.MessageDialog("Error".Tr("Error"), x.Exception.GetBaseException().Message)
+                .Subscribe(), System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
         }
     }
 
@@ -108,13 +125,42 @@ namespace CalraRen.Chat.UI.Contacts
         NativeContact GetContactById(string contactId);
 
         /// <summary>
-        /// How many of these contacts can be invited (they have an email or phone number).
+        /// How many of these contacts can be invited (they have an email).
         /// </summary>
         int InvitableCount(IEnumerable<string> contactIds);
 
         void Invite(string contactId);
         void InviteAll();
         void InviteSelected(string[] contactIds);
+    }
+
+    /// <summary>
+    /// The device's address book; inviting one of its contacts invites its email.
+    /// </summary>
+    public class NativeContactsVM : INativeContacts
+    {
+        private readonly NativeContact[] contacts;
+        private readonly ContactsManager contactsManager;
+
+        public NativeContactsVM(NativeContact[] contacts, ContactsManager contactsManager)
+        {
+            this.contacts = contacts;
+            this.contactsManager = contactsManager;
+        }
+
+        public IEnumerable<IGrouping<string, string>> GetContacts(string filter) => ContactsVM.Grouped(contacts, filter);
+        public NativeContact GetContactById(string contactId) => contacts.FirstOrDefault(x => x.Id == contactId);
+        public int InvitableCount(IEnumerable<string> contactIds) => contactIds.Count(x => GetContactById(x)?.Email != null);
+        public void Invite(string contactId) => InviteSelected(new[] {contactId});
+        public void InviteAll() => InviteSelected(contacts.Select(x => x.Id).ToArray());
+
+        public void InviteSelected(string[] contactIds)
+        {
+            foreach (var contact in contactIds.Select(GetContactById).Where(x => x?.Email != null))
+            {
+                contactsManager.Invite(contact);
+            }
+        }
     }
 
     /// <summary>
@@ -134,17 +180,57 @@ namespace CalraRen.Chat.UI.Contacts
         bool Invite();
     }
 
-    public static class ContactVM
+    /// <summary>
+    /// A new contact, or one of the user's contacts, being edited. Saving a new one invites its
+    /// email through the server; saving a stored one keeps its name and phone.
+    /// </summary>
+    public class ContactVM : IContactEdit
     {
+        private readonly ChatContact contact;
+        private readonly ContactsManager contactsManager;
+        private readonly IDialogs dialogs;
+
+        private ContactVM(ChatContact contact, ContactsManager contactsManager, IDialogs dialogs)
+        {
+            this.contact = contact;
+            this.contactsManager = contactsManager;
+            this.dialogs = dialogs;
+            Name = contact?.FullName;
+            Email = contact?.Email;
+            PhoneRegion = PhoneRegions.FirstOrDefault(x => contact?.Phone != null && contact.Phone.StartsWith("+" + x.RegionPrefix))
+                          ?? PhoneRegions.FirstOrDefault(x => x.CountryCode == Region.DefaultCountryCode) ?? PhoneRegions[0];
+            PhoneNumber = contact?.Phone?.Substring(PhoneRegion.RegionPrefix.Length + 1);
+        }
+
         public static IContactEdit CreateNew(AccountManager accountManager, ContactsManager contactsManager, IDialogs dialogs)
         {
-            throw new NotImplementedException();
+            return new ContactVM(null, contactsManager, dialogs);
         }
 
         public static IContactEdit CreateNew(ChatContact contact, AccountManager accountManager,
             ContactsManager contactsManager, IDialogs dialogs)
         {
-            throw new NotImplementedException();
+            return new ContactVM(contact, contactsManager, dialogs);
+        }
+
+        public string Name { get; set; }
+        public string Email { get; set; }
+        public string PhoneNumber { get; set; }
+        public PhoneRegion PhoneRegion { get; set; }
+        public PhoneRegion[] PhoneRegions => PhoneRegion.All;
+
+        public bool Invite()
+        {
+            var email = Email?.Trim();
+            if (contact == null && !email.IsEmail())
+            {
+                dialogs.MessageDialog("Error".Tr("Error"), "Email_invalidError".Tr("Please enter a valid email address.")).Subscribe();
+                return false;
+            }
+            var name = string.IsNullOrWhiteSpace(Name) ? null : Name.Trim();
+            var phone = PhoneRegion.FullNumber(PhoneNumber);
+            ContactsVM.Run(contact == null ? contactsManager.Invite(email, name, phone) : contactsManager.SaveContact(contact.Id, name, phone));
+            return true;
         }
     }
 
@@ -161,5 +247,57 @@ namespace CalraRen.Chat.UI.Contacts
         void DeleteContact();
         void UpdateContact();
         void RetractSentMessages(bool all);
+    }
+
+    /// <summary>
+    /// A contact's profile, kept current by sync.
+    /// </summary>
+    public class ContactProfileVM : IContactProfile
+    {
+        private readonly SyncManager sync;
+        private readonly ContactsManager contactsManager;
+        private readonly Subject<Unit> whenUpdated = new Subject<Unit>();
+        private readonly IDisposable subscription;
+
+        public ContactProfileVM(ChatContact contact, SyncManager sync, ContactsManager contactsManager)
+        {
+            ChatContact = contact;
+            this.sync = sync;
+            this.contactsManager = contactsManager;
+            subscription = sync.WhenContactsChanged.Where(x => x.Any(u => u.Id == contact.Id)).Subscribe(_ =>
+            {
+                ChatContact = sync.Storage.GetContact(contact.Id) ?? ChatContact;
+                whenUpdated.OnNext(Unit.Default);
+            });
+        }
+
+        public ChatContact ChatContact { get; private set; }
+        public IConversation ConversationVm => null;
+        public IEnumerable<IMedia> Attachments => Enumerable.Empty<IMedia>();
+        public IObservable<Unit> WhenAttachmentsLoaded => Observable.Return(Unit.Default);
+        public IObservable<Unit> WhenUpdated => whenUpdated;
+
+        public void DeleteContact()
+        {
+            ContactsVM.Run(contactsManager.DeleteContact(ChatContact.Id));
+        }
+
+        /// <summary>
+        /// Sends the invitation again.
+        /// </summary>
+        public void UpdateContact()
+        {
+            ContactsVM.Run(contactsManager.Invite(ChatContact.Email, ChatContact.FullName, ChatContact.Phone, ChatContact.Id));
+        }
+
+        public void RetractSentMessages(bool all)
+        {
+            throw new NotImplementedException();
+        }
+
+        public void Dispose()
+        {
+            subscription.Dispose();
+        }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Net.Mail;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
@@ -12,6 +11,7 @@ using CalraRen.API.Evdavan;
 using CalraRen.Chat.Crypto;
 using CalraRen.Chat.Model;
 using CalraRen.Chat.Proto;
+using CalraRen.Chat.Utils;
 using Newtonsoft.Json.Linq;
 
 namespace CalraRen.Chat.UI.Login
@@ -259,12 +259,6 @@ namespace CalraRen.Chat.UI.Login
             });
         }
 
-        private static string FullPhone(PhoneRegion region, string number)
-        {
-            var digits = new string((number ?? "").Where(char.IsDigit).ToArray());
-            return digits.Length == 0 ? null : "+" + region.RegionPrefix + digits;
-        }
-
         private static string NoPasswordMessage => "ChatEnterPassword".Tr("Please enter your master password.");
 
         /// <summary>
@@ -290,8 +284,7 @@ namespace CalraRen.Chat.UI.Login
             public override void Next()
             {
                 var email = Email?.Trim();
-                if (string.IsNullOrEmpty(email) || !MailAddress.TryCreate(email, out var address) ||
-                    address.Address != email || !address.Host.Contains("."))
+                if (!email.IsEmail())
                 {
                     vm.ShowError("Email_invalidError".Tr("Please enter a valid email address."));
                     return;
@@ -436,7 +429,7 @@ namespace CalraRen.Chat.UI.Login
 
             public override void Next()
             {
-                var phone = FullPhone(PhoneRegion, PhoneNumber);
+                var phone = PhoneRegion.FullNumber(PhoneNumber);
                 if (string.IsNullOrWhiteSpace(FullName))
                 {
                     vm.ShowError("ChatEnterName".Tr("Please enter your name."));
@@ -490,7 +483,7 @@ namespace CalraRen.Chat.UI.Login
                     vm.ShowError("ChatEnterName".Tr("Please enter your name."));
                     return;
                 }
-                var phone = phoneRegion == null ? null : FullPhone(phoneRegion, phoneNumber);
+                var phone = phoneRegion?.FullNumber(phoneNumber);
                 vm.Run(async () =>
                 {
                     var (account, verification) = await vm.accountManager.Register(token.Email, token.Password, fullName.Trim(), phone,
