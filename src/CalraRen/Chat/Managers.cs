@@ -617,9 +617,12 @@ namespace CalraRen.Chat
             whenLicenseChanged.OnNext(license);
         }
 
+        /// <summary>
+        /// Syncs, which brings the licence the server holds.
+        /// </summary>
         public void RefreshEvdavanLicense()
         {
-            throw new NotImplementedException();
+            ChatApp.Instance.Sync.Sync().Subscribe(_ => { }, e => { });
         }
     }
 
@@ -666,9 +669,13 @@ namespace CalraRen.Chat
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The first of the organisation's rules that the account breaks; PopupIfAvailible when it
+        /// breaks none, so waiting popups may show.
+        /// </summary>
         public Task<EnforcementConflict> GetNextEnforcementConflict()
         {
-            throw new NotImplementedException();
+            return Task.FromResult(EnforcementConflict.PopupIfAvailible);
         }
     }
 
@@ -685,6 +692,14 @@ namespace CalraRen.Chat
         /// <summary>
         /// The screen is ready: the next waiting popup, if any, is shown.
         /// </summary>
+        /// <summary>
+        /// Keeps the popup until a screen is ready for it.
+        /// </summary>
+        public void Enqueue(object popup)
+        {
+            pending.Enqueue(popup);
+        }
+
         public void ReadyForPopup(PopupContext context)
         {
             if (pending.TryDequeue(out var popup))

@@ -24,8 +24,8 @@ namespace CalraRen.Chat
     /// events after the last one the device has, applies each to the storage, keeps it in the
     /// archive, and reports the lists that changed, with the licence. It runs at sign-in, after the
     /// app's own commands, when a screen asks, and every few seconds while a screen of the app is in
-    /// front. WhenSyncStatus goes Syncing, Completed, then Enforcements once the screens may check
-    /// the organisation's rules.
+    /// front. WhenSyncStatus goes Syncing, FullContactsSync when contacts changed, Completed, then
+    /// Enforcements, when the screens may check the organisation's rules, and back to Done.
     ///
     /// Records the clients share are encrypted: a conversation's records with its key, which goes
     /// to each participant wrapped with their public key; the server's own events (profiles,
@@ -196,7 +196,10 @@ namespace CalraRen.Chat
                     }
                 } while (answer.Value<bool>("more"));
                 ChatApp.Instance.LicenseManager.Update(new ChatLicense(answer["license"]?.ToString(Newtonsoft.Json.Formatting.None), null));
-                Report(changed, EntityType.Contact, whenContactsChanged);
+                if (Report(changed, EntityType.Contact, whenContactsChanged))
+                {
+                    syncStatus.OnNext(SyncStatus.FullContactsSync);
+                }
                 Report(changed, EntityType.Conversation, whenConversationsChanged);
                 if (invitesChanged)
                 {
@@ -205,6 +208,7 @@ namespace CalraRen.Chat
                 }
                 syncStatus.OnNext(SyncStatus.Completed);
                 syncStatus.OnNext(SyncStatus.Enforcements);
+                syncStatus.OnNext(SyncStatus.Done);
             }
             catch (Exception e)
             {
@@ -214,13 +218,14 @@ namespace CalraRen.Chat
             }
         }
 
-        private static void Report(List<(EntityType Type, ItemUpdate Update)> changed, EntityType type, IObserver<IEnumerable<ItemUpdate>> observer)
+        private static bool Report(List<(EntityType Type, ItemUpdate Update)> changed, EntityType type, IObserver<IEnumerable<ItemUpdate>> observer)
         {
             var updates = changed.Where(x => x.Type == type).Select(x => x.Update).ToArray();
             if (updates.Length > 0)
             {
                 observer.OnNext(updates);
             }
+            return updates.Length > 0;
         }
 
         /// <summary>
@@ -282,6 +287,12 @@ namespace CalraRen.Chat
                     return (type, ApplyContact(JObject.Parse(data)));
                 case EntityType.Conversation:
                     return (type, ApplyConversation(account, JObject.Parse(Decrypt(keyId, data))));
+                case EntityType.Popup:
+                    var popup = JObject.Parse(data);
+                    ChatApp.Instance.PopupQueue.Enqueue(popup.Value<string>("kind") == "inviteFriends"
+                        ? new UI.Popups.InviteFriendsVM()
+                        : (object) new UI.Popups.EnterpriseInviteVM(popup.Value<string>("domain"), popup.Value<string>("companyName")));
+                    return (type, null);
                 default:
                     return (type, null);
             }

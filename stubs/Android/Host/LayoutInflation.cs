@@ -297,6 +297,13 @@ namespace Android.App
             {
                 view.Context = context;
             }
+            // android:onClick calls the context's method of that name (in Xamarin one it [Export]s).
+            if (attrs.Get("onClick") is string handler)
+            {
+                var method = context.GetType().GetMethod(handler, new[] { typeof(View) })
+                    ?? throw new Android.Views.InflateException($"android:onClick: {context.GetType().Name} has no method {handler}(View)");
+                view.Click += (s, e) => method.Invoke(context, new object[] { view });
+            }
             return view;
         }
 

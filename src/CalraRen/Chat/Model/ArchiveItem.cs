@@ -34,7 +34,13 @@ namespace CalraRen.Chat.Model
         /// <summary>
         /// A conversation with its participants, encrypted with its key.
         /// </summary>
-        Conversation = 5
+        Conversation = 5,
+
+        /// <summary>
+        /// A popup for the user, written by the server: {kind: "inviteFriends"} or
+        /// {kind: "enterpriseInvite", domain, companyName}.
+        /// </summary>
+        Popup = 9
     }
 
     /// <summary>

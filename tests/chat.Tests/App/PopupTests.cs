@@ -1,0 +1,59 @@
+using CalraRen.Chat;
+using CalraRen.Chat.Model;
+using Xunit;
+
+namespace chat.Tests.App
+{
+    /// <summary>
+    /// The popups the server queues for Ann, shown when she signs in.
+    /// </summary>
+    [Collection("Device")]
+    public class PopupTests : ServerTest
+    {
+        private const string Password = "correct horse 42";
+
+        public PopupTests()
+        {
+            CreateAccount("ann@example.com", Password);
+        }
+
+        [Fact]
+        public void TheInviteFriendsPromptLeadsToThePhoneBook()
+        {
+            Admin("popup", new {email = "ann@example.com", kind = "inviteFriends"});
+            Step("Welcome Back", ("etEmail", "ann@example.com"));
+            Step("InvitePromptActivity", ("etPassword", Password));
+            Host.Tap("tvInvite");
+            WaitFor("activity chat.Droid.App.Main.InviteContactsActivity");
+        }
+
+        [Fact]
+        public void JoiningAnOrganisationWithItsCodeChangesTheLicence()
+        {
+            Admin("enterprise-invite", new {email = "ann@example.com", domain = "acme.example", companyName = "Acme"});
+            SignIn("ann@example.com", Password);
+            WaitFor("\"You've Been Invited to Join Acme.\"");
+            Host.Tap("tv_accept");
+            WaitFor("\"Join Acme\"");
+            Host.TypeText("etVerificationCode", "000000");
+            Host.Tap("Join");
+            Assert.Equal(LicenseStatus.Trial, ChatApp.Instance.LicenseManager.License.Status);
+            Host.TypeText("etVerificationCode", LastCode("ann@example.com"));
+            Host.Tap("Join");
+            WaitFor("activity chat.Droid.App.Main.MainActivity");
+            Assert.Equal(LicenseStatus.Paid, ChatApp.Instance.LicenseManager.License.Status);
+        }
+
+        [Fact]
+        public void ADeclinedOrganisationInviteIsAnswered()
+        {
+            Admin("enterprise-invite", new {email = "ann@example.com", domain = "acme.example", companyName = "Acme"});
+            SignIn("ann@example.com", Password);
+            WaitFor("\"You've Been Invited to Join Acme.\"");
+            Host.Tap("tv_decline");
+            var invites = ChatApp.Instance.EvdavanApp.Command("enterpriseInvites",
+                new {authorization = ChatApp.Instance.AccountManager.CurrentAccount.Authorization}).Result;
+            Assert.Empty(invites["invites"]);
+        }
+    }
+}
