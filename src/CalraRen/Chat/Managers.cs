@@ -541,7 +541,7 @@ namespace CalraRen.Chat
             };
             storage.StoreConversation(new Conversation(id, contacts.Select(x => new ConversationParticipant
             {
-                ContactId = x.Id, PublicKeyHash = EvdavanCrypto.HashSha256(x.PublicKey, true), DisplayName = x.DisplayName
+                ContactId = x.Id, PublicKeyHash = EvdavanCrypto.HashSha256(x.PublicKey, true), DisplayName = x.DisplayName, Email = x.Email
             }).ToArray(), created, null, default, 0, created, storage.Profile?.Name, null));
             sync.Send(keyRecords.Append(sync.NewRecord(EntityType.Conversation, id, id, data.ToString(), members.Select(x => x.Email), id)).ToArray());
             return id;

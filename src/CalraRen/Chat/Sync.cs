@@ -39,6 +39,7 @@ namespace CalraRen.Chat
         private readonly Subject<IEnumerable<ItemUpdate>> whenConversationsChanged = new Subject<IEnumerable<ItemUpdate>>();
         private readonly Subject<IEnumerable<ItemUpdate>> whenContactsChanged = new Subject<IEnumerable<ItemUpdate>>();
         private readonly Subject<IEnumerable<ItemUpdate>> whenGalleryChanged = new Subject<IEnumerable<ItemUpdate>>();
+        private readonly Subject<(string ConversationId, ItemUpdate Update)> whenMessagesChanged = new Subject<(string, ItemUpdate)>();
         private readonly ConcurrentDictionary<string, byte[]> keys = new ConcurrentDictionary<string, byte[]>();
         private readonly IArchive archive;
         private readonly EvdavanApp evdavanApp;
@@ -70,6 +71,11 @@ namespace CalraRen.Chat
         public IObservable<IEnumerable<ItemUpdate>> WhenConversationsChanged => whenConversationsChanged;
         public IObservable<IEnumerable<ItemUpdate>> WhenContactsChanged => whenContactsChanged;
         public IObservable<IEnumerable<ItemUpdate>> WhenGalleryChanged => whenGalleryChanged;
+
+        /// <summary>
+        /// Each message added, changed or removed, with its conversation.
+        /// </summary>
+        public IObservable<(string ConversationId, ItemUpdate Update)> WhenMessagesChanged => whenMessagesChanged;
 
         /// <summary>
         /// Pushes what this device wrote and pulls the user's changes. A sync asked for while one
@@ -287,6 +293,9 @@ namespace CalraRen.Chat
                     return (type, ApplyContact(JObject.Parse(data)));
                 case EntityType.Conversation:
                     return (type, ApplyConversation(account, JObject.Parse(Decrypt(keyId, data))));
+                case EntityType.Message:
+                    var message = JObject.Parse(Decrypt(keyId, data));
+                    return (EntityType.Conversation, AddMessage(account, message.Value<string>("conversationId"), ToMessage(message, item.Value<long>("id"))));
                 case EntityType.Popup:
                     var popup = JObject.Parse(data);
                     ChatApp.Instance.PopupQueue.Enqueue(popup.Value<string>("kind") == "inviteFriends"
@@ -347,7 +356,8 @@ namespace CalraRen.Chat
                 {
                     ContactId = contact?.Id,
                     PublicKeyHash = x.Value<string>("publicKeyHash"),
-                    DisplayName = contact?.DisplayName ?? x.Value<string>("name")
+                    DisplayName = contact?.DisplayName ?? x.Value<string>("name"),
+                    Email = x.Value<string>("email")
                 };
             }).ToArray();
             var existing = Storage.GetConversation(id);
@@ -356,6 +366,46 @@ namespace CalraRen.Chat
                 existing?.LastMessageProtectionState ?? default, existing?.NumberOfNewMessages ?? 0, existing?.TimeStamp ?? created,
                 Storage.Profile?.Name, existing?.Draft));
             return new ItemUpdate(existing == null ? UpdateType.Add : UpdateType.Update, id);
+        }
+
+        /// <summary>
+        /// A message of the conversation, sent from this device or received: kept, and shown as
+        /// the conversation's last message; one from someone else counts as new.
+        /// </summary>
+        internal ItemUpdate AddMessage(Account account, string conversationId, ChatMessageData message)
+        {
+            var conversation = Storage.GetConversation(conversationId);
+            if (conversation == null || Storage.GetMessage(message.Id) != null)
+            {
+                return null;
+            }
+            Storage.AddMessages(conversationId, new[] {message});
+            conversation.LastMessage = message.Text;
+            conversation.TimeStamp = message.Created;
+            if (message.SenderPubHash != account.PublicKeyHash)
+            {
+                conversation.NumberOfNewMessages++;
+            }
+            Storage.StoreConversation(conversation);
+            whenMessagesChanged.OnNext((conversationId, new ItemUpdate(UpdateType.Add, message.Id)));
+            return new ItemUpdate(UpdateType.Update, conversationId);
+        }
+
+        /// <summary>
+        /// A message record's JSON as the storage keeps it.
+        /// </summary>
+        internal static ChatMessageData ToMessage(JObject message, long eventId)
+        {
+            return new ChatMessageData
+            {
+                Id = message.Value<string>("id"),
+                EventId = eventId,
+                SenderPubHash = message.Value<string>("sender"),
+                Text = message.Value<string>("text"),
+                Created = message.Value<DateTime>("created"),
+                MinutesToDestroy = message.Value<int>("minutesToDestroy"),
+                Attachment = message["attachment"]?.ToObject<ChatMessageAttachment>()
+            };
         }
 
         private static ArchiveItem ToArchiveItem(JObject item)

@@ -30,7 +30,7 @@ namespace CalraRen.Chat
 
         public static ConversationVM CreateConversationVM(string conversationId)
         {
-            throw new NotImplementedException();
+            return new ConversationVM(conversationId, ChatApp.Instance.Sync, ChatApp.Instance.AccountManager);
         }
 
         public static IConversations CreateConversationsVM()

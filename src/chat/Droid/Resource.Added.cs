@@ -455,6 +455,14 @@ namespace chat.Droid
             public const int wv_message_body = 2131297241;
             public const int rvInvitations = 2131297242;
             public const int tvNoInvitations = 2131297243;
+            public const int rv_messages = 2131297244;
+            public const int et_message = 2131297245;
+            public const int iv_send = 2131297246;
+            public const int tv_header_date = 2131297247;
+            public const int rl_message_content = 2131297248;
+            public const int ll_message = 2131297249;
+            public const int ll_timestamp_container = 2131297250;
+            public const int iv_sent_indicator = 2131297251;
         }
 
         public partial class Layout
@@ -556,6 +564,9 @@ namespace chat.Droid
             public const int view_search_native_contact = 2131427618;
             public const int view_webview_dialog = 2131427619;
             public const int invitations_fragment = 2131427620;
+            public const int conversation_activity = 2131427621;
+            public const int item_message_text = 2131427622;
+            public const int item_message_image = 2131427623;
         }
 
         public partial class Menu

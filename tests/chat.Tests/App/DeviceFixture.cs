@@ -8,6 +8,7 @@ using System.Reactive.Threading.Tasks;
 using Android.App;
 using CalraRen.Chat;
 using CalraRen.Chat.UI.Login;
+using Newtonsoft.Json.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Server;
@@ -77,7 +78,7 @@ namespace chat.Tests.App
         /// <summary>
         /// Makes an account, with its phone checked and its security question set, as sign-up does.
         /// </summary>
-        protected void CreateAccount(string email, string password, string phone = "+15550001111", string name = "Ann Lee")
+        protected CalraRen.Chat.Model.Account CreateAccount(string email, string password, string phone = "+15550001111", string name = "Ann Lee")
         {
             var (account, _) = ChatApp.Instance.AccountManager.Register(email, password, name, phone).GetAwaiter().GetResult();
             ChatApp.Instance.EvdavanApp.Command("verifyPhone", new {authorization = account.Authorization, code = LastCode(phone)}).Wait();
@@ -91,6 +92,18 @@ namespace chat.Tests.App
             var created = question.WhenBackupCreated.FirstAsync().ToTask();
             question.OnResetSecurityQuestion();
             Assert.True(created.Wait(10000));
+            return account;
+        }
+
+        /// <summary>
+        /// The first account invites the second, which accepts: they are contacts of each other.
+        /// </summary>
+        protected void MakeContacts(CalraRen.Chat.Model.Account inviter, CalraRen.Chat.Model.Account invitee)
+        {
+            var app = ChatApp.Instance.EvdavanApp;
+            app.Command("invite", new {authorization = inviter.Authorization, email = invitee.Email}).Wait();
+            var userId = app.Command("invites", new {authorization = invitee.Authorization}).Result["received"][0].Value<int>("userId");
+            app.Command("respondInvite", new {authorization = invitee.Authorization, userId, response = "accepted"}).Wait();
         }
 
         /// <summary>

@@ -37,6 +37,12 @@ namespace CalraRen.Chat.Model
         Conversation = 5,
 
         /// <summary>
+        /// A message of a conversation, encrypted with the conversation's key: {id, conversationId,
+        /// text, created, sender (public key hash), minutesToDestroy, attachment}.
+        /// </summary>
+        Message = 6,
+
+        /// <summary>
         /// A popup for the user, written by the server: {kind: "inviteFriends"} or
         /// {kind: "enterpriseInvite", domain, companyName}.
         /// </summary>

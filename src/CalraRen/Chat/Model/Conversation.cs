@@ -16,6 +16,11 @@ namespace CalraRen.Chat.Model
         public bool IsRemoved { get; set; }
 
         /// <summary>
+        /// The participant's account, to which the conversation's records go.
+        /// </summary>
+        public string Email { get; set; }
+
+        /// <summary>
         /// The stored contact by public-key hash, else by contact id; null when neither is stored.
         /// </summary>
         public ChatContact LookupContact(IStorage storage)

@@ -4,10 +4,13 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using CalraRen.Chat.Model;
 using CalraRen.Chat.UI.Chat.Contacts;
 using CalraRen.Chat.Utils;
+using Newtonsoft.Json.Linq;
 
 namespace CalraRen.Chat.UI.Chat
 {
@@ -199,44 +202,220 @@ namespace CalraRen.Chat.UI.Chat
         void PerformStandardAction(string action);
     }
 
+    /// <summary>
+    /// One conversation of the storage, kept current by sync. A message written here is kept at
+    /// once and goes to each participant as a record encrypted with the conversation's key; the
+    /// others' messages come in at sync. Self-destruct messages are erased when their time, counted
+    /// from sending, runs out.
+    /// </summary>
     public class ConversationVM : IConversation
     {
-        public Conversation Conversation => throw new NotImplementedException();
+        private readonly string conversationId;
+        private readonly SyncManager sync;
+        private readonly AccountManager accountManager;
+        private readonly Subject<IEnumerable<ItemUpdate>> whenMessagesChanged = new Subject<IEnumerable<ItemUpdate>>();
+        private readonly IDisposable subscription;
+        private string messageText;
+        private int minutesToDestroy;
+
+        public ConversationVM(string conversationId, SyncManager sync, AccountManager accountManager)
+        {
+            this.conversationId = conversationId;
+            this.sync = sync;
+            this.accountManager = accountManager;
+            subscription = sync.WhenMessagesChanged.Where(x => x.ConversationId == conversationId)
+                .Subscribe(x => whenMessagesChanged.OnNext(new[] {x.Update}));
+        }
+
+        private Account Account => accountManager.CurrentAccount;
+
+        public Conversation Conversation => sync.Storage.GetConversation(conversationId, true);
         public GalleryCache GalleryCache => throw new NotImplementedException();
         public IEnumerable<ChatMessageData> ConversationAttachments => throw new NotImplementedException();
-        public IObservable<IEnumerable<ItemUpdate>> WhenMessagesChanged => throw new NotImplementedException();
+        public IObservable<IEnumerable<ItemUpdate>> WhenMessagesChanged => whenMessagesChanged;
+
+        /// <summary>
+        /// The messages as the screen shows them, oldest first: each day's first one with its
+        /// date, each sender's run with the picture on its first message.
+        /// </summary>
+        public List<ChatMessage> Messages
+        {
+            get
+            {
+                var messages = Conversation?.Messages.OrderBy(x => x.Created).ToList() ?? new List<ChatMessageData>();
+                return messages.Select((x, i) =>
+                {
+                    var day = x.Created.ToLocalTime().Date;
+                    var header = i == 0 || messages[i - 1].Created.ToLocalTime().Date != day ? day.ToString("D", CultureInfo.CurrentCulture) : null;
+                    var firstOfRun = header != null || messages[i - 1].SenderPubHash != x.SenderPubHash;
+                    return new ChatMessage(x, x.EventId == 0 ? MessageStatus.Sending : MessageStatus.Sent, firstOfRun, header);
+                }).ToList();
+            }
+        }
 
         public string MessageText
         {
-            set => throw new NotImplementedException();
+            set => messageText = value;
         }
 
+        /// <summary>
+        /// The self-destruct time of the messages sent from now on; zero for none.
+        /// </summary>
         public int MinutesToDestroy
         {
-            set => throw new NotImplementedException();
+            set => minutesToDestroy = value;
         }
 
-        public void Refresh() => throw new NotImplementedException();
+        public void Refresh()
+        {
+            sync.Sync().Subscribe(_ => { }, e => { });
+        }
+
+        /// <summary>
+        /// The user has seen the conversation: none of its messages counts as new any more.
+        /// </summary>
+        public void MarkRead()
+        {
+            var conversation = sync.Storage.GetConversation(conversationId);
+            if (conversation != null && conversation.NumberOfNewMessages > 0)
+            {
+                conversation.NumberOfNewMessages = 0;
+                sync.Storage.StoreConversation(conversation);
+            }
+        }
+
         public void FavoriteMedia(ChatMessageAttachment attachment) => throw new NotImplementedException();
         public void AddAttachments(IEnumerable<IAttachment> attachments) => throw new NotImplementedException();
         public void RemoveAttachments(IEnumerable<IAttachment> attachments) => throw new NotImplementedException();
-        public void Send() => throw new NotImplementedException();
-        public void RetrySend() => throw new NotImplementedException();
+
+        /// <summary>
+        /// Sends the text written; nothing is sent when there is none.
+        /// </summary>
+        public void Send()
+        {
+            var text = messageText?.Trim();
+            if (string.IsNullOrEmpty(text))
+            {
+                return;
+            }
+            messageText = null;
+            SendMessage(text, null);
+        }
+
+        /// <summary>
+        /// Keeps the message and sends it to the participants.
+        /// </summary>
+        private void SendMessage(string text, ChatMessageAttachment attachment)
+        {
+            var message = new ChatMessageData
+            {
+                Id = Guid.NewGuid().ToString("N"),
+                SenderPubHash = Account.PublicKeyHash,
+                Text = text,
+                Created = DateTime.UtcNow,
+                MinutesToDestroy = minutesToDestroy,
+                Attachment = attachment
+            };
+            if (minutesToDestroy > 0)
+            {
+                message.DestroyTime = message.Created.AddMinutes(minutesToDestroy).Ticks;
+            }
+            sync.AddMessage(Account, conversationId, message);
+            if (message.DestroyTime > 0)
+            {
+                sync.Storage.SetDestroyTime(message.Id, message.DestroyTime);
+            }
+            var data = new JObject
+            {
+                ["id"] = message.Id, ["conversationId"] = conversationId, ["text"] = text, ["created"] = message.Created,
+                ["sender"] = message.SenderPubHash, ["minutesToDestroy"] = minutesToDestroy,
+                ["attachment"] = attachment == null ? null : JObject.FromObject(attachment)
+            };
+            sync.Send(sync.NewRecord(EntityType.Message, message.Id, conversationId, data.ToString(), Recipients()));
+        }
+
+        /// <summary>
+        /// The emails of the conversation's participants and the user's own.
+        /// </summary>
+        private IEnumerable<string> Recipients()
+        {
+            return Conversation.ActiveParticipants.Select(x => x.Email).Where(x => x != null).Append(Account.Email);
+        }
+
+        /// <summary>
+        /// Sends again what did not reach the server.
+        /// </summary>
+        public void RetrySend() => Refresh();
+
         public void SendSticker(string stickerKey) => throw new NotImplementedException();
         public void SendGif(string url) => throw new NotImplementedException();
         public void SelfDestructMessage(string messageId, int minutes) => throw new NotImplementedException();
         public void AddContacts(string[] contactIds) => throw new NotImplementedException();
         public void RetractSentMessages(bool? all) => throw new NotImplementedException();
-        public void DisplayProtectedMessage(ChatMessage message) => throw new NotImplementedException();
-        public ProtectionStatus GetProtectionStatus(ChatMessage message) => throw new NotImplementedException();
-        public bool IsMessageFromMe(ChatMessage message) => throw new NotImplementedException();
-        public ChatContact LookupContact(ConversationParticipant participant) => throw new NotImplementedException();
-        public ChatContact LookupContactByHash(string publicKeyHash) => throw new NotImplementedException();
+
+        /// <summary>
+        /// A self-destruct message counts down from when it was sent, so showing it changes nothing.
+        /// </summary>
+        public void DisplayProtectedMessage(ChatMessage message)
+        {
+        }
+
+        /// <summary>
+        /// A self-destruct message is readable with the part of its time still left; others are plain.
+        /// </summary>
+        public ProtectionStatus GetProtectionStatus(ChatMessage message)
+        {
+            if (message.Data.MinutesToDestroy <= 0)
+            {
+                return new ProtectionStatus(ProtectionState.Decrypted, true, null, null);
+            }
+            var left = TimeSpan.FromTicks(Math.Max(0, message.Data.Created.AddMinutes(message.Data.MinutesToDestroy).Ticks - DateTime.UtcNow.Ticks));
+            var text = left.TotalMinutes >= 1
+                ? "TimeLeftMinutesXXX".TrXXX("XXX min", ((int) Math.Ceiling(left.TotalMinutes)).ToString(CultureInfo.CurrentCulture))
+                : "TimeLeftSecondsXXX".TrXXX("XXX s", ((int) left.TotalSeconds).ToString(CultureInfo.CurrentCulture));
+            return new ProtectionStatus(ProtectionState.DecryptedSelfDestruct, true, text, (float) (left.TotalMinutes / message.Data.MinutesToDestroy));
+        }
+
+        public bool IsMessageFromMe(ChatMessage message) => message.SenderPubHash == Account.PublicKeyHash;
+
+        /// <summary>
+        /// The participant's contact; someone the user has not as a contact, by the name the
+        /// conversation gives.
+        /// </summary>
+        public ChatContact LookupContact(ConversationParticipant participant)
+        {
+            return participant.LookupContact(sync.Storage) ?? new ChatContact
+            {
+                Id = participant.PublicKeyHash, FullName = participant.DisplayName, Email = participant.Email, Status = ContactStatus.Registered
+            };
+        }
+
+        public ChatContact LookupContactByHash(string publicKeyHash)
+        {
+            if (publicKeyHash == Account.PublicKeyHash)
+            {
+                return Account.AsChatContact(sync.Storage.Profile);
+            }
+            var participant = Conversation?.Participants.FirstOrDefault(x => x.PublicKeyHash == publicKeyHash)
+                              ?? new ConversationParticipant {PublicKeyHash = publicKeyHash};
+            return LookupContact(participant);
+        }
+
         public Task<Stream> GetImage(ChatMessageAttachment attachment) => throw new NotImplementedException();
         public Task<Stream> GetThumbnail(ChatMessageAttachment attachment) => throw new NotImplementedException();
         public Task<Stream> GetThumbnail(GalleryItem galleryItem) => throw new NotImplementedException();
-        public void PerformStandardAction(string action) => throw new NotImplementedException();
-        public void Dispose() => throw new NotImplementedException();
+
+        /// <summary>
+        /// The actions of the app's own inline messages; none of them asks anything of a conversation.
+        /// </summary>
+        public void PerformStandardAction(string action)
+        {
+        }
+
+        public void Dispose()
+        {
+            subscription.Dispose();
+        }
     }
 
     /// <summary>

@@ -9,39 +9,58 @@ using chat.Droid.App.Common.Extensions;
 namespace chat.Droid.App.Conversation.Adapters
 {
     /// <summary>
-    /// One message row: date header, avatar, sender name, the message parts in LlMessage, the
-    /// timestamp and the sent indicator.
+    /// One message row (item_message): date header, avatar, sender name, the message parts in
+    /// LlMessage, the timestamp and the sent indicator.
     /// </summary>
     public class ConversationMessagesAdapterViewHolder : RecyclerView.ViewHolder
     {
         internal StealthModeRecyclerViewHolderExtensions StealthModeExt;
+        private View imageMessageView;
 
         public ConversationMessagesAdapterViewHolder(View itemView) : base(itemView)
         {
-            // The row's views come from the item_message layout of the conversation job.
-            throw new NotImplementedException();
+            TvHeaderDate = itemView.FindViewById<TextView>(Resource.Id.tv_header_date);
+            ContactAvatar = itemView.FindViewById<ImageView>(Resource.Id.item_avatar);
+            TvUsername = itemView.FindViewById<TextView>(Resource.Id.tv_username);
+            LlMessage = itemView.FindViewById<ViewGroup>(Resource.Id.ll_message);
+            RlMessageContent = itemView.FindViewById(Resource.Id.rl_message_content);
+            LlTimestampContainer = itemView.FindViewById(Resource.Id.ll_timestamp_container);
+            TvTimestamp = itemView.FindViewById<TextView>(Resource.Id.tv_timestamp);
+            IvSentIndicator = itemView.FindViewById<ImageView>(Resource.Id.iv_sent_indicator);
         }
 
-        public TextView TvHeaderDate { get; private set; }
+        public TextView TvHeaderDate { get; }
 
-        public ImageView ContactAvatar { get; private set; }
+        public ImageView ContactAvatar { get; }
 
-        public TextView TvUsername { get; private set; }
+        public TextView TvUsername { get; }
 
-        public ViewGroup LlMessage { get; private set; }
+        public ViewGroup LlMessage { get; }
 
-        public View RlMessageContent { get; private set; }
+        public View RlMessageContent { get; }
 
-        public View LlTimestampContainer { get; private set; }
+        public View LlTimestampContainer { get; }
 
-        public TextView TvTimestamp { get; private set; }
+        public TextView TvTimestamp { get; }
 
-        public ImageView IvSentIndicator { get; private set; }
+        public ImageView IvSentIndicator { get; }
 
         /// <summary>
-        /// The image part of a message (sticker, GIF or attachment); ImageCanvasView draws into it.
+        /// The image part of a message (sticker, GIF or attachment), made once per row;
+        /// ImageCanvasView draws into it.
         /// </summary>
-        public View ImageMessageView { get; private set; }
+        public View ImageMessageView
+        {
+            get
+            {
+                if (imageMessageView == null)
+                {
+                    imageMessageView = LayoutInflater.From(ItemView.Context).Inflate(Resource.Layout.item_message_image, null);
+                    ImageCanvasView = imageMessageView.FindViewById(Resource.Id.skcvAnimation);
+                }
+                return imageMessageView;
+            }
+        }
 
         public View ImageCanvasView { get; private set; }
 
@@ -57,7 +76,7 @@ namespace chat.Droid.App.Conversation.Adapters
 
         public View CreateTextMessageView()
         {
-            throw new NotImplementedException();
+            return LayoutInflater.From(ItemView.Context).Inflate(Resource.Layout.item_message_text, null);
         }
 
         /// <summary>
@@ -65,7 +84,17 @@ namespace chat.Droid.App.Conversation.Adapters
         /// </summary>
         public void ResetContent(Stack<View> progressReuse)
         {
-            throw new NotImplementedException();
+            if (ExtraView?.FindViewById(Resource.Id.tvTimeLeft) != null)
+            {
+                (ExtraView.Parent as ViewGroup)?.RemoveView(ExtraView);
+                progressReuse.Push(ExtraView);
+            }
+            ExtraView = null;
+            foreach (var part in new[] {imageMessageView})
+            {
+                (part?.Parent as ViewGroup)?.RemoveView(part);
+            }
+            LlMessage.RemoveAllViews();
         }
     }
 }
