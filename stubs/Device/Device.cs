@@ -9,7 +9,8 @@ namespace Device
 {
     /// <summary>
     /// One command a line: screen, type ID TEXT, tap ID, longtap ID, link ID [TEXT], pull ID, item LIST INDEX [tap|longtap],
-    /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY [key=value ...], wait MS, quit.
+    /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY [key=value ...], pick FILE... (answers the pending pick or
+    /// capture), wait MS, quit.
     /// </summary>
     public static class Device
     {
@@ -81,6 +82,9 @@ namespace Device
                     break;
                 case "intent":
                     host.StartFromOutside(ExternalIntent(host, line.Trim().Split(' ').Skip(1).ToArray()));
+                    break;
+                case "pick":
+                    host.Pick(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray());
                     break;
                 case "wait":
                     host.Wait(int.Parse(parts[1]));

@@ -69,6 +69,7 @@ namespace Server
                 ["logout"] = (b, r) => Logout(b),
                 ["sync"] = (b, r) => Sync(b),
                 ["invites"] = (b, r) => Invites(b),
+                ["gifs"] = Gifs,
                 ["push"] = (b, r) => Push(b),
                 ["invite"] = (b, r) => Invite(b),
                 ["saveContact"] = (b, r) => SaveContact(b),

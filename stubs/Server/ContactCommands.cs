@@ -25,10 +25,11 @@ namespace Server
                     throw BadRequest("shareWith is missing.");
                 }
 
-                var stranger = shareWith.FirstOrDefault(x => x != email && !AreContacts(email, x));
+                // A group's members need not be each other's contacts, so any account may be named.
+                var stranger = shareWith.FirstOrDefault(x => db.Find<Account>(x) == null);
                 if (stranger != null)
                 {
-                    throw new ApiException(403, "not_a_contact", $"{stranger} is not one of your contacts.");
+                    throw new ApiException(404, "unknown_account", $"{stranger} has no account.");
                 }
 
                 var record = new Event

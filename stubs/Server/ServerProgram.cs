@@ -18,8 +18,8 @@ using Microsoft.Extensions.Logging;
 namespace Server
 {
     /// <summary>
-    /// Serves POST /command/{name}, GET /sso/{domain}/login and POST /admin/{name} over plain HTTP.
-    /// Options: --urls URLS, --data DIR (holds server.db), --min-version V.
+    /// Serves POST /command/{name}, PUT and GET /blob/{id}, GET /sso/{domain}/login and POST /admin/{name} over plain HTTP.
+    /// Options: --urls URLS, --data DIR (holds server.db and blobs/), --min-version V.
     /// </summary>
     public static class ServerProgram
     {
@@ -70,12 +70,16 @@ namespace Server
             builder.Services.AddSingleton(new Store(Path.GetFullPath(data)));
             builder.Services.AddSingleton<Outbox>();
             builder.Services.AddSingleton<Sso>();
+            builder.Services.AddSingleton<BlobCommands>();
             builder.Services.AddSingleton(s => new AccountCommands(s.GetRequiredService<Store>(), s.GetRequiredService<Sso>(), s.GetRequiredService<Outbox>(), minVersion));
 
             var app = builder.Build();
             app.MapPost("/command/{name}", (string name, HttpRequest request, AccountCommands commands) => Answer(name, false, request, commands));
             app.MapPost("/admin/{name}", (string name, HttpRequest request, AccountCommands commands) => Answer(name, true, request, commands));
+            app.MapPut("/blob/{id}", (string id, HttpRequest request, BlobCommands blobs) => blobs.Put(id, request));
+            app.MapGet("/blob/{id}", (string id, HttpRequest request, BlobCommands blobs) => blobs.Get(id, request));
             app.MapGet("/sso/{domain}/login", (string domain, Sso sso) => sso.LoginPage(domain));
+            app.MapGet("/gif/{file}", (string file) => AccountCommands.Gif(file));
             return app;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reactive;
 using System.Reactive.Linq;
@@ -471,8 +472,36 @@ namespace CalraRen.Chat
 
         public IEnumerable<ITheme> Themes => themeManager.Themes;
 
-        public IDictionary<string, (string Path, string Name)> StickerCache { get; } =
-            new ConcurrentDictionary<string, (string Path, string Name)>();
+        private IDictionary<string, (string Path, string Name)> stickerCache;
+
+        /// <summary>
+        /// The app's stickers by key, their pictures written once from the app's resources into the
+        /// device's folder.
+        /// </summary>
+        public IDictionary<string, (string Path, string Name)> StickerCache
+        {
+            get
+            {
+                if (stickerCache == null)
+                {
+                    var folder = Path.Combine(ChatApp.Instance.Platform.BaseFolderPath, "stickers");
+                    Directory.CreateDirectory(folder);
+                    var assembly = typeof(ChatCache).Assembly;
+                    stickerCache = new ConcurrentDictionary<string, (string Path, string Name)>(assembly.GetManifestResourceNames()
+                        .Where(x => x.StartsWith("sticker.")).ToDictionary(x => x.Split('.')[1], x =>
+                        {
+                            var file = Path.Combine(folder, x);
+                            using (var stream = assembly.GetManifestResourceStream(x))
+                            using (var output = File.Create(file))
+                            {
+                                stream.CopyTo(output);
+                            }
+                            return (file, ("sticker_" + x.Split('.')[1]).Tr(x.Split('.')[1].Replace('_', ' ')));
+                        }));
+                }
+                return stickerCache;
+            }
+        }
 
         /// <summary>
         /// Fetches the background pictures of an image theme; other themes have none to fetch.
@@ -524,27 +553,74 @@ namespace CalraRen.Chat
             {
                 return null;
             }
-            var account = accountManager.CurrentAccount;
             var id = Guid.NewGuid().ToString("N");
-            var created = DateTime.UtcNow;
-            var members = contacts.Select(x => (x.Email, x.PublicKey, Name: x.DisplayName))
-                .Append((account.Email, account.KeyChain.PublicKey, storage.Profile?.Name)).ToArray();
-            var keyRecords = sync.NewKey(account, id, members.Select(x => (x.Email, x.PublicKey)));
-            var data = new JObject
-            {
-                ["id"] = id,
-                ["created"] = created,
-                ["participants"] = new JArray(members.Select(x => new JObject
-                {
-                    ["email"] = x.Email, ["publicKeyHash"] = EvdavanCrypto.HashSha256(x.PublicKey, true), ["name"] = x.Name
-                }))
-            };
-            storage.StoreConversation(new Conversation(id, contacts.Select(x => new ConversationParticipant
-            {
-                ContactId = x.Id, PublicKeyHash = EvdavanCrypto.HashSha256(x.PublicKey, true), DisplayName = x.DisplayName, Email = x.Email
-            }).ToArray(), created, null, default, 0, created, storage.Profile?.Name, null));
-            sync.Send(keyRecords.Append(sync.NewRecord(EntityType.Conversation, id, id, data.ToString(), members.Select(x => x.Email), id)).ToArray());
+            Share(id, DateTime.UtcNow, contacts.Select(ToParticipant).ToArray(), true);
             return id;
+        }
+
+        /// <summary>
+        /// Adds the contacts to the conversation: they get its key, and every participant the new list.
+        /// </summary>
+        public void ShareConversation(string conversationId, ChatContact[] added)
+        {
+            var conversation = sync.Storage.GetConversation(conversationId);
+            Share(conversationId, conversation.InvitedOn, conversation.ActiveParticipants.Concat(added.Select(ToParticipant)).ToArray(), false,
+                added.Select(x => (x.Email, x.PublicKey)));
+        }
+
+        /// <summary>
+        /// The user leaves the conversation: the others get the list without the user, and it is
+        /// deleted here.
+        /// </summary>
+        public void LeaveConversation(string conversationId)
+        {
+            var conversation = sync.Storage.GetConversation(conversationId);
+            if (conversation == null)
+            {
+                return;
+            }
+            var others = conversation.ActiveParticipants;
+            sync.Send(sync.NewRecord(EntityType.Conversation, conversationId, conversationId,
+                ConversationData(conversationId, conversation.InvitedOn, others, false).ToString(), others.Select(x => x.Email), conversationId));
+            sync.Storage.DeleteConversation(conversationId);
+        }
+
+        private static ConversationParticipant ToParticipant(ChatContact contact) => new ConversationParticipant
+        {
+            ContactId = contact.Id, PublicKeyHash = EvdavanCrypto.HashSha256(contact.PublicKey, true), DisplayName = contact.DisplayName,
+            Email = contact.Email
+        };
+
+        /// <summary>
+        /// Keeps the conversation with these participants and the user, and sends it to them all with
+        /// the key: a new one for everyone, or the one it has for the users given.
+        /// </summary>
+        private void Share(string id, DateTime created, ConversationParticipant[] participants, bool newKey,
+            IEnumerable<(string Email, string PublicKey)> newMembers = null)
+        {
+            var account = accountManager.CurrentAccount;
+            var me = (account.Email, account.KeyChain.PublicKey);
+            var keyRecords = newKey
+                ? sync.NewKey(account, id, participants.Select(x => (x.Email, sync.Storage.GetContactByPubKeyHash(x.PublicKeyHash).PublicKey)).Append(me))
+                : sync.ShareKey(account, id, newMembers);
+            var data = ConversationData(id, created, participants, true);
+            sync.ApplyConversation(account, data);
+            sync.Send(keyRecords.Append(sync.NewRecord(EntityType.Conversation, id, id, data.ToString(),
+                participants.Select(x => x.Email).Append(account.Email), id)).ToArray());
+        }
+
+        private JObject ConversationData(string id, DateTime created, IEnumerable<ConversationParticipant> participants, bool withMe)
+        {
+            var account = accountManager.CurrentAccount;
+            var members = participants.Select(x => new JObject {["email"] = x.Email, ["publicKeyHash"] = x.PublicKeyHash, ["name"] = x.DisplayName});
+            if (withMe)
+            {
+                members = members.Append(new JObject
+                {
+                    ["email"] = account.Email, ["publicKeyHash"] = account.PublicKeyHash, ["name"] = sync.Storage.Profile?.Name
+                });
+            }
+            return new JObject {["id"] = id, ["created"] = created, ["participants"] = new JArray(members)};
         }
 
         public string GetConversationFor(ChatContact contact)

@@ -53,6 +53,8 @@ namespace CalraRen.Chat
             this.evdavanApp = evdavanApp;
             Observable.Interval(Period).Where(_ => InFront && ChatApp.Instance.Sync == this && ChatApp.Instance.AccountManager.CurrentAccount != null)
                 .Subscribe(_ => Sync().Subscribe(x => { }, e => { }));
+            Observable.Interval(TimeSpan.FromSeconds(1)).Where(_ => ChatApp.Instance.Sync == this && ChatApp.Instance.AccountManager.CurrentAccount != null)
+                .Subscribe(_ => EraseExpired());
         }
 
         public IStorage Storage { get; }
@@ -128,6 +130,17 @@ namespace CalraRen.Chat
         {
             var key = NorleRex.NewKey();
             SaveKey(account, keyId, key);
+            return users.Select(x => ArchiveItem.FromArchiveStorage(0, 0, keyId,
+                EvdavanCrypto.Base64UrlEncode(EvdavanCrypto.PublicKeyEncrypt(EvdavanCrypto.Base64UrlDecode(x.PublicKey), key)),
+                StringExtensions.SerializeStringArray(new[] {x.Email}), null, null, null, EntityType.Key, keyId, 0, false, false)).ToArray();
+        }
+
+        /// <summary>
+        /// The key this device holds, for more users, wrapped with their public keys.
+        /// </summary>
+        public ArchiveItem[] ShareKey(Account account, string keyId, IEnumerable<(string Email, string PublicKey)> users)
+        {
+            var key = GetKey(keyId);
             return users.Select(x => ArchiveItem.FromArchiveStorage(0, 0, keyId,
                 EvdavanCrypto.Base64UrlEncode(EvdavanCrypto.PublicKeyEncrypt(EvdavanCrypto.Base64UrlDecode(x.PublicKey), key)),
                 StringExtensions.SerializeStringArray(new[] {x.Email}), null, null, null, EntityType.Key, keyId, 0, false, false)).ToArray();
@@ -245,7 +258,33 @@ namespace CalraRen.Chat
             {
                 return;
             }
-            var answer = await evdavanApp.Command("push", new
+            JObject answer;
+            try
+            {
+                answer = await PushRecords(account, records);
+            }
+            catch (EvdavanException e)
+            {
+                // Refused records would hold back all that follow; they stay on this device unsent.
+                Log.Error(e);
+                archive.USP = items.Max(x => x.Id);
+                return;
+            }
+            var eventIds = answer["eventIds"].Values<long>().ToArray();
+            archive.UpdateEventIDs(records.Select((x, i) => (x.Id, eventIds[i])).ToArray());
+            archive.USP = items.Max(x => x.Id);
+            // A message the server took counts as sent.
+            var sent = records.Select((x, i) => (Record: x, EventId: eventIds[i])).Where(x => x.Record.EntityType == EntityType.Message).ToArray();
+            Storage.UpdateMessageEventIDs(sent.Select(x => (x.Record.EntityId, x.EventId)).ToArray());
+            foreach (var message in sent)
+            {
+                whenMessagesChanged.OnNext((message.Record.KeyId, new ItemUpdate(UpdateType.Update, message.Record.EntityId)));
+            }
+        }
+
+        private Task<JObject> PushRecords(Account account, ArchiveItem[] records)
+        {
+            return evdavanApp.Command("push", new
             {
                 authorization = account.Authorization,
                 streamId = archive.StreamId,
@@ -256,9 +295,6 @@ namespace CalraRen.Chat
                     eraseChain = x.EraseChain, silent = x.Silent
                 })
             });
-            var eventIds = answer["eventIds"].Values<long>().ToArray();
-            archive.UpdateEventIDs(records.Select((x, i) => (x.Id, eventIds[i])).ToArray());
-            archive.USP = items.Max(x => x.Id);
         }
 
         /// <summary>
@@ -296,6 +332,9 @@ namespace CalraRen.Chat
                 case EntityType.Message:
                     var message = JObject.Parse(Decrypt(keyId, data));
                     return (EntityType.Conversation, AddMessage(account, message.Value<string>("conversationId"), ToMessage(message, item.Value<long>("id"))));
+                case EntityType.MessageUpdate:
+                    var messageUpdate = JObject.Parse(Decrypt(keyId, data));
+                    return (EntityType.Conversation, UpdateMessages(messageUpdate.Value<string>("conversationId"), messageUpdate));
                 case EntityType.Popup:
                     var popup = JObject.Parse(data);
                     ChatApp.Instance.PopupQueue.Enqueue(popup.Value<string>("kind") == "inviteFriends"
@@ -346,9 +385,15 @@ namespace CalraRen.Chat
         /// [{email, publicKeyHash, name}]}. The user is left out of the participants, and each
         /// other participant is matched to the user's contact with that public key.
         /// </summary>
-        private ItemUpdate ApplyConversation(Account account, JObject data)
+        internal ItemUpdate ApplyConversation(Account account, JObject data)
         {
             var id = data.Value<string>("id");
+            if (data["participants"].All(x => x.Value<string>("publicKeyHash") != account.PublicKeyHash))
+            {
+                // The user left it, or was taken out.
+                Storage.DeleteConversation(id);
+                return new ItemUpdate(UpdateType.Delete, id);
+            }
             var participants = data["participants"].Where(x => x.Value<string>("publicKeyHash") != account.PublicKeyHash).Select(x =>
             {
                 var contact = Storage.GetContactByPubKeyHash(x.Value<string>("publicKeyHash"));
@@ -380,6 +425,10 @@ namespace CalraRen.Chat
                 return null;
             }
             Storage.AddMessages(conversationId, new[] {message});
+            if (message.MinutesToDestroy > 0)
+            {
+                Storage.SetDestroyTime(message.Id, message.Created.ToUniversalTime().AddMinutes(message.MinutesToDestroy).Ticks);
+            }
             conversation.LastMessage = message.Text;
             conversation.TimeStamp = message.Created;
             if (message.SenderPubHash != account.PublicKeyHash)
@@ -389,6 +438,60 @@ namespace CalraRen.Chat
             Storage.StoreConversation(conversation);
             whenMessagesChanged.OnNext((conversationId, new ItemUpdate(UpdateType.Add, message.Id)));
             return new ItemUpdate(UpdateType.Update, conversationId);
+        }
+
+        /// <summary>
+        /// A change to messages: retracted ones go; a new self-destruct time counts from now; an
+        /// opening is added to each message's readers.
+        /// </summary>
+        internal ItemUpdate UpdateMessages(string conversationId, JObject update)
+        {
+            var ids = update["messageIds"].Values<string>().Where(x => Storage.GetMessage(x) != null).ToArray();
+            if (update.Value<bool>("retracted"))
+            {
+                Storage.RemoveMessages(ids);
+            }
+            foreach (var id in ids.Where(x => !update.Value<bool>("retracted")))
+            {
+                var minutes = update.Value<int?>("minutesToDestroy");
+                if (minutes != null)
+                {
+                    Storage.UpdateMessageTimer(id, minutes.Value);
+                    Storage.SetDestroyTime(id, DateTime.UtcNow.AddMinutes(minutes.Value).Ticks);
+                }
+                var reader = update.Value<string>("openedBy");
+                var opened = Storage.GetMessage(id).OpenedBy ?? new List<MessageOpen>();
+                if (reader != null && opened.All(x => x.PublicKeyHash != reader))
+                {
+                    opened.Add(new MessageOpen {PublicKeyHash = reader, Opened = DateTime.UtcNow});
+                    Storage.UpdateMessageOpenBy(id, opened.ToArray());
+                }
+            }
+            foreach (var id in ids)
+            {
+                whenMessagesChanged.OnNext((conversationId, new ItemUpdate(update.Value<bool>("retracted") ? UpdateType.Delete : UpdateType.Update, id)));
+            }
+            return new ItemUpdate(UpdateType.Update, conversationId);
+        }
+
+        /// <summary>
+        /// Erases the self-destruct messages whose time has run out.
+        /// </summary>
+        private void EraseExpired()
+        {
+            try
+            {
+                foreach (var (conversation, message) in Storage.EraseExpiredMessages(DateTime.UtcNow.Ticks))
+                {
+                    whenMessagesChanged.OnNext((conversation, new ItemUpdate(UpdateType.Delete, message)));
+                    whenConversationsChanged.OnNext(new[] {new ItemUpdate(UpdateType.Update, conversation)});
+                }
+            }
+            catch (Exception e)
+            {
+                // The user may be signing out; the next turn tries again.
+                Log.Error(e);
+            }
         }
 
         /// <summary>

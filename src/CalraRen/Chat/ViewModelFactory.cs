@@ -55,7 +55,7 @@ namespace CalraRen.Chat
 
         public static ISearch CreateSearchVM(SearchCategory category)
         {
-            throw new NotImplementedException();
+            return new SearchVM(category, ChatApp.Instance.Sync, ChatApp.Instance.ContactsManager);
         }
     }
 }

@@ -463,6 +463,21 @@ namespace chat.Droid
             public const int ll_message = 2131297249;
             public const int ll_timestamp_container = 2131297250;
             public const int iv_sent_indicator = 2131297251;
+            public const int rl_message_toolbars = 2131297252;
+            public const int tv_attach_device = 2131297253;
+            public const int tv_attach_gallery = 2131297254;
+            public const int tv_attach_stickers = 2131297255;
+            public const int tv_attach_gifs = 2131297256;
+            public const int et_gif_search = 2131297257;
+            public const int fl_to_be_sent = 2131297258;
+            public const int rv_to_be_sent = 2131297259;
+            public const int fl_timer_toolbar = 2131297260;
+            public const int iv_attach = 2131297261;
+            public const int iv_timer = 2131297262;
+            public const int rl_conversation_attachment_picker = 2131297263;
+            public const int action_details = 2131297264;
+            public const int action_add_people = 2131297265;
+            public const int action_leave = 2131297266;
         }
 
         public partial class Layout

@@ -287,6 +287,69 @@ namespace Android.App
         /// <summary>Intents no activity here handles (a browser, mail, the store, a chooser, ...), newest last.</summary>
         public List<Intent> ExternalIntents { get; } = new List<Intent>();
 
+        private static readonly string[] PickActions =
+        {
+            Intent.ActionGetContent, Intent.ActionPick, Intent.ActionOpenDocument, Android.Provider.MediaStore.ActionImageCapture, Android.Provider.MediaStore.ActionVideoCapture,
+        };
+
+        /// <summary>Picks and captures started for a result, waiting for the picker or camera, newest last.</summary>
+        private readonly List<(Activity caller, int requestCode, Intent intent)> waitingPicks = new List<(Activity, int, Intent)>();
+
+        /// <summary>
+        /// Answers the newest waiting pick or capture with Ok, as the system picker or camera would: a pick gets content://
+        /// URIs of copies of the files, one as Data, several as ClipData (when it allows multiple); a capture gets the first
+        /// file written to its output Uri, and no data. The activity that asked gets the result as it resumes.
+        /// </summary>
+        public void Pick(params string[] files)
+        {
+            if (files.Length == 0)
+            {
+                throw new ArgumentException("Pick takes at least one file.");
+            }
+            Invoke(() =>
+            {
+                var (caller, requestCode, intent) = waitingPicks.Count > 0 ? waitingPicks[^1] : throw new InvalidOperationException("No pick or capture is waiting.");
+                Intent data = null;
+                if (intent.Action.StartsWith("android.media.action."))
+                {
+                    var output = ContentResolver.LocalPath(intent.GetParcelableExtra(Android.Provider.MediaStore.ExtraOutput) as Android.Net.Uri);
+                    File.Copy(files[0], output ?? throw new InvalidOperationException("The capture names no output Uri."), true);
+                }
+                else
+                {
+                    if (files.Length != 1 && !intent.GetBooleanExtra(Intent.ExtraAllowMultiple, false))
+                    {
+                        throw new InvalidOperationException("The pick takes one file.");
+                    }
+                    var uris = files.Select(f =>
+                    {
+                        var copy = new Java.IO.File(GetDir(Path.Combine("picked", Guid.NewGuid().ToString("N"))), Path.GetFileName(f));
+                        File.Copy(f, copy.AbsolutePath);
+                        return Android.Support.V4.Content.FileProvider.GetUriForFile(Application, "com.android.providers.media.documents", copy);
+                    }).ToList();
+                    data = new Intent();
+                    if (uris.Count == 1)
+                    {
+                        data.Data = uris[0];
+                    }
+                    else
+                    {
+                        data.ClipData = ClipData.NewRawUri(null, uris[0]);
+                        uris.Skip(1).ToList().ForEach(u => data.ClipData.AddItem(new ClipData.Item(u)));
+                    }
+                }
+                waitingPicks.RemoveAt(waitingPicks.Count - 1);
+                caller.PendingResults.Add((requestCode, Result.Ok, data));
+                if (caller.State == ActivityState.Resumed)
+                {
+                    caller.PerformPause();
+                    caller.State = ActivityState.Paused;
+                    ResumeActivity(caller);
+                }
+            });
+            WaitForIdle();
+        }
+
         internal Type ResolveActivityType(Intent intent)
         {
             if (intent.ComponentType != null)
@@ -341,20 +404,24 @@ namespace Android.App
             var type = ResolveActivityType(intent);
             if (type == null)
             {
-                // The phone's browser opens web addresses, its store app the market: ones, and its
+                lock (ExternalIntents)
+                {
+                    ExternalIntents.Add(intent);
+                }
+                // The phone's picker and camera take a pick or capture started for a result (also
+                // in a chooser); here it waits for Pick.
+                var target = intent.Action == Intent.ActionChooser ? intent.GetParcelableExtra(Intent.ExtraIntent) as Intent ?? intent : intent;
+                if (requestCode >= 0 && from is Activity requester && PickActions.Contains(target.Action))
+                {
+                    waitingPicks.Add((requester, requestCode, target));
+                    return;
+                }
+                // Its browser opens web addresses, its store app the market: ones, and its
                 // contacts app adds a contact.
                 if (intent.Action == Intent.ActionChooser || intent.Action == "android.intent.action.INSERT" || (intent.Action == Intent.ActionView &&
                     (intent.Data?.Scheme?.StartsWith("http") == true || intent.Data?.Scheme == "market")))
                 {
-                    lock (ExternalIntents)
-                    {
-                        ExternalIntents.Add(intent);
-                    }
                     return;
-                }
-                lock (ExternalIntents)
-                {
-                    ExternalIntents.Add(intent);
                 }
                 throw new ActivityNotFoundException("No Activity found to handle " + intent);
             }

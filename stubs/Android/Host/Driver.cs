@@ -44,7 +44,7 @@ namespace Android.App
             var id = IdFor(idOrText);
             foreach (var w in WindowsTopFirst())
             {
-                var views = VisibleViews(w.DecorView).ToList();
+                var views = VisibleViews(w.DecorView).Concat(w == TopActivity?.Window ? ActionViews(TopActivity) : Enumerable.Empty<View>()).ToList();
                 var byId = id == 0 ? null : views.FirstOrDefault(v => v.Id == id);
                 if (byId != null)
                 {
@@ -105,6 +105,10 @@ namespace Android.App
                 }
             }
         }
+
+        /// <summary>The action views (a search field) of the shown options menu, as the toolbar shows them.</summary>
+        private static IEnumerable<View> ActionViews(Activity activity) =>
+            activity.OptionsMenu?.Items.Where(i => i.IsVisible && i.ActionView != null).SelectMany(i => VisibleViews(i.ActionView)) ?? Enumerable.Empty<View>();
 
         private View Require(string idOrText)
         {
@@ -420,6 +424,10 @@ namespace Android.App
                 {
                     sb.AppendLine("menu: " + string.Join(", ", menu.Items.Where(i => i.IsVisible).Select(i => (Resources.IdName(i.ItemId) ?? "-") + (i.Title == null ? "" : " \"" + i.Title + "\"")
                         + (i.Icon?.SourceName == null ? "" : " icon=" + i.Icon.SourceName))));
+                    foreach (var item in menu.Items.Where(i => i.IsVisible && i.ActionView != null))
+                    {
+                        DescribeView(sb, item.ActionView, 1);
+                    }
                 }
             }
             foreach (var d in openDialogs)

@@ -270,6 +270,11 @@ namespace Android.Support.V7.App
                 return;
             }
             toolbar.TitleShown = (DisplayOptions & Android.App.ActionBarDisplayOptions.ShowTitle) != 0;
+            if ((DisplayOptions & Android.App.ActionBarDisplayOptions.HomeAsUp) != 0 && toolbar.NavigationIcon == null)
+            {
+                // AppCompat shows the theme's up arrow as the toolbar's navigation icon.
+                toolbar.NavigationIcon = HomeAsUpIndicator ?? new Android.Graphics.Drawables.ColorDrawable();
+            }
             var custom = (DisplayOptions & Android.App.ActionBarDisplayOptions.ShowCustom) != 0 ? CustomView : null;
             if (toolbar.ShownCustomView != custom)
             {

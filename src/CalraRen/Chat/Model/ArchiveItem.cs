@@ -43,6 +43,12 @@ namespace CalraRen.Chat.Model
         Message = 6,
 
         /// <summary>
+        /// A change to messages of a conversation, encrypted with its key: {conversationId,
+        /// messageIds, retracted, minutesToDestroy, openedBy}.
+        /// </summary>
+        MessageUpdate = 7,
+
+        /// <summary>
         /// A popup for the user, written by the server: {kind: "inviteFriends"} or
         /// {kind: "enterpriseInvite", domain, companyName}.
         /// </summary>

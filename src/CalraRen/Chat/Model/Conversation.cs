@@ -132,6 +132,11 @@ namespace CalraRen.Chat.Model
     /// </summary>
     public class MessageOpen
     {
+        /// <summary>
+        /// Who opened the message (their public key hash), and when.
+        /// </summary>
+        public string PublicKeyHash { get; set; }
+        public DateTime Opened { get; set; }
     }
 
     public class ChatMessageAttachment

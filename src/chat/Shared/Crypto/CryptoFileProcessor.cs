@@ -1,11 +1,11 @@
-using System;
 using System.IO;
+using CalraRen.Chat.Crypto;
 using chat.Shared.Utils;
 
 namespace chat.Shared.Crypto
 {
     /// <summary>
-    /// Serves a cached attachment decrypted, as it is read, to the local HTTP server.
+    /// Serves a cached attachment, decrypted, to the local HTTP server, whatever the path.
     /// </summary>
     public class CryptoFileProcessor : IHttpRouter
     {
@@ -22,8 +22,9 @@ namespace chat.Shared.Crypto
 
         public bool TryGetContent(string path, out Stream content, out string contentMediaType)
         {
-            // The attachments' encryption belongs to the upload and download of attachments.
-            throw new NotImplementedException();
+            contentMediaType = mediaType;
+            content = File.Exists(localFile) ? new MemoryStream(EvdavanCrypto.VerifiedDecrypt(key, File.ReadAllBytes(localFile))) : null;
+            return content != null;
         }
     }
 }

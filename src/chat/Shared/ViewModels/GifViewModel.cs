@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using SkiaSharp;
 
 namespace chat.Shared.ViewModels
@@ -56,9 +58,58 @@ namespace chat.Shared.ViewModels
         public bool IsSuspended { get; private set; } = true;
         public bool IsSuspending { get; private set; }
 
-        public void Resume()
+        /// <summary>
+        /// Plays the GIF: its frames are fetched and decoded once (scaled down to maxWidth), then
+        /// shown one after another until Suspend.
+        /// </summary>
+        public async void Resume()
         {
-            throw new NotImplementedException();
+            if (!IsSuspended)
+            {
+                return;
+            }
+            IsSuspended = false;
+            if (Bitmaps == null)
+            {
+                try
+                {
+                    Bitmaps = Decode(await Http.GetByteArrayAsync(url));
+                }
+                catch (Exception e) when (e is System.Net.Http.HttpRequestException || e is TaskCanceledException)
+                {
+                    IsSuspended = true;
+                    return;
+                }
+                OnFirstFrameLoaded?.Invoke(Bitmaps[0]);
+            }
+            while (!IsSuspended && Bitmaps != null)
+            {
+                OnUpdateFrame?.Invoke();
+                await Task.Delay(frameMilliseconds);
+                CurrentFrame = (CurrentFrame + 1) % (Bitmaps?.Length ?? 1);
+            }
+        }
+
+        private static readonly System.Net.Http.HttpClient Http = new System.Net.Http.HttpClient();
+
+        private SKBitmap[] Decode(byte[] gif)
+        {
+            using (var codec = SKCodec.Create(new SKMemoryStream(gif)))
+            {
+                var scale = Math.Min(1f, (float) maxWidth / codec.Info.Width);
+                var info = new SKImageInfo((int) (codec.Info.Width * scale), (int) (codec.Info.Height * scale));
+                return Enumerable.Range(0, Math.Max(1, codec.FrameCount)).Select(i =>
+                {
+                    var frame = new SKBitmap(codec.Info);
+                    codec.GetPixels(codec.Info, frame.GetPixels(), new SKCodecOptions(i));
+                    var scaled = frame.Resize(info, SKFilterQuality.Medium) ?? frame;
+                    if (scaled != frame)
+                    {
+                        frame.Dispose();
+                    }
+                    return scaled;
+                }).ToArray();
+            }
         }
 
         /// <summary>

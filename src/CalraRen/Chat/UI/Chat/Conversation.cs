@@ -140,40 +140,6 @@ namespace CalraRen.Chat.UI.Chat
     }
 
     /// <summary>
-    /// Attachments kept on the device, encrypted, and fetched from the server when missing.
-    /// </summary>
-    public class GalleryCache
-    {
-        public bool HasLocalAttachment(string attachmentId)
-        {
-            throw new NotImplementedException();
-        }
-
-        public string CachedAttachmentFileName(string attachmentId)
-        {
-            throw new NotImplementedException();
-        }
-
-        /// <summary>
-        /// Starts fetching the attachment; null when it is already here.
-        /// </summary>
-        public Task DownloadAttachment(string attachmentId)
-        {
-            throw new NotImplementedException();
-        }
-
-        public IObservable<TransferProgress> GetTransferProgress(Task transfer)
-        {
-            throw new NotImplementedException();
-        }
-
-        public Task<Stream> LoadAttachment(string fileName, byte[] key)
-        {
-            throw new NotImplementedException();
-        }
-    }
-
-    /// <summary>
     /// One conversation: its messages, what is being written and sending.
     /// </summary>
     public interface IConversation : IDisposable
@@ -215,6 +181,7 @@ namespace CalraRen.Chat.UI.Chat
         private readonly AccountManager accountManager;
         private readonly Subject<IEnumerable<ItemUpdate>> whenMessagesChanged = new Subject<IEnumerable<ItemUpdate>>();
         private readonly IDisposable subscription;
+        private readonly List<IAttachment> attachments = new List<IAttachment>();
         private string messageText;
         private int minutesToDestroy;
 
@@ -230,8 +197,13 @@ namespace CalraRen.Chat.UI.Chat
         private Account Account => accountManager.CurrentAccount;
 
         public Conversation Conversation => sync.Storage.GetConversation(conversationId, true);
-        public GalleryCache GalleryCache => throw new NotImplementedException();
-        public IEnumerable<ChatMessageData> ConversationAttachments => throw new NotImplementedException();
+        public GalleryCache GalleryCache { get; } = new GalleryCache();
+
+        /// <summary>
+        /// The conversation's messages with an attachment, oldest first.
+        /// </summary>
+        public IEnumerable<ChatMessageData> ConversationAttachments =>
+            Conversation?.Messages.Where(x => x.Attachment != null).OrderBy(x => x.Created) ?? Enumerable.Empty<ChatMessageData>();
         public IObservable<IEnumerable<ItemUpdate>> WhenMessagesChanged => whenMessagesChanged;
 
         /// <summary>
@@ -285,21 +257,38 @@ namespace CalraRen.Chat.UI.Chat
         }
 
         public void FavoriteMedia(ChatMessageAttachment attachment) => throw new NotImplementedException();
-        public void AddAttachments(IEnumerable<IAttachment> attachments) => throw new NotImplementedException();
-        public void RemoveAttachments(IEnumerable<IAttachment> attachments) => throw new NotImplementedException();
+        /// <summary>
+        /// The attachments to send with the next message.
+        /// </summary>
+        public void AddAttachments(IEnumerable<IAttachment> toSend) => attachments.AddRange(toSend.Except(attachments).ToArray());
+
+        public void RemoveAttachments(IEnumerable<IAttachment> toKeep) => attachments.RemoveAll(toKeep.ToArray().Contains);
 
         /// <summary>
-        /// Sends the text written; nothing is sent when there is none.
+        /// Sends the text written and each attachment as a message of its own, its file encrypted
+        /// and uploaded first; nothing is sent when there is neither.
         /// </summary>
-        public void Send()
+        public async void Send()
         {
             var text = messageText?.Trim();
-            if (string.IsNullOrEmpty(text))
-            {
-                return;
-            }
+            var files = attachments.ToArray();
             messageText = null;
-            SendMessage(text, null);
+            attachments.Clear();
+            if (!string.IsNullOrEmpty(text))
+            {
+                SendMessage(text, null);
+            }
+            foreach (var file in files)
+            {
+                try
+                {
+                    SendMessage(null, await GalleryCache.Upload(file));
+                }
+                catch (Exception e)
+                {
+                    ChatApp.Instance.Platform?.Dialogs.MessageDialog("Error".Tr("Error"), e.Message).Subscribe();
+                }
+            }
         }
 
         /// <summary>
@@ -316,15 +305,7 @@ namespace CalraRen.Chat.UI.Chat
                 MinutesToDestroy = minutesToDestroy,
                 Attachment = attachment
             };
-            if (minutesToDestroy > 0)
-            {
-                message.DestroyTime = message.Created.AddMinutes(minutesToDestroy).Ticks;
-            }
             sync.AddMessage(Account, conversationId, message);
-            if (message.DestroyTime > 0)
-            {
-                sync.Storage.SetDestroyTime(message.Id, message.DestroyTime);
-            }
             var data = new JObject
             {
                 ["id"] = message.Id, ["conversationId"] = conversationId, ["text"] = text, ["created"] = message.Created,
@@ -347,11 +328,68 @@ namespace CalraRen.Chat.UI.Chat
         /// </summary>
         public void RetrySend() => Refresh();
 
-        public void SendSticker(string stickerKey) => throw new NotImplementedException();
-        public void SendGif(string url) => throw new NotImplementedException();
-        public void SelfDestructMessage(string messageId, int minutes) => throw new NotImplementedException();
-        public void AddContacts(string[] contactIds) => throw new NotImplementedException();
-        public void RetractSentMessages(bool? all) => throw new NotImplementedException();
+        public void SendSticker(string stickerKey) => SendMessage(StringExtensions.ToStickerMessage(stickerKey), null);
+
+        /// <summary>
+        /// A GIF goes as a message that is only its address.
+        /// </summary>
+        public void SendGif(string url) => SendMessage(url, null);
+
+        /// <summary>
+        /// Gives a sent message a self-destruct time, counted from now, on every participant's device.
+        /// </summary>
+        public void SelfDestructMessage(string messageId, int minutes)
+        {
+            UpdateMessages(new[] {messageId}, new JObject {["minutesToDestroy"] = minutes});
+        }
+
+        /// <summary>
+        /// Adds the contacts to the conversation: they get its key and everyone the new list.
+        /// </summary>
+        public void AddContacts(string[] contactIds)
+        {
+            var added = contactIds.Select(sync.Storage.GetContact).Where(x => !string.IsNullOrEmpty(x?.PublicKey)
+                && Conversation.ActiveParticipants.All(p => p.Email != x.Email)).ToArray();
+            if (added.Length > 0)
+            {
+                ChatApp.Instance.ContactsManager.ShareConversation(conversationId, added);
+            }
+        }
+
+        /// <summary>
+        /// Takes back the user's messages on every participant's device: all of them, or (false)
+        /// only those nobody has opened yet.
+        /// </summary>
+        public void RetractSentMessages(bool? all)
+        {
+            var mine = Conversation.Messages.Where(x => x.SenderPubHash == Account.PublicKeyHash && (all != false || x.OpenedBy == null || x.OpenedBy.Count == 0));
+            UpdateMessages(mine.Select(x => x.Id).ToArray(), new JObject {["retracted"] = true});
+        }
+
+        /// <summary>
+        /// Tells the participants that the user opened these messages.
+        /// </summary>
+        public void MarkOpened(IEnumerable<ChatMessage> messages)
+        {
+            var unread = messages.Where(x => !IsMessageFromMe(x) && x.Data.OpenedBy?.Any(o => o.PublicKeyHash == Account.PublicKeyHash) != true)
+                .Select(x => x.Data.Id).ToArray();
+            if (unread.Length > 0)
+            {
+                UpdateMessages(unread, new JObject {["openedBy"] = Account.PublicKeyHash});
+            }
+        }
+
+        private void UpdateMessages(string[] messageIds, JObject update)
+        {
+            if (messageIds.Length == 0)
+            {
+                return;
+            }
+            update["conversationId"] = conversationId;
+            update["messageIds"] = new JArray(messageIds);
+            sync.UpdateMessages(conversationId, update);
+            sync.Send(sync.NewRecord(EntityType.MessageUpdate, messageIds[0], conversationId, update.ToString(), Recipients()));
+        }
 
         /// <summary>
         /// A self-destruct message counts down from when it was sent, so showing it changes nothing.
@@ -401,8 +439,8 @@ namespace CalraRen.Chat.UI.Chat
             return LookupContact(participant);
         }
 
-        public Task<Stream> GetImage(ChatMessageAttachment attachment) => throw new NotImplementedException();
-        public Task<Stream> GetThumbnail(ChatMessageAttachment attachment) => throw new NotImplementedException();
+        public Task<Stream> GetImage(ChatMessageAttachment attachment) => GalleryCache.GetImage(attachment);
+        public Task<Stream> GetThumbnail(ChatMessageAttachment attachment) => GalleryCache.GetThumbnail(attachment);
         public Task<Stream> GetThumbnail(GalleryItem galleryItem) => throw new NotImplementedException();
 
         /// <summary>
@@ -454,9 +492,12 @@ namespace CalraRen.Chat.UI.Chat
 
         public ConversationExtra GetConversationExtra(string conversationId) => sync.Storage.GetConversationExtra(conversationId);
 
+        /// <summary>
+        /// Leaves the conversation.
+        /// </summary>
         public void DeleteConversation(string conversationId)
         {
-            throw new NotImplementedException();
+            ChatApp.Instance.ContactsManager.LeaveConversation(conversationId);
         }
 
         public IObservable<Unit> ForceSync() => sync.Sync();

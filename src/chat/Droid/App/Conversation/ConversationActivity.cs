@@ -1,16 +1,23 @@
 // The app's conversation screen (missing from the first commit; only the members its helper classes use, written from them).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reactive.Linq;
 using System.Threading;
 using Android.App;
+using Android.Content;
 using Android.OS;
+using Android.Support.Design.Widget;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using chat.Droid.App.Common;
 using chat.Droid.App.Common.Extensions;
+using chat.Droid.App.Common.Helpers;
 using chat.Droid.App.Conversation.Adapters;
+using chat.Droid.App.Main.Fragments;
+using chat.Droid.Framework;
+using chat.Shared.ViewModels;
 using CalraRen.Chat;
 using CalraRen.Chat.Model;
 using CalraRen.Chat.UI.Chat;
@@ -34,10 +41,23 @@ namespace chat.Droid.App.Conversation
         /// </summary>
         public static int CurrentType { get; set; }
 
+        private const int PickFromDevice = 20;
+        private const int GifsPage = 20;
+
+        private readonly List<IAttachment> attachments = new List<IAttachment>();
+        private readonly System.Collections.ObjectModel.ObservableCollection<GifViewModel> gifs =
+            new System.Collections.ObjectModel.ObservableCollection<GifViewModel>();
         private ConversationVM vm;
         private RecyclerView rvMessages;
         private ConversationMessagesAdapter messagesAdapter;
         private EditText etMessage;
+        private EditText etGifSearch;
+        private RelativeLayout rlToolbarsMessage;
+        private RecyclerView rvAttachments;
+        private ToBeSentAttachmentsRecyclerAdapter toBeSentAdapter;
+        private BottomSheetBehavior attachmentSheet;
+        private RecyclerClickListener attachmentClicks;
+        private ConversationTimerToolbarFragment timerFragment;
         private IDisposable messagesSubscription;
 
         public IConversation ConversationVm => vm;
@@ -97,7 +117,144 @@ namespace chat.Droid.App.Conversation
                 vm.MessageText = etMessage.Text;
                 vm.Send();
                 etMessage.Text = "";
+                attachments.Clear();
+                toBeSentAdapter.ToBeSentMessages.Clear();
+                toBeSentAdapter.NotifyDataSetChanged();
+                FindViewById(Resource.Id.fl_to_be_sent).Visibility = ViewStates.Gone;
             };
+
+            rlToolbarsMessage = FindViewById<RelativeLayout>(Resource.Id.rl_message_toolbars);
+            RlConversationAttachmentPicker = FindViewById<RelativeLayout>(Resource.Id.rl_conversation_attachment_picker);
+            rvAttachments = FindViewById<RecyclerView>(Resource.Id.rv_attachments);
+            rvAttachments.SetLayoutManager(new LinearLayoutManager(this, LinearLayoutManager.Horizontal, false));
+            var rvToBeSent = FindViewById<RecyclerView>(Resource.Id.rv_to_be_sent);
+            rvToBeSent.SetLayoutManager(new LinearLayoutManager(this, LinearLayoutManager.Horizontal, false));
+            toBeSentAdapter = new ToBeSentAttachmentsRecyclerAdapter(this, FindViewById<FrameLayout>(Resource.Id.fl_to_be_sent), rlToolbarsMessage, attachments);
+            rvToBeSent.SetAdapter(toBeSentAdapter);
+
+            attachmentSheet = BottomSheetBehavior.From(RlConversationAttachmentPicker);
+            attachmentSheet.State = BottomSheetBehavior.StateHidden;
+            attachmentSheet.SetBottomSheetCallback(new HelperClasses.BottomSheetCallback(this, rvMessages, rlToolbarsMessage));
+            FindViewById(Resource.Id.iv_attach).Click += (sender, args) => ShowAttachments(1);
+            FindViewById(Resource.Id.tv_attach_gallery).Click += (sender, args) => ShowAttachments(1);
+            FindViewById(Resource.Id.tv_attach_stickers).Click += (sender, args) => ShowAttachments(2);
+            FindViewById(Resource.Id.tv_attach_gifs).Click += (sender, args) => ShowAttachments(4);
+            FindViewById(Resource.Id.tv_attach_device).Click += (sender, args) =>
+            {
+                var pick = new Intent(Intent.ActionGetContent);
+                pick.SetType("*/*");
+                pick.PutExtra(Intent.ExtraMimeTypes, new[] {"image/*", "video/*"});
+                pick.PutExtra(Intent.ExtraAllowMultiple, true);
+                StartActivityForResult(pick, PickFromDevice);
+            };
+            etGifSearch = FindViewById<EditText>(Resource.Id.et_gif_search);
+            etGifSearch.TextChanged += (sender, args) => LoadGifs(true);
+            rvAttachments.AddOnScrollListener(new HelperClasses.GifScrollMoreListener(() =>
+            {
+                if (CurrentType == 4 && gifs.Count % GifsPage == 0)
+                {
+                    LoadGifs(false);
+                }
+            }));
+
+            // The timer toolbar sets the self-destruct time of the messages sent next.
+            FindViewById(Resource.Id.iv_timer).Click += (sender, args) =>
+            {
+                var transaction = SupportFragmentManager.BeginTransaction();
+                if (timerFragment == null)
+                {
+                    timerFragment = new ConversationTimerToolbarFragment();
+                    transaction.Add(Resource.Id.fl_timer_toolbar, timerFragment);
+                }
+                else
+                {
+                    transaction.Remove(timerFragment);
+                    timerFragment = null;
+                    vm.MinutesToDestroy = 0;
+                }
+                transaction.Commit();
+                toBeSentAdapter.SetTimerFragment(timerFragment);
+            };
+        }
+
+        /// <summary>
+        /// Opens the attachment sheet on a source: 1 the private gallery, 2 stickers, 4 GIFs.
+        /// </summary>
+        private void ShowAttachments(int type)
+        {
+            CurrentType = type;
+            object items = type == 1 ? (object) ChatApp.Instance.Sync.Storage.GetAllGalleryItems() : type == 4 ? gifs : null;
+            var adapter = new AttachmentsRecyclerAdapter(this, type, items, toBeSentAdapter);
+            rvAttachments.SetAdapter(adapter);
+            if (attachmentClicks != null)
+            {
+                rvAttachments.RemoveOnItemTouchListener(attachmentClicks);
+            }
+            attachmentClicks = new RecyclerClickListener(this,
+                new RecyclerItemClickListeners.AttachmentItemClickListener(this, attachments, adapter, toBeSentAdapter, attachmentSheet, type));
+            rvAttachments.AddOnItemTouchListener(attachmentClicks);
+            toBeSentAdapter.SetGalleryType(rvAttachments, type);
+            attachmentSheet.State = BottomSheetBehavior.StateCollapsed;
+            if (type == 4 && gifs.Count == 0)
+            {
+                LoadGifs(true);
+            }
+        }
+
+        /// <summary>
+        /// The GIF service's results for the search text, from the start or the next page.
+        /// </summary>
+        private async void LoadGifs(bool fromStart)
+        {
+            var answer = await ChatApp.Instance.EvdavanApp.Command("gifs", new {query = etGifSearch.Text, offset = fromStart ? 0 : gifs.Count, limit = GifsPage});
+            if (fromStart)
+            {
+                gifs.Clear();
+            }
+            foreach (var gif in answer["gifs"])
+            {
+                gifs.Add(new GifViewModel(gif.Value<string>("url"), 100, 30));
+            }
+            (rvAttachments.GetAdapter() as AttachmentsRecyclerAdapter)?.RefreshData(gifs);
+        }
+
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            if (resultCode != Result.Ok)
+            {
+                return;
+            }
+            switch (requestCode)
+            {
+                case PickFromDevice:
+                    var uris = data.ClipData == null
+                        ? new[] {data.Data}
+                        : Enumerable.Range(0, data.ClipData.ItemCount).Select(i => data.ClipData.GetItemAt(i).Uri).ToArray();
+                    foreach (var uri in uris)
+                    {
+                        var isImage = ContentResolver.GetType(uri)?.StartsWith("image") == true;
+                        SkiaSharp.SKBitmap thumbnail = null;
+                        if (isImage)
+                        {
+                            using (var stream = ContentResolver.OpenInputStream(uri))
+                            {
+                                thumbnail = SkiaSharp.SKBitmap.Decode(stream)?.GetThumbnail();
+                            }
+                        }
+                        var attachment = new ContentAttachment(this, uri, thumbnail, false, isImage);
+                        attachments.Add(attachment);
+                        toBeSentAdapter.AddPreparedAttachment(0, attachments.Count - 1, attachment);
+                    }
+                    vm.AddAttachments(attachments);
+                    break;
+                case ConversationsHelper.AddParticipant:
+                    vm.AddContacts(data.GetStringArrayExtra("newParticipants") ?? new string[0]);
+                    break;
+                case ConversationsHelper.LeaveRequestedFromGroupList:
+                    Finish();
+                    break;
+            }
         }
 
         protected override void OnStart()
@@ -137,31 +294,71 @@ namespace chat.Droid.App.Conversation
             var messages = vm.Messages;
             await messagesAdapter.ReceiveMostRecentUpdates(messages, () => rvMessages.ScrollToPosition(Math.Max(0, messages.Count - 1)));
             vm.MarkRead();
+            vm.MarkOpened(messages);
+        }
+
+        public override bool OnCreateOptionsMenu(IMenu menu)
+        {
+            MenuInflater.Inflate(Resource.Menu.conversation_menu, menu);
+            return base.OnCreateOptionsMenu(menu);
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            if (item.ItemId == Android.Resource.Id.Home)
+            switch (item.ItemId)
             {
-                OnBackPressed();
-                return true;
+                case Android.Resource.Id.Home:
+                    OnBackPressed();
+                    return true;
+                case Resource.Id.action_details:
+                    ConversationsHelper.NavigateToDetail(vm, this, null);
+                    return true;
+                case Resource.Id.action_add_people:
+                    ConversationsHelper.AddParticipants(false, this, null);
+                    return true;
+                case Resource.Id.action_retract_messages:
+                    vm.RetractSentMessages(true);
+                    return true;
+                case Resource.Id.action_leave:
+                    ChatApp.Instance.ContactsManager.LeaveConversation(vm.Conversation.Id);
+                    Finish();
+                    return true;
             }
             return base.OnOptionsItemSelected(item);
         }
 
+        /// <summary>
+        /// The sheet's source tabs show while it is open, the writing toolbar while it is hidden.
+        /// </summary>
         public void SetAttachmentsTitleToolbar(int state, int type)
         {
-            throw new NotImplementedException();
+            var open = state != BottomSheetBehavior.StateHidden;
+            FindViewById(Resource.Id.rl_toolbars_message).Visibility = open ? ViewStates.Visible : ViewStates.Gone;
+            FindViewById(Resource.Id.included_expand_message_toolbars).Visibility = open ? ViewStates.Gone : ViewStates.Visible;
+            etGifSearch.Visibility = open && type == 4 ? ViewStates.Visible : ViewStates.Gone;
         }
 
         public void CloseAttachmentsToolbar()
         {
-            throw new NotImplementedException();
+            attachmentSheet.State = BottomSheetBehavior.StateHidden;
         }
 
-        public void NotifyAttachmentsChanged(List<IAttachment> attachments)
+        /// <summary>
+        /// The attachments chosen so far go with the next message.
+        /// </summary>
+        public void NotifyAttachmentsChanged(List<IAttachment> chosen)
         {
-            throw new NotImplementedException();
+            vm.AddAttachments(chosen);
+        }
+
+        public override void OnBackPressed()
+        {
+            if (attachmentSheet.State != BottomSheetBehavior.StateHidden)
+            {
+                CloseAttachmentsToolbar();
+                return;
+            }
+            base.OnBackPressed();
         }
     }
 }

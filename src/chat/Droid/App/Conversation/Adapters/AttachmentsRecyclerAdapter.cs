@@ -124,7 +124,7 @@ namespace chat.Droid.App.Conversation.Adapters
                     break;
                 case 2:
                     Attachments = ((ConversationActivity)context).StickerCache
-                        .Select(x => new KeyValuePair<string, string>(x.Key, x.Value.stickerName)).ToList();  
+                        .Select(x => new KeyValuePair<string, string>(x.Key, x.Value.stickerPath)).ToList();  
                     break;
             }
         }

@@ -1,0 +1,57 @@
+using Xunit;
+
+namespace chat.Tests.App
+{
+    /// <summary>
+    /// Ann has Bob and Cara for contacts; Ann is signed in.
+    /// </summary>
+    [Collection("Device")]
+    public class SearchTests : ServerTest
+    {
+        private const string Password = "correct horse 42";
+        private const string Conversation = "activity chat.Droid.App.Conversation.ConversationActivity";
+
+        public SearchTests()
+        {
+            var ann = CreateAccount("ann@example.com", Password);
+            MakeContacts(ann, CreateAccount("bob@example.com", Password, "+15550002222", "Bob Reed"));
+            MakeContacts(ann, CreateAccount("cara@example.com", Password, "+15550003333", "Cara Diaz"));
+            SignIn("ann@example.com", Password);
+        }
+
+        [Fact]
+        public void AMessageSentIsFoundAndItsResultOpensTheConversation()
+        {
+            Host.SelectItem("vpMainContent", 1);
+            WaitFor("\"Bob Reed\"");
+            Host.Tap("Bob Reed");
+            WaitFor(Conversation);
+            Host.TypeText("et_message", "Meet at the harbor");
+            Host.Tap("iv_send");
+            WaitFor("\"Meet at the harbor\"");
+            Host.Back();
+
+            Host.SelectMenuItem("menu_search_action");
+            WaitFor("SearchActivity");
+            Host.TypeText("android:search_src_text", "harbor");
+            WaitFor("\"Messages\"");
+            Host.Tap("Meet at the harbor");
+            var screen = WaitFor(Conversation);
+            Assert.Contains("\"Bob Reed\"", screen);
+            Assert.Contains("#chat_message_view \"Meet at the harbor\"", screen);
+        }
+
+        [Fact]
+        public void TwoContactsChosenFromTheChatButtonStartAGroupConversation()
+        {
+            Host.Tap("new_fab_main");
+            WaitFor("\"Cara Diaz\"");
+            Host.Tap("Start a Group Chat");
+            Host.Tap("Bob Reed");
+            Host.Tap("Cara Diaz");
+            WaitFor("#android:text1 \"2\"");
+            Host.SelectMenuItem("miDone");
+            Assert.Contains("#android:text1 \"Bob Reed, Cara Diaz\"", WaitFor(Conversation));
+        }
+    }
+}
