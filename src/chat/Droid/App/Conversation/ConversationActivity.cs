@@ -233,20 +233,22 @@ namespace chat.Droid.App.Conversation
                         : Enumerable.Range(0, data.ClipData.ItemCount).Select(i => data.ClipData.GetItemAt(i).Uri).ToArray();
                     foreach (var uri in uris)
                     {
+                        // Attachments are read from files, as the device's gallery gives them: a
+                        // picked item is copied into the cache first.
                         var isImage = ContentResolver.GetType(uri)?.StartsWith("image") == true;
-                        SkiaSharp.SKBitmap thumbnail = null;
-                        if (isImage)
+                        var file = new Java.IO.File(CacheDir, Guid.NewGuid().ToString("N") + "_" + uri.LastPathSegment);
+                        using (var input = ContentResolver.OpenInputStream(uri))
+                        using (var output = System.IO.File.Create(file.AbsolutePath))
                         {
-                            using (var stream = ContentResolver.OpenInputStream(uri))
-                            {
-                                thumbnail = SkiaSharp.SKBitmap.Decode(stream)?.GetThumbnail();
-                            }
+                            input.CopyTo(output);
                         }
-                        var attachment = new ContentAttachment(this, uri, thumbnail, false, isImage);
+                        var thumbnail = isImage ? SkiaSharp.SKBitmap.Decode(file.AbsolutePath)?.GetThumbnail() : null;
+                        var attachment = new ContentAttachment(this, Android.Net.Uri.FromFile(file), thumbnail, true, isImage);
                         attachments.Add(attachment);
                         toBeSentAdapter.AddPreparedAttachment(0, attachments.Count - 1, attachment);
                     }
                     vm.AddAttachments(attachments);
+                    CloseAttachmentsToolbar();
                     break;
                 case ConversationsHelper.AddParticipant:
                     vm.AddContacts(data.GetStringArrayExtra("newParticipants") ?? new string[0]);
