@@ -114,7 +114,7 @@ namespace SkiaSharp.Views.Android
         {
             var width = Width;
             var height = Height;
-            if (IsDisposed || width <= 0 || height <= 0 || !IsShown || !IsAttachedToWindow)
+            if (IsDisposed || width <= 0 || height <= 0 || !IsShown || IsOffScreen || !IsAttachedToWindow)
             {
                 return;
             }

@@ -12,6 +12,7 @@ using CalraRen.Chat.Crypto;
 using CalraRen.Chat.Logging;
 using CalraRen.Chat.Model;
 using CalraRen.Chat.Storage;
+using CalraRen.Chat.UI.Chat;
 using CalraRen.Chat.UI.Chat.Contacts;
 using CalraRen.Chat.Utils;
 using Newtonsoft.Json.Linq;
@@ -430,6 +431,7 @@ namespace CalraRen.Chat
                 Storage.SetDestroyTime(message.Id, message.Created.ToUniversalTime().AddMinutes(message.MinutesToDestroy).Ticks);
             }
             conversation.LastMessage = message.Text;
+            conversation.LastMessageProtectionState = message.MinutesToDestroy > 0 ? ProtectionState.DecryptedSelfDestruct : ProtectionState.Decrypted;
             conversation.TimeStamp = message.Created;
             if (message.SenderPubHash != account.PublicKeyHash)
             {
@@ -450,6 +452,7 @@ namespace CalraRen.Chat
             if (update.Value<bool>("retracted"))
             {
                 Storage.RemoveMessages(ids);
+                RefreshLastMessage(conversationId);
             }
             foreach (var id in ids.Where(x => !update.Value<bool>("retracted")))
             {
@@ -475,6 +478,22 @@ namespace CalraRen.Chat
         }
 
         /// <summary>
+        /// The conversation's last message is the latest one left, once others are gone.
+        /// </summary>
+        private void RefreshLastMessage(string conversationId)
+        {
+            var conversation = Storage.GetConversation(conversationId, true);
+            if (conversation == null)
+            {
+                return;
+            }
+            var last = conversation.Messages.LastOrDefault();
+            conversation.LastMessage = last?.Text;
+            conversation.LastMessageProtectionState = last?.MinutesToDestroy > 0 ? ProtectionState.DecryptedSelfDestruct : ProtectionState.Decrypted;
+            Storage.StoreConversation(conversation);
+        }
+
+        /// <summary>
         /// Erases the self-destruct messages whose time has run out.
         /// </summary>
         private void EraseExpired()
@@ -483,6 +502,7 @@ namespace CalraRen.Chat
             {
                 foreach (var (conversation, message) in Storage.EraseExpiredMessages(DateTime.UtcNow.Ticks))
                 {
+                    RefreshLastMessage(conversation);
                     whenMessagesChanged.OnNext((conversation, new ItemUpdate(UpdateType.Delete, message)));
                     whenConversationsChanged.OnNext(new[] {new ItemUpdate(UpdateType.Update, conversation)});
                 }

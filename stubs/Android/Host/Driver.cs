@@ -80,7 +80,7 @@ namespace Android.App
         /// <summary>Views a user can see: not gone or invisible themselves or through a parent; a pager shows only its current page.</summary>
         private static IEnumerable<View> VisibleViews(View root)
         {
-            if (root.Visibility != ViewStates.Visible)
+            if (root.Visibility != ViewStates.Visible || root.MovedOffScreen)
             {
                 yield break;
             }
@@ -469,7 +469,7 @@ namespace Android.App
 
         private void DescribeView(StringBuilder sb, View view, int depth)
         {
-            if (view.Visibility == ViewStates.Gone)
+            if (view.Visibility == ViewStates.Gone || view.MovedOffScreen)
             {
                 return;
             }

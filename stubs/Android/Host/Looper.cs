@@ -216,6 +216,12 @@ namespace Android.OS
                         return true;
                     }
                 }
+                else if (clock.ElapsedMilliseconds + timeoutMillis - deadline >= 5 * settleMillis && IsIdle())
+                {
+                    // An animation that runs on (a playing GIF) never settles; between its frames
+                    // nothing is due.
+                    return true;
+                }
                 else
                 {
                     quietSince = -1;

@@ -183,6 +183,17 @@ namespace Android.Util
             {
                 ll.Orientation = orientation == "vertical" ? Android.Widget.Orientation.Vertical : Android.Widget.Orientation.Horizontal;
             }
+            if (Get("background") is string background)
+            {
+                if (background.StartsWith("#"))
+                {
+                    view.SetBackgroundColor(Android.Graphics.Color.ParseColor(background));
+                }
+                else if (resources?.ResolveReference(background) is int bid && bid != 0)
+                {
+                    view.SetBackgroundResource(bid);
+                }
+            }
             if (view is Android.Widget.ImageView iv && Get("src") is string src && resources != null)
             {
                 var rid = resources.ResolveReference(src);

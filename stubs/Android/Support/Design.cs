@@ -253,6 +253,10 @@ namespace Android.Support.Design.Widget
                 }
                 state = value;
                 var sheet = Sheet;
+                if (sheet != null)
+                {
+                    sheet.MovedOffScreen = value == StateHidden;
+                }
                 Looper.MainLooper?.Post(() =>
                 {
                     callback?.OnSlide(sheet, value == StateExpanded ? 1f : value == StateHidden ? -1f : 0f);

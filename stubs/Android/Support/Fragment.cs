@@ -401,6 +401,11 @@ namespace Android.Support.V4.App
         {
             f.Manager = this;
             f.ContainerId = containerId;
+            if (f is DialogFragment df && containerId != 0)
+            {
+                // As on a phone, a dialog fragment added into a view is shown there, not as a dialog.
+                df.ShowsDialog = false;
+            }
             if (tag != null)
             {
                 f.Tag = tag;

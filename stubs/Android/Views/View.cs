@@ -140,6 +140,27 @@ namespace Android.Views
             set => visibility = value;
         }
 
+        /// <summary>
+        /// Host only: true while the view or a parent is moved out of the window (a hidden bottom
+        /// sheet); such views are neither drawn nor shown on the screen's description.
+        /// </summary>
+        public bool IsOffScreen
+        {
+            get
+            {
+                for (var view = this; view != null; view = view.Parent as View)
+                {
+                    if (view.MovedOffScreen)
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+        }
+
+        internal bool MovedOffScreen { get; set; }
+
         /// <summary>True when this view and all its parents are visible.</summary>
         public bool IsShown
         {
@@ -317,7 +338,7 @@ namespace Android.Views
 
         public Handler Handler => new Handler(Looper.MainLooper);
 
-        public Bitmap DrawingCache => null;
+        public Bitmap DrawingCache => DrawingCacheEnabled ? Bitmap.CreateBitmap(Math.Max(1, Width), Math.Max(1, Height), Bitmap.Config.Argb8888) : null;
 
         public ViewTreeObserver ViewTreeObserver => viewTreeObserver ??= new ViewTreeObserver(this);
 

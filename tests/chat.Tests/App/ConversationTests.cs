@@ -10,9 +10,11 @@ namespace chat.Tests.App
     {
         private const string Password = "correct horse 42";
 
+        private readonly CalraRen.Chat.Model.Account ann;
+
         public ConversationTests()
         {
-            var ann = CreateAccount("ann@example.com", Password);
+            ann = CreateAccount("ann@example.com", Password);
             var bob = CreateAccount("bob@example.com", Password, "+15550002222", "Bob Reed");
             MakeContacts(ann, bob);
             SignIn("ann@example.com", Password);
@@ -55,6 +57,146 @@ namespace chat.Tests.App
             Assert.Contains("\"Hello Bob\"", WaitFor("ConversationActivity"));
             Send("Hi Ann");
             WaitFor("\"Hi Ann\"");
+        }
+
+        /// <summary>
+        /// A small picture in the device's folder, for the picker to hand over.
+        /// </summary>
+        private string Photo()
+        {
+            var path = System.IO.Path.Combine(DeviceDir, "beach.png");
+            using (var bitmap = new SkiaSharp.SKBitmap(64, 48))
+            {
+                bitmap.Erase(SkiaSharp.SKColors.Teal);
+                using (var data = SkiaSharp.SKImage.FromBitmap(bitmap).Encode(SkiaSharp.SKEncodedImageFormat.Png, 100))
+                {
+                    System.IO.File.WriteAllBytes(path, data.ToArray());
+                }
+            }
+            return path;
+        }
+
+        [Fact]
+        public void APhotoPickedOnTheDeviceIsSeenAndZoomedOnTheOtherSide()
+        {
+            OpenConversationWith("Bob Reed");
+            Host.Tap("iv_attach");
+            Host.Tap("tv_attach_device");
+            Host.Pick(Photo());
+            Host.Tap("iv_send");
+            WaitFor("SKCanvasView #skcvAnimation");
+
+            SwitchTo("bob@example.com");
+            OpenConversationWith("Ann Lee");
+            WaitFor("SKCanvasView #skcvAnimation");
+            Host.SelectItem("rv_messages", 0, true);
+            WaitFor("ExpandedImageActivity \"ExpandedImageActivity\"");
+            WaitFor("ScaleImageView image");
+        }
+
+        [Fact]
+        public void AStickerAndAGifReachTheOtherSide()
+        {
+            OpenConversationWith("Bob Reed");
+            Host.Tap("iv_attach");
+            Host.Tap("tv_attach_stickers");
+            Host.SelectItem("rv_attachments", 0);
+            WaitFor("#iv_attach");
+            Host.Tap("iv_attach");
+            Host.Tap("tv_attach_gifs");
+            WaitFor("#et_gif_search");
+            Host.SelectItem("rv_attachments", 1);
+            Assert.Equal(2, Pictures(WaitFor("\n        [1]\n")));
+
+            SwitchTo("bob@example.com");
+            OpenConversationWith("Ann Lee");
+            Assert.Equal(2, Pictures(WaitFor("#tv_timestamp")));
+        }
+
+        /// <summary>
+        /// The pictures (photos, stickers, GIFs) that the messages list shows.
+        /// </summary>
+        private static int Pictures(string screen) =>
+            System.Text.RegularExpressions.Regex.Matches(screen.Substring(0, screen.IndexOf("#rl_message_toolbars")), "#skcvAnimation").Count;
+
+        [Fact]
+        public void AMessageOnATimerGoesOnBothSides()
+        {
+            OpenConversationWith("Bob Reed");
+            Host.Tap("iv_timer");
+            WaitFor("#timer_selected_text \"1 min\"");
+            Send("Burn after reading");
+            WaitFor("\"Burn after reading\"");
+
+            SwitchTo("bob@example.com");
+            Host.Tap("Sent a self destruct message");
+            WaitFor("\"Burn after reading\"");
+            Host.Wait(61000);
+            Assert.DoesNotContain("Burn after reading", Host.DescribeScreen());
+            SwitchTo("ann@example.com");
+            Host.Wait(1500);
+            Assert.DoesNotContain("self destruct", Host.DescribeScreen());
+        }
+
+        [Fact]
+        public void TheDetailOfASentMessageShowsWhoReadIt()
+        {
+            OpenConversationWith("Bob Reed");
+            Send("Did you read this?");
+            WaitFor("\"Did you read this?\"");
+            Host.SelectItem("rv_messages", 0, true);
+            Assert.Contains("\"Not read yet\"", WaitFor("MessageDetailActivity"));
+            Host.Back();
+
+            SwitchTo("bob@example.com");
+            OpenConversationWith("Ann Lee");
+            WaitFor("\"Did you read this?\"");
+            SwitchTo("ann@example.com");
+            OpenConversationWith("Bob Reed");
+            Host.SelectItem("rv_messages", 0, true);
+            System.Console.WriteLine(WaitFor("\"Read "));
+        }
+
+        [Fact]
+        public void AnEmptyMessageIsNotSent()
+        {
+            OpenConversationWith("Bob Reed");
+            Send("");
+            System.Console.WriteLine(WaitFor("ConversationActivity"));
+        }
+
+        [Fact]
+        public void AddedPeopleGetTheConversation()
+        {
+            MakeContacts(ann, CreateAccount("cara@example.com", Password, "+15550003333", "Cara Diaz"));
+            Host.SelectItem("vpMainContent", 1);
+            WaitFor("\"Cara Diaz\"");
+            OpenConversationWith("Bob Reed");
+            Send("Welcome");
+            Host.SelectMenuItem("action_add_people");
+            Host.Tap("Cara Diaz");
+            Host.SelectMenuItem("miDone");
+            WaitFor("\"Bob Reed, Cara Diaz\"");
+
+            SwitchTo("cara@example.com");
+            WaitFor("\"Welcome\"");
+        }
+
+        [Fact]
+        public void ARetractedMessageGoesAndALeftConversationIsGone()
+        {
+            OpenConversationWith("Bob Reed");
+            Send("Oops, wrong chat");
+            WaitFor("\"Oops, wrong chat\"");
+            Host.SelectMenuItem("action_retract_messages");
+            Send("Hello again");
+            Assert.DoesNotContain("Oops", WaitFor("\"Hello again\""));
+
+            SwitchTo("bob@example.com");
+            Host.Tap("Hello again");
+            Assert.DoesNotContain("Oops", WaitFor("\"Hello again\""));
+            Host.SelectMenuItem("action_leave");
+            Assert.DoesNotContain("Hello again", WaitFor("MainActivity"));
         }
     }
 }

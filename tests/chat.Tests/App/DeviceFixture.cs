@@ -139,7 +139,7 @@ namespace chat.Tests.App
         protected string WaitFor(string expected)
         {
             var screen = "";
-            for (var waited = 0; waited < 15000 && !screen.Contains(expected); waited += 100)
+            for (var clock = System.Diagnostics.Stopwatch.StartNew(); clock.ElapsedMilliseconds < 15000 && !screen.Contains(expected);)
             {
                 Host.Wait(100);
                 screen = Host.DescribeScreen();

@@ -195,6 +195,7 @@ namespace chat.Droid.App.Conversation
             rvAttachments.AddOnItemTouchListener(attachmentClicks);
             toBeSentAdapter.SetGalleryType(rvAttachments, type);
             attachmentSheet.State = BottomSheetBehavior.StateCollapsed;
+            SetAttachmentsTitleToolbar(attachmentSheet.State, type);
             if (type == 4 && gifs.Count == 0)
             {
                 LoadGifs(true);
@@ -252,6 +253,7 @@ namespace chat.Droid.App.Conversation
                     break;
                 case ConversationsHelper.AddParticipant:
                     vm.AddContacts(data.GetStringArrayExtra("newParticipants") ?? new string[0]);
+                    this.SetToolbarTitle(vm.Conversation.Extra?.Name ?? vm.Conversation.ParticipantsAsString);
                     break;
                 case ConversationsHelper.LeaveRequestedFromGroupList:
                     Finish();
@@ -338,6 +340,28 @@ namespace chat.Droid.App.Conversation
             FindViewById(Resource.Id.rl_toolbars_message).Visibility = open ? ViewStates.Visible : ViewStates.Gone;
             FindViewById(Resource.Id.included_expand_message_toolbars).Visibility = open ? ViewStates.Gone : ViewStates.Visible;
             etGifSearch.Visibility = open && type == 4 ? ViewStates.Visible : ViewStates.Gone;
+        }
+
+        /// <summary>
+        /// A long press shows who has read one of the user's messages, or another's picture zoomed.
+        /// </summary>
+        public void OpenMessage(ChatMessage message)
+        {
+            var store = ApplicationUtilities.GetInstance(this);
+            if (vm.IsMessageFromMe(message))
+            {
+                var intent = new Intent(this, typeof(MessageDetail.MessageDetailActivity))
+                    .PutExtra(MessageDetail.MessageDetailActivity.BgKey, store.SaveObject(this.SnapBackgroundView(FindViewById(Resource.Id.container))))
+                    .PutExtra(MessageDetail.MessageDetailActivity.MessageKey, store.SaveObject(message))
+                    .PutExtra(MessageDetail.MessageDetailActivity.ConversationVmKey, store.SaveObject(vm));
+                StartActivity(intent);
+            }
+            else if (message.Attachment?.AttachmentType() == ChatAttachmentType.Image)
+            {
+                StartActivity(new Intent(this, typeof(ImagePreview.ExpandedImageActivity))
+                    .PutExtra(ImagePreview.ExpandedImageActivity.FileNameGuidKey, message.Attachment.Id)
+                    .PutExtra(ImagePreview.ExpandedImageActivity.ImgStreamKey, store.SaveObject(vm.GetImage(message.Attachment))));
+            }
         }
 
         public void CloseAttachmentsToolbar()

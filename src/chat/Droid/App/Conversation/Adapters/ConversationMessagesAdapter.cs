@@ -146,6 +146,13 @@ namespace chat.Droid.App.Conversation.Adapters
             {
                 this.MessageStatusClicked(vh);
             }));
+            vh.ItemView.LongClick += (sender, e) =>
+            {
+                if (vh.AdapterPosition >= 0 && vh.AdapterPosition < ChatMessages.Count)
+                {
+                    ((ConversationActivity)context).OpenMessage(ChatMessages[vh.AdapterPosition]);
+                }
+            };
 
             return vh;
         }
