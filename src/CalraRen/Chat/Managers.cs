@@ -585,6 +585,25 @@ namespace CalraRen.Chat
             sync.Storage.DeleteConversation(conversationId);
         }
 
+        /// <summary>
+        /// Takes the participant out of the conversation: the ones staying get the list without
+        /// them, and so do they, which deletes it on their side.
+        /// </summary>
+        public void RemoveFromConversation(string conversationId, ConversationParticipant removed)
+        {
+            var conversation = sync.Storage.GetConversation(conversationId);
+            if (conversation == null)
+            {
+                return;
+            }
+            var account = accountManager.CurrentAccount;
+            var data = ConversationData(conversationId, conversation.InvitedOn,
+                conversation.ActiveParticipants.Where(x => x.PublicKeyHash != removed.PublicKeyHash), true);
+            sync.ApplyConversation(account, data);
+            sync.Send(sync.NewRecord(EntityType.Conversation, conversationId, conversationId, data.ToString(),
+                conversation.ActiveParticipants.Select(x => x.Email).Append(account.Email), conversationId));
+        }
+
         private static ConversationParticipant ToParticipant(ChatContact contact) => new ConversationParticipant
         {
             ContactId = contact.Id, PublicKeyHash = EvdavanCrypto.HashSha256(contact.PublicKey, true), DisplayName = contact.DisplayName,

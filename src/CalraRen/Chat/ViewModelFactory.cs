@@ -5,6 +5,7 @@ using CalraRen.Chat.UI.Contacts;
 using CalraRen.Chat.UI.Gallery;
 using CalraRen.Chat.UI.Search;
 using chat.Shared.Models;
+using chat.Shared.ViewModels;
 
 namespace CalraRen.Chat
 {
@@ -31,6 +32,11 @@ namespace CalraRen.Chat
         public static ConversationVM CreateConversationVM(string conversationId)
         {
             return new ConversationVM(conversationId, ChatApp.Instance.Sync, ChatApp.Instance.AccountManager);
+        }
+
+        public static IGroupDetails CreateGroupDetailsVM(ConversationVM conversationVm)
+        {
+            return new GroupDetailsVM(conversationVm);
         }
 
         public static IConversations CreateConversationsVM()

@@ -478,6 +478,7 @@ namespace chat.Droid
             public const int action_details = 2131297264;
             public const int action_add_people = 2131297265;
             public const int action_leave = 2131297266;
+            public const int ll_group_media = 2131297300;
         }
 
         public partial class Layout
@@ -582,6 +583,7 @@ namespace chat.Droid
             public const int conversation_activity = 2131427621;
             public const int item_message_text = 2131427622;
             public const int item_message_image = 2131427623;
+            public const int chat_group_details = 2131427700;
         }
 
         public partial class Menu

@@ -113,9 +113,12 @@ namespace CalraRen.Chat.Model
         }
 
         /// <summary>
-        /// The avatar, with a border drawn round it when BorderAvatar is set.
+        /// The avatar (a plain round picture when the group has none), with a border drawn round it
+        /// when BorderAvatar is set.
         /// </summary>
-        public SKBitmap Avatar => BorderAvatar && avatar != null ? avatar.BorderedBitmap() : avatar;
+        public SKBitmap Avatar => BorderAvatar ? Picture.BorderedBitmap() : Picture;
+
+        private SKBitmap Picture => avatar ?? string.Empty.UserpicImage(96, null);
 
         public bool BorderAvatar { get; set; }
         public string Name { get; }

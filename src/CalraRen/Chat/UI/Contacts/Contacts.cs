@@ -290,9 +290,20 @@ namespace CalraRen.Chat.UI.Contacts
             ContactsVM.Run(contactsManager.Invite(ChatContact.Email, ChatContact.FullName, ChatContact.Phone, ChatContact.Id));
         }
 
+        /// <summary>
+        /// Takes back the user's messages in the conversation with this contact, if there is one.
+        /// </summary>
         public void RetractSentMessages(bool all)
         {
-            throw new NotImplementedException();
+            var conversation = sync.Storage.GetConversationForContacts(new[] {ChatContact.Id}, false);
+            if (conversation == null)
+            {
+                return;
+            }
+            using (var conversationVm = ViewModelFactory.CreateConversationVM(conversation.Id))
+            {
+                conversationVm.RetractSentMessages(all);
+            }
         }
 
         public void Dispose()
