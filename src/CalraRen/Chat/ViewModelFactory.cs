@@ -45,7 +45,7 @@ namespace CalraRen.Chat
 
         public static IMedia CreateMediaVM()
         {
-            throw new NotImplementedException();
+            return new MediaVM(ChatApp.Instance.Sync);
         }
 
         public static IMediaUpload CreateMediaUploadVm()

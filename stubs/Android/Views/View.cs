@@ -317,7 +317,10 @@ namespace Android.Views
 
         public Handler Handler => new Handler(Looper.MainLooper);
 
-        public Bitmap DrawingCache => null;
+        /// <summary>
+        /// Nothing is drawn, so the cache, while enabled, is a blank bitmap of the view's size.
+        /// </summary>
+        public Bitmap DrawingCache => DrawingCacheEnabled ? Bitmap.CreateBitmap(Math.Max(1, Width), Math.Max(1, Height), Bitmap.Config.Argb8888) : null;
 
         public ViewTreeObserver ViewTreeObserver => viewTreeObserver ??= new ViewTreeObserver(this);
 

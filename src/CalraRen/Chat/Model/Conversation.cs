@@ -174,6 +174,13 @@ namespace CalraRen.Chat.Model
         public long DestroyTime { get; set; }
         public List<MessageOpen> OpenedBy { get; set; }
         public MessageType MessageType { get; set; }
+
+        /// <summary>
+        /// The same message, as each read of the storage gives a new object.
+        /// </summary>
+        public override bool Equals(object obj) => obj is ChatMessageData other && other.Id == Id;
+
+        public override int GetHashCode() => Id?.GetHashCode() ?? 0;
     }
 
     public class GalleryItem

@@ -256,7 +256,23 @@ namespace CalraRen.Chat.UI.Chat
             }
         }
 
-        public void FavoriteMedia(ChatMessageAttachment attachment) => throw new NotImplementedException();
+        /// <summary>
+        /// Stars the attachment in the gallery, or takes its star off; one not in the gallery yet
+        /// is kept there, starred.
+        /// </summary>
+        public void FavoriteMedia(ChatMessageAttachment attachment)
+        {
+            var item = sync.Storage.GetGalleryItem(attachment.Id);
+            if (item != null)
+            {
+                sync.Storage.UpdateFavorite(item.Id, !item.IsFavorite);
+            }
+            else
+            {
+                MediaVM.AddToGallery(sync, ConversationAttachments.First(x => x.Attachment.Id == attachment.Id), true);
+            }
+        }
+
         /// <summary>
         /// The attachments to send with the next message.
         /// </summary>
@@ -328,6 +344,30 @@ namespace CalraRen.Chat.UI.Chat
         /// </summary>
         public void RetrySend() => Refresh();
 
+        /// <summary>
+        /// Sends each attachment again as a message of its own: one that a message of the user's
+        /// conversations carries, else the gallery item's. Its blob is not uploaded again; the key
+        /// goes with the message.
+        /// </summary>
+        public void ForwardAttachments(IEnumerable<string> attachmentIds)
+        {
+            foreach (var id in attachmentIds)
+            {
+                var attachment = sync.Storage.GetConversationIds()
+                    .SelectMany(x => sync.Storage.GetConversation(x, true)?.Messages ?? new List<ChatMessageData>())
+                    .FirstOrDefault(x => x.Attachment?.Id == id)?.Attachment;
+                var item = attachment == null ? sync.Storage.GetGalleryItem(id) : null;
+                if (item != null)
+                {
+                    attachment = new ChatMessageAttachment {Id = item.Id, ThumbnailImageName = item.ThumbnailImageName, MediaType = item.MediaType, Key = item.Key};
+                }
+                if (attachment != null)
+                {
+                    SendMessage(null, attachment.MakeCopy());
+                }
+            }
+        }
+
         public void SendSticker(string stickerKey) => SendMessage(StringExtensions.ToStickerMessage(stickerKey), null);
 
         /// <summary>
@@ -379,7 +419,15 @@ namespace CalraRen.Chat.UI.Chat
             }
         }
 
-        private void UpdateMessages(string[] messageIds, JObject update)
+        /// <summary>
+        /// Deletes the message from the user's devices; the others keep theirs.
+        /// </summary>
+        public void DeleteMessage(string messageId)
+        {
+            UpdateMessages(new[] {messageId}, new JObject {["retracted"] = true}, new[] {Account.Email});
+        }
+
+        private void UpdateMessages(string[] messageIds, JObject update, IEnumerable<string> recipients = null)
         {
             if (messageIds.Length == 0)
             {
@@ -388,7 +436,7 @@ namespace CalraRen.Chat.UI.Chat
             update["conversationId"] = conversationId;
             update["messageIds"] = new JArray(messageIds);
             sync.UpdateMessages(conversationId, update);
-            sync.Send(sync.NewRecord(EntityType.MessageUpdate, messageIds[0], conversationId, update.ToString(), Recipients()));
+            sync.Send(sync.NewRecord(EntityType.MessageUpdate, messageIds[0], conversationId, update.ToString(), recipients ?? Recipients()));
         }
 
         /// <summary>

@@ -258,6 +258,7 @@ namespace CalraRen.Chat.UI.Contacts
         private readonly ContactsManager contactsManager;
         private readonly Subject<Unit> whenUpdated = new Subject<Unit>();
         private readonly IDisposable subscription;
+        private ConversationVM conversationVm;
 
         public ContactProfileVM(ChatContact contact, SyncManager sync, ContactsManager contactsManager)
         {
@@ -272,8 +273,24 @@ namespace CalraRen.Chat.UI.Contacts
         }
 
         public ChatContact ChatContact { get; private set; }
-        public IConversation ConversationVm => null;
-        public IEnumerable<IMedia> Attachments => Enumerable.Empty<IMedia>();
+
+        /// <summary>
+        /// The conversation with the contact alone; null while there is none.
+        /// </summary>
+        public IConversation ConversationVm => conversationVm ??= sync.Storage.GetConversationForContacts(new[] {ChatContact.Id}, false) is Conversation c
+            ? ViewModelFactory.CreateConversationVM(c.Id)
+            : null;
+
+        /// <summary>
+        /// The pictures and videos of that conversation, oldest first.
+        /// </summary>
+        public IEnumerable<IMedia> Attachments => (ConversationVm as ConversationVM)?.ConversationAttachments.Select(x =>
+        {
+            var media = ViewModelFactory.CreateMediaVM();
+            media.SetMessage(x);
+            return media;
+        }) ?? Enumerable.Empty<IMedia>();
+
         public IObservable<Unit> WhenAttachmentsLoaded => Observable.Return(Unit.Default);
         public IObservable<Unit> WhenUpdated => whenUpdated;
 
@@ -298,6 +315,7 @@ namespace CalraRen.Chat.UI.Contacts
         public void Dispose()
         {
             subscription.Dispose();
+            conversationVm?.Dispose();
         }
     }
 }

@@ -240,6 +240,8 @@ namespace chat.Droid.App.AttachmentSaver
                     break;
                 case Resource.Id.action_save:
                     mediaVm.SaveToGallery();
+                    // A saved attachment is not offered for saving again.
+                    InvalidateOptionsMenu();
                     // Refresh runs before reading ConversationAttachments so the adapter gets the
                     // list after the save.
                     cVmFromIntent.Refresh();

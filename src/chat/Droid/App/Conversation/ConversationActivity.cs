@@ -175,6 +175,12 @@ namespace chat.Droid.App.Conversation
                 transaction.Commit();
                 toBeSentAdapter.SetTimerFragment(timerFragment);
             };
+
+            // Attachments forwarded from the gallery or the attachment viewer go out as the screen opens.
+            if (savedInstanceState == null && Intent.GetStringArrayExtra("AttachmentIds") is string[] forwarded)
+            {
+                vm.ForwardAttachments(forwarded);
+            }
         }
 
         /// <summary>
