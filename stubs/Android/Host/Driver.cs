@@ -248,7 +248,8 @@ namespace Android.App
                         {
                             if (longPress)
                             {
-                                holder.ItemView.PerformLongClick();
+                                // The finger lands on the row's innermost view that takes long presses.
+                                (VisibleViews(holder.ItemView).LastOrDefault(v => v.HasOnLongClickListeners) ?? holder.ItemView).PerformLongClick();
                             }
                             else
                             {

@@ -334,6 +334,8 @@ namespace Android.Views
 
         public bool HasOnClickListeners => onClickListener != null || Click != null;
 
+        internal bool HasOnLongClickListeners => onLongClickListener != null || LongClick != null;
+
         public IBinder WindowToken => IsAttachedToWindow ? WindowTokenBinder.Instance : null;
 
         public Handler Handler => new Handler(Looper.MainLooper);

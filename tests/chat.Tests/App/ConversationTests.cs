@@ -154,7 +154,7 @@ namespace chat.Tests.App
             SwitchTo("ann@example.com");
             OpenConversationWith("Bob Reed");
             Host.SelectItem("rv_messages", 0, true);
-            System.Console.WriteLine(WaitFor("\"Read "));
+            WaitFor("#tv_sd_info \"Read ");
         }
 
         [Fact]
@@ -162,7 +162,7 @@ namespace chat.Tests.App
         {
             OpenConversationWith("Bob Reed");
             Send("");
-            System.Console.WriteLine(WaitFor("ConversationActivity"));
+            Assert.DoesNotContain("#tv_timestamp", WaitFor("ConversationActivity"));
         }
 
         [Fact]
@@ -179,7 +179,10 @@ namespace chat.Tests.App
             WaitFor("\"Bob Reed, Cara Diaz\"");
 
             SwitchTo("cara@example.com");
-            WaitFor("\"Welcome\"");
+            Host.Tap("Bob Reed, Ann Lee");
+            Send("Hi all");
+            SwitchTo("bob@example.com");
+            WaitFor("\"Hi all\"");
         }
 
         [Fact]
