@@ -38,7 +38,7 @@ namespace chat.Tests.App
         }
 
         [Fact]
-        public void APhotoOpenedFromItsMessageIsSavedToTheGallery()
+        public void APhotoOpenedFromItsMessageIsSavedToTheGalleryAndSentFromThere()
         {
             Host.Tap("skcvAnimation");
             WaitFor("action_save \"Save\"");
@@ -46,6 +46,16 @@ namespace chat.Tests.App
             WaitFor("menu: action_favorite");
             var item = Assert.Single(ChatApp.Instance.Sync.Storage.GetAllGalleryItems());
             Assert.Equal("image/png", item.MediaType);
+
+            Host.Back();
+            Host.Tap("iv_attach");
+            WaitFor("#cbTickSelect");
+            Host.SelectItem("rv_attachments", 0);
+            Host.Wait(500);
+            Host.Back();
+            WaitFor("#rv_to_be_sent");
+            Host.Tap("iv_send");
+            Assert.Equal(2, Regex.Matches(WaitFor("\n        [1]\n"), "#skcvAnimation").Count);
         }
 
         [Fact]

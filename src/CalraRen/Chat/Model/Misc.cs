@@ -197,8 +197,8 @@ namespace CalraRen.Chat.Model
 
         public Task<Stream> BodyAsync()
         {
-            // The body is downloaded from the user's gallery storage.
-            throw new NotImplementedException();
+            // The body is the gallery item's blob, fetched when this device doesn't have it.
+            return new UI.Chat.GalleryCache().GetImage(new ChatMessageAttachment {Id = GalleryItem.Id, Key = GalleryItem.Key});
         }
 
         public void Dispose()

@@ -489,7 +489,7 @@ namespace CalraRen.Chat.UI.Chat
 
         public Task<Stream> GetImage(ChatMessageAttachment attachment) => GalleryCache.GetImage(attachment);
         public Task<Stream> GetThumbnail(ChatMessageAttachment attachment) => GalleryCache.GetThumbnail(attachment);
-        public Task<Stream> GetThumbnail(GalleryItem galleryItem) => throw new NotImplementedException();
+        public Task<Stream> GetThumbnail(GalleryItem galleryItem) => GalleryCache.GetImage(new ChatMessageAttachment {Id = galleryItem.Id, Key = galleryItem.Key});
 
         /// <summary>
         /// The actions of the app's own inline messages; none of them asks anything of a conversation.
