@@ -200,7 +200,10 @@ namespace CalraRen.Chat
                         return;
                     }
                     var events = answer["events"].Select(x => (JObject) x).ToArray();
-                    foreach (var item in events)
+                    // A contact's event holds all of it, so the lists never show one half way through a page.
+                    var lastOfContact = events.Where(x => x.Value<int>("entityType") == (int) EntityType.Contact)
+                        .GroupBy(x => x.Value<string>("entityId")).Select(x => x.Last()).ToList();
+                    foreach (var item in events.Where(x => x.Value<int>("entityType") != (int) EntityType.Contact || lastOfContact.Contains(x)))
                     {
                         var update = Apply(account, item);
                         if (update.Update != null)
