@@ -57,6 +57,8 @@ namespace Server
                 ["register"] = (b, r) => Register(b),
                 ["verifyPhone"] = (b, r) => VerifyPhone(b),
                 ["setProfile"] = (b, r) => SetProfile(b),
+                ["sendEmailCode"] = (b, r) => SendEmailCode(b),
+                ["verifyEmail"] = (b, r) => VerifyEmail(b),
                 ["resendCode"] = (b, r) => ResendCode(b),
                 ["setSecurityQuestion"] = (b, r) => SetSecurityQuestion(b),
                 ["login"] = (b, r) => Login(b),
@@ -84,6 +86,7 @@ namespace Server
                 ["enterprise"] = (b, r) => Enterprise(b),
                 ["approve-push"] = (b, r) => ApprovePush(b),
                 ["second-factor"] = (b, r) => SetSecondFactor(b),
+                ["end-trial"] = (b, r) => EndTrial(b),
                 ["popup"] = (b, r) => Popup(b),
                 ["enterprise-invite"] = (b, r) => InviteToEnterprise(b),
             };
@@ -209,11 +212,14 @@ namespace Server
             var fullName = Opt(b, "fullName");
             var phone = Opt(b, "phone");
             var status = Opt(b, "status");
+            var picture = Opt(b, "picture");
             var answer = new JsonObject();
-            if ((fullName != null && fullName != account.FullName) || (status != null && status != account.StatusMessage))
+            if ((fullName != null && fullName != account.FullName) || (status != null && status != account.StatusMessage)
+                || (picture != null && picture != account.Picture))
             {
                 account.FullName = fullName ?? account.FullName;
                 account.StatusMessage = status ?? account.StatusMessage;
+                account.Picture = picture ?? account.Picture;
                 ProfileChanged(account);
             }
 
@@ -230,6 +236,34 @@ namespace Server
 
             db.Update(account);
             return answer;
+        }
+
+        /// <summary>
+        /// E-mails a new code that verifies the account's email.
+        /// </summary>
+        private JsonObject SendEmailCode(JsonObject b)
+        {
+            var session = FindSession(b);
+            session.EmailCode = Store.NewCode();
+            db.Update(session);
+            outbox.Add("email", session.Email, session.EmailCode);
+            return new JsonObject();
+        }
+
+        private JsonObject VerifyEmail(JsonObject b)
+        {
+            var session = FindSession(b);
+            if (session.EmailCode == null || Str(b, "code") != session.EmailCode)
+            {
+                throw WrongCode();
+            }
+
+            var account = db.Find<Account>(session.Email);
+            account.EmailVerified = true;
+            session.EmailCode = null;
+            db.Update(account);
+            db.Update(session);
+            return new JsonObject();
         }
 
         private JsonObject ResendCode(JsonObject b)
@@ -451,6 +485,17 @@ namespace Server
                 db.Update(pending);
             }
 
+            return new JsonObject();
+        }
+
+        /// <summary>
+        /// The account's trial ended yesterday, as if it had been made that long ago.
+        /// </summary>
+        private JsonObject EndTrial(JsonObject b)
+        {
+            var account = FindAccount(Email(b));
+            account.Created = DateTime.UtcNow - TrialLength - TimeSpan.FromDays(1);
+            db.Update(account);
             return new JsonObject();
         }
 

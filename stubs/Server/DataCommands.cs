@@ -81,7 +81,7 @@ namespace Server
         /// </summary>
         private void ProfileChanged(Account account)
         {
-            var profile = new JsonObject { ["fullName"] = account.FullName, ["status"] = account.StatusMessage };
+            var profile = new JsonObject { ["fullName"] = account.FullName, ["status"] = account.StatusMessage, ["picture"] = account.Picture };
             var owners = db.Table<ContactEntry>().Where(x => x.Email == account.Email && x.Status == AcceptedStatus).ToList().Select(x => x.Owner);
             foreach (var owner in owners.Prepend(account.Email).Distinct())
             {

@@ -26,6 +26,10 @@ namespace Server
         public string EnterpriseDomain { get; set; }
         public string SecondFactor { get; set; }
         public string StatusMessage { get; set; }
+        /// <summary>
+        /// The blob id of the profile picture; null when there is none.
+        /// </summary>
+        public string Picture { get; set; }
         public DateTime Created { get; set; }
         /// <summary>
         /// Null on the trial; "enterprise" once the user joined one, paid until PlanExpires.
@@ -67,6 +71,10 @@ namespace Server
         public string Email { get; set; }
         public string Code { get; set; }
         public string CodePhone { get; set; }
+        /// <summary>
+        /// The code last e-mailed to verify the account's email.
+        /// </summary>
+        public string EmailCode { get; set; }
     }
 
     /// <summary>

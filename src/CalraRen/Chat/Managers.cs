@@ -304,9 +304,35 @@ namespace CalraRen.Chat
             whenInvites.OnNext(new InvitesUpdate(received));
         }
 
-        public void SendEmailVerificationCode(bool resend)
+        /// <summary>
+        /// Asks the server to e-mail a code that verifies the account's email; a new code replaces
+        /// the last one.
+        /// </summary>
+        public async void SendEmailVerificationCode(bool resend)
         {
-            throw new NotImplementedException();
+            var account = CurrentAccount;
+            if (account == null)
+            {
+                return;
+            }
+            try
+            {
+                await evdavanApp.Command("sendEmailCode", new {authorization = account.Authorization});
+            }
+            catch (Exception e) when (e is HttpRequestException || e is EvdavanException)
+            {
+                ChatApp.Instance.Platform.Dialogs.MessageDialog("recovery_email_verification".Tr("Verify Your Email"), e.Message).Subscribe();
+            }
+        }
+
+        /// <summary>
+        /// Sends the e-mailed code; the account's email is verified when the server takes it.
+        /// </summary>
+        public async Task VerifyEmail(string code)
+        {
+            var account = CurrentAccount;
+            await evdavanApp.Command("verifyEmail", new {authorization = account.Authorization, code = code ?? ""});
+            account.EmailVerified = true;
         }
 
         /// <summary>

@@ -316,7 +316,8 @@ namespace CalraRen.Chat
                     var profile = JObject.Parse(data);
                     if (entityId == account.Email)
                     {
-                        Storage.Profile = new ChatProfile {Name = profile.Value<string>("fullName"), StatusMessage = profile.Value<string>("status")};
+                        Storage.Profile = new ChatProfile {Name = profile.Value<string>("fullName"), StatusMessage = profile.Value<string>("status"),
+                            PictureUri = profile.Value<string>("picture")};
                         return (type, null);
                     }
                     var contactId = Storage.GetContactIdByEmailHash(EvdavanCrypto.HashSha256(entityId));
@@ -324,7 +325,8 @@ namespace CalraRen.Chat
                     {
                         return (type, null);
                     }
-                    Storage.UpdateContact(new EntityUpdate(contactId, new Dictionary<string, string> {["ProfileName"] = profile.Value<string>("fullName")}));
+                    Storage.UpdateContact(new EntityUpdate(contactId, new Dictionary<string, string> {["ProfileName"] = profile.Value<string>("fullName"),
+                        ["PictureUri"] = profile.Value<string>("picture")}));
                     return (EntityType.Contact, new ItemUpdate(UpdateType.Update, contactId));
                 case EntityType.Contact:
                     return (type, ApplyContact(JObject.Parse(data)));

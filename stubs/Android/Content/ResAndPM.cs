@@ -367,6 +367,11 @@ namespace Android.Content.PM
         internal ComponentName ResolveActivityComponent(Intent intent)
         {
             var type = host.ResolveActivityType(intent);
+            // The phone's camera takes captures; the device's pick answers them.
+            if (type == null && (intent.Action == Android.Provider.MediaStore.ActionImageCapture || intent.Action == Android.Provider.MediaStore.ActionVideoCapture))
+            {
+                return new ComponentName("com.android.camera", "com.android.camera.Camera");
+            }
             return type == null ? null : new ComponentName(host.PackageName, type.FullName);
         }
 

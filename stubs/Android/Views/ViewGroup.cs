@@ -67,7 +67,8 @@ namespace Android.Views
             {
                 throw new Java.Lang.IllegalStateException("The specified child already has a parent. You must call removeView() on the child's parent first.");
             }
-            child.LayoutParameters = @params;
+            // As on Android, parameters of another kind become this layout's own.
+            child.LayoutParameters = @params == null || CheckLayoutParams(@params) ? @params : GenerateLayoutParams(@params);
             child.Parent = this;
             if (index < 0 || index > children.Count)
             {
@@ -146,6 +147,10 @@ namespace Android.Views
         public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
 
         IViewParent IViewParent.Parent => Parent;
+
+        protected virtual bool CheckLayoutParams(LayoutParams p) => true;
+
+        protected virtual LayoutParams GenerateLayoutParams(LayoutParams p) => p;
 
         protected virtual LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
 

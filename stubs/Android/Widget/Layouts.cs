@@ -144,6 +144,10 @@ namespace Android.Widget
 
         public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
 
+        protected override bool CheckLayoutParams(ViewGroup.LayoutParams p) => p is LayoutParams;
+
+        protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => new LayoutParams(p);
+
         public new class LayoutParams : MarginLayoutParams
         {
             private readonly Dictionary<LayoutRules, int> rules = new Dictionary<LayoutRules, int>();

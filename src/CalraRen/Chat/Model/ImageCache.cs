@@ -142,14 +142,14 @@ namespace CalraRen.Chat.Model
             return () => DownloadPicture(invite?.PictureUri);
         }
 
-        private static Task<Stream> DownloadPicture(string pictureUri)
+        private static async Task<Stream> DownloadPicture(string pictureUri)
         {
             if (string.IsNullOrEmpty(pictureUri))
             {
                 throw new ArgumentException("No picture to load", nameof(pictureUri));
             }
             // Pictures come from the blob storage of the server.
-            throw new NotImplementedException();
+            return new MemoryStream(await ChatApp.Instance.ExternalStorage.Download(pictureUri));
         }
     }
 

@@ -646,6 +646,7 @@ namespace CalraRen.Chat.Storage
             update.UpdateField("CountryCode", x => contact.CountryCode = x);
             update.UpdateField("Phone", x => contact.Phone = x);
             update.UpdateField("Email", x => contact.Email = x);
+            update.UpdateField("PictureUri", x => contact.PictureUri = x);
 
             sqLiteDatabase.Database.Update(ContactModelToStorage(contact));
         }

@@ -1,5 +1,7 @@
 using System;
+using System.Net.Http;
 using System.Reactive.Subjects;
+using CalraRen.API.Evdavan;
 using CalraRen.Chat;
 
 namespace chat.Shared.ViewModels
@@ -22,14 +24,26 @@ namespace chat.Shared.ViewModels
         public string VerificationCode { get; set; }
         public IObservable<bool> WhenVerified => whenVerified;
 
-        public void Verify()
+        /// <summary>
+        /// Gives true once the server takes the code; a refused code gives false and says why.
+        /// </summary>
+        public async void Verify()
         {
-            throw new NotImplementedException();
+            try
+            {
+                await accountManager.VerifyEmail(VerificationCode);
+                whenVerified.OnNext(true);
+            }
+            catch (Exception e) when (e is HttpRequestException || e is EvdavanException)
+            {
+                whenVerified.OnNext(false);
+                ChatApp.Instance.Platform.Dialogs.MessageDialog(Title, e.Message).Subscribe();
+            }
         }
 
         public void ResendCode()
         {
-            throw new NotImplementedException();
+            accountManager.SendEmailVerificationCode(true);
         }
     }
 }

@@ -1,10 +1,13 @@
 using System;
+using System.Net.Http;
 using System.Reactive;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using CalraRen.API.Evdavan;
 using CalraRen.Chat;
+using CalraRen.Chat.Logging;
+using CalraRen.Chat.Model;
 using CalraRen.Chat.Storage;
 using SkiaSharp;
 
@@ -16,6 +19,7 @@ namespace chat.Shared.ViewModels
     public class ProfileVm
     {
         public const int ProfilePictureSize = 320;
+        private static readonly Logger Log = new Logger(typeof(ProfileVm));
 
         private readonly AccountManager accountManager;
         private readonly EvdavanApp evdavanApp;
@@ -24,6 +28,9 @@ namespace chat.Shared.ViewModels
         private readonly IObserver<string> errors;
         private readonly Subject<byte[]> whenPhoto = new Subject<byte[]>();
         private readonly Subject<Unit> whenProfileFetched = new Subject<Unit>();
+        private ChatProfile loaded = new ChatProfile();
+        private string photoUri;
+        private byte[] photo;
 
         public ProfileVm(AccountManager accountManager, EvdavanApp evdavanApp, IStorage storage,
             IGenericPlatform<IBiometrics, IKeyStore> platform, IObserver<string> errors)
@@ -33,6 +40,7 @@ namespace chat.Shared.ViewModels
             this.storage = storage;
             this.platform = platform;
             this.errors = errors;
+            Reload();
             ChatApp.Instance.Sync.WhenSyncStatus.Where(x => x == SyncStatus.Completed).Subscribe(_ => Reload());
         }
 
@@ -59,30 +67,104 @@ namespace chat.Shared.ViewModels
         public IObservable<Unit> WhenProfileFetched => whenProfileFetched;
 
         /// <summary>
-        /// Loads the profile that sync keeps in the storage.
+        /// Loads the profile that sync keeps in the storage; a name or status changed here and not
+        /// yet saved stays.
         /// </summary>
         public void Reload()
         {
-            var profile = accountManager.CurrentAccount == null ? null : storage.Profile;
-            Name = profile?.Name;
-            StatusMessage = profile?.StatusMessage;
+            var profile = accountManager.CurrentAccount == null ? new ChatProfile() : storage.Profile;
+            if (Name == loaded.Name)
+            {
+                Name = profile.Name;
+            }
+            if (StatusMessage == loaded.StatusMessage)
+            {
+                StatusMessage = profile.StatusMessage;
+            }
+            loaded = profile;
             whenProfileFetched.OnNext(Unit.Default);
-            whenPhoto.OnNext(null);
+            LoadPhoto(profile.PictureUri);
         }
 
-        public Task SaveProfile()
+        /// <summary>
+        /// Sends the name and status to the server, which tells the user's contacts.
+        /// </summary>
+        public async Task SaveProfile()
         {
-            throw new NotImplementedException();
+            try
+            {
+                await evdavanApp.Command("setProfile", new
+                {
+                    authorization = accountManager.CurrentAccount.Authorization, fullName = Name ?? "", status = StatusMessage ?? ""
+                });
+                var profile = storage.Profile;
+                profile.Name = Name;
+                profile.StatusMessage = StatusMessage;
+                storage.Profile = loaded = profile;
+            }
+            catch (Exception e) when (e is HttpRequestException || e is EvdavanException)
+            {
+                errors.OnNext(e.Message);
+            }
         }
 
         public void SetVerified(bool emailVerified)
         {
-            throw new NotImplementedException();
+            if (accountManager.CurrentAccount != null)
+            {
+                accountManager.CurrentAccount.EmailVerified = emailVerified;
+            }
         }
 
-        public void UpdatePhotoWith320Png(byte[] png)
+        /// <summary>
+        /// Stores the picture on the server and makes it the profile's.
+        /// </summary>
+        public async void UpdatePhotoWith320Png(byte[] png)
         {
-            throw new NotImplementedException();
+            var id = Guid.NewGuid().ToString("N");
+            try
+            {
+                await platform.ExternalStorage.Upload(id, png);
+                await evdavanApp.Command("setProfile", new {authorization = accountManager.CurrentAccount.Authorization, picture = id});
+            }
+            catch (Exception e) when (e is HttpRequestException || e is EvdavanException)
+            {
+                errors.OnNext(e.Message);
+                return;
+            }
+            var profile = storage.Profile;
+            profile.PictureUri = id;
+            storage.Profile = profile;
+            (photoUri, photo) = (id, png);
+            whenPhoto.OnNext(png);
+        }
+
+        /// <summary>
+        /// Gives the picture, fetched from the server when it changed.
+        /// </summary>
+        private async void LoadPhoto(string pictureUri)
+        {
+            if (pictureUri != photoUri)
+            {
+                (photoUri, photo) = (pictureUri, null);
+                if (!string.IsNullOrEmpty(pictureUri))
+                {
+                    try
+                    {
+                        var bytes = await platform.ExternalStorage.Download(pictureUri);
+                        if (pictureUri != photoUri)
+                        {
+                            return;
+                        }
+                        photo = bytes;
+                    }
+                    catch (Exception e) when (e is HttpRequestException || e is EvdavanException)
+                    {
+                        Log.Error(e);
+                    }
+                }
+            }
+            whenPhoto.OnNext(photo);
         }
 
         /// <summary>

@@ -138,7 +138,7 @@ namespace chat.Droid.App.EditProfile.Fragments
                 CharSequence.ArrayFromStringArray(new[] { CalraRen.Chat.TranslationExtensions.Tr("two_factor_phone"), profileVM.PhoneNumber, "" }), true, null,
                 null));
             accDataInfo.Add(new Tuple<int, ICharSequence[], bool, Action, Drawable>(NotActionable,
-                CharSequence.ArrayFromStringArray(new[] { storageSpaceTitle, $"Used {storageUsage}", "" }), true,
+                CharSequence.ArrayFromStringArray(new[] { storageSpaceTitle, $"Used {storageUsage}", storageSpace }), true,
                 null, null));
             var renewDateValue = new SpannableStringBuilder(renewalDate);
             // A licence with less than one day left is marked expired too, even if IsExpired is
@@ -158,6 +158,8 @@ namespace chat.Droid.App.EditProfile.Fragments
             }
 
             renewalDateTitle = !license.IsRenewAvailable || license.DaysLeft < 1 ? CalraRen.Chat.TranslationExtensions.Tr("kfg_expire") : CalraRen.Chat.TranslationExtensions.Tr("ExpirationText");
+            accDataInfo.Add(new Tuple<int, ICharSequence[], bool, Action, Drawable>(NotActionable,
+                new ICharSequence[] { new Java.Lang.String(renewalDateTitle), renewDateValue, new Java.Lang.String("") }, false, null, null));
             // First call, from OnCreate, creates the adapter; later calls only notify, since it
             // already shares accDataInfo.
             if (optionsAdapter == null)
