@@ -1,5 +1,8 @@
 // Stand-in for Plugin.InAppBilling (CrossInAppBilling, IInAppBilling): the device has no store, so nothing is ever paid unless a test sets it up through InAppBillingTestStore.
+// As Google Play does, the store signs each purchase's JSON with its key; a server checks it with the store's public key.
 using System;
+using System.Security.Cryptography;
+using System.Text;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -47,6 +50,8 @@ namespace Plugin.InAppBilling.Abstractions
         public string PurchaseToken { get; set; }
         public PurchaseState State { get; set; }
         public string Payload { get; set; }
+        public string OriginalJson { get; set; }
+        public string Signature { get; set; }
 
         public override string ToString() => $"ProductId:{ProductId} | AutoRenewing:{AutoRenewing} | State:{State} | Id:{Id}";
     }
@@ -68,6 +73,7 @@ namespace Plugin.InAppBilling.Abstractions
         Task DisconnectAsync();
         Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds);
         Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType, string payload);
+        Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType);
     }
 }
 
@@ -136,6 +142,15 @@ namespace Plugin.InAppBilling
             return Task.FromResult(purchase);
         }
 
+        /// <summary>
+        /// The purchases of this type that the store holds for the device's store account.
+        /// </summary>
+        public Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType)
+        {
+            EnsureConnected();
+            return Task.FromResult(InAppBillingTestStore.Purchases.Where(x => (x.AutoRenewing ? ItemType.Subscription : ItemType.InAppPurchase) == itemType));
+        }
+
         public void Dispose()
         {
             connected = false;
@@ -161,6 +176,12 @@ namespace Plugin.InAppBilling
         private static readonly Dictionary<(string, ItemType), string> approved = new Dictionary<(string, ItemType), string>();
         private static readonly List<InAppBillingPurchase> purchases = new List<InAppBillingPurchase>();
         private static bool open;
+        private static readonly RSA key = RSA.Create(2048);
+
+        /// <summary>
+        /// The store's public key (base64 SubjectPublicKeyInfo), as the Play Console gives it to the app's server.
+        /// </summary>
+        public static string PublicKey => Convert.ToBase64String(key.ExportSubjectPublicKeyInfo());
 
         public static bool IsOpen
         {
@@ -253,6 +274,8 @@ namespace Plugin.InAppBilling
                     State = PurchaseState.Purchased,
                     TransactionDateUtc = DateTime.UtcNow
                 };
+                purchase.OriginalJson = $"{{\"orderId\":\"{purchase.Id}\",\"productId\":\"{productId}\",\"purchaseToken\":\"{token}\",\"purchaseState\":0}}";
+                purchase.Signature = Convert.ToBase64String(key.SignData(Encoding.UTF8.GetBytes(purchase.OriginalJson), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
                 purchases.Add(purchase);
                 return purchase;
             }

@@ -78,6 +78,10 @@ namespace Server
                 ["enterpriseInvites"] = (b, r) => EnterpriseInvites(b),
                 ["respondEnterpriseInvite"] = (b, r) => RespondEnterpriseInvite(b),
                 ["requestEnterpriseInvite"] = (b, r) => RequestEnterpriseInvite(b),
+                ["purchase"] = RecordPurchase,
+                ["familyMembers"] = (b, r) => FamilyMembers(b),
+                ["familyInvite"] = (b, r) => InviteToFamily(b),
+                ["familyRemove"] = (b, r) => RemoveFromFamily(b),
             };
             admin = new Dictionary<string, Func<JsonObject, HttpRequest, JsonObject>>
             {

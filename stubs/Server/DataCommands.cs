@@ -51,7 +51,6 @@ namespace Server
         private JsonObject Sync(JsonObject b)
         {
             var account = FindAccount(FindSession(b).Email);
-            var paid = account.Plan == "enterprise";
             var after = b["after"]?.GetValue<long>() ?? 0;
             var streamId = Opt(b, "streamId");
             var events = db.Table<Event>().Where(x => x.Owner == account.Email && x.Id > after && (x.StreamId == null || x.StreamId != streamId))
@@ -65,13 +64,7 @@ namespace Server
                     ["eraseChain"] = x.EraseChain, ["silent"] = x.Silent, ["created"] = x.Created.ToString("o"),
                 }).ToArray()),
                 ["more"] = events.Count > EventsPage,
-                ["license"] = new JsonObject
-                {
-                    ["status"] = paid ? "paid" : "trial",
-                    ["expiration"] = (paid ? account.PlanExpires : account.Created + TrialLength).ToString("o"),
-                    ["totalStorage"] = TrialStorage,
-                    ["usedStorage"] = 0,
-                },
+                ["license"] = License(account),
             };
         }
 

@@ -26,7 +26,7 @@ namespace Server
         }
 
         /// <summary>
-        /// Sends by prompt "sms", "email", "call", "push" (code null) or "invite" (code null, from the inviter's email).
+        /// Sends by prompt "sms", "email", "call", "push" (code null) "invite" or "familyInvite" (code null, from the inviter's email).
         /// </summary>
         internal void Add(string prompt, string address, string code, string from = null)
         {
@@ -36,6 +36,7 @@ namespace Server
                 "email" => $"Email to {address}: {code}",
                 "call" => $"Call to {address}: {code}",
                 "invite" => $"Invitation to {address} from {from}",
+                "familyInvite" => $"Family plan invitation to {address} from {from}",
                 _ => $"Push to {address}: approve with POST /admin/approve-push",
             };
             lock (messages)

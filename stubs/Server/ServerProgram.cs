@@ -19,7 +19,7 @@ namespace Server
 {
     /// <summary>
     /// Serves POST /command/{name}, PUT and GET /blob/{id}, GET /sso/{domain}/login and POST /admin/{name} over plain HTTP.
-    /// Options: --urls URLS, --data DIR (holds server.db and blobs/), --min-version V.
+    /// Options: --urls URLS, --data DIR (holds server.db and blobs/), --min-version V, --play-key KEY (the store's public key).
     /// </summary>
     public static class ServerProgram
     {
@@ -32,7 +32,7 @@ namespace Server
 
         public static WebApplication Build(string[] args)
         {
-            string urls = null, data = null, min = null;
+            string urls = null, data = null, min = null, playKey = null;
             for (var i = 0; i < args.Length; i += 2)
             {
                 var value = i + 1 < args.Length ? args[i + 1] : throw new ArgumentException($"{args[i]} needs a value.");
@@ -47,8 +47,11 @@ namespace Server
                     case "--min-version":
                         min = value;
                         break;
+                    case "--play-key":
+                        playKey = value;
+                        break;
                     default:
-                        throw new ArgumentException($"Unknown option {args[i]}; use --urls URLS --data DIR [--min-version V].");
+                        throw new ArgumentException($"Unknown option {args[i]}; use --urls URLS --data DIR [--min-version V] [--play-key KEY].");
                 }
             }
 
@@ -69,6 +72,7 @@ namespace Server
 
             builder.Services.AddSingleton(new Store(Path.GetFullPath(data)));
             builder.Services.AddSingleton<Outbox>();
+            builder.Services.AddSingleton(new Play(playKey));
             builder.Services.AddSingleton<Sso>();
             builder.Services.AddSingleton<BlobCommands>();
             builder.Services.AddSingleton(s => new AccountCommands(s.GetRequiredService<Store>(), s.GetRequiredService<Sso>(), s.GetRequiredService<Outbox>(), minVersion));

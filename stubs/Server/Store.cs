@@ -28,7 +28,7 @@ namespace Server
         public string StatusMessage { get; set; }
         public DateTime Created { get; set; }
         /// <summary>
-        /// Null on the trial; "enterprise" once the user joined one, paid until PlanExpires.
+        /// Null on the trial; "enterprise" once the user joined one, or the product id of a subscription bought; paid until PlanExpires.
         /// </summary>
         public string Plan { get; set; }
         public DateTime PlanExpires { get; set; }
@@ -196,6 +196,8 @@ namespace Server
             Db.CreateTable<Event>();
             Db.CreateTable<ContactEntry>();
             Db.CreateTable<EnterpriseInvite>();
+            Db.CreateTable<Purchase>();
+            Db.CreateTable<FamilyInvite>();
         }
 
         public void Dispose()

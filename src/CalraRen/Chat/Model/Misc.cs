@@ -110,6 +110,12 @@ namespace CalraRen.Chat.Model
         public string Currency { get; set; }
         public double Price { get; set; }
         public string Token { get; set; }
+
+        /// <summary>
+        /// The purchase as the store wrote it, and the store's signature of it, for the server to check.
+        /// </summary>
+        public string Data { get; set; }
+        public string Signature { get; set; }
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace DraneNex.Models
 {
@@ -17,6 +18,19 @@ namespace DraneNex.Models
             lock (Subscriptions)
             {
                 Subscriptions.Add((subscriber, message, typeof(TSender), callback));
+            }
+        }
+
+        public static void Send<TSender>(TSender sender, string message)
+        {
+            Delegate[] callbacks;
+            lock (Subscriptions)
+            {
+                callbacks = Subscriptions.Where(x => x.message == message && x.senderType == typeof(TSender)).Select(x => x.callback).ToArray();
+            }
+            foreach (var callback in callbacks)
+            {
+                ((Action<TSender>) callback)(sender);
             }
         }
 

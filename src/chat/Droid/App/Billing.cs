@@ -41,7 +41,9 @@ namespace chat.Droid.App
                     SKU = sku,
                     Currency = productInfo.CurrencyCode,
                     Price = productInfo.MicrosPrice / 1_000_000.0,
-                    Token = purchase.PurchaseToken
+                    Token = purchase.PurchaseToken,
+                    Data = purchase.OriginalJson,
+                    Signature = purchase.Signature
                 };
             }
             finally
@@ -52,9 +54,33 @@ namespace chat.Droid.App
             }
         }
 
-        public Task<PurchaseInfo> Restore()
+        /// <summary>
+        /// The latest subscription the store holds for this device's store account; null when the
+        /// store holds none or cannot be reached.
+        /// </summary>
+        public async Task<PurchaseInfo> Restore()
         {
-            return default(Task<PurchaseInfo>);
+            IInAppBilling billing = CrossInAppBilling.Current;
+            try
+            {
+                if (!await billing.ConnectAsync(ItemType.Subscription))
+                {
+                    return null;
+                }
+                var purchases = await billing.GetPurchasesAsync(ItemType.Subscription);
+                var purchase = System.Linq.Enumerable.LastOrDefault(purchases, x => x.State == PurchaseState.Purchased);
+                return purchase == null ? null : new PurchaseInfo
+                {
+                    SKU = purchase.ProductId,
+                    Token = purchase.PurchaseToken,
+                    Data = purchase.OriginalJson,
+                    Signature = purchase.Signature
+                };
+            }
+            finally
+            {
+                await billing.DisconnectAsync();
+            }
         }
 
         public void Dispose()

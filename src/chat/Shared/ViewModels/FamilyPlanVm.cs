@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reactive;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using CalraRen.Chat;
 using CalraRen.Chat.Model;
+using Newtonsoft.Json.Linq;
 
 namespace chat.Shared.ViewModels
 {
@@ -25,9 +29,15 @@ namespace chat.Shared.ViewModels
     {
         private readonly IPopups popups;
 
+        private readonly Subject<Unit> whenFamilyMembersUpdated = new Subject<Unit>();
+        private readonly BehaviorSubject<bool> whenInviting = new BehaviorSubject<bool>(false);
+
         public FamilyPlanVm(IPopups popups)
         {
             this.popups = popups;
+            int.TryParse(ChatApp.Instance.LicenseManager.License?.AvailableInvites, out var available);
+            NumInvitesAvailable = available;
+            Run("familyMembers", new {});
         }
 
         /// <summary>
@@ -35,21 +45,74 @@ namespace chat.Shared.ViewModels
         /// </summary>
         public string Email { get; set; }
 
-        public bool CanInvite => throw new NotImplementedException();
-        public int NumInvitesAvailable => throw new NotImplementedException();
-        public string InvitesAvailableString => throw new NotImplementedException();
-        public IList<FamilyMember> FamilyMembers => throw new NotImplementedException();
-        public IObservable<Unit> WhenFamilyMembersUpdated => throw new NotImplementedException();
-        public IObservable<bool> WhenInviting => throw new NotImplementedException();
+        public bool CanInvite => NumInvitesAvailable > 0 && Email?.Trim().Length > 2 && Email.Contains("@");
+        public int NumInvitesAvailable { get; private set; }
+        public string InvitesAvailableString => NumInvitesAvailable.ToString();
 
-        public Task Invite()
+        /// <summary>
+        /// The user, who heads the plan, then the emails invited to it.
+        /// </summary>
+        public IList<FamilyMember> FamilyMembers { get; private set; } = new List<FamilyMember>();
+        public IObservable<Unit> WhenFamilyMembersUpdated => whenFamilyMembersUpdated;
+        public IObservable<bool> WhenInviting => whenInviting;
+
+        public async Task Invite()
         {
-            throw new NotImplementedException();
+            if (!CanInvite)
+            {
+                return;
+            }
+            whenInviting.OnNext(true);
+            await Run("familyInvite", new {email = Email.Trim()});
+            whenInviting.OnNext(false);
         }
 
         public void Delete(FamilyMember member)
         {
-            throw new NotImplementedException();
+            if (member != null && !member.IsAdmin)
+            {
+                popups.ShowPopup("ChatRemoveFromFamilyPlan".Tr("Remove from family plan?"), member.DisplayName, null, "Yes".Tr("Yes"), "No".Tr("No"), false)
+                    .Where(x => x == CalraRen.Chat.Utils.ObservableExtensions.DialogOptions.Ok)
+                    .Subscribe(_ => Run("familyRemove", new {email = member.DisplayName}));
+            }
+        }
+
+        /// <summary>
+        /// Runs the family command and shows the members and invitations left that the server answers.
+        /// </summary>
+        private async Task Run(string command, object input)
+        {
+            try
+            {
+                var body = JObject.FromObject(input);
+                body["authorization"] = ChatApp.Instance.AccountManager.CurrentAccount.Authorization;
+                var answer = await ChatApp.Instance.EvdavanApp.Command(command, body);
+                var account = ChatApp.Instance.AccountManager.CurrentAccount;
+                var members = new List<FamilyMember>
+                {
+                    new FamilyMember
+                    {
+                        DisplayName = ChatApp.Instance.Sync.Storage.Profile?.Name ?? account.Email, StatusString = "family_member_status_joined".Tr("Joined"),
+                        IsAdmin = true, AvatarInfo = new AvatarInfo {Initials = account.Email.Substring(0, 1).ToUpperInvariant()}
+                    }
+                };
+                members.AddRange(answer["members"].Select(x => new FamilyMember
+                {
+                    DisplayName = x.Value<string>("email"), StatusString = "ChatPendingInvitation".Tr("Pending invitation"),
+                    AvatarInfo = new AvatarInfo {Initials = x.Value<string>("email").Substring(0, 1).ToUpperInvariant()}
+                }));
+                FamilyMembers = members;
+                NumInvitesAvailable = answer.Value<int>("available");
+                whenFamilyMembersUpdated.OnNext(Unit.Default);
+                if (command != "familyMembers")
+                {
+                    ChatApp.Instance.LicenseManager.RefreshEvdavanLicense();
+                }
+            }
+            catch (Exception e)
+            {
+                ChatApp.Instance.Platform.Dialogs.MessageDialog("fp_invites".Tr("Family Plan Invites"), e.Message).Subscribe();
+            }
         }
     }
 }

@@ -950,9 +950,10 @@ namespace chat.Droid.App.Main
                             ? 255
                             : 0);
 
-                    llUpgrade.Visibility = ViewStates.Gone;
+                    llUpgrade.Visibility = licenseStatus.Status == LicenseStatus.Paid ? ViewStates.Gone : ViewStates.Visible;
 
-                    tvUpgradeButton.Visibility = ViewStates.Gone;
+                    tvUpgradeButton.Visibility = llUpgrade.Visibility;
+                    tvLicenseStatus.Text = licenseStatus.Summary;
                 }
             }
         }
