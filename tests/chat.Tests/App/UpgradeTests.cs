@@ -71,5 +71,25 @@ namespace chat.Tests.App
             WaitFor("Purchase Restored");
             Assert.True(ChatApp.Instance.LicenseManager.License.IsFamilyHead);
         }
+    
+        [Fact]
+        public void AFamilyPlanHeadInvitesByEmail()
+        {
+            Approve("chat.family.100gb");
+            OpenUpgrade();
+            Host.Tap("Family");
+            Host.Tap("tvUpgrade");
+            WaitFor("Thank you for your purchase!");
+            Host.PressDialogButton("OK");
+            Host.Back();
+            Host.SelectMenuItem("nav_account");
+            WaitFor("Family Plan Invites");
+            Host.Tap("Manage Emergency Access");
+            WaitFor("#tvNoOfInvites \"5\"");
+            Host.TypeText("tietInviteAdminEmail", "bob@example.com");
+            Host.Tap("tvBtnInviteAdmin");
+            var screen = WaitFor("#tvNoOfInvites \"4\"");
+            Assert.Contains("\"bob@example.com\"", screen);
+        }
     }
 }

@@ -71,8 +71,8 @@ namespace chat.Shared.ViewModels
         {
             if (member != null && !member.IsAdmin)
             {
-                popups.ShowPopup("ChatRemoveFromFamilyPlan".Tr("Remove from family plan?"), member.DisplayName, null, "Yes".Tr("Yes"), "No".Tr("No"), false)
-                    .Where(x => x == CalraRen.Chat.Utils.ObservableExtensions.DialogOptions.Ok)
+                ChatApp.Instance.Platform.Dialogs.ConfirmationDialog("ChatRemoveFromFamilyPlan".Tr("Remove from family plan?"), member.DisplayName,
+                        "No".Tr("No"), "Yes".Tr("Yes"))
                     .Subscribe(_ => Run("familyRemove", new {email = member.DisplayName}));
             }
         }
@@ -111,7 +111,7 @@ namespace chat.Shared.ViewModels
             }
             catch (Exception e)
             {
-                ChatApp.Instance.Platform.Dialogs.MessageDialog("fp_invites".Tr("Family Plan Invites"), e.Message).Subscribe();
+                popups.ShowPopup("fp_invites".Tr("Family Plan Invites"), e.Message, null, "OK".Tr("OK"), null, false).Subscribe();
             }
         }
     }

@@ -107,7 +107,7 @@ namespace chat.Shared.ViewModels
 
         public string PlanGroupDescription => SelectedPlanGroup == PlanGroup.Family
             ? "DraneNexUpgradeFamilyPlanDesc".Tr("Share your plan with up to 5 family members, each with their own account.")
-            : "chat_checkout_family_upgrade".Tr("More storage for your private gallery and attachments.");
+            : "checkout_secure_file_storage".Tr("More storage for your private gallery and attachments.");
 
         public double UsedStorage => License.UsedStorageFraction;
         public bool IsCurrentPlanVisible => License.Status == LicenseStatus.Paid;
