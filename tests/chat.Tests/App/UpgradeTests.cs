@@ -1,3 +1,4 @@
+using CalraRen.API.Evdavan;
 using CalraRen.Chat;
 using CalraRen.Chat.Model;
 using Plugin.InAppBilling;
@@ -72,6 +73,18 @@ namespace chat.Tests.App
             Assert.True(ChatApp.Instance.LicenseManager.License.IsFamilyHead);
         }
     
+        [Fact]
+        public void TheServerRefusesAPurchaseTheStoreDidNotSign()
+        {
+            var data = "{\"orderId\":\"1\",\"productId\":\"chat.plus.1tb\",\"purchaseToken\":\"t\",\"purchaseState\":0}";
+            var purchase = ChatApp.Instance.EvdavanApp.Command("purchase", new
+            {
+                authorization = ChatApp.Instance.AccountManager.CurrentAccount.Authorization, sku = "chat.plus.1tb", token = "t", data,
+                signature = System.Convert.ToBase64String(new byte[256])
+            });
+            Assert.Equal("purchase_not_verified", Assert.Throws<EvdavanException>(() => purchase.GetAwaiter().GetResult()).Code);
+        }
+
         [Fact]
         public void AFamilyPlanHeadInvitesByEmail()
         {
