@@ -2,6 +2,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using Android.App;
 using Android.Content;
 
@@ -9,12 +11,13 @@ namespace Device
 {
     /// <summary>
     /// One command a line: screen, type ID TEXT, tap ID, longtap ID, link ID [TEXT], pull ID, item LIST INDEX [tap|longtap],
-    /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY [key=value ...], pick FILE... (answers the pending pick or
-    /// capture), wait MS, quit.
+    /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY|ACTION [type=MIME] [key=value ...] (a value with spaces in
+    /// quotes; android.intent.extra.STREAM=FILE shares a file, repeated for SEND_MULTIPLE), pick FILE... (answers the
+    /// pending pick or capture), vault login EMAIL PASSWORD (with --vault), wait MS, quit.
     /// </summary>
     public static class Device
     {
-        public static AndroidHost Boot(string dataDir)
+        public static AndroidHost Boot(string dataDir, bool vault = false)
         {
             Directory.CreateDirectory(dataDir);
             // On a phone the app's personal folder is in its own data folder; .NET gives it as
@@ -22,6 +25,10 @@ namespace Device
             Environment.SetEnvironmentVariable("HOME", Path.GetFullPath(dataDir));
             Directory.CreateDirectory(Path.Combine(dataDir, "Documents"));
             var host = new AndroidHost(Path.GetFullPath(dataDir), typeof(chat.Droid.Resource).Assembly, typeof(chat.Droid.Resource));
+            if (vault)
+            {
+                host.Install(new Vault());
+            }
             host.Boot();
             // The start screen plays an intro of a few seconds before it takes input.
             host.WaitForIdle(30000, 3000);
@@ -81,7 +88,12 @@ namespace Device
                     host.BringToFront();
                     break;
                 case "intent":
-                    host.StartFromOutside(ExternalIntent(host, line.Trim().Split(' ').Skip(1).ToArray()));
+                    host.StartFromOutside(ExternalIntent(host, Regex.Matches(line.Trim(), "(?:[^\\s\"]+|\"[^\"]*\")+").Skip(1).Select(m => m.Value.Replace("\"", "")).ToArray()));
+                    break;
+                case "vault":
+                    var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    (host.OtherApps.OfType<Vault>().FirstOrDefault() ?? throw new InvalidOperationException("The vault is not installed (--vault).")).Login(words[2], words[3]);
+                    host.WaitForIdle();
                     break;
                 case "pick":
                     host.Pick(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray());
@@ -100,12 +112,33 @@ namespace Device
 
         private static Intent ExternalIntent(AndroidHost host, string[] args)
         {
-            var activity = host.AppAssembly.GetTypes().First(t => typeof(Activity).IsAssignableFrom(t) &&
+            var activity = host.AppAssembly.GetTypes().FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) &&
                 (t.Name == args[0] || t.FullName == args[0]));
-            var intent = new Intent(host.Application, activity);
+            var intent = activity != null ? new Intent(host.Application, activity) : new Intent(args[0]);
+            var streams = new List<Android.OS.IParcelable>();
             foreach (var pair in args.Skip(1).Select(a => a.Split('=', 2)))
             {
-                intent.PutExtra(pair[0], pair[1]);
+                if (pair[0] == "type")
+                {
+                    intent.SetType(pair[1]);
+                }
+                else if (pair[0] == Intent.ExtraStream)
+                {
+                    // The sending app hands out a content URI of its file.
+                    streams.Add(Android.Support.V4.Content.FileProvider.GetUriForFile(host.Application, "com.android.providers.media.documents", new Java.IO.File(Path.GetFullPath(pair[1]))));
+                }
+                else
+                {
+                    intent.PutExtra(pair[0], pair[1]);
+                }
+            }
+            if (intent.Action == Intent.ActionSendMultiple)
+            {
+                intent.PutParcelableArrayListExtra(Intent.ExtraStream, streams);
+            }
+            else if (streams.Count > 0)
+            {
+                intent.PutExtra(Intent.ExtraStream, streams[0]);
             }
 
             return intent;
@@ -115,7 +148,7 @@ namespace Device
         {
             var dataIndex = Array.IndexOf(args, "--data");
             var dataDir = dataIndex >= 0 ? args[dataIndex + 1] : Path.Combine(Path.GetTempPath(), "dranenex-device");
-            var host = Boot(dataDir);
+            var host = Boot(dataDir, args.Contains("--vault"));
             string line;
             while ((line = Console.ReadLine()) != null)
             {

@@ -61,6 +61,8 @@ namespace Android.App
 
         internal Activity CallingActivityInstance { get; set; }
         internal int RequestCodeFromCaller { get; set; } = -1;
+        /// <summary>Another app that started this one for a result, and where the result goes.</summary>
+        internal (string Package, Action<Result, Intent> OnResult) OtherAppCaller { get; set; }
         internal Result ResultCode { get; set; } = Result.Canceled;
         internal Intent ResultData { get; set; }
         internal Menu OptionsMenu { get; set; }
@@ -84,9 +86,10 @@ namespace Android.App
 
         public ComponentName ComponentName => new ComponentName(PackageName, GetType().FullName);
 
-        public ComponentName CallingActivity => CallingActivityInstance == null || RequestCodeFromCaller < 0 ? null : CallingActivityInstance.ComponentName;
+        public ComponentName CallingActivity => OtherAppCaller.Package != null ? new ComponentName(OtherAppCaller.Package, OtherAppCaller.Package + ".Caller")
+            : CallingActivityInstance == null || RequestCodeFromCaller < 0 ? null : CallingActivityInstance.ComponentName;
 
-        public string CallingPackage => CallingActivity == null ? null : PackageName;
+        public string CallingPackage => CallingActivity?.PackageName;
 
         public bool IsFinishing { get; internal set; }
 

@@ -278,7 +278,7 @@ namespace Android.Content.PM
         public ApplicationInfo ApplicationInfo { get; set; }
     }
 
-    /// <summary>Only this app is installed. Its version comes from the app assembly.</summary>
+    /// <summary>This app and the other apps the device installed. The app's version comes from the app assembly.</summary>
     public class PackageManager : Java.Lang.Object
     {
         private readonly AndroidHost host;
@@ -298,6 +298,15 @@ namespace Android.Content.PM
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
+            if (host.InstalledApp(packageName) is OtherApp other)
+            {
+                return new PackageInfo
+                {
+                    PackageName = packageName,
+                    ApplicationInfo = new ApplicationInfo { PackageName = packageName },
+                    Signatures = (flags & PackageInfoFlags.Signatures) != 0 ? new[] { new Signature(other.Certificate) } : null,
+                };
+            }
             if (packageName != host.PackageName)
             {
                 throw new NameNotFoundException(packageName);
@@ -335,6 +344,12 @@ namespace Android.Content.PM
 
         public Intent GetLaunchIntentForPackage(string packageName)
         {
+            if (host.InstalledApp(packageName) != null)
+            {
+                var launch = new Intent(Intent.ActionMain);
+                launch.AddCategory(Intent.CategoryLauncher);
+                return launch.SetClassName(packageName, packageName + ".Launcher");
+            }
             if (packageName != host.PackageName)
             {
                 return null;
@@ -358,6 +373,11 @@ namespace Android.Content.PM
             if (type != null)
             {
                 list.Add(new ResolveInfo { ActivityInfo = new ActivityInfo { Name = type.FullName, PackageName = host.PackageName } });
+            }
+            else if (host.OtherAppFor(intent) is OtherApp other)
+            {
+                var application = new ApplicationInfo { PackageName = other.PackageName };
+                list.Add(new ResolveInfo { ActivityInfo = new ActivityInfo { Name = intent.Action, PackageName = other.PackageName, ApplicationInfo = application } });
             }
             return list;
         }

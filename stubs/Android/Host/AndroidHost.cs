@@ -408,6 +408,11 @@ namespace Android.App
                 {
                     ExternalIntents.Add(intent);
                 }
+                if (OtherAppFor(intent) is OtherApp app)
+                {
+                    StartInOtherApp(app, from as Activity, new Intent(intent), requestCode);
+                    return;
+                }
                 // The phone's picker and camera take a pick or capture started for a result (also
                 // in a chooser); here it waits for Pick.
                 var target = intent.Action == Intent.ActionChooser ? intent.GetParcelableExtra(Intent.ExtraIntent) as Intent ?? intent : intent;
@@ -446,7 +451,7 @@ namespace Android.App
             WaitForIdle();
         }
 
-        private void Launch(Activity caller, Intent intent, Type type, int requestCode)
+        private void Launch(Activity caller, Intent intent, Type type, int requestCode, (string Package, Action<Result, Intent> OnResult) otherCaller = default)
         {
             InBackground = false;
             var attr = type.GetCustomAttribute<ActivityAttribute>();
@@ -490,6 +495,7 @@ namespace Android.App
             activity.Intent = intent;
             activity.CallingActivityInstance = caller;
             activity.RequestCodeFromCaller = requestCode;
+            activity.OtherAppCaller = otherCaller;
             activity.NoHistoryFlag = (attr?.NoHistory ?? false) || (flags & ActivityFlags.NoHistory) != 0;
             if (attr?.Label != null)
             {
@@ -694,6 +700,7 @@ namespace Android.App
             {
                 activity.CallingActivityInstance.PendingResults.Add((activity.RequestCodeFromCaller, activity.ResultCode, activity.ResultData));
             }
+            activity.OtherAppCaller.OnResult?.Invoke(activity.ResultCode, activity.ResultData);
             if (wasTop && resumeBelow)
             {
                 var next = TopActivity;

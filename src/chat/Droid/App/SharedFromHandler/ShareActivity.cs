@@ -142,7 +142,7 @@ namespace chat.Droid.App.SharedFromHandler
         {
             // Nothing is sent unless the user confirms; a "no" is filtered out and the screen
             // stays open to pick another contact.
-            DialogHelper.YesNoDialog(this, "share".Tr(), $"ChatShareToXXX".TrXXX(contact.DisplayName), "share".Tr(), "Cancel".Tr(), true)
+            DialogHelper.YesNoDialog(this, "share".Tr(), $"ChatShareToXXX".TrXXX("Share to XXX?", contact.DisplayName), "share".Tr(), "Cancel".Tr(), true)
                 .Where(x => x)
                 .Subscribe(_ =>
                 {
@@ -352,7 +352,7 @@ namespace chat.Droid.App.SharedFromHandler
         {
             // CheckAutoLogout returns true when the session is no longer valid, so false here
             // means the user is still signed in.
-            if (!ChatApp.Instance.CheckAutoLogout())
+            if (ChatApp.Instance.AccountManager.CurrentAccount != null && !ChatApp.Instance.CheckAutoLogout())
             {
                 Log.Debug($"CheckLogin: Already logged in");
                 OnLogin();

@@ -46,13 +46,16 @@ namespace chat.Droid.App.Vault.LoginToVault
             var requestVaultPublicKeyUseCaseResult = GetRequestVaultPublicKeyUseCase().PerformPublicKeyChecks();
             Log.Debug($"RequestPublicKey: requestVaultPublicKeyUseCaseResult = {requestVaultPublicKeyUseCaseResult}");
 
-            // On Success the code launches the vault app directly. It does not call
-            // LaunchVaultPublicKeyRequest, so no key exchange is started from here.
             switch (requestVaultPublicKeyUseCaseResult.ResultOutcome)
             {
+                // The key exchange signs the vault in with this account; when the vault cannot take
+                // the request, it is just opened.
                 case RequestVaultPublicKeyUseCaseResult.Outcome.Success:
-                    view.LaunchVaultApp();
-                    Quit();
+                    if (!interactor.LaunchVaultPublicKeyRequest())
+                    {
+                        view.LaunchVaultApp();
+                        Quit();
+                    }
                     break;
                 case RequestVaultPublicKeyUseCaseResult.Outcome.VaultAppInvalid:
                     DisplayVaultAppInvalidError();
