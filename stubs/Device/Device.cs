@@ -91,7 +91,7 @@ namespace Device
                     host.StartFromOutside(ExternalIntent(host, Regex.Matches(line.Trim(), "(?:[^\\s\"]+|\"[^\"]*\")+").Skip(1).Select(m => m.Value.Replace("\"", "")).ToArray()));
                     break;
                 case "vault":
-                    var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    var words = line.Trim().Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
                     (host.OtherApps.OfType<Vault>().FirstOrDefault() ?? throw new InvalidOperationException("The vault is not installed (--vault).")).Login(words[2], words[3]);
                     host.WaitForIdle();
                     break;
