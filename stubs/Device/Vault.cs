@@ -23,9 +23,9 @@ namespace Device
 
         private readonly Tuple<byte[], byte[]> keyPair = EvdavanCrypto.GenerateKeyPair();
 
-        /// <summary>Another package, or another certificate, makes an app that is not the vault.</summary>
-        public Vault(string packageName = VaultPackageName, byte[] certificate = null)
-            : base(packageName, certificate ?? DefaultCertificate)
+        /// <summary>Another package makes an app that is not the vault but acts as it.</summary>
+        public Vault(string packageName = VaultPackageName)
+            : base(packageName, SigningCertificate)
         {
             Activities[Intent.ActionMain] = _ =>
             {
@@ -37,10 +37,10 @@ namespace Device
         }
 
         /// <summary>The stand-in's signing certificate.</summary>
-        public static readonly byte[] DefaultCertificate = Encoding.ASCII.GetBytes("DraneNex vault stand-in signing certificate");
+        public static readonly byte[] SigningCertificate = Encoding.ASCII.GetBytes("DraneNex vault stand-in signing certificate");
 
         /// <summary>The hash of the certificate, as DRANENEX_VAULT_SIGNATURE names the vault the app trusts.</summary>
-        public static string Signature => EvdavanCrypto.Base64UrlEncode(SHA512.HashData(DefaultCertificate));
+        public static string Signature => EvdavanCrypto.Base64UrlEncode(SHA512.HashData(SigningCertificate));
 
         /// <summary>The app's account comes encrypted with the vault's public key; the vault opens signed in with it.</summary>
         private (Result, Intent) SignIn(Intent intent)

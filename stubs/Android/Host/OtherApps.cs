@@ -33,8 +33,8 @@ namespace Android.App
         internal bool Takes(Intent intent)
         {
             var package = intent.Package ?? intent.Component?.PackageName;
-            return (package == null || package == PackageName) && intent.Action != null && Activities.ContainsKey(intent.Action)
-                || package == PackageName && intent.Action == null && Activities.ContainsKey(Intent.ActionMain);
+            // Its launcher takes only an intent for its package.
+            return intent.Action != null && Activities.ContainsKey(intent.Action) && (package == PackageName || package == null && intent.Action != Intent.ActionMain);
         }
     }
 
@@ -61,7 +61,7 @@ namespace Android.App
         {
             Post(() =>
             {
-                var (result, data) = app.Activities[intent.Action ?? Intent.ActionMain](intent);
+                var (result, data) = app.Activities[intent.Action](intent);
                 if (caller == null || requestCode < 0 || !stack.Contains(caller))
                 {
                     return;
