@@ -9,8 +9,8 @@ namespace Device
 {
     /// <summary>
     /// One command a line: screen, type ID TEXT, tap ID, longtap ID, link ID [TEXT], pull ID, item LIST INDEX [tap|longtap],
-    /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY [key=value ...], pick FILE... (answers the pending pick or
-    /// capture), wait MS, quit.
+    /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY|ACTION [key=value ...], pick FILE... (answers the pending pick or
+    /// capture), notification INDEX (taps a kept notification), wait MS, quit.
     /// </summary>
     public static class Device
     {
@@ -81,7 +81,17 @@ namespace Device
                     host.BringToFront();
                     break;
                 case "intent":
-                    host.StartFromOutside(ExternalIntent(host, line.Trim().Split(' ').Skip(1).ToArray()));
+                    // An action that a service's filter takes starts that service, as the system would.
+                    if (!host.StartServiceFromOutside(new Intent(parts[1])))
+                    {
+                        host.StartFromOutside(ExternalIntent(host, line.Trim().Split(' ').Skip(1).ToArray()));
+                    }
+                    break;
+                case "notification":
+                    if (!host.OpenNotificationAt(int.Parse(parts[1])))
+                    {
+                        return "no notification " + parts[1];
+                    }
                     break;
                 case "pick":
                     host.Pick(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray());
@@ -115,6 +125,11 @@ namespace Device
         {
             var dataIndex = Array.IndexOf(args, "--data");
             var dataDir = dataIndex >= 0 ? args[dataIndex + 1] : Path.Combine(Path.GetTempPath(), "dranenex-device");
+            // The push service's stand-in is the server's, unless PUSH_SERVICE_URL names another.
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PUSH_SERVICE_URL")))
+            {
+                Environment.SetEnvironmentVariable("PUSH_SERVICE_URL", Environment.GetEnvironmentVariable("DRANENEX_SERVER_URL"));
+            }
             var host = Boot(dataDir);
             string line;
             while ((line = Console.ReadLine()) != null)

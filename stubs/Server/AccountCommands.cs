@@ -78,6 +78,7 @@ namespace Server
                 ["enterpriseInvites"] = (b, r) => EnterpriseInvites(b),
                 ["respondEnterpriseInvite"] = (b, r) => RespondEnterpriseInvite(b),
                 ["requestEnterpriseInvite"] = (b, r) => RequestEnterpriseInvite(b),
+                ["setPushToken"] = (b, r) => SetPushToken(b),
             };
             admin = new Dictionary<string, Func<JsonObject, HttpRequest, JsonObject>>
             {

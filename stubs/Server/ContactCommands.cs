@@ -42,6 +42,10 @@ namespace Server
                 return shareWith.OrderBy(x => x != email).Select(record.CopyFor).ToList();
             }).ToList();
             db.InsertAll(batches.SelectMany(x => x));
+            foreach (var message in batches.SelectMany(x => x).Where(x => x.Owner != email && x.EntityType == MessageEntity))
+            {
+                Notify(message.Owner, "event", message.KeyId, message.Silent);
+            }
             return new JsonObject { ["eventIds"] = new JsonArray(batches.Select(x => (JsonNode) x[0].Id).ToArray()) };
         }
 
@@ -69,6 +73,10 @@ namespace Server
 
             outbox.Add("invite", email, null, user.Email);
             InvitationsChanged(email, user);
+            if (!accepted)
+            {
+                Notify(email, "invitation", user.Email);
+            }
             return new JsonObject { ["contactId"] = entry.Id };
         }
 
@@ -117,6 +125,7 @@ namespace Server
             {
                 Befriend(inviter.Email, user);
                 Befriend(user.Email, inviter);
+                Notify(inviter.Email, "invitation accepted", user.Email);
             }
 
             InvitationsChanged(user.Email, inviter);

@@ -22,6 +22,11 @@ namespace Server
         private const int ProfileEntity = 1, ContactEntity = 2, InvitationEntity = 3, PopupEntity = 9;
 
         /// <summary>
+        /// The client's EntityType of a message, a record the server relays and pushes to its recipients.
+        /// </summary>
+        private const int MessageEntity = 6;
+
+        /// <summary>
         /// The client's ContactStatus of an accepted contact (0 is invited).
         /// </summary>
         private const int AcceptedStatus = 2;

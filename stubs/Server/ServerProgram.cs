@@ -18,7 +18,7 @@ using Microsoft.Extensions.Logging;
 namespace Server
 {
     /// <summary>
-    /// Serves POST /command/{name}, PUT and GET /blob/{id}, GET /sso/{domain}/login and POST /admin/{name} over plain HTTP.
+    /// Serves POST /command/{name}, PUT and GET /blob/{id}, GET /sso/{domain}/login, GET /push/{token} and POST /admin/{name} over plain HTTP.
     /// Options: --urls URLS, --data DIR (holds server.db and blobs/), --min-version V.
     /// </summary>
     public static class ServerProgram
@@ -80,6 +80,7 @@ namespace Server
             app.MapGet("/blob/{id}", (string id, HttpRequest request, BlobCommands blobs) => blobs.Get(id, request));
             app.MapGet("/sso/{domain}/login", (string domain, Sso sso) => sso.LoginPage(domain));
             app.MapGet("/gif/{file}", (string file) => AccountCommands.Gif(file));
+            app.MapGet("/push/{token}", (string token, AccountCommands commands) => Results.Text(commands.FetchPushes(token).ToJsonString(), "application/json"));
             return app;
         }
 

@@ -166,6 +166,32 @@ namespace Server
         }
     }
 
+    /// <summary>
+    /// A device's push token for a user (a device may serve several users; a user several devices).
+    /// </summary>
+    internal sealed class PushToken
+    {
+        [PrimaryKey, AutoIncrement]
+        public int Id { get; set; }
+        [Indexed]
+        public string Email { get; set; }
+        public string Token { get; set; }
+        public string DeviceId { get; set; }
+        public string Platform { get; set; }
+    }
+
+    /// <summary>
+    /// A data message (JSON of string values) waiting at the push service for the device of Token.
+    /// </summary>
+    internal sealed class PushMessage
+    {
+        [PrimaryKey, AutoIncrement]
+        public long Id { get; set; }
+        [Indexed]
+        public string Token { get; set; }
+        public string Data { get; set; }
+    }
+
     internal sealed class Recovery
     {
         [PrimaryKey]
@@ -196,6 +222,8 @@ namespace Server
             Db.CreateTable<Event>();
             Db.CreateTable<ContactEntry>();
             Db.CreateTable<EnterpriseInvite>();
+            Db.CreateTable<PushToken>();
+            Db.CreateTable<PushMessage>();
         }
 
         public void Dispose()

@@ -1,4 +1,5 @@
 using System;
+using System.Net.Http;
 using System.Reactive.Subjects;
 using CalraRen.API.Evdavan;
 using CalraRen.Chat.API;
@@ -34,6 +35,7 @@ namespace CalraRen.Chat
         private readonly Subject<Exception> whenException = new Subject<Exception>();
         private IPlatform platform;
         private DateTime lastActivity = DateTime.UtcNow;
+        private PushInfo pushInformation;
 
         public static ChatApp Instance { get; } = new ChatApp();
 
@@ -51,7 +53,19 @@ namespace CalraRen.Chat
 
         public ICommonStorage CommonStorage { get; private set; }
         public IStorageService ExternalStorage { get; set; }
-        public PushInfo PushInformation { get; set; }
+
+        /// <summary>
+        /// The device's push token; a new one goes to the server for the signed-in user.
+        /// </summary>
+        public PushInfo PushInformation
+        {
+            get => pushInformation;
+            set
+            {
+                pushInformation = value;
+                SendPushInformation();
+            }
+        }
 
         public AccountManager AccountManager { get; private set; }
         public SyncManager Sync { get; private set; }
@@ -87,6 +101,7 @@ namespace CalraRen.Chat
             LicenseManager = new LicenseManager(storage);
             EnterpriseManager = new EnterpriseManager(storage, commonStorage, AccountManager);
             PopupQueue = new PopupQueue();
+            AccountManager.WhenLogin.Subscribe(_ => SendPushInformation());
             Log.Info("Initialized");
         }
 
@@ -95,7 +110,53 @@ namespace CalraRen.Chat
         /// </summary>
         public string ProcessPushEvent(string category, string info, bool silent, bool appIsActive)
         {
-            throw new NotImplementedException();
+            // In front, the new events are pulled now rather than at the next periodic sync.
+            if (appIsActive && AccountManager?.CurrentAccount != null)
+            {
+                Sync.Sync().Subscribe(_ => { }, e => { });
+            }
+            if (silent)
+            {
+                return null;
+            }
+            switch (category)
+            {
+                case "event":
+                    return "ChatPushNewMessage".Tr("You have a new message.");
+                case "new shared key":
+                    return "ChatPushNewConversation".Tr("You were added to a conversation.");
+                case "invitation":
+                    return "ChatPushInvitationXXX".TrXXX("XXX sent you an invitation.", info);
+                case "invitation accepted":
+                    return "ChatPushInvitationAcceptedXXX".TrXXX("XXX accepted your invitation.", info);
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// Tells the server the device's push token for the signed-in user, when both are known.
+        /// </summary>
+        private async void SendPushInformation()
+        {
+            var account = AccountManager?.CurrentAccount;
+            var push = pushInformation;
+            if (account == null || push == null)
+            {
+                return;
+            }
+            try
+            {
+                await EvdavanApp.Command("setPushToken", new
+                {
+                    authorization = account.Authorization, token = push.Token, platform = push.Platform.ToString().ToLowerInvariant(),
+                    deviceId = Platform?.DeviceId
+                });
+            }
+            catch (Exception e) when (e is HttpRequestException || e is EvdavanException)
+            {
+                Log.Error(e);
+            }
         }
 
         /// <summary>

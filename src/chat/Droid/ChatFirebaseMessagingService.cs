@@ -234,9 +234,8 @@ namespace chat.Droid
 		{
 			get
 			{
-				// Reads the current account; with nobody logged in this throws, and
-				// OnMessageReceived catches and logs it.
-				if (!ChatApp.Instance.CommonStorage.IsSoundOn(ChatApp.Instance.AccountManager.CurrentAccount.Email))
+				// With nobody logged in, the sound is on (the setting of no account).
+				if (!ChatApp.Instance.CommonStorage.IsSoundOn(ChatApp.Instance.AccountManager.CurrentAccount?.Email))
 				{
 					return null;
 				}

@@ -1,6 +1,7 @@
 // Part of the Android host stand-in: services, notifications, pending intents and the small system managers.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Graphics;
@@ -402,6 +403,17 @@ namespace Android.App
             Invoke(() => n.ContentIntent?.Send());
             WaitForIdle();
             return true;
+        }
+
+        /// <summary>Taps the notification at the index of the screen's list (by id).</summary>
+        public bool OpenNotificationAt(int index)
+        {
+            int[] ids;
+            lock (Notifications)
+            {
+                ids = Notifications.Keys.OrderBy(id => id).ToArray();
+            }
+            return index >= 0 && index < ids.Length && OpenNotification(ids[index]);
         }
     }
 }

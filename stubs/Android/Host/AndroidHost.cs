@@ -857,6 +857,19 @@ namespace Android.App
             return new ComponentName(PackageName, type.FullName);
         }
 
+        /// <summary>Starts the app's service that the intent names or whose [IntentFilter] takes its action, as the system would for another app; false when none does.</summary>
+        public bool StartServiceFromOutside(Intent intent)
+        {
+            ComponentName started = null;
+            Invoke(() =>
+            {
+                CreateApplication();
+                started = StartService(Application, intent);
+            });
+            WaitForIdle();
+            return started != null;
+        }
+
         internal bool StopService(Intent intent)
         {
             var type = intent.ComponentType;

@@ -407,7 +407,7 @@ namespace Android.App
 
         /// <summary>
         /// The screen as text: the top activity and its title, its view tree (id names, types, texts, states),
-        /// open dialogs and popups with their views, the options menu, and the recent toasts and snackbars.
+        /// open dialogs and popups with their views, the options menu, the kept notifications, and the recent toasts and snackbars.
         /// </summary>
         public string DescribeScreen(int recentMessages = 5) => Invoke(() =>
         {
@@ -440,6 +440,14 @@ namespace Android.App
             {
                 sb.AppendLine("popup");
                 DescribeView(sb, p.Window.DecorView, 1);
+            }
+            lock (Notifications)
+            {
+                var index = 0;
+                foreach (var n in Notifications.OrderBy(x => x.Key))
+                {
+                    sb.AppendLine("notification [" + index++ + "] " + n.Value);
+                }
             }
             lock (Messages)
             {

@@ -44,6 +44,7 @@ namespace chat.Tests.App
                 url = ServerProgram.Address(Server);
             }
             Environment.SetEnvironmentVariable("DRANENEX_SERVER_URL", url);
+            Environment.SetEnvironmentVariable("PUSH_SERVICE_URL", url);
             Host = global::Device.Device.Boot(DeviceDir = NewDir());
         }
 
@@ -107,9 +108,9 @@ namespace chat.Tests.App
         }
 
         /// <summary>
-        /// Signs in from the sign-in screen, on a device that the account already uses.
+        /// Signs in from the sign-in screen, on a device that the account already uses, and waits for the screen that follows.
         /// </summary>
-        protected void SignIn(string email, string password)
+        protected void SignIn(string email, string password, string expected = "activity chat.Droid.App.Main.MainActivity")
         {
             var accounts = System.Text.RegularExpressions.Regex.Match(WaitFor("LoginActivity"), "Spinner #sAccounts .* of (\\d+)");
             if (accounts.Success)
@@ -117,7 +118,7 @@ namespace chat.Tests.App
                 Host.SelectItem("sAccounts", int.Parse(accounts.Groups[1].Value) - 1);
             }
             Step("Welcome Back", ("etEmail", email));
-            Step("activity chat.Droid.App.Main.MainActivity", ("etPassword", password));
+            Step(expected, ("etPassword", password));
         }
 
         /// <summary>

@@ -360,8 +360,8 @@ namespace chat.Droid.App.Main
         }
 
         /// <summary>
-        /// Handles a notification tap once. The extras are removed afterwards so that later OnStart
-        /// calls do not reopen the chat. The return is true when the tap was consumed, and OnStart
+        /// Handles a notification tap once. The extras of a handled tap are removed afterwards so that
+        /// later OnStart calls do not reopen the chat. The return is true when the tap was consumed, and OnStart
         /// then skips all its subscriptions.
         /// </summary>
         private bool CheckNotificationClicked()
@@ -408,9 +408,13 @@ namespace chat.Droid.App.Main
                 }
             }
 
-            Intent.RemoveExtra("LaunchedAppFromNotification");
-            Intent.RemoveExtra("EventCategoryKey");
-            Intent.RemoveExtra("KeyId");
+            // An invitation's tap is left for the contacts screen, which opens the invitations.
+            if (actionTaken)
+            {
+                Intent.RemoveExtra("LaunchedAppFromNotification");
+                Intent.RemoveExtra("EventCategoryKey");
+                Intent.RemoveExtra("KeyId");
+            }
 
             return actionTaken;
         }
@@ -529,6 +533,12 @@ namespace chat.Droid.App.Main
             ChatApp.Instance.Messenger.WhenSessionEstablished.ObserveOn(SynchronizationContext.Current).Subscribe(_ =>
             {
                 CheckShouldSync();
+            }).AddToDisposable(subscriptions);
+
+            // A push while the app is in front posts no notification; the phone buzzes instead.
+            ChatFirebaseMessagingService.WhenNotificationReceived.ObserveOn(SynchronizationContext.Current).Subscribe(_ =>
+            {
+                ChatFirebaseMessagingService.VibrateInApp();
             }).AddToDisposable(subscriptions);
         }
 
