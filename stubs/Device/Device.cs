@@ -13,7 +13,8 @@ namespace Device
     /// One command a line: screen, type ID TEXT, tap ID, longtap ID, link ID [TEXT], pull ID, item LIST INDEX [tap|longtap],
     /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY|ACTION [type=MIME] [key=value ...] (a value with spaces in
     /// quotes; android.intent.extra.STREAM=FILE shares a file, repeated for SEND_MULTIPLE), pick FILE... (answers the
-    /// pending pick or capture), vault login EMAIL PASSWORD (with --vault), wait MS, quit.
+    /// pending pick or capture), vault login EMAIL PASSWORD (with --vault), notification INDEX (taps a kept notification),
+    /// wait MS, quit.
     /// </summary>
     public static class Device
     {
@@ -88,7 +89,17 @@ namespace Device
                     host.BringToFront();
                     break;
                 case "intent":
-                    host.StartFromOutside(ExternalIntent(host, Regex.Matches(line.Trim(), "(?:[^\\s\"]+|\"[^\"]*\")+").Skip(1).Select(m => m.Value.Replace("\"", "")).ToArray()));
+                    // An action that a service's filter takes starts that service, as the system would.
+                    if (!host.StartServiceFromOutside(new Intent(parts[1])))
+                    {
+                        host.StartFromOutside(ExternalIntent(host, Regex.Matches(line.Trim(), "(?:[^\\s\"]+|\"[^\"]*\")+").Skip(1).Select(m => m.Value.Replace("\"", "")).ToArray()));
+                    }
+                    break;
+                case "notification":
+                    if (!host.OpenNotificationAt(int.Parse(parts[1])))
+                    {
+                        return "no notification " + parts[1];
+                    }
                     break;
                 case "vault":
                     var words = line.Trim().Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
@@ -148,6 +159,11 @@ namespace Device
         {
             var dataIndex = Array.IndexOf(args, "--data");
             var dataDir = dataIndex >= 0 ? args[dataIndex + 1] : Path.Combine(Path.GetTempPath(), "dranenex-device");
+            // The push service's stand-in is the server's, unless PUSH_SERVICE_URL names another.
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PUSH_SERVICE_URL")))
+            {
+                Environment.SetEnvironmentVariable("PUSH_SERVICE_URL", Environment.GetEnvironmentVariable("DRANENEX_SERVER_URL"));
+            }
             var host = Boot(dataDir, args.Contains("--vault"));
             string line;
             while ((line = Console.ReadLine()) != null)

@@ -84,6 +84,7 @@ namespace Server
                 ["familyMembers"] = (b, r) => FamilyMembers(b),
                 ["familyInvite"] = (b, r) => InviteToFamily(b),
                 ["familyRemove"] = (b, r) => RemoveFromFamily(b),
+                ["setPushToken"] = (b, r) => SetPushToken(b),
             };
             admin = new Dictionary<string, Func<JsonObject, HttpRequest, JsonObject>>
             {
