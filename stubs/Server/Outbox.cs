@@ -26,7 +26,7 @@ namespace Server
         }
 
         /// <summary>
-        /// Sends by prompt "sms", "email", "call", "push" (code null) or "invite" (code null, from the inviter's email).
+        /// Sends by prompt "sms", "email", "call", "push" (code null) or "invite" (code null, from the inviter's email) or "log" (code the log, from the user's email).
         /// </summary>
         internal void Add(string prompt, string address, string code, string from = null)
         {
@@ -36,6 +36,7 @@ namespace Server
                 "email" => $"Email to {address}: {code}",
                 "call" => $"Call to {address}: {code}",
                 "invite" => $"Invitation to {address} from {from}",
+                "log" => $"Debug log to {address} from {from}: {code.Split('\n').Length} lines",
                 _ => $"Push to {address}: approve with POST /admin/approve-push",
             };
             lock (messages)

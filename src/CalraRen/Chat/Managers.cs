@@ -229,6 +229,39 @@ namespace CalraRen.Chat
         }
 
         /// <summary>
+        /// Wraps the signed-in account's data key with a new master password; the current one's
+        /// verifier proves the change to the server. The new keys are kept for the next sign-in.
+        /// </summary>
+        public async Task ChangePassword(string currentPassword, string newPassword)
+        {
+            var account = CurrentAccount;
+            var record = commonStorage.GetAccountKeys(account.Email);
+            var salt = RandomNumberGenerator.GetBytes(16);
+            var keys = EvdavanCrypto.DeriveKeys(newPassword, salt, record.Iterations);
+            var encryptedDataKey = Wrap(keys.WrapKey, account.KeyChain.DataKey);
+            await evdavanApp.Command("changePassword", new
+            {
+                authorization = account.Authorization,
+                currentVerifier = Verifier(currentPassword),
+                salt = EvdavanCrypto.Base64UrlEncode(salt),
+                iterations = record.Iterations,
+                verifier = keys.Verifier,
+                encryptedDataKey
+            });
+            commonStorage.SaveAccountKeys(new AccountRecord(account.Email, record.EnterpriseDomain, encryptedDataKey,
+                EvdavanCrypto.Base64UrlEncode(salt), record.Iterations, record.EncryptedPrivateKey));
+        }
+
+        /// <summary>
+        /// The server's verifier of the signed-in account's password, derived as its kept keys say.
+        /// </summary>
+        public string Verifier(string password)
+        {
+            var record = commonStorage.GetAccountKeys(CurrentAccount.Email);
+            return EvdavanCrypto.DeriveKeys(password ?? "", EvdavanCrypto.Base64UrlDecode(record.Salt), record.Iterations).Verifier;
+        }
+
+        /// <summary>
         /// Makes the account the signed-in one: opens its storage and archive and tells the app.
         /// </summary>
         public void SignIn(Account account)

@@ -179,7 +179,6 @@ namespace chat.Droid
             public const int etAnswer = 2131296965;
             public const int etCurrentPassword = 2131296966;
             public const int etPasscode = 2131296967;
-            public const int etSecurityQuestion = 2131296968;
             public const int fabContactSendInvite = 2131296969;
             public const int fabCreateChat = 2131296970;
             public const int fabInvite = 2131296971;

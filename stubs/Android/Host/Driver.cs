@@ -157,11 +157,16 @@ namespace Android.App
                     return;
                 }
             }
-            // A finger on a view that takes no clicks lands on the nearest ancestor that does (a list row, say).
+            // A finger on a view that takes no clicks (or long presses) lands on the nearest ancestor that does (a list row, say).
             if (!longPress && !view.HasOnClickListeners && !view.Clickable &&
                 Ancestors(view).TakeWhile(a => !(a is AdapterView)).FirstOrDefault(a => a.HasOnClickListeners) is View clickable)
             {
                 view = clickable;
+            }
+            else if (longPress && !view.HasOnLongClickListeners &&
+                Ancestors(view).TakeWhile(a => !(a is AdapterView)).FirstOrDefault(a => a.HasOnLongClickListeners) is View held)
+            {
+                view = held;
             }
             var down = MotionEvent.Obtain(0, 0, MotionEventActions.Down, 1, 1, 0);
             var up = MotionEvent.Obtain(0, longPress ? 600 : 100, MotionEventActions.Up, 1, 1, 0);
@@ -253,7 +258,9 @@ namespace Android.App
                             }
                             else
                             {
-                                holder.ItemView.PerformClick();
+                                // A row that takes no clicks itself is tapped on its (innermost) button.
+                                (holder.ItemView.HasOnClickListeners ? holder.ItemView
+                                    : VisibleViews(holder.ItemView).LastOrDefault(v => v.HasOnClickListeners) ?? holder.ItemView).PerformClick();
                             }
                         }
                         break;

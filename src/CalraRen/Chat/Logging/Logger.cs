@@ -26,6 +26,8 @@ namespace CalraRen.Chat.Logging
     /// </summary>
     public class Logger : ILogger
     {
+        private const int KeptLines = 500;
+        private static readonly System.Collections.Generic.Queue<string> recent = new System.Collections.Generic.Queue<string>();
         private readonly string className;
 
         public Logger(Type type) : this(type, null)
@@ -43,9 +45,32 @@ namespace CalraRen.Chat.Logging
         public void Error(string message) => Write(LogLevel.Error, message);
         public void Error(Exception exception) => Write(LogLevel.Error, exception.ToString());
 
+        /// <summary>
+        /// The last lines written, oldest first: the debug log that support may be sent.
+        /// </summary>
+        public static string[] RecentLines
+        {
+            get
+            {
+                lock (recent)
+                {
+                    return recent.ToArray();
+                }
+            }
+        }
+
         private void Write(LogLevel level, string message)
         {
-            System.Diagnostics.Debug.WriteLine($"{level}/{className}: {message}");
+            var line = $"{DateTime.UtcNow:O} {level}/{className}: {message}";
+            System.Diagnostics.Debug.WriteLine(line);
+            lock (recent)
+            {
+                recent.Enqueue(line);
+                if (recent.Count > KeptLines)
+                {
+                    recent.Dequeue();
+                }
+            }
         }
     }
 }

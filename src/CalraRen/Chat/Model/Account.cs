@@ -66,11 +66,19 @@ namespace CalraRen.Chat.Model
         }
 
         /// <summary>
-        /// Sends the app's log to support.
+        /// Sends the app's recent debug log to support through the server.
         /// </summary>
-        public void SendLogMessages()
+        public async void SendLogMessages()
         {
-            throw new NotImplementedException();
+            try
+            {
+                await ChatApp.Instance.EvdavanApp.Command("sendLog",
+                    new {authorization = Authorization, log = string.Join("\n", Logging.Logger.RecentLines)});
+            }
+            catch (Exception e) when (e is System.Net.Http.HttpRequestException || e is CalraRen.API.Evdavan.EvdavanException)
+            {
+                // Support gets the log the next time the user sends it.
+            }
         }
     }
 

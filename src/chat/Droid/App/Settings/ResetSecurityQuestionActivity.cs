@@ -178,7 +178,7 @@ namespace chat.Droid.App.Settings
 
             // The question field belongs to the fragment's view tree under
             // flSecurityQuestionsMainView, so it is found from mainView.
-            var userMessage = mainView.FindViewById<EditText>(Resource.Id.etSecurityQuestion);
+            var userMessage = mainView.FindViewById<EditText>(Resource.Id.etCreateSecurityQuestion);
             resetSecurityQuestionVM.CurrentMasterPassword = etCurrentMasterPassword.Text;
             resetSecurityQuestionVM.SecurityQuestion = userMessage.Text;
             resetSecurityQuestionVM.SecurityAnswer = etAnswer.Text;
