@@ -250,6 +250,7 @@ namespace CalraRen.Chat
             });
             commonStorage.SaveAccountKeys(new AccountRecord(account.Email, record.EnterpriseDomain, encryptedDataKey,
                 EvdavanCrypto.Base64UrlEncode(salt), record.Iterations, record.EncryptedPrivateKey));
+            account.ChangeMasterPassword(newPassword);
         }
 
         /// <summary>

@@ -114,6 +114,7 @@ namespace chat.Droid
 
         public partial class Id
         {
+            public const int et_input_dialog = 2131301120;
             public const int accountImageView = 2131296903;
             public const int action_delete = 2131296904;
             public const int action_edit_contact = 2131296905;

@@ -128,8 +128,7 @@ namespace chat.Tests.App
             Host.TypeText("input_new_email_2", "ann@mail.example");
             Host.Tap("btn_submit_email_change");
             WaitFor("Enter the security code sent to ann@mail.example");
-            // The dialog's one field, empty until the code is typed.
-            Host.TypeText("", LastCode("ann@mail.example"));
+            Host.TypeText("et_input_dialog", LastCode("ann@mail.example"));
             Host.PressDialogButton("positive");
             WaitFor("activity chat.Droid.App.Login.LoginActivity");
 
@@ -159,8 +158,9 @@ namespace chat.Tests.App
             Host.SelectMenuItem("nav_help");
             WaitFor("\"Support\"");
             Host.Tap("Privacy Policy");
-            WaitFor("activity chat.Droid.App.Help.XmlParser.XmlParserActivity");
-            Assert.Contains("Privacy Policy", Host.DescribeScreen());
+            Assert.Contains("\"Privacy Policy\"", WaitFor("activity chat.Droid.App.Help.XmlParser.XmlParserActivity"));
+            Assert.Contains("We do not sell your data.",
+                Host.Invoke(() => Host.TopActivity.FindViewById<Android.Webkit.WebView>(chat.Droid.Resource.Id.wv_message_body).Content));
             Host.Back();
 
             Host.Tap("Support");

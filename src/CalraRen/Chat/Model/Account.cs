@@ -11,7 +11,7 @@ namespace CalraRen.Chat.Model
     {
         private readonly EvdavanKey sessionKey = EvdavanKey.NewKey("session", false);
         private readonly byte[] wrappedMasterKey;
-        private readonly byte[] wrappedMasterPassword;
+        private byte[] wrappedMasterPassword;
 
         public Account(string email, byte[] masterKey, string masterPassword = null)
         {
@@ -49,6 +49,14 @@ namespace CalraRen.Chat.Model
         public string DecryptMasterPassword()
         {
             return wrappedMasterPassword == null ? null : sessionKey.Decrypt(wrappedMasterPassword);
+        }
+
+        /// <summary>
+        /// Keeps the new master password once the server has taken it.
+        /// </summary>
+        internal void ChangeMasterPassword(string masterPassword)
+        {
+            wrappedMasterPassword = sessionKey.Encrypt(masterPassword);
         }
 
         /// <summary>

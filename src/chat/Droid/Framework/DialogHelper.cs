@@ -378,7 +378,7 @@ namespace chat.Droid.Framework
                 layout.AddView(tvMessage);
                 MatchWidth(tvMessage);
 
-                var et = new EditText(context);
+                var et = new EditText(context) { Id = Resource.Id.et_input_dialog };
                 layout.AddView(et);
                 MatchWidth(et);
 
