@@ -130,7 +130,7 @@ namespace chat.Tests.App
             WaitFor("Enter the security code sent to ann@mail.example");
             Host.TypeText("et_input_dialog", LastCode("ann@mail.example"));
             Host.PressDialogButton("positive");
-            WaitFor("activity chat.Droid.App.Login.LoginActivity");
+            Assert.Contains("\"ann@mail.example\"", WaitFor("activity chat.Droid.App.Login.LoginActivity"));
 
             SignInAgain("ann@mail.example", Password);
             Assert.Contains("\"ann@mail.example\"", OpenSettings());

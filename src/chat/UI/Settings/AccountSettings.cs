@@ -68,7 +68,9 @@ namespace chat.UI.Settings
                     : e.Message);
                 return;
             }
-            // Signing out closes the screens; the user signs in with the new email.
+            // The device knows the account by its new email; signing out closes the screens, and the
+            // user signs in with it.
+            app.CommonStorage.ChangeUserEmail(app.AccountManager.CurrentAccount.Email, email);
             app.AccountManager.Logout();
         }
     }
