@@ -26,7 +26,7 @@ namespace Server
         }
 
         /// <summary>
-        /// Sends by prompt "sms", "email", "call", "push" (code null) "invite" or "familyInvite" (code null, from the inviter's email).
+        /// Sends by prompt "sms", "email", "call", "push" (code null), "invite" or "familyInvite" (code null, from the inviter's email) or "log" (code the log, from the user's email).
         /// </summary>
         internal void Add(string prompt, string address, string code, string from = null)
         {
@@ -37,6 +37,7 @@ namespace Server
                 "call" => $"Call to {address}: {code}",
                 "invite" => $"Invitation to {address} from {from}",
                 "familyInvite" => $"Family plan invitation to {address} from {from}",
+                "log" => $"Debug log to {address} from {from}: {code.Split('\n').Length} lines",
                 _ => $"Push to {address}: approve with POST /admin/approve-push",
             };
             lock (messages)

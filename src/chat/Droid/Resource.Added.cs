@@ -114,6 +114,7 @@ namespace chat.Droid
 
         public partial class Id
         {
+            public const int et_input_dialog = 2131301120;
             public const int accountImageView = 2131296903;
             public const int action_delete = 2131296904;
             public const int action_edit_contact = 2131296905;
@@ -179,7 +180,6 @@ namespace chat.Droid
             public const int etAnswer = 2131296965;
             public const int etCurrentPassword = 2131296966;
             public const int etPasscode = 2131296967;
-            public const int etSecurityQuestion = 2131296968;
             public const int fabContactSendInvite = 2131296969;
             public const int fabCreateChat = 2131296970;
             public const int fabInvite = 2131296971;

@@ -11,7 +11,7 @@ namespace CalraRen.Chat.Model
     {
         private readonly EvdavanKey sessionKey = EvdavanKey.NewKey("session", false);
         private readonly byte[] wrappedMasterKey;
-        private readonly byte[] wrappedMasterPassword;
+        private byte[] wrappedMasterPassword;
 
         public Account(string email, byte[] masterKey, string masterPassword = null)
         {
@@ -52,6 +52,14 @@ namespace CalraRen.Chat.Model
         }
 
         /// <summary>
+        /// Keeps the new master password once the server has taken it.
+        /// </summary>
+        internal void ChangeMasterPassword(string masterPassword)
+        {
+            wrappedMasterPassword = sessionKey.Encrypt(masterPassword);
+        }
+
+        /// <summary>
         /// The user as a contact, named as the profile says.
         /// </summary>
         public ChatContact AsChatContact(ChatProfile profile)
@@ -66,11 +74,19 @@ namespace CalraRen.Chat.Model
         }
 
         /// <summary>
-        /// Sends the app's log to support.
+        /// Sends the app's recent debug log to support through the server.
         /// </summary>
-        public void SendLogMessages()
+        public async void SendLogMessages()
         {
-            throw new NotImplementedException();
+            try
+            {
+                await ChatApp.Instance.EvdavanApp.Command("sendLog",
+                    new {authorization = Authorization, log = string.Join("\n", Logging.Logger.RecentLines)});
+            }
+            catch (Exception e) when (e is System.Net.Http.HttpRequestException || e is CalraRen.API.Evdavan.EvdavanException)
+            {
+                // Support gets the log the next time the user sends it.
+            }
         }
     }
 
