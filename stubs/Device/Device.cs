@@ -10,7 +10,7 @@ namespace Device
     /// <summary>
     /// One command a line: screen, type ID TEXT, tap ID, longtap ID, link ID [TEXT], pull ID, item LIST INDEX [tap|longtap],
     /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY [key=value ...], pick FILE... (answers the pending pick or
-    /// capture), wait MS, quit.
+    /// capture), swipe LIST [back], wait MS, quit.
     /// </summary>
     public static class Device
     {
@@ -82,6 +82,9 @@ namespace Device
                     break;
                 case "intent":
                     host.StartFromOutside(ExternalIntent(host, line.Trim().Split(' ').Skip(1).ToArray()));
+                    break;
+                case "swipe":
+                    host.Swipe(parts[1], parts.Length < 3 || parts[2] != "back");
                     break;
                 case "pick":
                     host.Pick(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray());

@@ -24,7 +24,8 @@ namespace Server
 
     /// <summary>
     /// Runs PUT /blob/{id} and GET /blob/{id} for a signed-in user (header Authorization: the
-    /// session token). The bytes are ciphertext the client made; the server never opens them.
+    /// session token). The bytes are ciphertext the client made; the server never opens them. A
+    /// blob that would take the user past the plan's storage is refused.
     /// </summary>
     internal sealed class BlobCommands
     {
@@ -48,6 +49,10 @@ namespace Server
             await request.Body.CopyToAsync(data);
             return Run(id, request, email =>
             {
+                if (store.UsedStorage(email) - (db.Find<Blob>(id)?.Size ?? 0) + data.Length > store.PlanStorage)
+                {
+                    return Error(413, "storage_full", "The plan's storage is full.");
+                }
                 File.WriteAllBytes(Path.Combine(dir, id), data.ToArray());
                 db.InsertOrReplace(new Blob { Id = id, Owner = email, Size = data.Length });
                 return Results.Text("{}", "application/json");

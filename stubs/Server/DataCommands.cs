@@ -12,8 +12,6 @@ namespace Server
         /// </summary>
         private static readonly TimeSpan TrialLength = TimeSpan.FromDays(30);
 
-        private const long TrialStorage = 1L << 30;
-
         private const int EventsPage = 200;
 
         /// <summary>
@@ -69,8 +67,8 @@ namespace Server
                 {
                     ["status"] = paid ? "paid" : "trial",
                     ["expiration"] = (paid ? account.PlanExpires : account.Created + TrialLength).ToString("o"),
-                    ["totalStorage"] = TrialStorage,
-                    ["usedStorage"] = 0,
+                    ["totalStorage"] = store.PlanStorage,
+                    ["usedStorage"] = store.UsedStorage(account.Email),
                 },
             };
         }

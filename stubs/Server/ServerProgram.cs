@@ -19,7 +19,7 @@ namespace Server
 {
     /// <summary>
     /// Serves POST /command/{name}, PUT and GET /blob/{id}, GET /sso/{domain}/login and POST /admin/{name} over plain HTTP.
-    /// Options: --urls URLS, --data DIR (holds server.db and blobs/), --min-version V.
+    /// Options: --urls URLS, --data DIR (holds server.db and blobs/), --min-version V, --storage BYTES (each plan's blob storage).
     /// </summary>
     public static class ServerProgram
     {
@@ -33,6 +33,7 @@ namespace Server
         public static WebApplication Build(string[] args)
         {
             string urls = null, data = null, min = null;
+            var storage = 1L << 30;
             for (var i = 0; i < args.Length; i += 2)
             {
                 var value = i + 1 < args.Length ? args[i + 1] : throw new ArgumentException($"{args[i]} needs a value.");
@@ -47,8 +48,11 @@ namespace Server
                     case "--min-version":
                         min = value;
                         break;
+                    case "--storage":
+                        storage = long.Parse(value);
+                        break;
                     default:
-                        throw new ArgumentException($"Unknown option {args[i]}; use --urls URLS --data DIR [--min-version V].");
+                        throw new ArgumentException($"Unknown option {args[i]}; use --urls URLS --data DIR [--min-version V] [--storage BYTES].");
                 }
             }
 
@@ -67,7 +71,7 @@ namespace Server
             // Keeps the console to the start-up lines and the Outbox's.
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 
-            builder.Services.AddSingleton(new Store(Path.GetFullPath(data)));
+            builder.Services.AddSingleton(new Store(Path.GetFullPath(data)) { PlanStorage = storage });
             builder.Services.AddSingleton<Outbox>();
             builder.Services.AddSingleton<Sso>();
             builder.Services.AddSingleton<BlobCommands>();

@@ -183,6 +183,16 @@ namespace Server
 
         public SQLiteConnection Db { get; }
 
+        /// <summary>
+        /// The blob storage of every plan, in bytes (--storage).
+        /// </summary>
+        public long PlanStorage { get; init; } = 1L << 30;
+
+        /// <summary>
+        /// The bytes of the blobs the user stored.
+        /// </summary>
+        public long UsedStorage(string email) => Db.ExecuteScalar<long>("select coalesce(sum(Size), 0) from Blob where Owner = ?", email);
+
         public Store(string dataDir)
         {
             Directory.CreateDirectory(dataDir);
@@ -196,6 +206,7 @@ namespace Server
             Db.CreateTable<Event>();
             Db.CreateTable<ContactEntry>();
             Db.CreateTable<EnterpriseInvite>();
+            Db.CreateTable<Blob>();
         }
 
         public void Dispose()

@@ -76,6 +76,11 @@ namespace CalraRen.Chat
         public IObservable<IEnumerable<ItemUpdate>> WhenGalleryChanged => whenGalleryChanged;
 
         /// <summary>
+        /// Tells the gallery's screens that its items changed on this device.
+        /// </summary>
+        internal void ReportGalleryChanged(IEnumerable<ItemUpdate> updates) => whenGalleryChanged.OnNext(updates.ToArray());
+
+        /// <summary>
         /// Each message added, changed or removed, with its conversation.
         /// </summary>
         public IObservable<(string ConversationId, ItemUpdate Update)> WhenMessagesChanged => whenMessagesChanged;

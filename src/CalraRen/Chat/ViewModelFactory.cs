@@ -56,7 +56,7 @@ namespace CalraRen.Chat
 
         public static IMediaUpload CreateMediaUploadVm()
         {
-            return new MediaUpload();
+            return new MediaUpload(ChatApp.Instance.Sync);
         }
 
         public static ISearch CreateSearchVM(SearchCategory category)

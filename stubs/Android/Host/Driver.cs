@@ -134,6 +134,13 @@ namespace Android.App
             WaitForIdle();
         }
 
+        /// <summary>Swipes a paged list (one with a snap helper) to its next page, or back to the one before.</summary>
+        public void Swipe(string idOrText, bool next)
+        {
+            Invoke(() => ((RecyclerView)Require(idOrText)).Fling(next ? 4000 : -4000, next ? 4000 : -4000));
+            WaitForIdle();
+        }
+
         /// <summary>Long-taps a view (held for 600 ms).</summary>
         public void LongTap(string idOrText)
         {

@@ -935,6 +935,11 @@ namespace Android.Support.V7.Widget
             }
         }
 
+        /// <summary>
+        /// A row inflated against the list gets the list's own params, as on the phone.
+        /// </summary>
+        public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) => new LayoutParams(Context, attrs);
+
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }

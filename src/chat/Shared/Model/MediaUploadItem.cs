@@ -55,7 +55,7 @@ namespace chat.Shared.Model
         public string OriginalFileName { get; set; }
 
         [JsonIgnore]
-        public SKBitmap Thumbnail => File.Exists(ThumbnailPath) ? SKBitmap.Decode(ThumbnailPath) : null;
+        public SKBitmap Thumbnail => ThumbnailData != null ? SKBitmap.Decode(ThumbnailData) : File.Exists(ThumbnailPath) ? SKBitmap.Decode(ThumbnailPath) : null;
 
         [JsonIgnore]
         public double PercentComplete { get; set; }
@@ -66,14 +66,29 @@ namespace chat.Shared.Model
         [JsonIgnore]
         private readonly Subject<UploadState> whenStateChanged = new Subject<UploadState>();
 
+        /// <summary>
+        /// The file and its thumbnail while they wait in the queue, in memory only.
+        /// </summary>
+        internal byte[] Body { get; set; }
+        internal byte[] ThumbnailData { get; set; }
+        internal MediaUpload Queue { get; set; }
+        internal bool Cancelled { get; private set; }
+
         public void Cancel()
         {
-            throw new NotImplementedException();
+            Cancelled = true;
+            Queue.Cancel(this);
         }
 
         public void Retry()
         {
-            throw new NotImplementedException();
+            Queue.Send(this);
+        }
+
+        internal void SetState(UploadState state, double percentComplete)
+        {
+            PercentComplete = percentComplete;
+            whenStateChanged.OnNext(state);
         }
 
         public override string ToString()

@@ -100,7 +100,7 @@ namespace CalraRen.Chat.UI.Chat
         /// <summary>
         /// The new blob's id; null for no content.
         /// </summary>
-        private async Task<string> Upload(byte[] key, Stream content)
+        internal async Task<string> Upload(byte[] key, Stream content)
         {
             if (content == null)
             {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using CalraRen.Chat.Model;
+using CalraRen.Chat.UI.Chat;
 using CalraRen.Chat.UI.Chat.Contacts;
 
 namespace CalraRen.Chat.UI.Gallery
@@ -12,7 +13,8 @@ namespace CalraRen.Chat.UI.Gallery
     public enum GalleryFilter
     {
         All,
-        images
+        images,
+        favorites
     }
 
     /// <summary>
@@ -88,7 +90,8 @@ namespace CalraRen.Chat.UI.Gallery
         public Choice<GalleryFilter>[] Filters { get; } =
         {
             new Choice<GalleryFilter>("GalleryFilterAll".Tr("All"), GalleryFilter.All),
-            new Choice<GalleryFilter>("GalleryFilterImages".Tr("Images"), GalleryFilter.images)
+            new Choice<GalleryFilter>("GalleryFilterImages".Tr("Images"), GalleryFilter.images),
+            new Choice<GalleryFilter>("GalleryFilterFavorites".Tr("Favorites"), GalleryFilter.favorites)
         };
 
         /// <summary>
@@ -110,20 +113,77 @@ namespace CalraRen.Chat.UI.Gallery
         public IEnumerable<GalleryItemGroup> GetImages(GalleryFilter filter)
         {
             return sync.Storage.GetAllGalleryItems()
-                .Where(x => filter == GalleryFilter.All || x.AttachmentType() == ChatAttachmentType.Image)
+                .Where(x => filter == GalleryFilter.All || (filter == GalleryFilter.favorites ? x.IsFavorite : x.AttachmentType() == ChatAttachmentType.Image))
                 .OrderByDescending(x => x.Created)
                 .GroupBy(x => new GalleryGroupHeader(x.Created.ToLocalTime()))
                 .Select(x => new GalleryItemGroup(x.Key, x.ToList()))
                 .ToArray();
         }
 
-        public Task<Stream> GetThumbnail(GalleryItem item) => throw new NotImplementedException();
-        public Task<Stream> GetMedia(GalleryItem item) => throw new NotImplementedException();
-        public BaseContact LookupContact(GalleryItem item) => throw new NotImplementedException();
-        public void Delete(string itemId) => throw new NotImplementedException();
-        public void Delete(string[] itemIds) => throw new NotImplementedException();
-        public void ToggleFavorite(string[] itemIds) => throw new NotImplementedException();
-        public void Upload(IAttachment attachment) => throw new NotImplementedException();
-        public void Upload(IList<IAttachment> attachments) => throw new NotImplementedException();
+        /// <summary>
+        /// An item has one blob, which serves as its thumbnail too.
+        /// </summary>
+        public Task<Stream> GetThumbnail(GalleryItem item) => GetMedia(item);
+
+        public Task<Stream> GetMedia(GalleryItem item) => new GalleryCache().GetImage(new ChatMessageAttachment {Id = item.Id, Key = item.Key});
+
+        /// <summary>
+        /// Who sent the message the item was kept from; the user for their own uploads.
+        /// </summary>
+        public BaseContact LookupContact(GalleryItem item)
+        {
+            var account = ChatApp.Instance.AccountManager.CurrentAccount;
+            var hash = item.OrigMsgId == null ? null : sync.Storage.GetMessage(item.OrigMsgId)?.SenderPubHash;
+            return hash == null || hash == account.PublicKeyHash ? account.AsChatContact(sync.Storage.Profile) : sync.Storage.GetContactByPubKeyHash(hash);
+        }
+
+        public void Delete(string itemId) => Delete(new[] {itemId});
+
+        /// <summary>
+        /// Takes the items out of the gallery; a message's blob stays with its message.
+        /// </summary>
+        public void Delete(string[] itemIds)
+        {
+            foreach (var id in itemIds)
+            {
+                sync.Storage.DeleteGalleryItem(id);
+            }
+            sync.ReportGalleryChanged(itemIds.Select(x => new ItemUpdate(UpdateType.Delete, x)));
+        }
+
+        /// <summary>
+        /// Each item becomes a favourite, or stops being one.
+        /// </summary>
+        public void ToggleFavorite(string[] itemIds)
+        {
+            foreach (var item in itemIds.Select(sync.Storage.GetGalleryItem).Where(x => x != null))
+            {
+                sync.Storage.UpdateFavorite(item.Id, !item.IsFavorite);
+            }
+            sync.ReportGalleryChanged(itemIds.Select(x => new ItemUpdate(UpdateType.Update, x)));
+        }
+
+        public void Upload(IAttachment attachment) => Upload(new[] {attachment});
+
+        /// <summary>
+        /// Encrypts and uploads each attachment (GalleryCache) and keeps it in the gallery.
+        /// </summary>
+        public async void Upload(IList<IAttachment> attachments)
+        {
+            foreach (var attachment in attachments)
+            {
+                var sent = await new GalleryCache().Upload(attachment);
+                AddUpload(sync, sent.Id, sent.Key, sent.MediaType);
+            }
+        }
+
+        /// <summary>
+        /// Keeps an uploaded blob, encrypted with key, as a new item of the gallery.
+        /// </summary>
+        internal static void AddUpload(SyncManager sync, string id, string key, string mediaType)
+        {
+            sync.Storage.AddGalleryItems(new[] {new GalleryItem {Id = id, Created = DateTime.UtcNow, Key = key, MediaType = mediaType}});
+            sync.ReportGalleryChanged(new[] {new ItemUpdate(UpdateType.Add, id)});
+        }
     }
 }

@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using System.Linq;
+using CalraRen.Chat;
+using SkiaSharp;
+using Xunit;
+
+namespace chat.Tests.App
+{
+    /// <summary>
+    /// Ann and Bob are contacts of each other; Ann is signed in, on the Gallery tab. Each plan
+    /// holds 200 kB of blobs.
+    /// </summary>
+    [Collection("Device")]
+    public class GalleryTests : ServerTest
+    {
+        private const string Password = "correct horse 42";
+
+        public GalleryTests() : base("--storage", "200000")
+        {
+            var ann = CreateAccount("ann@example.com", Password);
+            var bob = CreateAccount("bob@example.com", Password, "+15550002222", "Bob Reed");
+            MakeContacts(ann, bob);
+            SignIn("ann@example.com", Password);
+            Host.SelectItem("vpMainContent", 2);
+            WaitFor("Your images will be securely stored here.");
+        }
+
+        /// <summary>
+        /// A picture in the device's folder, of one colour, or of noise (which stays large as JPEG).
+        /// </summary>
+        private string Photo(string name, SKColor color, int side = 64)
+        {
+            var path = Path.Combine(DeviceDir, name);
+            var random = new Random(1);
+            using (var bitmap = new SKBitmap(side, side))
+            {
+                bitmap.Erase(color);
+                for (var i = 0; side > 64 && i < side * side; i++)
+                {
+                    bitmap.SetPixel(i % side, i / side, new SKColor((uint) random.Next()));
+                }
+                using (var png = SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100))
+                {
+                    File.WriteAllBytes(path, png.ToArray());
+                }
+            }
+            return path;
+        }
+
+        /// <summary>
+        /// Uploads two photos from the Gallery tab's button and waits for the grid.
+        /// </summary>
+        private string UploadTwo()
+        {
+            Host.Tap("new_fab_main");
+            Host.Pick(Photo("beach.png", SKColors.Teal), Photo("hill.png", SKColors.Green));
+            WaitFor("snackbar: Files Uploaded");
+            return WaitFor("      [2]\n");
+        }
+
+        private void OpenPreview()
+        {
+            Host.SelectItem("rvGallery", 1);
+            WaitFor("ImagePreviewActivity");
+        }
+
+        [Fact]
+        public void TwoPhotosUploadedAreInTheGridAndThePreview()
+        {
+            Assert.Contains("#iv_gallery image", UploadTwo());
+            var items = ChatApp.Instance.Sync.Storage.GetAllGalleryItems();
+            Assert.Equal(2, items.Length);
+            Assert.Null(SKBitmap.Decode(ChatApp.Instance.ExternalStorage.Download(items[0].Id).Result));
+
+            OpenPreview();
+            var first = items.Single(x => WaitFor("#rv_preview").Contains(x.Id));
+            Host.Swipe("rv_preview", true);
+            WaitFor(items.Single(x => x != first).Id);
+        }
+
+        [Fact]
+        public void APhotoDeletedInThePreviewLeavesTheGrid()
+        {
+            UploadTwo();
+            OpenPreview();
+            Host.SelectMenuItem("action_delete");
+            Host.PressDialogButton("positive");
+            Host.Back();
+            Assert.DoesNotContain("      [2]\n", WaitFor("MainActivity"));
+            Assert.Single(ChatApp.Instance.Sync.Storage.GetAllGalleryItems());
+        }
+
+        [Fact]
+        public void AFavouriteIsStarredAndFiltered()
+        {
+            UploadTwo();
+            Host.Tap("tvSelect");
+            Host.SelectItem("rvGallery", 2);
+            Host.Tap("ivFavorite");
+            Host.SelectItem("spFilter", 2);
+            var screen = WaitFor("\"Favorites\"");
+            Assert.Contains("      [1]\n", screen);
+            Assert.DoesNotContain("      [2]\n", screen);
+        }
+
+        [Fact]
+        public void APhotoSharedFromThePreviewIsSentToTheContact()
+        {
+            UploadTwo();
+            OpenPreview();
+            Host.SelectMenuItem("action_share");
+            WaitFor("\"Select Contact\"");
+            Host.Tap("Bob Reed");
+            WaitFor("ConversationActivity");
+            WaitFor("SKCanvasView #skcvAnimation");
+        }
+
+        [Fact]
+        public void AnUploadPastThePlansStorageIsOfferedAgain()
+        {
+            Host.Tap("new_fab_main");
+            Host.Pick(Photo("noise.png", SKColors.Black, 400));
+            WaitFor("Upload failed. Tap to retry.");
+            Assert.Empty(ChatApp.Instance.Sync.Storage.GetAllGalleryItems());
+        }
+    }
+}
