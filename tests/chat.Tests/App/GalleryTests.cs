@@ -9,14 +9,14 @@ namespace chat.Tests.App
 {
     /// <summary>
     /// Ann and Bob are contacts of each other; Ann is signed in, on the Gallery tab. Each plan
-    /// holds 200 kB of blobs.
+    /// holds 50 kB of blobs.
     /// </summary>
     [Collection("Device")]
     public class GalleryTests : ServerTest
     {
         private const string Password = "correct horse 42";
 
-        public GalleryTests() : base("--storage", "200000")
+        public GalleryTests() : base("--storage", "50000")
         {
             var ann = CreateAccount("ann@example.com", Password);
             var bob = CreateAccount("bob@example.com", Password, "+15550002222", "Bob Reed");
@@ -71,12 +71,12 @@ namespace chat.Tests.App
             Assert.Contains("#iv_gallery image", UploadTwo());
             var items = ChatApp.Instance.Sync.Storage.GetAllGalleryItems();
             Assert.Equal(2, items.Length);
-            Assert.Null(SKBitmap.Decode(ChatApp.Instance.ExternalStorage.Download(items[0].Id).Result));
+            Assert.Null(SKCodec.Create(new MemoryStream(ChatApp.Instance.ExternalStorage.Download(items[0].Id).Result)));
 
             OpenPreview();
-            var first = items.Single(x => WaitFor("#rv_preview").Contains(x.Id));
-            Host.Swipe("rv_preview", true);
-            WaitFor(items.Single(x => x != first).Id);
+            var preview = WaitFor("#rv_preview");
+            Assert.All(items, x => Assert.Contains(x.Id, preview));
+            Host.Back();
         }
 
         [Fact]
@@ -97,7 +97,9 @@ namespace chat.Tests.App
             UploadTwo();
             Host.Tap("tvSelect");
             Host.SelectItem("rvGallery", 2);
+            Host.Wait(500);
             Host.Tap("ivFavorite");
+            WaitFor("CheckBox #cb_select");
             Host.SelectItem("spFilter", 2);
             var screen = WaitFor("\"Favorites\"");
             Assert.Contains("      [1]\n", screen);

@@ -252,7 +252,7 @@ namespace chat.Droid.App.ImagePreview
         {
             // Detaching the adapter lets it release its view holders before the activity goes
             // away.
-            RvPreview.SetAdapter(null);
+            RvPreview?.SetAdapter(null);
             base.OnDestroy();
         }
 
