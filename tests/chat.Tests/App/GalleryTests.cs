@@ -76,6 +76,10 @@ namespace chat.Tests.App
             OpenPreview();
             var preview = WaitFor("#rv_preview");
             Assert.All(items, x => Assert.Contains(x.Id, preview));
+            Host.Swipe("rv_preview", true);
+            Host.SelectMenuItem("action_toggle_favorite");
+            var second = ChatApp.Instance.Sync.Storage.GetAllGalleryItems().Single(x => x.IsFavorite);
+            Assert.Contains(second.Id, preview.Substring(preview.IndexOf("[1]")));
             Host.Back();
         }
 
