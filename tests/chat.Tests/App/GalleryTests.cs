@@ -123,12 +123,34 @@ namespace chat.Tests.App
         }
 
         [Fact]
+        public void APhotoSharedFromTheGridIsSentToTheContact()
+        {
+            UploadTwo();
+            Host.Tap("tvSelect");
+            Host.SelectItem("rvGallery", 2);
+            Host.Wait(500);
+            Host.Tap("ivShare");
+            WaitFor("\"Select Contact\"");
+            Host.Tap("Bob Reed");
+            WaitFor("ConversationActivity");
+            WaitFor("SKCanvasView #skcvAnimation");
+        }
+
+        /// <summary>
+        /// The sheet offers it again; "cancel all" takes it away, without "Files Uploaded".
+        /// </summary>
+        [Fact]
         public void AnUploadPastThePlansStorageIsOfferedAgain()
         {
             Host.Tap("new_fab_main");
             Host.Pick(Photo("noise.png", SKColors.Black, 400));
             WaitFor("Upload failed. Tap to retry.");
             Assert.Empty(ChatApp.Instance.Sync.Storage.GetAllGalleryItems());
+
+            Host.Tap("tv_cancel");
+            var screen = WaitFor("MainActivity");
+            Assert.DoesNotContain("#uploads_recycler", screen);
+            Assert.DoesNotContain("Files Uploaded", screen);
         }
     }
 }
