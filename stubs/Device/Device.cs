@@ -14,7 +14,7 @@ namespace Device
     /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY|ACTION [type=MIME] [key=value ...] (a value with spaces in
     /// quotes; android.intent.extra.STREAM=FILE shares a file, repeated for SEND_MULTIPLE), pick FILE... (answers the
     /// pending pick or capture), vault login EMAIL PASSWORD (with --vault), notification INDEX (taps a kept notification),
-    /// wait MS, quit.
+    /// swipe LIST [back], wait MS, quit.
     /// </summary>
     public static class Device
     {
@@ -105,6 +105,9 @@ namespace Device
                     var words = line.Trim().Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
                     (host.OtherApps.OfType<Vault>().FirstOrDefault() ?? throw new InvalidOperationException("The vault is not installed (--vault).")).Login(words[2], words[3]);
                     host.WaitForIdle();
+                    break;
+                case "swipe":
+                    host.Swipe(parts[1], parts.Length < 3 || parts[2] != "back");
                     break;
                 case "pick":
                     host.Pick(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray());

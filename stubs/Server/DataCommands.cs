@@ -12,8 +12,6 @@ namespace Server
         /// </summary>
         private static readonly TimeSpan TrialLength = TimeSpan.FromDays(30);
 
-        private const long TrialStorage = 1L << 30;
-
         private const int EventsPage = 200;
 
         /// <summary>

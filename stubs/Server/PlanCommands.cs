@@ -90,12 +90,18 @@ namespace Server
                 ["status"] = paid ? "paid" : "trial",
                 ["plan"] = !paid ? null : bought == null ? account.Plan : family ? "family" : "plus",
                 ["expiration"] = (paid ? account.PlanExpires : account.Created + TrialLength).ToString("o"),
-                ["totalStorage"] = bought?.Item1 ?? TrialStorage,
-                ["usedStorage"] = 0,
+                ["totalStorage"] = TotalStorage(account, store),
+                ["usedStorage"] = store.UsedStorage(account.Email),
                 ["familyHead"] = family,
                 ["availableInvites"] = family ? FamilySize - db.Table<FamilyInvite>().Count(x => x.Owner == account.Email) : 0,
             };
         }
+
+        /// <summary>
+        /// The blob storage of the account's plan: its subscription's, or the trial's.
+        /// </summary>
+        internal static long TotalStorage(Account account, Store store) =>
+            account.Plan != null && account.PlanExpires > DateTime.UtcNow && Subscriptions.TryGetValue(account.Plan, out var plan) ? plan.Storage : store.PlanStorage;
 
         private Account FamilyHead(JsonObject b)
         {

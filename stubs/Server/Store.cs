@@ -217,6 +217,16 @@ namespace Server
 
         public SQLiteConnection Db { get; }
 
+        /// <summary>
+        /// The blob storage of every plan, in bytes (--storage).
+        /// </summary>
+        public long PlanStorage { get; init; } = 1L << 30;
+
+        /// <summary>
+        /// The bytes of the blobs the user stored.
+        /// </summary>
+        public long UsedStorage(string email) => Db.ExecuteScalar<long>("select coalesce(sum(Size), 0) from Blob where Owner = ?", email);
+
         public Store(string dataDir)
         {
             Directory.CreateDirectory(dataDir);
@@ -234,6 +244,7 @@ namespace Server
             Db.CreateTable<FamilyInvite>();
             Db.CreateTable<PushToken>();
             Db.CreateTable<PushMessage>();
+            Db.CreateTable<Blob>();
         }
 
         public void Dispose()
