@@ -10,11 +10,11 @@ namespace Device
     /// <summary>
     /// One command a line: screen, type ID TEXT, tap ID, longtap ID, link ID [TEXT], pull ID, item LIST INDEX [tap|longtap],
     /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY [key=value ...], pick FILE... (answers the pending pick or
-    /// capture), wait MS, quit.
+    /// capture), finger ok|bad|enrol (touches the fingerprint sensor, or enrols another finger), wait MS, quit.
     /// </summary>
     public static class Device
     {
-        public static AndroidHost Boot(string dataDir)
+        public static AndroidHost Boot(string dataDir, bool fingerprint = false)
         {
             Directory.CreateDirectory(dataDir);
             // On a phone the app's personal folder is in its own data folder; .NET gives it as
@@ -22,6 +22,7 @@ namespace Device
             Environment.SetEnvironmentVariable("HOME", Path.GetFullPath(dataDir));
             Directory.CreateDirectory(Path.Combine(dataDir, "Documents"));
             var host = new AndroidHost(Path.GetFullPath(dataDir), typeof(chat.Droid.Resource).Assembly, typeof(chat.Droid.Resource));
+            host.Fingerprint.Enrolled = fingerprint;
             host.Boot();
             // The start screen plays an intro of a few seconds before it takes input.
             host.WaitForIdle(30000, 3000);
@@ -86,6 +87,16 @@ namespace Device
                 case "pick":
                     host.Pick(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray());
                     break;
+                case "finger":
+                    if (parts[1] == "enrol")
+                    {
+                        host.Fingerprint.Enrol();
+                    }
+                    else if (!host.Fingerprint.Touch(parts[1] == "ok"))
+                    {
+                        return "nothing listens to the fingerprint sensor";
+                    }
+                    break;
                 case "wait":
                     host.Wait(int.Parse(parts[1]));
                     break;
@@ -115,7 +126,7 @@ namespace Device
         {
             var dataIndex = Array.IndexOf(args, "--data");
             var dataDir = dataIndex >= 0 ? args[dataIndex + 1] : Path.Combine(Path.GetTempPath(), "dranenex-device");
-            var host = Boot(dataDir);
+            var host = Boot(dataDir, args.Contains("--fingerprint"));
             string line;
             while ((line = Console.ReadLine()) != null)
             {

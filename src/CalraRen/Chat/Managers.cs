@@ -123,6 +123,11 @@ namespace CalraRen.Chat
             return !string.IsNullOrEmpty(email) && commonStorage.Booleans[FingerprintEnabledSetting + email];
         }
 
+        public void SetFingerprintEnabled(string email, bool enabled)
+        {
+            commonStorage.Booleans[FingerprintEnabledSetting + email] = enabled;
+        }
+
         /// <summary>
         /// The single sign-on page to open once to finish the last logout; null when there is none.
         /// </summary>

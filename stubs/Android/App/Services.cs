@@ -332,7 +332,8 @@ namespace Android.App
     /// <summary>The stand-in phone has no lock screen set up.</summary>
     public class KeyguardManager : Java.Lang.Object
     {
-        public bool IsKeyguardSecure => false;
+        /// <summary>A phone with an enrolled finger has a secure lock screen.</summary>
+        public bool IsKeyguardSecure => AndroidHost.Current.Fingerprint.Enrolled;
 
         public bool IsDeviceSecure => false;
 

@@ -63,6 +63,7 @@ namespace Android.App
             MainLooper = Looper.StartMainLooper();
             MainLooper.UnhandledException += e => OnUiException(e);
             SynchronizationContext = MainLooper.Invoke(() => SynchronizationContext.Current);
+            Fingerprint = new FingerprintSensor(this);
         }
 
         /// <summary>The running host (the one most recently created).</summary>
@@ -83,6 +84,9 @@ namespace Android.App
         public Resources Resources { get; }
 
         public LayoutInflation Inflation { get; }
+
+        /// <summary>The fingerprint sensor (no finger enrolled unless the device starts with --fingerprint).</summary>
+        public FingerprintSensor Fingerprint { get; }
 
         /// <summary>Write Android.Util.Log lines to standard error.</summary>
         public bool LogToConsole { get; set; }

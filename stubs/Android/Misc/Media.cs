@@ -190,7 +190,7 @@ namespace Android.Support.Media
 
 namespace Android.Support.V4.Hardware.Fingerprint
 {
-    /// <summary>The stand-in phone has no fingerprint sensor.</summary>
+    /// <summary>The phone's fingerprint sensor (AndroidHost.Fingerprint): a finger is enrolled when the device starts with --fingerprint.</summary>
     public sealed class FingerprintManagerCompat : Java.Lang.Object
     {
         public const int FingerprintErrorHwUnavailable = 1;
@@ -201,14 +201,38 @@ namespace Android.Support.V4.Hardware.Fingerprint
 
         public static FingerprintManagerCompat From(Context context) => new FingerprintManagerCompat();
 
-        public bool IsHardwareDetected => false;
+        private static Android.App.FingerprintSensor Sensor => Android.App.AndroidHost.Current.Fingerprint;
 
-        public bool HasEnrolledFingerprints => false;
+        public bool IsHardwareDetected => Sensor.Enrolled;
 
-        /// <summary>Reports the missing sensor to the callback, as a phone without one does.</summary>
+        public bool HasEnrolledFingerprints => Sensor.Enrolled;
+
+        /// <summary>Listens for a finger until one matches or the signal is cancelled; a phone without a sensor reports the error.</summary>
         public void Authenticate(CryptoObject crypto, int flags, Android.Support.V4.OS.CancellationSignal cancel, AuthenticationCallback callback, Handler handler)
         {
-            Looper.MainLooper?.Post(() => callback?.OnAuthenticationError(FingerprintErrorHwUnavailable, new Java.Lang.String("Fingerprint hardware not available.")));
+            if (!Sensor.Enrolled)
+            {
+                Looper.MainLooper?.Post(() => callback?.OnAuthenticationError(FingerprintErrorHwUnavailable, new Java.Lang.String("Fingerprint hardware not available.")));
+                return;
+            }
+            Action<bool> onTouch = null;
+            onTouch = matching =>
+            {
+                if (matching)
+                {
+                    Sensor.StopListening(onTouch);
+                    callback?.OnAuthenticationSucceeded(new AuthenticationResult(crypto));
+                }
+                else
+                {
+                    callback?.OnAuthenticationFailed();
+                }
+            };
+            Sensor.Listen(onTouch);
+            if (cancel != null)
+            {
+                cancel.CancelEvent += (s, e) => Sensor.StopListening(onTouch);
+            }
         }
 
         public abstract class AuthenticationCallback : Java.Lang.Object

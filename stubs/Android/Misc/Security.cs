@@ -120,6 +120,8 @@ namespace Java.Security
             public string[] BlockModes { get; set; }
             public string[] Paddings { get; set; }
             public int Purposes { get; set; }
+            /// <summary>A new fingerprint enrolment invalidated this key (it needed the user's authentication).</summary>
+            public bool Invalidated { get; set; }
         }
 
         public static KeyStore GetInstance(string type)
@@ -186,7 +188,7 @@ namespace Java.Security
         public IKey GetKey(string alias, char[] password)
         {
             entries = ReadAll(Type);
-            return Entries.TryGetValue(alias, out var k) ? new Javax.Crypto.Spec.SecretKeySpec(Convert.FromBase64String(k.Key), k.Algorithm) { UserAuthenticationRequired = k.UserAuthenticationRequired } : null;
+            return Entries.TryGetValue(alias, out var k) ? new Javax.Crypto.Spec.SecretKeySpec(Convert.FromBase64String(k.Key), k.Algorithm) { UserAuthenticationRequired = k.UserAuthenticationRequired, Invalidated = k.Invalidated } : null;
         }
 
         public IEntry GetEntry(string alias, IProtectionParameter protParam)
@@ -352,9 +354,9 @@ namespace Javax.Crypto
             {
                 throw new Java.Security.InvalidKeyException("No key given");
             }
-            if (key is Spec.SecretKeySpec spec && spec.UserAuthenticationRequired)
+            if (key is Spec.SecretKeySpec spec && spec.Invalidated)
             {
-                throw new Android.Security.Keystore.UserNotAuthenticatedException("User not authenticated");
+                throw new Android.Security.Keystore.KeyPermanentlyInvalidatedException("Key permanently invalidated");
             }
             var raw = key.GetEncoded();
             if (raw == null || (raw.Length != 16 && raw.Length != 24 && raw.Length != 32))
@@ -540,6 +542,8 @@ namespace Javax.Crypto.Spec
         public string Format => "RAW";
 
         internal bool UserAuthenticationRequired { get; set; }
+
+        internal bool Invalidated { get; set; }
 
         public byte[] GetEncoded() => (byte[])key.Clone();
     }

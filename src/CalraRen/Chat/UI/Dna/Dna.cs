@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Reactive.Linq;
+using System.Text;
 
 namespace CalraRen.Chat.UI.Dna
 {
@@ -58,9 +60,40 @@ namespace CalraRen.Chat.UI.Dna
 
         public bool IsFingerprintEnabled => accountManager.IsFingerprintEnabledFor(accountManager.CurrentAccount?.Email);
 
+        /// <summary>
+        /// The key-store entry that keeps the master password for fingerprint sign-in.
+        /// </summary>
+        public static string BiometricPasswordKey(string email) => "biometric:" + email;
+
+        /// <summary>
+        /// Turns fingerprint sign-in off, or on once a matching finger touches the sensor: the master
+        /// password then goes to the device's key store.
+        /// </summary>
         public void FingerprintAuthenticationClicked()
         {
-            throw new NotImplementedException();
+            var account = accountManager.CurrentAccount;
+            if (account == null)
+            {
+                return;
+            }
+            if (IsFingerprintEnabled)
+            {
+                platform.KeyStore.DeleteKey(BiometricPasswordKey(account.Email));
+                accountManager.SetFingerprintEnabled(account.Email, false);
+                return;
+            }
+            platform.Biometrics.Authenticate("dna_fingerprint_reason".Tr("Touch the sensor to turn on fingerprint sign-in."))
+                .Subscribe(matched =>
+                {
+                    if (!matched)
+                    {
+                        platform.BeginInvokeOnMainThread(() => platform.Dialogs.MessageDialog("dna_fingerprint".Tr("Fingerprint"),
+                            "dna_fingerprint_not_recognized".Tr("The fingerprint was not recognized. Fingerprint sign-in stays off.")).Subscribe());
+                        return;
+                    }
+                    platform.KeyStore.StoreKey(BiometricPasswordKey(account.Email), Encoding.UTF8.GetBytes(account.DecryptMasterPassword()));
+                    accountManager.SetFingerprintEnabled(account.Email, true);
+                });
         }
     }
 }

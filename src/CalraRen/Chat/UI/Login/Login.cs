@@ -383,9 +383,15 @@ namespace CalraRen.Chat.UI.Login
                 vm.Push(new EmailStep(vm));
             }
 
+            /// <summary>
+            /// The master password kept for fingerprint sign-in once a matching finger touches the
+            /// sensor; empty for a finger that does not match.
+            /// </summary>
             public IObservable<string> GetBiometricPassword()
             {
-                throw new NotImplementedException();
+                var email = AccountId.Email;
+                return vm.platform.Biometrics.Authenticate("dna_fingerprint".Tr("Fingerprint"))
+                    .Select(matched => matched ? System.Text.Encoding.UTF8.GetString(vm.platform.KeyStore.RetrieveKey(Dna.DnaVM.BiometricPasswordKey(email))) : "");
             }
 
             public override void Next()
