@@ -78,6 +78,11 @@ namespace Server
                 ["enterpriseInvites"] = (b, r) => EnterpriseInvites(b),
                 ["respondEnterpriseInvite"] = (b, r) => RespondEnterpriseInvite(b),
                 ["requestEnterpriseInvite"] = (b, r) => RequestEnterpriseInvite(b),
+                ["twoFactorSettings"] = (b, r) => TwoFactorSettings(b),
+                ["initTwoFactor"] = (b, r) => InitTwoFactor(b),
+                ["sendTwoFactorCode"] = (b, r) => SendTwoFactorCode(b),
+                ["saveTwoFactor"] = (b, r) => SaveTwoFactor(b),
+                ["twoFactorOff"] = (b, r) => TwoFactorOff(b),
             };
             admin = new Dictionary<string, Func<JsonObject, HttpRequest, JsonObject>>
             {
@@ -86,6 +91,7 @@ namespace Server
                 ["second-factor"] = (b, r) => SetSecondFactor(b),
                 ["popup"] = (b, r) => Popup(b),
                 ["enterprise-invite"] = (b, r) => InviteToEnterprise(b),
+                ["policy"] = (b, r) => SetPolicy(b),
             };
         }
 
@@ -296,7 +302,7 @@ namespace Server
             {
                 pending.Reason = "secondFactor";
                 pending.Method = account.SecondFactor;
-                if (pending.Method == "duo")
+                if (pending.Method == "duo" || pending.Method == "totp")
                 {
                     // Nothing goes out until the client picks a mode with sendSecondFactor.
                     db.Insert(pending);
@@ -304,7 +310,7 @@ namespace Server
                 }
                 else
                 {
-                    verification = Prompt(pending, account, "sms");
+                    verification = Prompt(pending, account, pending.Method == "rsa" ? "rsa" : "sms");
                 }
             }
             else if (!IsTrusted(email, deviceId))
@@ -344,7 +350,7 @@ namespace Server
                     throw new ApiException(403, "push_pending", "The push has not been approved yet.");
                 }
             }
-            else if (pending.Code == null || code != pending.Code)
+            else if (!SecondFactorPasses(pending, db.Find<Account>(pending.Email), code))
             {
                 throw WrongCode();
             }
@@ -440,7 +446,9 @@ namespace Server
             var email = Email(b);
             var now = DateTime.UtcNow;
             var waiting = db.Table<Pending>().Where(p => p.Email == email && p.Prompt == "push" && p.Expires > now).ToList();
-            if (waiting.Count == 0)
+            var setups = db.Table<TwoFactorSetup>().Where(x => x.Email == email && x.Prompt == "push").ToList();
+            setups.ForEach(x => db.Execute("UPDATE TwoFactorSetup SET PushApproved = 1 WHERE Session = ?", x.Session));
+            if (waiting.Count == 0 && setups.Count == 0)
             {
                 throw new ApiException(404, "no_push", $"No push is waiting for {email}.");
             }
@@ -478,7 +486,7 @@ namespace Server
         /// </summary>
         private JsonObject Prompt(Pending pending, Account account, string prompt)
         {
-            var address = prompt == "email" || prompt == "push" ? account.Email : account.Phone;
+            var address = prompt == "email" || prompt == "push" ? account.Email : prompt == "rsa" ? account.RsaUser : account.Phone;
             if (address == null)
             {
                 throw BadRequest("The account has no phone.");
@@ -498,7 +506,8 @@ namespace Server
             {
                 ["reason"] = pending.Reason,
                 ["method"] = pending.Method,
-                ["address"] = pending.Method == "email" || account.Phone == null ? MaskEmail(account.Email) : MaskPhone(account.Phone),
+                ["address"] = pending.Method == "totp" ? "authenticator" : pending.Method == "rsa" ? account.RsaUser
+                    : pending.Method == "email" || account.Phone == null ? MaskEmail(account.Email) : MaskPhone(account.Phone),
             };
             if (pending.Method == "duo")
             {

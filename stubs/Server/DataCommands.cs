@@ -65,6 +65,7 @@ namespace Server
                     ["eraseChain"] = x.EraseChain, ["silent"] = x.Silent, ["created"] = x.Created.ToString("o"),
                 }).ToArray()),
                 ["more"] = events.Count > EventsPage,
+                ["enforcements"] = Enforcements(account),
                 ["license"] = new JsonObject
                 {
                     ["status"] = paid ? "paid" : "trial",

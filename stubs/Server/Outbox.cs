@@ -35,6 +35,7 @@ namespace Server
                 "sms" => $"SMS to {address}: {code}",
                 "email" => $"Email to {address}: {code}",
                 "call" => $"Call to {address}: {code}",
+                "rsa" => $"RSA token of {address} shows: {code}",
                 "invite" => $"Invitation to {address} from {from}",
                 _ => $"Push to {address}: approve with POST /admin/approve-push",
             };

@@ -25,6 +25,12 @@ namespace Server
         public bool EmailVerified { get; set; }
         public string EnterpriseDomain { get; set; }
         public string SecondFactor { get; set; }
+        /// <summary>
+        /// The authenticator app's base32 secret, the RSA token's user and the hashes of the unused backup codes.
+        /// </summary>
+        public string TotpSecret { get; set; }
+        public string RsaUser { get; set; }
+        public string BackupCodes { get; set; }
         public string StatusMessage { get; set; }
         public DateTime Created { get; set; }
         /// <summary>
@@ -196,6 +202,9 @@ namespace Server
             Db.CreateTable<Event>();
             Db.CreateTable<ContactEntry>();
             Db.CreateTable<EnterpriseInvite>();
+            Db.CreateTable<TwoFactorSetup>();
+            Db.CreateTable<EnterprisePolicy>();
+            Db.CreateTable<PasswordChangeDemand>();
         }
 
         public void Dispose()

@@ -764,18 +764,28 @@ namespace CalraRen.Chat
             }
         }
 
+        /// <summary>
+        /// Tells the user that the organisation asks for what the screen below sets up.
+        /// </summary>
         public void DisplayEnforcementDialog()
         {
-            throw new NotImplementedException();
+            var enforcements = Enforcements;
+            var message = enforcements.RequireTwoFactor
+                ? "enforcement_two_factor".Tr("Your organization requires two-factor authentication. Please set it up to continue.")
+                : "enforcement_master_password".Tr("Your organization requires a new master password. Please change it to continue.");
+            ChatApp.Instance.Platform.Dialogs.MessageDialog("enforcement_title".Tr("Required by Your Organization"), message).Subscribe();
         }
 
         /// <summary>
-        /// The first of the organisation's rules that the account breaks; PopupIfAvailible when it
-        /// breaks none, so waiting popups may show.
+        /// The first of the organisation's rules that the account breaks, as the last sync brought
+        /// them; PopupIfAvailible when it breaks none, so waiting popups may show.
         /// </summary>
         public Task<EnforcementConflict> GetNextEnforcementConflict()
         {
-            return Task.FromResult(EnforcementConflict.PopupIfAvailible);
+            var enforcements = Enforcements;
+            return Task.FromResult(enforcements.RequireTwoFactor ? EnforcementConflict.TwoFactorRequired
+                : enforcements.RequirePasswordChange ? EnforcementConflict.MasterPasswordChangeRequired
+                : EnforcementConflict.PopupIfAvailible);
         }
     }
 

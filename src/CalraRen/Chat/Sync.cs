@@ -216,6 +216,7 @@ namespace CalraRen.Chat
                     }
                 } while (answer.Value<bool>("more"));
                 ChatApp.Instance.LicenseManager.Update(new ChatLicense(answer["license"]?.ToString(Newtonsoft.Json.Formatting.None), null));
+                Storage.Enforcements = answer["enforcements"]?.ToObject<Enforcements>() ?? new Enforcements();
                 if (Report(changed, EntityType.Contact, whenContactsChanged))
                 {
                     syncStatus.OnNext(SyncStatus.FullContactsSync);

@@ -359,6 +359,11 @@ namespace Android.Content.PM
             {
                 list.Add(new ResolveInfo { ActivityInfo = new ActivityInfo { Name = type.FullName, PackageName = host.PackageName } });
             }
+            else if (intent.Action == Intent.ActionView && intent.Data?.Scheme == "otpauth")
+            {
+                // The phone's authenticator app takes otpauth: links.
+                list.Add(new ResolveInfo { ActivityInfo = new ActivityInfo { Name = "Authenticator", PackageName = "com.example.authenticator" } });
+            }
             return list;
         }
 

@@ -420,10 +420,10 @@ namespace Android.App
                     waitingPicks.Add((requester, requestCode, target));
                     return;
                 }
-                // Its browser opens web addresses, its store app the market: ones, and its
-                // contacts app adds a contact.
+                // Its browser opens web addresses, its store app the market: ones, its
+                // authenticator app otpauth: ones, and its contacts app adds a contact.
                 if (intent.Action == Intent.ActionChooser || intent.Action == "android.intent.action.INSERT" || (intent.Action == Intent.ActionView &&
-                    (intent.Data?.Scheme?.StartsWith("http") == true || intent.Data?.Scheme == "market")))
+                    (intent.Data?.Scheme?.StartsWith("http") == true || intent.Data?.Scheme == "market" || intent.Data?.Scheme == "otpauth")))
                 {
                     return;
                 }

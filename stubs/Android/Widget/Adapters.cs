@@ -809,6 +809,11 @@ namespace Android.Widget
             {
                 ItemViews[i].Visibility = i == SelectedItemPosition ? ViewStates.Visible : ViewStates.Gone;
             }
+            // As a phone lays out the selected item's view last, before it tells the listener.
+            if (SelectedItemPosition >= 0 && SelectedItemPosition < ItemViews.Count)
+            {
+                Adapter.GetView(SelectedItemPosition, ItemViews[SelectedItemPosition], this);
+            }
         }
 
         internal override void Rebind()

@@ -1,3 +1,7 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace chat.Tests.App
@@ -35,6 +39,64 @@ namespace chat.Tests.App
             Assert.Null(CalraRen.Chat.ChatApp.Instance.AccountManager.CurrentAccount);
             Assert.Equal("ok", global::Device.Device.Run(Host, "finger ok"));
             WaitFor("activity chat.Droid.App.Main.MainActivity");
+        }
+
+        [Fact]
+        public void AnAuthenticatorAppBecomesTheSecondFactor()
+        {
+            SignIn(Email, Password);
+            OpenTwoFactorSetUp(1);
+            var link = "";
+            for (var i = 0; i < 50 && !link.StartsWith("otpauth:"); i++)
+            {
+                Host.Wait(100);
+                lock (Host.ExternalIntents)
+                {
+                    link = Host.ExternalIntents.LastOrDefault()?.Data?.ToString() ?? "";
+                }
+            }
+            var secret = Regex.Match(link, "secret=([A-Z2-7]+)").Groups[1].Value;
+            Host.TypeText("verify_code", "000000" == Totp(secret) ? "111111" : "000000");
+            Host.Tap("two_factor_body_btn");
+            WaitFor("The code is not correct.");
+            Host.PressDialogButton("OK");
+            Host.TypeText("verify_code", Totp(secret));
+            Host.Tap("two_factor_body_btn");
+            WaitFor("Backup Codes");
+            Host.PressDialogButton("OK");
+            Host.SelectMenuItem("nav_logout");
+            WaitFor("etPassword");
+            Step("authenticator app", ("etPassword", Password));
+            Step("activity chat.Droid.App.Main.MainActivity", ("etVerificationCode", Totp(secret)));
+        }
+
+        /// <summary>
+        /// From the drawer to the two-factor screen, switched on, with the method at that place of the list chosen
+        /// and set-up started.
+        /// </summary>
+        private void OpenTwoFactorSetUp(int method)
+        {
+            Host.SelectMenuItem("nav_dna");
+            WaitFor("twoFacButton");
+            Host.Tap("twoFacButton");
+            WaitFor("two_factor_first_option_switch");
+            Host.Tap("two_factor_first_option_switch");
+            Host.SelectItem("spinner_otp_choice", method);
+            Host.Tap("two_factor_body_btn");
+            Host.PressDialogButton("OK");
+        }
+
+        /// <summary>
+        /// The authenticator app's code now (RFC 6238: HMAC-SHA1 of the 30-second step, 6 digits).
+        /// </summary>
+        private static string Totp(string base32)
+        {
+            var bits = string.Concat(base32.Select(c => Convert.ToString("ABCDEFGHIJKLMNOPQRSTUVWXYZ234567".IndexOf(c), 2).PadLeft(5, '0')));
+            var key = Enumerable.Range(0, bits.Length / 8).Select(i => Convert.ToByte(bits.Substring(i * 8, 8), 2)).ToArray();
+            var step = BitConverter.GetBytes(DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 30).Reverse().ToArray();
+            var hash = HMACSHA1.HashData(key, step);
+            var offset = hash[^1] & 0x0f;
+            return ((((hash[offset] & 0x7f) << 24) | (hash[offset + 1] << 16) | (hash[offset + 2] << 8) | hash[offset + 3]) % 1000000).ToString("D6");
         }
     }
 }

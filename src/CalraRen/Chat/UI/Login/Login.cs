@@ -517,8 +517,10 @@ namespace CalraRen.Chat.UI.Login
                 this.resend = resend;
                 Reason = reason;
                 Phone = verification.Value<string>("address");
-                Prompt = verification.Value<string>("method") == "email"
-                    ? "two_factor_channel_email".Tr("Enter the code sent to your email.")
+                var method = verification.Value<string>("method");
+                Prompt = method == "email" ? "two_factor_channel_email".Tr("Enter the code sent to your email.")
+                    : method == "totp" ? "two_factor_channel_google".Tr("Enter the code your authenticator app shows.")
+                    : method == "rsa" ? "two_factor_channel_rsa".Tr("Enter the code your RSA SecurID token shows.")
                     : "two_factor_channel_sms".Tr("Enter the code sent to your phone by text message.");
             }
 
