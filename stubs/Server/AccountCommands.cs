@@ -78,6 +78,7 @@ namespace Server
                 ["enterpriseInvites"] = (b, r) => EnterpriseInvites(b),
                 ["respondEnterpriseInvite"] = (b, r) => RespondEnterpriseInvite(b),
                 ["requestEnterpriseInvite"] = (b, r) => RequestEnterpriseInvite(b),
+                ["changeIterations"] = (b, r) => ChangeIterations(b),
                 ["twoFactorSettings"] = (b, r) => TwoFactorSettings(b),
                 ["initTwoFactor"] = (b, r) => InitTwoFactor(b),
                 ["sendTwoFactorCode"] = (b, r) => SendTwoFactorCode(b),

@@ -1,4 +1,4 @@
-// Stand-in for the app's account server (stubs/Server): two-factor set-up (text message, authenticator app with
+// Stand-in for the app's account server (stubs/Server): the key-derivation rounds (changeIterations), two-factor set-up (text message, authenticator app with
 // RFC 6238 codes, RSA token, Duo), its check at sign-in, and the enterprise policies (admin `policy`) that sync hands on.
 using System;
 using System.Linq;
@@ -50,6 +50,26 @@ namespace Server
     internal sealed partial class AccountCommands
     {
         private const int BackupCodeCount = 5;
+
+        /// <summary>
+        /// The same data key wrapped again with a key derived in another number of rounds; the current verifier
+        /// proves the password.
+        /// </summary>
+        private JsonObject ChangeIterations(JsonObject b)
+        {
+            var account = FindAccount(FindSession(b).Email);
+            if (!Store.Matches(Str(b, "currentVerifier"), account.VerifierHash))
+            {
+                throw new ApiException(403, "wrong_password", "The password is not correct.");
+            }
+
+            account.Salt = Str(b, "salt");
+            account.Iterations = Int(b, "iterations");
+            account.VerifierHash = Store.Hash(Str(b, "verifier"));
+            account.EncryptedDataKey = Str(b, "encryptedDataKey");
+            db.Update(account);
+            return new JsonObject();
+        }
 
         private JsonObject TwoFactorSettings(JsonObject b)
         {

@@ -234,6 +234,37 @@ namespace CalraRen.Chat
         }
 
         /// <summary>
+        /// The rounds the signed-in account's master password goes through, as kept on this device.
+        /// </summary>
+        public int Iterations => commonStorage.GetAccountKeys(CurrentAccount.Email).Iterations;
+
+        /// <summary>
+        /// Wraps the signed-in account's data key again, with the master password's key derived in
+        /// that many rounds from a new salt.
+        /// </summary>
+        public async Task ChangeIterations(int iterations)
+        {
+            var account = CurrentAccount;
+            var password = account.DecryptMasterPassword();
+            var record = commonStorage.GetAccountKeys(account.Email);
+            var current = EvdavanCrypto.DeriveKeys(password, EvdavanCrypto.Base64UrlDecode(record.Salt), record.Iterations);
+            var salt = EvdavanCrypto.Base64UrlEncode(RandomNumberGenerator.GetBytes(16));
+            var keys = EvdavanCrypto.DeriveKeys(password, EvdavanCrypto.Base64UrlDecode(salt), iterations);
+            var encryptedDataKey = Wrap(keys.WrapKey, account.KeyChain.DataKey);
+            await evdavanApp.Command("changeIterations", new
+            {
+                authorization = account.Authorization,
+                currentVerifier = current.Verifier,
+                salt,
+                iterations,
+                verifier = keys.Verifier,
+                encryptedDataKey
+            });
+            commonStorage.SaveAccountKeys(new AccountRecord(account.Email, record.EnterpriseDomain, encryptedDataKey, salt, iterations,
+                record.EncryptedPrivateKey));
+        }
+
+        /// <summary>
         /// Makes the account the signed-in one: opens its storage and archive and tells the app.
         /// </summary>
         public void SignIn(Account account)

@@ -45,7 +45,14 @@ namespace chat.Tests.App
         public void AnAuthenticatorAppBecomesTheSecondFactor()
         {
             SignIn(Email, Password);
-            OpenTwoFactorSetUp(1);
+            Host.SelectMenuItem("nav_dna");
+            WaitFor("twoFacButton");
+            Host.Tap("twoFacButton");
+            WaitFor("two_factor_first_option_switch");
+            Host.Tap("two_factor_first_option_switch");
+            Host.SelectItem("spinner_otp_choice", 1);
+            Host.Tap("two_factor_body_btn");
+            Host.PressDialogButton("OK");
             var link = "";
             for (var i = 0; i < 50 && !link.StartsWith("otpauth:"); i++)
             {
@@ -70,20 +77,50 @@ namespace chat.Tests.App
             Step("activity chat.Droid.App.Main.MainActivity", ("etVerificationCode", Totp(secret)));
         }
 
-        /// <summary>
-        /// From the drawer to the two-factor screen, switched on, with the method at that place of the list chosen
-        /// and set-up started.
-        /// </summary>
-        private void OpenTwoFactorSetUp(int method)
+        [Fact]
+        public void ATextMessageBecomesTheSecondFactor()
         {
+            SignIn(Email, Password);
             Host.SelectMenuItem("nav_dna");
             WaitFor("twoFacButton");
             Host.Tap("twoFacButton");
             WaitFor("two_factor_first_option_switch");
             Host.Tap("two_factor_first_option_switch");
-            Host.SelectItem("spinner_otp_choice", method);
+            Host.TypeText("phone_number", "+15550002222");
             Host.Tap("two_factor_body_btn");
             Host.PressDialogButton("OK");
+            WaitFor("verify_code");
+            Host.TypeText("verify_code", LastCode("+15550002222"));
+            Host.Tap("two_factor_body_btn");
+            WaitFor("Backup Codes");
+            Host.PressDialogButton("OK");
+            Host.SelectMenuItem("nav_logout");
+            WaitFor("etPassword");
+            Step("Enter the code sent to your phone by text message.", ("etPassword", Password));
+            Step("activity chat.Droid.App.Main.MainActivity", ("etVerificationCode", LastCode("+15550002222")));
+        }
+
+        [Fact]
+        public void AnIterationPresetRewrapsTheKeyForTheNextSignIn()
+        {
+            SignIn(Email, Password);
+            Assert.Equal("ok", global::Device.Device.Run(Host, "intent AdvancedSettingsActivity"));
+            WaitFor("radioIteration1000");
+            Host.Tap("radioIteration1000");
+            Host.Tap("tv_save");
+            WaitFor("activity chat.Droid.App.Main.MainActivity");
+            var found = CalraRen.Chat.ChatApp.Instance.EvdavanApp.Command("lookupAccount", new {email = Email}).Result;
+            Assert.Equal(1000, found.Value<int>("iterations"));
+            Host.SelectMenuItem("nav_logout");
+            WaitFor("etPassword");
+            Step("activity chat.Droid.App.Main.MainActivity", ("etPassword", Password));
+        }
+
+        [Fact]
+        public void TheDebugPreferencesOpen()
+        {
+            Assert.Equal("ok", global::Device.Device.Run(Host, "intent DebugSettings"));
+            WaitFor("Verbose log");
         }
 
         /// <summary>

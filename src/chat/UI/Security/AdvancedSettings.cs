@@ -1,4 +1,7 @@
 using System;
+using System.Reactive.Linq;
+using System.Reactive.Subjects;
+using System.Threading.Tasks;
 using CalraRen.API.Evdavan;
 using CalraRen.Chat;
 using DraneNex.Models;
@@ -32,6 +35,7 @@ namespace chat.UI.Security
         private readonly EvdavanApp evdavanApp;
         private readonly SyncManager sync;
         private readonly IDialogs dialogs;
+        private readonly Subject<bool> whenUpdateResult = new Subject<bool>();
 
         public AdvancedSettingsVM(AccountManager accountManager, EvdavanApp evdavanApp, SyncManager sync, IDialogs dialogs)
         {
@@ -41,12 +45,31 @@ namespace chat.UI.Security
             this.dialogs = dialogs;
         }
 
+        /// <summary>
+        /// The preset the account's key now uses (NoSelection for another count); setting one
+        /// re-wraps the data key with it.
+        /// </summary>
         public EvdavanIterations Selected
         {
-            get => throw new NotImplementedException();
-            set => throw new NotImplementedException();
+            get => Enum.IsDefined(typeof(EvdavanIterations), accountManager.Iterations) ? (EvdavanIterations) accountManager.Iterations : EvdavanIterations.NoSelection;
+            set
+            {
+                if (value == EvdavanIterations.NoSelection)
+                {
+                    return;
+                }
+                var platform = ChatApp.Instance.Platform;
+                accountManager.ChangeIterations((int) value).ContinueWith(t => platform.BeginInvokeOnMainThread(() =>
+                {
+                    if (t.IsFaulted)
+                    {
+                        dialogs.MessageDialog("Error".Tr("Error"), t.Exception?.InnerException?.Message).Subscribe();
+                    }
+                    whenUpdateResult.OnNext(!t.IsFaulted);
+                }));
+            }
         }
 
-        public IObservable<bool> WhenUpdateResult => throw new NotImplementedException();
+        public IObservable<bool> WhenUpdateResult => whenUpdateResult;
     }
 }
