@@ -15,9 +15,11 @@ namespace chat.Tests.App
         private const string Email = "ann@example.com";
         private const string Password = "correct horse 42";
 
+        private readonly CalraRen.Chat.Model.Account ann;
+
         public DnaTests()
         {
-            CreateAccount(Email, Password);
+            ann = CreateAccount(Email, Password);
         }
 
         [Fact]
@@ -84,20 +86,42 @@ namespace chat.Tests.App
             Host.SelectMenuItem("nav_dna");
             WaitFor("twoFacButton");
             Host.Tap("twoFacButton");
-            WaitFor("two_factor_first_option_switch");
-            Host.Tap("two_factor_first_option_switch");
-            Host.TypeText("phone_number", "+15550002222");
-            Host.Tap("two_factor_body_btn");
-            Host.PressDialogButton("OK");
-            WaitFor("verify_code");
-            Host.TypeText("verify_code", LastCode("+15550002222"));
-            Host.Tap("two_factor_body_btn");
-            WaitFor("Backup Codes");
-            Host.PressDialogButton("OK");
+            SetUpTextMessage("+15550002222");
             Host.SelectMenuItem("nav_logout");
             WaitFor("etPassword");
             Step("Enter the code sent to your phone by text message.", ("etPassword", Password));
             Step("activity chat.Droid.App.Main.MainActivity", ("etVerificationCode", LastCode("+15550002222")));
+        }
+
+        [Fact]
+        public void AnOrganisationThatRequiresTwoFactorHasItSetUpAfterSignIn()
+        {
+            Admin("enterprise-invite", new {email = Email, domain = "acme.example", companyName = "Acme"});
+            CalraRen.Chat.ChatApp.Instance.EvdavanApp.Command("respondEnterpriseInvite",
+                new {authorization = ann.Authorization, domain = "acme.example", code = LastCode(Email), response = "yes"}).Wait();
+            Admin("policy", new {domain = "acme.example", requireTwoFactor = true});
+            Step("Welcome Back", ("etEmail", Email));
+            Step("Your organization requires two-factor authentication.", ("etPassword", Password));
+            Host.PressDialogButton("OK");
+            SetUpTextMessage("+15550002222");
+            WaitFor("activity chat.Droid.App.Main.MainActivity");
+        }
+
+        /// <summary>
+        /// On the two-factor screen: text messages to that phone, with the code that came.
+        /// </summary>
+        private void SetUpTextMessage(string phone)
+        {
+            WaitFor("two_factor_first_option_switch");
+            Host.Tap("two_factor_first_option_switch");
+            Host.TypeText("phone_number", phone);
+            Host.Tap("two_factor_body_btn");
+            Host.PressDialogButton("OK");
+            WaitFor("verify_code");
+            Host.TypeText("verify_code", LastCode(phone));
+            Host.Tap("two_factor_body_btn");
+            WaitFor("Backup Codes");
+            Host.PressDialogButton("OK");
         }
 
         [Fact]
