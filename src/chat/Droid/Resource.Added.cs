@@ -114,6 +114,8 @@ namespace chat.Droid
 
         public partial class Id
         {
+            public const int duoCall = 2131301376;
+            public const int btnSubmit = 2131301377;
             public const int accountImageView = 2131296903;
             public const int action_delete = 2131296904;
             public const int action_edit_contact = 2131296905;
@@ -483,6 +485,7 @@ namespace chat.Droid
 
         public partial class Layout
         {
+            public const int activity_duo = 2131432448;
             public const int account_options_row = 2131427524;
             public const int activity_2facontainer = 2131427525;
             public const int activity_contacts = 2131427526;
@@ -613,6 +616,7 @@ namespace chat.Droid
 
         public partial class String
         {
+            public const int duo_setup_title = 2131694592;
             public const int fragment_tag = 2131690654;
             public const int keyMessage = 2131690655;
             public const int keyTitle = 2131690656;

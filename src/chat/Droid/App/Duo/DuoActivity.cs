@@ -57,6 +57,37 @@ namespace chat.Droid.App.Duo
         private bool noAvailableModes;
 
         /// <summary>
+        /// Takes the view models saved under the intent's keys; Duo offers a push, a text message
+        /// and a call.
+        /// </summary>
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            if (IsFinishing)
+                return;
+
+            SetContentView(Resource.Layout.activity_duo);
+            twoFactorVm = ApplicationUtilities.GetInstance(this).RetrieveObject<ITwoFactor>(Intent.GetStringExtra(TwoFactorVmKey));
+            duo2Fa = ApplicationUtilities.GetInstance(this).RetrieveObject<IDuo2Fa>(Intent.GetStringExtra(Duo2FaKey));
+            availableModes = TwoFAModes.TwoFA_Duo | TwoFAModes.TwoFA_Generic | TwoFAModes.TwoFA_RSA;
+
+            duoPush = FindViewById<TextView>(Resource.Id.duoPush);
+            duoTextMsg = FindViewById<TextView>(Resource.Id.duoTextMsg);
+            duoCall = FindViewById<TextView>(Resource.Id.duoCall);
+            etPasscode = FindViewById<EditText>(Resource.Id.etPasscode);
+            btnCancel = FindViewById<Button>(Resource.Id.btnCancel);
+            btnSubmit = FindViewById<Button>(Resource.Id.btnSubmit);
+            tvRevert = FindViewById<TextView>(Resource.Id.two_factor_btn_cancel);
+            tvNextStep = FindViewById<TextView>(Resource.Id.two_factor_btn_next_step);
+            rlOtpToolbar = FindViewById<RelativeLayout>(Resource.Id.two_factor_keyboard_toolbar);
+
+            EnableModes();
+            SetStyles();
+            SetupControls();
+            BuildSubscriptions();
+        }
+
+        /// <summary>
         /// On the first start noAvailableModes is still false, so nothing closes; it is computed
         /// afterwards. The activity closes without animation only on a later start, if no mode was
         /// available the previous time.
