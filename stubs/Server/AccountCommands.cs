@@ -299,7 +299,7 @@ namespace Server
 
             var pending = new Pending { Token = Store.NewToken(), Email = email, DeviceId = deviceId, Expires = DateTime.UtcNow + PendingLife };
             JsonObject verification;
-            if (account.SecondFactor != null)
+            if (SecondFactorAsked(account, deviceId))
             {
                 pending.Reason = "secondFactor";
                 pending.Method = account.SecondFactor;
@@ -364,6 +364,11 @@ namespace Server
             }
 
             db.Delete(pending);
+            if (pending.Reason == "secondFactor")
+            {
+                SecondFactorPassedOn(account, pending.DeviceId);
+            }
+
             Trust(account.Email, pending.DeviceId);
             return new JsonObject { ["session"] = SessionJson(account, NewSession(account)) };
         }

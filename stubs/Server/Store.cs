@@ -31,6 +31,7 @@ namespace Server
         public string TotpSecret { get; set; }
         public string RsaUser { get; set; }
         public string BackupCodes { get; set; }
+        public string SecondFactorExpiration { get; set; }
         public string StatusMessage { get; set; }
         public DateTime Created { get; set; }
         /// <summary>
@@ -205,6 +206,7 @@ namespace Server
             Db.CreateTable<TwoFactorSetup>();
             Db.CreateTable<EnterprisePolicy>();
             Db.CreateTable<PasswordChangeDemand>();
+            Db.CreateTable<SecondFactorPassed>();
         }
 
         public void Dispose()

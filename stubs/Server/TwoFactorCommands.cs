@@ -24,6 +24,20 @@ namespace Server
         public string Prompt { get; set; }
         public string Code { get; set; }
         public bool PushApproved { get; set; }
+        public string Expiration { get; set; }
+    }
+
+    /// <summary>
+    /// A device that passed the second factor and need not again until Until (the expiration the user chose).
+    /// </summary>
+    internal sealed class SecondFactorPassed
+    {
+        [PrimaryKey, AutoIncrement]
+        public int Id { get; set; }
+        [Indexed]
+        public string Email { get; set; }
+        public string DeviceId { get; set; }
+        public DateTime Until { get; set; }
     }
 
     /// <summary>
@@ -85,7 +99,7 @@ namespace Server
         {
             var session = FindSession(b);
             var account = FindAccount(session.Email);
-            var setup = new TwoFactorSetup { Session = session.Token, Email = account.Email, Method = Str(b, "method") };
+            var setup = new TwoFactorSetup { Session = session.Token, Email = account.Email, Method = Str(b, "method"), Expiration = Opt(b, "expiration") };
             var answer = new JsonObject();
             switch (setup.Method)
             {
@@ -149,6 +163,8 @@ namespace Server
             account.SecondFactor = setup.Method;
             account.TotpSecret = setup.Secret;
             account.RsaUser = setup.RsaUser;
+            account.SecondFactorExpiration = setup.Expiration;
+            db.Table<SecondFactorPassed>().Delete(x => x.Email == account.Email);
             if (setup.Method == "sms")
             {
                 account.Phone = setup.Phone;
@@ -193,6 +209,25 @@ namespace Server
             account.BackupCodes = string.Join(",", codes);
             db.Update(account);
             return true;
+        }
+
+        /// <summary>
+        /// The device passed the second factor: it is not asked again for 30 days (ThirtyDays) or at all (Forever).
+        /// </summary>
+        private void SecondFactorPassedOn(Account account, string deviceId)
+        {
+            var days = account.SecondFactorExpiration == "ThirtyDays" ? 30 : account.SecondFactorExpiration == "Forever" ? 36500 : 0;
+            if (days > 0)
+            {
+                db.Insert(new SecondFactorPassed { Email = account.Email, DeviceId = deviceId, Until = DateTime.UtcNow.AddDays(days) });
+            }
+        }
+
+        private bool SecondFactorAsked(Account account, string deviceId)
+        {
+            var now = DateTime.UtcNow;
+            return account.SecondFactor != null &&
+                   db.Table<SecondFactorPassed>().Where(x => x.Email == account.Email && x.DeviceId == deviceId && x.Until > now).Count() == 0;
         }
 
         private void SendSetupCode(TwoFactorSetup setup, string prompt, string address)

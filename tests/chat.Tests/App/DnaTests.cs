@@ -46,10 +46,7 @@ namespace chat.Tests.App
         [Fact]
         public void AnAuthenticatorAppBecomesTheSecondFactor()
         {
-            SignIn(Email, Password);
-            Host.SelectMenuItem("nav_dna");
-            WaitFor("twoFacButton");
-            Host.Tap("twoFacButton");
+            OpenTwoFactorScreen();
             WaitFor("two_factor_first_option_switch");
             Host.Tap("two_factor_first_option_switch");
             Host.SelectItem("spinner_otp_choice", 1);
@@ -82,10 +79,7 @@ namespace chat.Tests.App
         [Fact]
         public void ATextMessageBecomesTheSecondFactor()
         {
-            SignIn(Email, Password);
-            Host.SelectMenuItem("nav_dna");
-            WaitFor("twoFacButton");
-            Host.Tap("twoFacButton");
+            OpenTwoFactorScreen();
             SetUpTextMessage("+15550002222");
             Host.SelectMenuItem("nav_logout");
             WaitFor("etPassword");
@@ -105,6 +99,17 @@ namespace chat.Tests.App
             Host.PressDialogButton("OK");
             SetUpTextMessage("+15550002222");
             WaitFor("activity chat.Droid.App.Main.MainActivity");
+        }
+
+        /// <summary>
+        /// Signs in and opens the two-factor screen from the drawer's DNA.
+        /// </summary>
+        private void OpenTwoFactorScreen()
+        {
+            SignIn(Email, Password);
+            Host.SelectMenuItem("nav_dna");
+            WaitFor("twoFacButton");
+            Host.Tap("twoFacButton");
         }
 
         /// <summary>
