@@ -448,6 +448,14 @@ namespace Android.App
                     sb.AppendLine(m.ToString());
                 }
             }
+            lock (ExternalIntents)
+            {
+                // The last intent that another app took (a browser, the store, an authenticator app, ...).
+                if (ExternalIntents.LastOrDefault() is Android.Content.Intent other)
+                {
+                    sb.AppendLine("intent for another app: " + other.Action + (other.Data == null ? "" : " " + other.Data));
+                }
+            }
             return sb.ToString();
         });
 

@@ -52,16 +52,7 @@ namespace chat.Tests.App
             Host.SelectItem("spinner_otp_choice", 1);
             Host.Tap("two_factor_body_btn");
             Host.PressDialogButton("OK");
-            var link = "";
-            for (var i = 0; i < 50 && !link.StartsWith("otpauth:"); i++)
-            {
-                Host.Wait(100);
-                lock (Host.ExternalIntents)
-                {
-                    link = Host.ExternalIntents.LastOrDefault()?.Data?.ToString() ?? "";
-                }
-            }
-            var secret = Regex.Match(link, "secret=([A-Z2-7]+)").Groups[1].Value;
+            var secret = Regex.Match(WaitFor("otpauth://totp/"), "secret=([A-Z2-7]+)").Groups[1].Value;
             Host.TypeText("verify_code", "000000" == Totp(secret) ? "111111" : "000000");
             Host.Tap("two_factor_body_btn");
             WaitFor("The code is not correct.");
