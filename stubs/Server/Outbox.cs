@@ -26,7 +26,7 @@ namespace Server
         }
 
         /// <summary>
-        /// Sends by prompt "sms", "email", "call", "push" (code null) or "invite" (code null, from the inviter's email).
+        /// Sends by prompt "sms", "email", "call", "rsa" (the token shows the code), "push" (code null) or "invite" (code null, from the inviter's email).
         /// </summary>
         internal void Add(string prompt, string address, string code, string from = null)
         {

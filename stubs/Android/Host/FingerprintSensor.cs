@@ -19,9 +19,6 @@ namespace Android.App
         /// <summary>A finger is enrolled (which, as on a phone, needs a secure lock screen).</summary>
         public bool Enrolled { get; set; }
 
-        /// <summary>True while the app listens for a finger.</summary>
-        public bool Listening => listener != null;
-
         internal void Listen(Action<bool> onTouch) => listener = onTouch;
 
         internal void StopListening(Action<bool> onTouch)
