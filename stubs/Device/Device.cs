@@ -14,11 +14,11 @@ namespace Device
     /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY|ACTION [type=MIME] [key=value ...] (a value with spaces in
     /// quotes; android.intent.extra.STREAM=FILE shares a file, repeated for SEND_MULTIPLE), pick FILE... (answers the
     /// pending pick or capture), vault login EMAIL PASSWORD (with --vault), notification INDEX (taps a kept notification),
-    /// swipe LIST [back], wait MS, quit.
+    /// swipe LIST [back], finger ok|bad|enrol (touches the fingerprint sensor, or enrols another finger), wait MS, quit.
     /// </summary>
     public static class Device
     {
-        public static AndroidHost Boot(string dataDir, bool vault = false)
+        public static AndroidHost Boot(string dataDir, bool vault = false, bool fingerprint = false)
         {
             Directory.CreateDirectory(dataDir);
             // On a phone the app's personal folder is in its own data folder; .NET gives it as
@@ -30,6 +30,7 @@ namespace Device
             {
                 host.Install(new Vault());
             }
+            host.Fingerprint.Enrolled = fingerprint;
             host.Boot();
             // The start screen plays an intro of a few seconds before it takes input.
             host.WaitForIdle(30000, 3000);
@@ -112,6 +113,16 @@ namespace Device
                 case "pick":
                     host.Pick(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray());
                     break;
+                case "finger":
+                    if (parts[1] == "enrol")
+                    {
+                        host.Fingerprint.Enrol();
+                    }
+                    else if (!host.Fingerprint.Touch(parts[1] == "ok"))
+                    {
+                        return "nothing listens to the fingerprint sensor";
+                    }
+                    break;
                 case "wait":
                     host.Wait(int.Parse(parts[1]));
                     break;
@@ -167,7 +178,7 @@ namespace Device
             {
                 Environment.SetEnvironmentVariable("PUSH_SERVICE_URL", Environment.GetEnvironmentVariable("DRANENEX_SERVER_URL"));
             }
-            var host = Boot(dataDir, args.Contains("--vault"));
+            var host = Boot(dataDir, args.Contains("--vault"), args.Contains("--fingerprint"));
             string line;
             while ((line = Console.ReadLine()) != null)
             {

@@ -89,6 +89,12 @@ namespace Server
                 ["familyInvite"] = (b, r) => InviteToFamily(b),
                 ["familyRemove"] = (b, r) => RemoveFromFamily(b),
                 ["setPushToken"] = (b, r) => SetPushToken(b),
+                ["changeIterations"] = (b, r) => ChangeIterations(b),
+                ["twoFactorSettings"] = (b, r) => TwoFactorSettings(b),
+                ["initTwoFactor"] = (b, r) => InitTwoFactor(b),
+                ["sendTwoFactorCode"] = (b, r) => SendTwoFactorCode(b),
+                ["saveTwoFactor"] = (b, r) => SaveTwoFactor(b),
+                ["twoFactorOff"] = (b, r) => TwoFactorOff(b),
             };
             admin = new Dictionary<string, Func<JsonObject, HttpRequest, JsonObject>>
             {
@@ -98,6 +104,7 @@ namespace Server
                 ["end-trial"] = (b, r) => EndTrial(b),
                 ["popup"] = (b, r) => Popup(b),
                 ["enterprise-invite"] = (b, r) => InviteToEnterprise(b),
+                ["policy"] = (b, r) => SetPolicy(b),
             };
         }
 
@@ -335,11 +342,11 @@ namespace Server
 
             var pending = new Pending { Token = Store.NewToken(), Email = email, DeviceId = deviceId, Expires = DateTime.UtcNow + PendingLife };
             JsonObject verification;
-            if (account.SecondFactor != null)
+            if (SecondFactorAsked(account, deviceId))
             {
                 pending.Reason = "secondFactor";
                 pending.Method = account.SecondFactor;
-                if (pending.Method == "duo")
+                if (pending.Method == "duo" || pending.Method == "totp")
                 {
                     // Nothing goes out until the client picks a mode with sendSecondFactor.
                     db.Insert(pending);
@@ -347,7 +354,7 @@ namespace Server
                 }
                 else
                 {
-                    verification = Prompt(pending, account, "sms");
+                    verification = Prompt(pending, account, pending.Method == "rsa" ? "rsa" : "sms");
                 }
             }
             else if (!IsTrusted(email, deviceId))
@@ -387,7 +394,7 @@ namespace Server
                     throw new ApiException(403, "push_pending", "The push has not been approved yet.");
                 }
             }
-            else if (pending.Code == null || code != pending.Code)
+            else if (!SecondFactorPasses(pending, db.Find<Account>(pending.Email), code))
             {
                 throw WrongCode();
             }
@@ -400,6 +407,11 @@ namespace Server
             }
 
             db.Delete(pending);
+            if (pending.Reason == "secondFactor")
+            {
+                SecondFactorPassedOn(account, pending.DeviceId);
+            }
+
             Trust(account.Email, pending.DeviceId);
             return new JsonObject { ["session"] = SessionJson(account, NewSession(account)) };
         }
@@ -483,7 +495,9 @@ namespace Server
             var email = Email(b);
             var now = DateTime.UtcNow;
             var waiting = db.Table<Pending>().Where(p => p.Email == email && p.Prompt == "push" && p.Expires > now).ToList();
-            if (waiting.Count == 0)
+            var setups = db.Table<TwoFactorSetup>().Where(x => x.Email == email && x.Prompt == "push").ToList();
+            setups.ForEach(x => db.Execute("UPDATE TwoFactorSetup SET PushApproved = 1 WHERE Session = ?", x.Session));
+            if (waiting.Count == 0 && setups.Count == 0)
             {
                 throw new ApiException(404, "no_push", $"No push is waiting for {email}.");
             }
@@ -532,7 +546,7 @@ namespace Server
         /// </summary>
         private JsonObject Prompt(Pending pending, Account account, string prompt)
         {
-            var address = prompt == "email" || prompt == "push" ? account.Email : account.Phone;
+            var address = prompt == "email" || prompt == "push" ? account.Email : prompt == "rsa" ? account.RsaUser : account.Phone;
             if (address == null)
             {
                 throw BadRequest("The account has no phone.");
@@ -552,7 +566,8 @@ namespace Server
             {
                 ["reason"] = pending.Reason,
                 ["method"] = pending.Method,
-                ["address"] = pending.Method == "email" || account.Phone == null ? MaskEmail(account.Email) : MaskPhone(account.Phone),
+                ["address"] = pending.Method == "totp" ? "authenticator" : pending.Method == "rsa" ? account.RsaUser
+                    : pending.Method == "email" || account.Phone == null ? MaskEmail(account.Email) : MaskPhone(account.Phone),
             };
             if (pending.Method == "duo")
             {

@@ -67,6 +67,7 @@ namespace Server
                     ["eraseChain"] = x.EraseChain, ["silent"] = x.Silent, ["created"] = x.Created.ToString("o"),
                 }).ToArray()),
                 ["more"] = events.Count > EventsPage,
+                ["enforcements"] = Enforcements(account),
                 ["license"] = License(account),
             };
         }

@@ -26,7 +26,7 @@ namespace Server
         }
 
         /// <summary>
-        /// Sends by prompt "sms", "email", "call", "push" (code null), "invite" or "familyInvite" (code null, from the inviter's email) or "log" (code the log, from the user's email).
+        /// Sends by prompt "sms", "email", "call", "rsa" (the token shows the code), "push" (code null), "invite" or "familyInvite" (code null, from the inviter's email) or "log" (code the log, from the user's email).
         /// </summary>
         internal void Add(string prompt, string address, string code, string from = null)
         {
@@ -35,6 +35,7 @@ namespace Server
                 "sms" => $"SMS to {address}: {code}",
                 "email" => $"Email to {address}: {code}",
                 "call" => $"Call to {address}: {code}",
+                "rsa" => $"RSA token of {address} shows: {code}",
                 "invite" => $"Invitation to {address} from {from}",
                 "familyInvite" => $"Family plan invitation to {address} from {from}",
                 "log" => $"Debug log to {address} from {from}: {code.Split('\n').Length} lines",

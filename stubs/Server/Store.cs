@@ -25,6 +25,13 @@ namespace Server
         public bool EmailVerified { get; set; }
         public string EnterpriseDomain { get; set; }
         public string SecondFactor { get; set; }
+        /// <summary>
+        /// The authenticator app's base32 secret, the RSA token's user and the hashes of the unused backup codes.
+        /// </summary>
+        public string TotpSecret { get; set; }
+        public string RsaUser { get; set; }
+        public string BackupCodes { get; set; }
+        public string SecondFactorExpiration { get; set; }
         public string StatusMessage { get; set; }
         /// <summary>
         /// The blob id of the profile picture; null when there is none.
@@ -245,6 +252,10 @@ namespace Server
             Db.CreateTable<PushToken>();
             Db.CreateTable<PushMessage>();
             Db.CreateTable<Blob>();
+            Db.CreateTable<TwoFactorSetup>();
+            Db.CreateTable<EnterprisePolicy>();
+            Db.CreateTable<PasswordChangeDemand>();
+            Db.CreateTable<SecondFactorPassed>();
         }
 
         public void Dispose()

@@ -123,6 +123,11 @@ namespace CalraRen.Chat
             return !string.IsNullOrEmpty(email) && commonStorage.Booleans[FingerprintEnabledSetting + email];
         }
 
+        public void SetFingerprintEnabled(string email, bool enabled)
+        {
+            commonStorage.Booleans[FingerprintEnabledSetting + email] = enabled;
+        }
+
         /// <summary>
         /// The single sign-on page to open once to finish the last logout; null when there is none.
         /// </summary>
@@ -260,6 +265,37 @@ namespace CalraRen.Chat
         {
             var record = commonStorage.GetAccountKeys(CurrentAccount.Email);
             return EvdavanCrypto.DeriveKeys(password ?? "", EvdavanCrypto.Base64UrlDecode(record.Salt), record.Iterations).Verifier;
+        }
+
+        /// <summary>
+        /// The rounds the signed-in account's master password goes through, as kept on this device.
+        /// </summary>
+        public int Iterations => commonStorage.GetAccountKeys(CurrentAccount.Email).Iterations;
+
+        /// <summary>
+        /// Wraps the signed-in account's data key again, with the master password's key derived in
+        /// that many rounds from a new salt.
+        /// </summary>
+        public async Task ChangeIterations(int iterations)
+        {
+            var account = CurrentAccount;
+            var password = account.DecryptMasterPassword();
+            var record = commonStorage.GetAccountKeys(account.Email);
+            var current = EvdavanCrypto.DeriveKeys(password, EvdavanCrypto.Base64UrlDecode(record.Salt), record.Iterations);
+            var salt = EvdavanCrypto.Base64UrlEncode(RandomNumberGenerator.GetBytes(16));
+            var keys = EvdavanCrypto.DeriveKeys(password, EvdavanCrypto.Base64UrlDecode(salt), iterations);
+            var encryptedDataKey = Wrap(keys.WrapKey, account.KeyChain.DataKey);
+            await evdavanApp.Command("changeIterations", new
+            {
+                authorization = account.Authorization,
+                currentVerifier = current.Verifier,
+                salt,
+                iterations,
+                verifier = keys.Verifier,
+                encryptedDataKey
+            });
+            commonStorage.SaveAccountKeys(new AccountRecord(account.Email, record.EnterpriseDomain, encryptedDataKey, salt, iterations,
+                record.EncryptedPrivateKey));
         }
 
         /// <summary>
@@ -819,18 +855,28 @@ namespace CalraRen.Chat
             }
         }
 
+        /// <summary>
+        /// Tells the user that the organisation asks for what the screen below sets up.
+        /// </summary>
         public void DisplayEnforcementDialog()
         {
-            throw new NotImplementedException();
+            var enforcements = Enforcements;
+            var message = enforcements.RequireTwoFactor
+                ? "enforcement_two_factor".Tr("Your organization requires two-factor authentication. Please set it up to continue.")
+                : "enforcement_master_password".Tr("Your organization requires a new master password. Please change it to continue.");
+            ChatApp.Instance.Platform.Dialogs.MessageDialog("enforcement_title".Tr("Required by Your Organization"), message).Subscribe();
         }
 
         /// <summary>
-        /// The first of the organisation's rules that the account breaks; PopupIfAvailible when it
-        /// breaks none, so waiting popups may show.
+        /// The first of the organisation's rules that the account breaks, as the last sync brought
+        /// them; PopupIfAvailible when it breaks none, so waiting popups may show.
         /// </summary>
         public Task<EnforcementConflict> GetNextEnforcementConflict()
         {
-            return Task.FromResult(EnforcementConflict.PopupIfAvailible);
+            var enforcements = Enforcements;
+            return Task.FromResult(enforcements.RequireTwoFactor ? EnforcementConflict.TwoFactorRequired
+                : enforcements.RequirePasswordChange ? EnforcementConflict.MasterPasswordChangeRequired
+                : EnforcementConflict.PopupIfAvailible);
         }
     }
 

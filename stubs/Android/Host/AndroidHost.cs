@@ -63,6 +63,7 @@ namespace Android.App
             MainLooper = Looper.StartMainLooper();
             MainLooper.UnhandledException += e => OnUiException(e);
             SynchronizationContext = MainLooper.Invoke(() => SynchronizationContext.Current);
+            Fingerprint = new FingerprintSensor(this);
         }
 
         /// <summary>The running host (the one most recently created).</summary>
@@ -83,6 +84,9 @@ namespace Android.App
         public Resources Resources { get; }
 
         public LayoutInflation Inflation { get; }
+
+        /// <summary>The fingerprint sensor (no finger enrolled unless the device starts with --fingerprint).</summary>
+        public FingerprintSensor Fingerprint { get; }
 
         /// <summary>Write Android.Util.Log lines to standard error.</summary>
         public bool LogToConsole { get; set; }
@@ -421,10 +425,10 @@ namespace Android.App
                     waitingPicks.Add((requester, requestCode, target));
                     return;
                 }
-                // Its browser opens web addresses, its store app the market: ones, and its
-                // contacts app adds a contact.
+                // Its browser opens web addresses, its store app the market: ones, its
+                // authenticator app otpauth: ones, and its contacts app adds a contact.
                 if (intent.Action == Intent.ActionChooser || intent.Action == "android.intent.action.INSERT" || (intent.Action == Intent.ActionView &&
-                    (intent.Data?.Scheme?.StartsWith("http") == true || intent.Data?.Scheme == "market")))
+                    (intent.Data?.Scheme?.StartsWith("http") == true || intent.Data?.Scheme == "market" || intent.Data?.Scheme == "otpauth")))
                 {
                     return;
                 }

@@ -383,9 +383,15 @@ namespace CalraRen.Chat.UI.Login
                 vm.Push(new EmailStep(vm));
             }
 
+            /// <summary>
+            /// The master password kept for fingerprint sign-in once a matching finger touches the
+            /// sensor; empty for a finger that does not match.
+            /// </summary>
             public IObservable<string> GetBiometricPassword()
             {
-                throw new NotImplementedException();
+                var email = AccountId.Email;
+                return vm.platform.Biometrics.Authenticate("dna_fingerprint".Tr("Fingerprint"))
+                    .Select(matched => matched ? System.Text.Encoding.UTF8.GetString(vm.platform.KeyStore.RetrieveKey(Dna.DnaVM.BiometricPasswordKey(email))) : "");
             }
 
             public override void Next()
@@ -511,8 +517,10 @@ namespace CalraRen.Chat.UI.Login
                 this.resend = resend;
                 Reason = reason;
                 Phone = verification.Value<string>("address");
-                Prompt = verification.Value<string>("method") == "email"
-                    ? "two_factor_channel_email".Tr("Enter the code sent to your email.")
+                var method = verification.Value<string>("method");
+                Prompt = method == "email" ? "two_factor_channel_email".Tr("Enter the code sent to your email.")
+                    : method == "totp" ? "two_factor_channel_google".Tr("Enter the code your authenticator app shows.")
+                    : method == "rsa" ? "two_factor_channel_rsa".Tr("Enter the code your RSA SecurID token shows.")
                     : "two_factor_channel_sms".Tr("Enter the code sent to your phone by text message.");
             }
 
