@@ -81,6 +81,17 @@ namespace CalraRen.Chat
         internal void ReportGalleryChanged(IEnumerable<ItemUpdate> updates) => whenGalleryChanged.OnNext(updates.ToArray());
 
         /// <summary>
+        /// Sends the gallery items as this device holds them, or their deletion, to the user's other devices.
+        /// </summary>
+        internal void SendGalleryItems(IEnumerable<string> itemIds)
+        {
+            var account = ChatApp.Instance.AccountManager.CurrentAccount;
+            Send(itemIds.Select(id => NewRecord(EntityType.GalleryItem, id, null, EvdavanCrypto.Base64UrlEncode(EvdavanCrypto.VerifiedEncrypt(
+                account.KeyChain.DataKey, System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(
+                    (object) Storage.GetGalleryItem(id) ?? new {deleted = true})))), new[] {account.Email})).ToArray());
+        }
+
+        /// <summary>
         /// Each message added, changed or removed, with its conversation.
         /// </summary>
         public IObservable<(string ConversationId, ItemUpdate Update)> WhenMessagesChanged => whenMessagesChanged;
@@ -347,6 +358,20 @@ namespace CalraRen.Chat
                 case EntityType.MessageUpdate:
                     var messageUpdate = JObject.Parse(Decrypt(keyId, data));
                     return (EntityType.Conversation, UpdateMessages(messageUpdate.Value<string>("conversationId"), messageUpdate));
+                case EntityType.GalleryItem:
+                    var galleryItem = JObject.Parse(System.Text.Encoding.UTF8.GetString(EvdavanCrypto.VerifiedDecrypt(account.KeyChain.DataKey,
+                        EvdavanCrypto.Base64UrlDecode(data))));
+                    var galleryUpdate = new ItemUpdate(galleryItem.Value<bool>("deleted") ? UpdateType.Delete : UpdateType.Add, entityId);
+                    if (galleryUpdate.Type == UpdateType.Delete)
+                    {
+                        Storage.DeleteGalleryItem(entityId);
+                    }
+                    else
+                    {
+                        Storage.AddGalleryItems(new[] {galleryItem.ToObject<GalleryItem>()});
+                    }
+                    ReportGalleryChanged(new[] {galleryUpdate});
+                    return (type, null);
                 case EntityType.Popup:
                     var popup = JObject.Parse(data);
                     ChatApp.Instance.PopupQueue.Enqueue(popup.Value<string>("kind") == "inviteFriends"

@@ -81,6 +81,15 @@ namespace chat.Tests.App
             var second = ChatApp.Instance.Sync.Storage.GetAllGalleryItems().Single(x => x.IsFavorite);
             Assert.Contains(second.Id, preview.Substring(preview.IndexOf("[1]")));
             Host.Back();
+
+            // Ann's other phone has the same gallery, from the server.
+            NewDevice();
+            Step("Welcome Back", ("etEmail", "ann@example.com"));
+            Step("Verification", ("etPassword", Password));
+            Step("MainActivity", ("etVerificationCode", LastCode("+15550001111")));
+            Host.SelectItem("vpMainContent", 2);
+            Assert.Contains("#iv_gallery image", WaitFor("      [2]\n"));
+            Assert.Equal(second.Id, ChatApp.Instance.Sync.Storage.GetAllGalleryItems().Single(x => x.IsFavorite).Id);
         }
 
         [Fact]

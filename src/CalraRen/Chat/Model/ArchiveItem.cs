@@ -49,6 +49,12 @@ namespace CalraRen.Chat.Model
         MessageUpdate = 7,
 
         /// <summary>
+        /// An item of the user's gallery, for the user's own devices, encrypted with the data key:
+        /// the item's fields, or {deleted: true}; the entity is the item's id.
+        /// </summary>
+        GalleryItem = 8,
+
+        /// <summary>
         /// A popup for the user, written by the server: {kind: "inviteFriends"} or
         /// {kind: "enterpriseInvite", domain, companyName}.
         /// </summary>

@@ -88,6 +88,7 @@ namespace CalraRen.Chat.UI.Chat
                     MediaType = message.Attachment.MediaType, IsFavorite = favorite
                 }
             });
+            sync.SendGalleryItems(new[] {message.Attachment.Id});
         }
     }
 }

@@ -149,6 +149,7 @@ namespace CalraRen.Chat.UI.Gallery
                 sync.Storage.DeleteGalleryItem(id);
             }
             sync.ReportGalleryChanged(itemIds.Select(x => new ItemUpdate(UpdateType.Delete, x)));
+            sync.SendGalleryItems(itemIds);
         }
 
         /// <summary>
@@ -161,6 +162,7 @@ namespace CalraRen.Chat.UI.Gallery
                 sync.Storage.UpdateFavorite(item.Id, !item.IsFavorite);
             }
             sync.ReportGalleryChanged(itemIds.Select(x => new ItemUpdate(UpdateType.Update, x)));
+            sync.SendGalleryItems(itemIds);
         }
 
         public void Upload(IAttachment attachment) => Upload(new[] {attachment});
@@ -184,6 +186,7 @@ namespace CalraRen.Chat.UI.Gallery
         {
             sync.Storage.AddGalleryItems(new[] {new GalleryItem {Id = id, Created = DateTime.UtcNow, Key = key, MediaType = mediaType}});
             sync.ReportGalleryChanged(new[] {new ItemUpdate(UpdateType.Add, id)});
+            sync.SendGalleryItems(new[] {id});
         }
     }
 }
