@@ -92,6 +92,23 @@ namespace chat.Tests.App
             WaitFor("activity chat.Droid.App.Main.MainActivity");
         }
 
+        [Fact]
+        public void AnOrganisationThatRequiresANewPasswordHasItChangedAfterSignIn()
+        {
+            Admin("enterprise-invite", new {email = Email, domain = "acme.example", companyName = "Acme"});
+            CalraRen.Chat.ChatApp.Instance.EvdavanApp.Command("respondEnterpriseInvite",
+                new {authorization = ann.Authorization, domain = "acme.example", code = LastCode(Email), response = "yes"}).Wait();
+            Admin("policy", new {domain = "acme.example", requirePasswordChange = true});
+            Step("Welcome Back", ("etEmail", Email));
+            Step("ResetMasterPasswordActivity", ("etPassword", Password));
+            Host.TypeText("etNewMasterPassword", "new secret 7");
+            Host.TypeText("etConfirmMasterPassword", "new secret 7");
+            Host.Tap("tvNextStep");
+            WaitFor("activity chat.Droid.App.Main.MainActivity");
+            Host.SelectMenuItem("nav_logout");
+            SignIn(Email, "new secret 7");
+        }
+
         /// <summary>
         /// Signs in and opens the two-factor screen from the drawer's DNA.
         /// </summary>

@@ -68,12 +68,14 @@ namespace chat.Tests.App
             WaitFor("Welcome Back");
             Device.Device.Run(Host, "intent " + intent);
             Step("ShareActivity", ("etPassword", Password));
+            WaitFor("\"Bob Reed\"");
             Host.Tap("Bob Reed");
             WaitFor("\"Share to Bob Reed?\"");
             Host.PressDialogButton("Share");
             WaitFor("(no activity)");
             Device.Device.Run(Host, "intent LaunchActivity");
             Step("activity chat.Droid.App.Main.MainActivity", ("etPassword", Password));
+            WaitFor("\"Bob Reed\"");
         }
 
         [Fact]
