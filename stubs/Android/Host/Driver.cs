@@ -123,6 +123,11 @@ namespace Android.App
         /// <summary>Taps a view: item touch listeners of a list around it, then its touch listener, then its click (a disabled view ignores it).</summary>
         public void Tap(string idOrText)
         {
+            // As a user waits a moment for what the app is still putting on the screen.
+            for (var clock = System.Diagnostics.Stopwatch.StartNew(); clock.ElapsedMilliseconds < 5000 && Invoke(() => FindViewOnUi(idOrText)) == null;)
+            {
+                Wait(100);
+            }
             Invoke(() => TapView(Require(idOrText), false));
             WaitForIdle();
         }
