@@ -207,12 +207,21 @@ namespace Server
         {
             var session = FindSession(b);
             var code = Str(b, "code");
-            var account = db.Find<Account>(session.Email);
-            if (session.Code == null || code != session.Code || session.CodePhone != account.Phone)
+            return AcceptPhoneCode(session, db.Find<Account>(session.Email).Phone, code);
+        }
+
+        /// <summary>
+        /// With the code last texted to the phone, the account's phone becomes it, verified.
+        /// </summary>
+        private JsonObject AcceptPhoneCode(Session session, string phone, string code)
+        {
+            if (session.Code == null || code != session.Code || session.CodePhone != phone)
             {
                 throw WrongCode();
             }
 
+            var account = db.Find<Account>(session.Email);
+            account.Phone = phone;
             account.PhoneVerified = true;
             session.Code = null;
             session.CodePhone = null;

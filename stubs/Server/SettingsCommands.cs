@@ -99,19 +99,7 @@ namespace Server
                 return new JsonObject { ["verification"] = TextPhoneCode(session, phone) };
             }
 
-            if (session.Code == null || code != session.Code || session.CodePhone != phone)
-            {
-                throw WrongCode();
-            }
-
-            var account = db.Find<Account>(session.Email);
-            account.Phone = phone;
-            account.PhoneVerified = true;
-            session.Code = null;
-            session.CodePhone = null;
-            db.Update(account);
-            db.Update(session);
-            return new JsonObject();
+            return AcceptPhoneCode(session, phone, code);
         }
 
         /// <summary>
