@@ -18,14 +18,18 @@ namespace Device
     /// </summary>
     public static class Device
     {
-        public static AndroidHost Boot(string dataDir, bool vault = false, bool fingerprint = false)
+        public static AndroidHost Boot(string dataDir, bool vault = false, bool fingerprint = false, bool oldVersion = false)
         {
             Directory.CreateDirectory(dataDir);
             // On a phone the app's personal folder is in its own data folder; .NET gives it as
             // HOME/Documents, and only when that folder exists.
             Environment.SetEnvironmentVariable("HOME", Path.GetFullPath(dataDir));
             Directory.CreateDirectory(Path.Combine(dataDir, "Documents"));
-            var host = new AndroidHost(Path.GetFullPath(dataDir), typeof(chat.Droid.Resource).Assembly, typeof(chat.Droid.Resource));
+            // --old-version: the other version of the program (its own [Application], launcher, resources and package).
+            var host = oldVersion
+                ? new AndroidHost(Path.GetFullPath(dataDir), typeof(Chat.Droid.Resource).Assembly, typeof(Chat.Droid.Resource),
+                    Path.Combine(AppContext.BaseDirectory, "Taltazo", "Resources"), "com.fentalor.taltazo.android.v3")
+                : new AndroidHost(Path.GetFullPath(dataDir), typeof(chat.Droid.Resource).Assembly, typeof(chat.Droid.Resource));
             if (vault)
             {
                 host.Install(new Vault());
@@ -178,7 +182,7 @@ namespace Device
             {
                 Environment.SetEnvironmentVariable("PUSH_SERVICE_URL", Environment.GetEnvironmentVariable("DRANENEX_SERVER_URL"));
             }
-            var host = Boot(dataDir, args.Contains("--vault"), args.Contains("--fingerprint"));
+            var host = Boot(dataDir, args.Contains("--vault"), args.Contains("--fingerprint"), args.Contains("--old-version"));
             string line;
             while ((line = Console.ReadLine()) != null)
             {

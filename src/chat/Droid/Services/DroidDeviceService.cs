@@ -536,13 +536,13 @@ namespace Chat.Droid.Services
 
 		public void PlayReceivedSound(bool vibrate = false)
 		{
-			DroidSoundService.Instance.PlaySound(SoundType.Received);
+			DroidSoundService.Instance.PlaySound(SoundType.Received, false, false, false);
 			if (vibrate)
 				Vibrate();
 		}
 		public void PlaySentSound(bool vibrate = false)
 		{
-			DroidSoundService.Instance.PlaySound(SoundType.Sent);
+			DroidSoundService.Instance.PlaySound(SoundType.Sent, false, false, false);
 			if (vibrate)
 				Vibrate();
 		}

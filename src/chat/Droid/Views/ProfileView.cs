@@ -71,7 +71,7 @@ namespace Chat.Droid.Views
 
         void ProfileView_Click(object sender, EventArgs e)
         {
-            var dialog = PictureChooseHelper.CreateDialog(this, OnDialogItemClicked);
+            var dialog = PictureChooseHelper.CreateDialog(this, OnDialogItemClicked, false, false);
             dialog.Show();
         }
 
