@@ -117,7 +117,8 @@ namespace Android.App
             return null;
         }
 
-        public View Inflate(Context context, int resource, ViewGroup root, bool attachToRoot)
+        /// <summary>Inflates a layout; a factory (LayoutInflater.Factory) is asked first for each view.</summary>
+        public View Inflate(Context context, int resource, ViewGroup root, bool attachToRoot, LayoutInflater.IFactory factory = null)
         {
             var resources = host.Resources;
             if (resources.GetResourcePackageName(resource) == "android")
@@ -133,12 +134,12 @@ namespace Android.App
                 {
                     throw new Android.Views.InflateException("<merge /> can be used only with a valid ViewGroup root and attachToRoot=true");
                 }
-                InflateChildren(context, element, root);
+                InflateChildren(context, element, root, factory);
                 return root;
             }
             var attrs = new XmlAttributeSet(element);
-            var view = CreateView(context, element, root, attrs);
-            InflateChildren(context, element, view);
+            var view = CreateView(context, element, attrs, factory);
+            InflateChildren(context, element, view, factory);
             view.PerformFinishInflate();
             return Attach(view, root, attachToRoot, attrs);
         }
@@ -182,7 +183,7 @@ namespace Android.App
             }
         }
 
-        private void InflateChildren(Context context, XElement element, View parent)
+        private void InflateChildren(Context context, XElement element, View parent, LayoutInflater.IFactory factory)
         {
             foreach (var child in element.Elements())
             {
@@ -198,7 +199,7 @@ namespace Android.App
                 }
                 if (name == "include")
                 {
-                    Include(context, child, group);
+                    Include(context, child, group, factory);
                     continue;
                 }
                 if (name == "fragment")
@@ -207,14 +208,14 @@ namespace Android.App
                     continue;
                 }
                 var attrs = new XmlAttributeSet(child);
-                var view = CreateView(context, child, group, attrs);
-                InflateChildren(context, child, view);
+                var view = CreateView(context, child, attrs, factory);
+                InflateChildren(context, child, view, factory);
                 view.PerformFinishInflate();
                 group.AddView(view, group.GenerateLayoutParams(attrs));
             }
         }
 
-        private void Include(Context context, XElement include, ViewGroup parent)
+        private void Include(Context context, XElement include, ViewGroup parent, LayoutInflater.IFactory factory)
         {
             var layout = (string)include.Attribute("layout");
             var id = host.Resources.ResolveReference(layout);
@@ -225,10 +226,10 @@ namespace Android.App
             var doc = host.Resources.LoadXml(id);
             if (doc.Root.Name.LocalName == "merge")
             {
-                InflateChildren(context, doc.Root, parent);
+                InflateChildren(context, doc.Root, parent, factory);
                 return;
             }
-            var view = Inflate(context, id, parent, false);
+            var view = Inflate(context, id, parent, false, factory);
             var includeAttrs = new XmlAttributeSet(include);
             if (includeAttrs.Get("id") is string includeId)
             {
@@ -265,13 +266,20 @@ namespace Android.App
             activity.SupportFragmentManager.BeginTransaction().Add(frame.Id, fragment, attrs.Get("tag")).Commit();
         }
 
-        private View CreateView(Context context, XElement element, ViewGroup parent, XmlAttributeSet attrs)
+        private View CreateView(Context context, XElement element, XmlAttributeSet attrs, LayoutInflater.IFactory factory)
         {
             var tag = element.Name.LocalName;
             if (tag == "view")
             {
                 tag = (string)element.Attribute("class") ?? throw new Android.Views.InflateException("<view> without class");
             }
+            return factory?.OnCreateView(tag, context, attrs) ?? CreateView(context, tag, attrs);
+        }
+
+        /// <summary>Creates the view a tag names, with its layout attributes (LayoutInflater.CreateView).</summary>
+        public View CreateView(Context context, string tag, IAttributeSet attributes)
+        {
+            var attrs = (XmlAttributeSet)attributes;
             var type = ResolveTag(tag) ?? throw new Android.Views.InflateException("Binary XML: Error inflating class " + tag + " (no such view type is loaded)");
             View view;
             var withAttrs = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(Context), typeof(IAttributeSet) }, null);

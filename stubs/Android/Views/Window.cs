@@ -242,12 +242,23 @@ namespace Android.Views
 
         public static LayoutInflater FromContext(Context context) => new LayoutInflater(context);
 
-        public LayoutInflater CloneInContext(Context newContext) => new LayoutInflater(newContext);
+        public LayoutInflater CloneInContext(Context newContext) => new LayoutInflater(newContext) { Factory = Factory };
+
+        /// <summary>Asked first to create each view this inflater inflates; a null answer lets the host create it.</summary>
+        public IFactory Factory { get; set; }
 
         public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
         /// <summary>Reads layout/NAME.xml and builds the views (see the host's LayoutInflation for the tag mapping).</summary>
-        public View Inflate(int resource, ViewGroup root, bool attachToRoot) => AndroidHost.Current.Inflation.Inflate(Context, resource, root, attachToRoot);
+        public View Inflate(int resource, ViewGroup root, bool attachToRoot) => AndroidHost.Current.Inflation.Inflate(Context, resource, root, attachToRoot, Factory);
+
+        /// <summary>Creates the view that prefix + name names, as inflation does.</summary>
+        public View CreateView(string name, string prefix, Android.Util.IAttributeSet attrs) => AndroidHost.Current.Inflation.CreateView(Context, prefix + name, attrs);
+
+        public interface IFactory : IJavaObject
+        {
+            View OnCreateView(string name, Context context, Android.Util.IAttributeSet attrs);
+        }
 
         public View Inflate(System.Xml.XmlReader parser, ViewGroup root) => throw new NotImplementedException();
     }

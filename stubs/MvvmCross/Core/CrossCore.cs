@@ -3,6 +3,7 @@
 // weak INotifyPropertyChanged subscriptions and the plugin contract.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
@@ -243,6 +244,16 @@ namespace Cirrious.CrossCore.Platform
         void Trace(MvxTraceLevel level, string tag, string message, params object[] args);
     }
 
+    /// <summary>The default trace target: System.Diagnostics.Debug.</summary>
+    public class MvxDebugTrace : IMvxTrace
+    {
+        public void Trace(MvxTraceLevel level, string tag, Func<string> message) => Trace(level, tag, message());
+
+        public void Trace(MvxTraceLevel level, string tag, string message) => System.Diagnostics.Debug.WriteLine(tag + ":" + level + ":" + message);
+
+        public void Trace(MvxTraceLevel level, string tag, string message, params object[] args) => Trace(level, tag, string.Format(message, args));
+    }
+
     /// <summary>Formats trace lines and hands them to the registered IMvxTrace; before the setup runs they go nowhere.</summary>
     public static class MvxTrace
     {
@@ -279,6 +290,12 @@ namespace Cirrious.CrossCore.Platform
 
 namespace Cirrious.CrossCore.Core
 {
+    /// <summary>Something with a data context (a view, a binding context).</summary>
+    public interface IMvxDataConsumer
+    {
+        object DataContext { get; set; }
+    }
+
     /// <summary>Runs an action on the UI thread: at once when called there, else queued to it.</summary>
     public interface IMvxMainThreadDispatcher
     {
@@ -432,20 +449,20 @@ namespace Cirrious.CrossCore.Converters
 namespace Cirrious.CrossCore.WeakSubscription
 {
     /// <summary>
-    /// Subscribes to PropertyChanged without the source keeping the subscriber alive: the source holds this
-    /// subscription, which holds the handler's target weakly. Once the target is collected, or on Dispose, it unhooks.
+    /// An event subscription that does not keep the subscriber alive: the source holds this subscription, which
+    /// holds the handler's target weakly. Once the target is collected, or on Dispose, it unhooks.
     /// </summary>
-    public class MvxNotifyPropertyChangedEventSubscription : IDisposable
+    public abstract class MvxWeakEventSubscription<TSource, TEventArgs> : IDisposable where TSource : class
     {
-        private readonly WeakReference<INotifyPropertyChanged> source;
+        private readonly WeakReference<TSource> source;
         private readonly WeakReference targetObject;
         private readonly MethodInfo method;
-        private readonly EventHandler<PropertyChangedEventArgs> staticHandler;
+        private readonly EventHandler<TEventArgs> staticHandler;
         private bool disposed;
 
-        public MvxNotifyPropertyChangedEventSubscription(INotifyPropertyChanged source, EventHandler<PropertyChangedEventArgs> eventHandler)
+        protected MvxWeakEventSubscription(TSource source, EventHandler<TEventArgs> eventHandler)
         {
-            this.source = new WeakReference<INotifyPropertyChanged>(source);
+            this.source = new WeakReference<TSource>(source);
             if (eventHandler.Target == null)
             {
                 staticHandler = eventHandler;
@@ -455,10 +472,9 @@ namespace Cirrious.CrossCore.WeakSubscription
                 targetObject = new WeakReference(eventHandler.Target);
                 method = eventHandler.Method;
             }
-            source.PropertyChanged += OnSourceEvent;
         }
 
-        private void OnSourceEvent(object sender, PropertyChangedEventArgs e)
+        protected void OnSourceEvent(object sender, TEventArgs e)
         {
             if (disposed)
             {
@@ -485,20 +501,53 @@ namespace Cirrious.CrossCore.WeakSubscription
             }
         }
 
+        protected abstract void RemoveEventHandler(TSource source);
+
         public void Dispose()
         {
             disposed = true;
             if (source.TryGetTarget(out var s))
             {
-                s.PropertyChanged -= OnSourceEvent;
+                RemoveEventHandler(s);
             }
         }
+    }
+
+    public class MvxNotifyPropertyChangedEventSubscription : MvxWeakEventSubscription<INotifyPropertyChanged, PropertyChangedEventArgs>
+    {
+        private readonly PropertyChangedEventHandler hook;
+
+        public MvxNotifyPropertyChangedEventSubscription(INotifyPropertyChanged source, EventHandler<PropertyChangedEventArgs> eventHandler)
+            : base(source, eventHandler)
+        {
+            hook = OnSourceEvent;
+            source.PropertyChanged += hook;
+        }
+
+        protected override void RemoveEventHandler(INotifyPropertyChanged source) => source.PropertyChanged -= hook;
+    }
+
+    public class MvxNotifyCollectionChangedEventSubscription : MvxWeakEventSubscription<INotifyCollectionChanged, NotifyCollectionChangedEventArgs>
+    {
+        private readonly NotifyCollectionChangedEventHandler hook;
+
+        public MvxNotifyCollectionChangedEventSubscription(INotifyCollectionChanged source, EventHandler<NotifyCollectionChangedEventArgs> eventHandler)
+            : base(source, eventHandler)
+        {
+            hook = OnSourceEvent;
+            source.CollectionChanged += hook;
+        }
+
+        protected override void RemoveEventHandler(INotifyCollectionChanged source) => source.CollectionChanged -= hook;
     }
 
     public static class MvxWeakSubscriptionExtensionMethods
     {
         public static MvxNotifyPropertyChangedEventSubscription WeakSubscribe(this INotifyPropertyChanged source, EventHandler<PropertyChangedEventArgs> eventHandler)
             => new MvxNotifyPropertyChangedEventSubscription(source, eventHandler);
+
+        public static MvxNotifyCollectionChangedEventSubscription WeakSubscribe(this INotifyCollectionChanged source, EventHandler<NotifyCollectionChangedEventArgs> eventHandler)
+            => new MvxNotifyCollectionChangedEventSubscription(source, eventHandler);
     }
 }
 
