@@ -603,6 +603,10 @@ namespace Cirrious.MvvmCross.Binding.Bindings
                 var property = value == null ? null : Property(value, name);
                 if (property == null || !property.CanRead)
                 {
+                    if (value != null)
+                    {
+                        MvxBindingTrace.Trace(MvxTraceLevel.Warning, "No readable property {0} on {1}", name, value.GetType().Name);
+                    }
                     value = null;
                     return false;
                 }

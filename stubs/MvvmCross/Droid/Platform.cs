@@ -120,7 +120,7 @@ namespace Cirrious.CrossCore.Droid.Platform
     }
 
     /// <summary>A task that starts another activity for a result and processes the result when the top activity gets it.</summary>
-    public abstract class MvxAndroidTask
+    public class MvxAndroidTask : MvxMainThreadDispatchingObject
     {
         protected void StartActivity(Intent intent) => TopActivity.StartActivity(intent);
 

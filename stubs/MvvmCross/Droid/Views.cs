@@ -204,7 +204,13 @@ namespace Cirrious.MvvmCross.Droid.Views
             }
         }
 
-        public IMvxBindingContext BindingContext { get; set; }
+        public IMvxAndroidBindingContext BindingContext { get; set; }
+
+        IMvxBindingContext IMvxBindingContextOwner.BindingContext
+        {
+            get => BindingContext;
+            set => BindingContext = (IMvxAndroidBindingContext)value;
+        }
 
         protected virtual void OnViewModelSet()
         {
@@ -259,7 +265,13 @@ namespace Cirrious.MvvmCross.Droid.Views
             }
         }
 
-        public IMvxBindingContext BindingContext { get; set; }
+        public IMvxAndroidBindingContext BindingContext { get; set; }
+
+        IMvxBindingContext IMvxBindingContextOwner.BindingContext
+        {
+            get => BindingContext;
+            set => BindingContext = (IMvxAndroidBindingContext)value;
+        }
 
         protected virtual void OnViewModelSet()
         {
