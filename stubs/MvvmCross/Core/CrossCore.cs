@@ -134,10 +134,18 @@ namespace Cirrious.CrossCore.IoC
 
         public void RegisterSingleton(Type type, object instance) => Set(type, () => instance);
 
+        /// <summary>The constructor runs on the first resolve; if it throws, the next resolve tries again.</summary>
         public void RegisterSingleton(Type type, Func<object> constructor)
         {
-            var lazy = new Lazy<object>(constructor, System.Threading.LazyThreadSafetyMode.ExecutionAndPublication);
-            Set(type, () => lazy.Value);
+            object instance = null;
+            var sync = new object();
+            Set(type, () =>
+            {
+                lock (sync)
+                {
+                    return instance ??= constructor();
+                }
+            });
         }
 
         public void RegisterType(Type type, Type constructType) => Set(type, () => IocConstruct(constructType));
