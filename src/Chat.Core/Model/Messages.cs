@@ -1,0 +1,93 @@
+using Cirrious.MvvmCross.ViewModels;
+
+namespace Chat.Core.Model
+{
+    /// <summary>
+    /// One row of a conversation: a message, a notification, or one of the list's own rows
+    /// (Id "--" a date separator, "-d" and "gc" presence rows).
+    /// </summary>
+    public class Message : MvxNotifyPropertyChanged
+    {
+        string _url;
+
+        public string Id { get; set; }
+        public int Sender { get; set; }
+        public ContentType ContentType { get; set; }
+        public string DisplayBody { get; set; }
+
+        /// <summary>Where the message's file is kept; null until it is downloaded.</summary>
+        public string Url
+        {
+            get => _url;
+            set
+            {
+                _url = value;
+                RaisePropertyChanged(nameof(Url));
+            }
+        }
+
+        /// <summary>The contact an away message escalates to.</summary>
+        public Contact EscalationContact { get; set; }
+
+        public bool IsNotification { get; set; }
+        public bool NotificationRequiresConfirmation { get; set; }
+        public NotificationData Notification { get; set; }
+    }
+
+    /// <summary>A notification's own data as the server sends it.</summary>
+    public class NotificationData
+    {
+        /// <summary>The option the user chose in a poll.</summary>
+        public string confirmed_option { get; set; }
+    }
+
+    /// <summary>The answer to a poll: the notification and the chosen option.</summary>
+    public class PollingConfirmation
+    {
+        public PollingConfirmation(Message message, string option)
+        {
+            Message = message;
+            Option = option;
+        }
+
+        public Message Message { get; }
+        public string Option { get; }
+    }
+
+    /// <summary>A file attached to a notification.</summary>
+    public class AttachmentData : MvxNotifyPropertyChanged
+    {
+        string _url;
+
+        public bool IsAudio { get; set; }
+        public bool IsVoiceRecording { get; set; }
+        public bool IsImage { get; set; }
+        public bool IsPDF { get; set; }
+
+        /// <summary>Set once the file turned out not to play.</summary>
+        public bool IsInvalid { get; private set; }
+
+        /// <summary>Where the file is kept; null until it is downloaded.</summary>
+        public string Url
+        {
+            get => _url;
+            set
+            {
+                _url = value;
+                RaisePropertyChanged(nameof(Url));
+            }
+        }
+
+        public void MarkAttachAsInvalid()
+        {
+            IsInvalid = true;
+            RaisePropertyChanged(nameof(IsInvalid));
+        }
+    }
+
+    /// <summary>A conversation in the list, with its last message.</summary>
+    public class LastThread
+    {
+        public ThreadType ThreadType { get; set; }
+    }
+}
