@@ -84,7 +84,7 @@ namespace Chat.Droid
                     return;// Do not publish second time within single session
 
                 // The publisher name is made unique per process tick count.
-                _publisher = new Publisher(AndroidApp.Context, "TaltaZoClient" + Environment.TickCount);
+                _publisher = new Publisher(AndroidApp.Context, "TaltaZoClient" + System.Environment.TickCount);
 
                 SubscribeForPublisherEvents(_publisher);
                 _publisher.SetStyle("STYLE_VIDEO_SCALE", "STYLE_VIDEO_FILL");

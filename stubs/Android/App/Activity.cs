@@ -109,7 +109,10 @@ namespace Android.App
 
         public FragmentManager FragmentManager => fragmentManager ??= new FragmentManager(this);
 
-        public ActionBar ActionBar { get; internal set; }
+        /// <summary>The platform action bar, there unless the activity asked for no title.</summary>
+        public ActionBar ActionBar => Window.Features.Contains(WindowFeatures.NoTitle) ? null : actionBar ??= new ActionBar(this);
+
+        private ActionBar actionBar;
 
         public virtual string Title
         {

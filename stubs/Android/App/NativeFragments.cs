@@ -297,6 +297,8 @@ namespace Android.Preferences
             return args.Handled;
         }
 
+        internal bool HasClickListener => PreferenceClick != null;
+
         /// <summary>A tap on the preference row.</summary>
         public virtual void PerformClick()
         {
@@ -343,9 +345,13 @@ namespace Android.Preferences
 
         public Preference GetPreference(int index) => children[index];
 
+        /// <summary>Told when a preference is added (the screen that shows the group lists it).</summary>
+        internal Action Added;
+
         public bool AddPreference(Preference preference)
         {
             children.Add(preference);
+            Added?.Invoke();
             return true;
         }
 
@@ -432,6 +438,8 @@ namespace Android.Preferences
         public void SetEntryValues(int entryValuesResId) => EntryValues = Context.Resources.GetStringArray(entryValuesResId);
 
         public void SetDialogTitle(string dialogTitle) => DialogTitle = dialogTitle;
+
+        public void SetDialogTitle(int dialogTitleResId) => DialogTitle = Context.GetString(dialogTitleResId);
 
         /// <summary>A tap opens the choice dialog.</summary>
         public override void PerformClick()
@@ -655,11 +663,52 @@ namespace Android.Preferences
         }
     }
 
+    /// <summary>Shows its preference screen as a list of rows (title and summary); a tap goes to the preference, then, unless a click listener took it, to OnPreferenceTreeClick.</summary>
     public abstract class PreferenceActivity : Android.App.Activity
     {
         public PreferenceScreen PreferenceScreen { get; private set; }
 
-        public void AddPreferencesFromResource(int preferencesResId) => PreferenceScreen = PreferenceManager.Parse(this, preferencesResId);
+        public void AddPreferencesFromResource(int preferencesResId)
+        {
+            PreferenceScreen = PreferenceManager.Parse(this, preferencesResId);
+            PreferenceScreen.Added = ShowPreferences;
+            ShowPreferences();
+        }
+
+        private void ShowPreferences()
+        {
+            var list = new LinearLayout(this) { Orientation = Orientation.Vertical, Id = Android.Resource.Id.List };
+            foreach (var p in PreferenceManager.Flatten(PreferenceScreen))
+            {
+                var row = new LinearLayout(this) { Orientation = Orientation.Vertical, Tag = p.Key, Enabled = p.Enabled, Clickable = true };
+                row.AddView(new TextView(this) { Text = p.Title });
+                if (p.Summary != null)
+                {
+                    row.AddView(new TextView(this) { Text = p.Summary });
+                }
+                var pref = p;
+                row.Click += (s, e) =>
+                {
+                    pref.PerformClick();
+                    if (!pref.HasClickListener)
+                    {
+                        OnPreferenceTreeClick(PreferenceScreen, pref);
+                    }
+                    ShowPreferences();
+                };
+                list.AddView(row);
+            }
+            SetContentView(list);
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            if (PreferenceScreen != null)
+            {
+                ShowPreferences();
+            }
+        }
 
         public Preference FindPreference(string key) => PreferenceScreen?.FindPreference(key);
 

@@ -312,7 +312,7 @@ namespace Android.App
             get
             {
                 var resumed = !host.InBackground && host.TopActivity?.State == ActivityState.Resumed;
-                return new List<RunningAppProcessInfo> { new RunningAppProcessInfo { ProcessName = host.PackageName, Importance = resumed ? Importance.Foreground : Importance.Background, Pid = Environment.ProcessId } };
+                return new List<RunningAppProcessInfo> { new RunningAppProcessInfo { ProcessName = host.PackageName, Importance = resumed ? Importance.Foreground : Importance.Background, Pid = System.Environment.ProcessId } };
             }
         }
 

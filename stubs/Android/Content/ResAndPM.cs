@@ -427,7 +427,7 @@ namespace Android.Content
         /// <summary>Opens file:// URIs and content URIs the host's FileProvider handed out.</summary>
         public Stream OpenInputStream(Android.Net.Uri uri)
         {
-            var path = LocalPath(uri);
+            var path = host.ProviderFor(uri) is ContentProvider provider ? provider.OpenFile(uri, "r")?.Path : LocalPath(uri);
             if (path == null || !File.Exists(path))
             {
                 throw new Java.IO.FileNotFoundException(uri?.ToString());
@@ -462,7 +462,11 @@ namespace Android.Content
         {
             if (uri?.Authority == "com.android.contacts")
             {
-                return PhoneBook(uri, projection ?? new string[0]);
+                return PhoneBook(uri, projection ?? new string[0], selection);
+            }
+            if (host.ProviderFor(uri) is ContentProvider provider)
+            {
+                return provider.Query(uri, projection, selection, selectionArgs, sortOrder);
             }
             var path = LocalPath(uri);
             if (path != null && File.Exists(path))
@@ -476,20 +480,29 @@ namespace Android.Content
 
         /// <summary>
         /// The phone book: contacts.json in the data folder, an array of {id, name, phone, email}.
-        /// Its phones and its emails come as the contacts provider's data rows.
+        /// Its phones and its emails come as the contacts provider's data rows; the data table holds its names
+        /// (the display name, its first word as the given name and its last as the family name). A selection's
+        /// "contact_id IN (...)" keeps those contacts only.
         /// </summary>
-        private Android.Database.ICursor PhoneBook(Android.Net.Uri uri, string[] projection)
+        private Android.Database.ICursor PhoneBook(Android.Net.Uri uri, string[] projection, string selection)
         {
             var file = Path.Combine(host.DataDir, "contacts.json");
             var entries = File.Exists(file) ? System.Text.Json.JsonDocument.Parse(File.ReadAllText(file)).RootElement.EnumerateArray().ToArray()
                 : new System.Text.Json.JsonElement[0];
-            var kind = uri.Path.EndsWith("phones") ? "phone" : "email";
+            var names = uri.Path.TrimEnd('/').EndsWith("/data");
+            var kind = names ? "name" : uri.Path.EndsWith("phones") ? "phone" : "email";
+            var only = System.Text.RegularExpressions.Regex.Match(selection ?? "", @"contact_id IN \(([^)]*)\)");
+            var ids = only.Success ? only.Groups[1].Value.Split(',').Select(id => id.Trim(' ', '\'')).ToHashSet() : null;
             string Field(System.Text.Json.JsonElement e, string name) => e.TryGetProperty(name, out var v) ? v.ToString() : null;
-            var rows = entries.Where(e => Field(e, kind) != null).Select(e => projection.Select(column => (object)(column switch
+            string[] Words(System.Text.Json.JsonElement e) => (Field(e, "name") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var rows = entries.Where(e => Field(e, kind) != null && (ids == null || ids.Contains(Field(e, "id")))).Select(e => projection.Select(column => (object)(column switch
             {
                 "contact_id" => Field(e, "id"),
                 "display_name" => Field(e, "name"),
+                "mimetype" when names => "vnd.android.cursor.item/name",
                 "data1" => Field(e, kind),
+                "data2" when names => Words(e).FirstOrDefault(),
+                "data3" when names => Words(e).Length > 1 ? Words(e).Last() : null,
                 "data2" => "2",
                 "has_phone_number" => Field(e, "phone") == null ? "0" : "1",
                 _ => null
@@ -510,6 +523,10 @@ namespace Android.Content
 
         public string GetType(Android.Net.Uri url)
         {
+            if (host.ProviderFor(url) is ContentProvider provider)
+            {
+                return provider.GetType(url);
+            }
             var path = LocalPath(url);
             return path == null ? null : Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(Path.GetExtension(path).TrimStart('.'));
         }

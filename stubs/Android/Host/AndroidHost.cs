@@ -910,6 +910,7 @@ namespace Android.App
                     Post(() => receiver.OnReceive(from, intent));
                 }
             }
+            DeliverToManifestReceivers(from, intent);
         }
 
         internal Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
@@ -961,14 +962,12 @@ namespace Android.App
                     return new KeyguardManager();
                 case Context.VibratorService:
                     return new Vibrator();
-                case Context.TelephonyService:
-                    return new Android.Telephony.TelephonyManager();
                 case Context.SearchService:
                     return new SearchManager();
                 case Context.ClipboardService:
                     return clipboard ??= new Android.Content.ClipboardManager();
                 default:
-                    return null;
+                    return HardwareService(name);
             }
         }
 

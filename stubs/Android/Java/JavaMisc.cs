@@ -294,7 +294,12 @@ namespace Java.Lang
 
         public static void Gc() => GC.Collect();
 
-        public static void Exit(int status) => throw new NotImplementedException();
+        /// <summary>Ends the app's process (the host drops its activities, services and receivers).</summary>
+        public static void Exit(int status) => AndroidHost.Current?.EndProcess();
+
+        public static void RunFinalizersOnExit(bool value)
+        {
+        }
     }
 
     public class Runtime : Object

@@ -56,7 +56,7 @@ namespace Android.Media
             }
         }
 
-        public ExifInterface(Stream inputStream)
+        public ExifInterface(System.IO.Stream inputStream)
         {
             orientation = ExifReader.ReadOrientation(inputStream);
         }
@@ -69,7 +69,7 @@ namespace Android.Media
     internal static class ExifReader
     {
         /// <summary>Finds APP1 "Exif", then tag 0x0112 in IFD0; null when the file has none.</summary>
-        public static int? ReadOrientation(Stream stream)
+        public static int? ReadOrientation(System.IO.Stream stream)
         {
             var r = new BinaryReader(stream);
             try
@@ -177,7 +177,7 @@ namespace Android.Support.Media
             }
         }
 
-        public ExifInterface(Stream inputStream)
+        public ExifInterface(System.IO.Stream inputStream)
         {
             orientation = Android.Media.ExifReader.ReadOrientation(inputStream);
         }
@@ -315,24 +315,6 @@ namespace Android.OS.Storage
 {
     public class StorageManager : Java.Lang.Object
     {
-    }
-}
-
-namespace Android.Hardware
-{
-    public enum SensorType
-    {
-        Accelerometer = 1,
-        Proximity = 8,
-    }
-}
-
-namespace Android.Bluetooth
-{
-    public class BluetoothAdapter : Java.Lang.Object
-    {
-        /// <summary>The stand-in phone has no Bluetooth.</summary>
-        public static BluetoothAdapter DefaultAdapter => null;
     }
 }
 

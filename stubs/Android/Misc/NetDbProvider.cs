@@ -390,8 +390,27 @@ namespace Android.Provider
             }
         }
 
+        public static class Data
+        {
+            public static Android.Net.Uri ContentUri => Android.Net.Uri.Parse("content://com.android.contacts/data");
+
+            public static class InterfaceConsts
+            {
+                public const string ContactId = "contact_id";
+                public const string Mimetype = "mimetype";
+            }
+        }
+
         public static class CommonDataKinds
         {
+            public static class StructuredName
+            {
+                public const string ContentItemType = "vnd.android.cursor.item/name";
+                public const string DisplayName = "data1";
+                public const string GivenName = "data2";
+                public const string FamilyName = "data3";
+            }
+
             public static class Email
             {
                 public const string ContactId = "contact_id";

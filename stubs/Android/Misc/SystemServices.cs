@@ -46,6 +46,75 @@ namespace Android.Views.InputMethods
         Forced = 2,
     }
 
+    public class EditorInfo : Java.Lang.Object
+    {
+        public ImeAction ImeOptions { get; set; }
+    }
+
+    public interface IInputConnection : IJavaObject
+    {
+        bool SendKeyEvent(KeyEvent e);
+
+        bool DeleteSurroundingText(int beforeLength, int afterLength);
+    }
+
+    public class InputConnectionWrapper : Java.Lang.Object, IInputConnection
+    {
+        private readonly IInputConnection target;
+
+        public InputConnectionWrapper(IInputConnection target, bool mutable)
+        {
+            this.target = target;
+        }
+
+        public virtual bool SendKeyEvent(KeyEvent e) => target?.SendKeyEvent(e) ?? false;
+
+        public virtual bool DeleteSurroundingText(int beforeLength, int afterLength) => target?.DeleteSurroundingText(beforeLength, afterLength) ?? false;
+    }
+
+    /// <summary>The keyboard's link to a text field: Del deletes before the cursor (or the selection).</summary>
+    internal sealed class TextInputConnection : Java.Lang.Object, IInputConnection
+    {
+        private readonly Android.Widget.EditText field;
+
+        public TextInputConnection(Android.Widget.EditText field)
+        {
+            this.field = field;
+        }
+
+        public bool SendKeyEvent(KeyEvent e)
+        {
+            if (e.Action == KeyEventActions.Down && e.KeyCode == Keycode.Del)
+            {
+                var (start, end) = (field.SelectionStart, field.SelectionEnd);
+                return start != end ? Delete(start, end) : Delete(start - 1, start);
+            }
+            return true;
+        }
+
+        public bool DeleteSurroundingText(int beforeLength, int afterLength)
+        {
+            var text = field.Text ?? "";
+            var (start, end) = (field.SelectionStart, field.SelectionEnd);
+            var removedBefore = Math.Min(beforeLength, start);
+            field.Text = text.Substring(0, start - removedBefore) + text.Substring(start, end - start) + text.Substring(Math.Min(text.Length, end + afterLength));
+            field.SetSelection(start - removedBefore, end - removedBefore);
+            return true;
+        }
+
+        private bool Delete(int start, int end)
+        {
+            if (start < 0)
+            {
+                return true;
+            }
+            var text = field.Text ?? "";
+            field.Text = text.Remove(start, end - start);
+            field.SetSelection(start);
+            return true;
+        }
+    }
+
     /// <summary>The soft keyboard: shown and hidden as state only.</summary>
     public class InputMethodManager : Java.Lang.Object
     {
@@ -87,18 +156,42 @@ namespace Android.Views.InputMethods
 
 namespace Android.Telephony
 {
-    /// <summary>No SIM: country codes are empty.</summary>
+    /// <summary>A GSM phone with no SIM: country codes are empty. Its call state is the host's (<see cref="PhoneHardware"/>).</summary>
     public class TelephonyManager : Java.Lang.Object
     {
+        private readonly PhoneHardware phone;
+
+        internal TelephonyManager(PhoneHardware phone)
+        {
+            this.phone = phone;
+        }
+
         public string NetworkCountryIso => "";
 
         public string SimCountryIso => "";
 
         public string NetworkOperatorName => "";
 
-        public PhoneType PhoneType => PhoneType.None;
+        public PhoneType PhoneType => PhoneType.Gsm;
 
-        public CallState CallState => CallState.Idle;
+        public CallState CallState => phone.CallState;
+
+        /// <summary>With CallState the listener hears the current state at once, then each change; with None it hears nothing more.</summary>
+        public void Listen(PhoneStateListener listener, [GeneratedEnum] PhoneStateListenerFlags events) => phone.Listen(listener, events);
+    }
+
+    public class PhoneStateListener : Java.Lang.Object
+    {
+        public virtual void OnCallStateChanged([GeneratedEnum] CallState state, string incomingNumber)
+        {
+        }
+    }
+
+    [Flags]
+    public enum PhoneStateListenerFlags
+    {
+        None = 0,
+        CallState = 32,
     }
 
     public enum PhoneType

@@ -255,3 +255,44 @@ namespace Android.OS
         public void Cancel() => IsCanceled = true;
     }
 }
+
+namespace Android.OS
+{
+    public static class Environment
+    {
+        /// <summary>The phone's data partition: the device's data folder.</summary>
+        public static Java.IO.File DataDirectory => new Java.IO.File(AndroidHost.Current.DataDir);
+    }
+}
+
+namespace Android.OS
+{
+    public static class Process
+    {
+        public static int MyPid() => System.Environment.ProcessId;
+
+        /// <summary>Killing the app's own process ends it; the phone lets it kill no other.</summary>
+        public static void KillProcess(int pid)
+        {
+            if (pid == MyPid())
+            {
+                AndroidHost.Current?.EndProcess();
+            }
+        }
+    }
+
+    /// <summary>The space of the file system a path is on.</summary>
+    public class StatFs : Java.Lang.Object
+    {
+        private readonly System.IO.DriveInfo drive;
+
+        public StatFs(string path)
+        {
+            drive = new System.IO.DriveInfo(System.IO.Path.GetPathRoot(System.IO.Path.GetFullPath(path)));
+        }
+
+        public int BlockSize => 4096;
+
+        public int AvailableBlocks => (int)Math.Min(int.MaxValue, drive.AvailableFreeSpace / BlockSize);
+    }
+}

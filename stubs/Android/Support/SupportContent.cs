@@ -66,14 +66,6 @@ namespace Android.Support.V4.Content
     }
 }
 
-namespace Android.Content
-{
-    public abstract class ContentProvider : Java.Lang.Object
-    {
-        public Context Context => AndroidHost.Current?.Application;
-    }
-}
-
 namespace Android.Support.V4.OS
 {
     public class CancellationSignal : Java.Lang.Object

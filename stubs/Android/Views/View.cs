@@ -618,6 +618,9 @@ namespace Android.Views
         {
         }
 
+        /// <summary>The keyboard's link to the view; views that take no text have none.</summary>
+        public virtual Android.Views.InputMethods.IInputConnection OnCreateInputConnection(Android.Views.InputMethods.EditorInfo outAttrs) => null;
+
         protected virtual void OnDraw(Canvas canvas)
         {
         }

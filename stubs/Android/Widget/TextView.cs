@@ -379,6 +379,8 @@ namespace Android.Widget
         public void SetSelection(int start, int stop) => SetSelectionInternal(start, stop);
 
         public void SelectAll() => SetSelectionInternal(0, Text.Length);
+
+        public override IInputConnection OnCreateInputConnection(EditorInfo outAttrs) => new TextInputConnection(this);
     }
 
     public class Button : TextView

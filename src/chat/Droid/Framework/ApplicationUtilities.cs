@@ -38,6 +38,7 @@ using chat.Droid.App.ViewProfile;
 using chat.UI.Help;
 using Firebase;
 using Firebase.Iid;
+using Stream = System.IO.Stream;
 using Java.IO;
 using Java.Lang;
 using CalraRen.Chat;

@@ -35,7 +35,7 @@ namespace com.fentalor.taltazo.android.v3
         {
             // Recorded first so later code can compare thread IDs against the thread that runs
             // OnCreate.
-            DebugEx.MainThreadId = Environment.CurrentManagedThreadId;
+            DebugEx.MainThreadId = System.Environment.CurrentManagedThreadId;
 
             // Cold-start tracking begins before lifecycle callbacks are registered so activity
             // events fall inside the measured scenario.
