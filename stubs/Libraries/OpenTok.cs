@@ -323,7 +323,7 @@ namespace Com.Opentok.Android
                             var watching = subscribers.Where(s => s.Stream == known).ToArray();
                             foreach (var subscriber in watching)
                             {
-                                subscriber.StreamChanging(audio, video);
+                                subscriber.StreamChanging();
                             }
                             known.HasAudio = audio;
                             known.HasVideo = video;
@@ -624,7 +624,7 @@ namespace Com.Opentok.Android
         }
 
         /// <summary>Called before the publisher's change lands in the stream.</summary>
-        internal void StreamChanging(bool audio, bool video)
+        internal void StreamChanging()
         {
             var (hadAudio, hadVideo) = (AudioComes, VideoComes);
             Session?.Post(() => Flow(hadAudio, hadVideo, "publishVideo"));

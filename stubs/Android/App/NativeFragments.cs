@@ -681,10 +681,10 @@ namespace Android.Preferences
             foreach (var p in PreferenceManager.Flatten(PreferenceScreen))
             {
                 var row = new LinearLayout(this) { Orientation = Orientation.Vertical, Tag = p.Key, Enabled = p.Enabled, Clickable = true };
-                row.AddView(new TextView(this) { Text = p.Title });
+                row.AddView(new TextView(this) { Text = p.Title, Enabled = p.Enabled });
                 if (p.Summary != null)
                 {
-                    row.AddView(new TextView(this) { Text = p.Summary });
+                    row.AddView(new TextView(this) { Text = p.Summary, Enabled = p.Enabled });
                 }
                 var pref = p;
                 row.Click += (s, e) =>

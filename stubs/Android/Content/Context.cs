@@ -108,6 +108,10 @@ namespace Android.Content
 
         public virtual bool StopService(Intent service) => Host.StopService(service);
 
+        public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) => Host.BindService(service, conn, flags);
+
+        public virtual void UnbindService(IServiceConnection conn) => Host.UnbindService(conn);
+
         public virtual void SendBroadcast(Intent intent)
         {
             Host.SendBroadcast(this, intent);

@@ -179,8 +179,6 @@ namespace Android.App
         /// <summary>The app's restrictions as a device-management app sets them (RestrictionsManager).</summary>
         public Bundle ApplicationRestrictions { get; set; } = new Bundle();
 
-        private readonly Dictionary<string, ContentProvider> providers = new Dictionary<string, ContentProvider>();
-
         /// <summary>The system services that read the phone's hardware.</summary>
         private Java.Lang.Object HardwareService(string name)
         {
@@ -200,65 +198,6 @@ namespace Android.App
                     return new RestrictionsManager(this);
                 default:
                     return null;
-            }
-        }
-
-        /// <summary>True once the app's process has ended itself (Process.KillProcess, System.exit).</summary>
-        public bool ProcessEnded { get; private set; }
-
-        /// <summary>
-        /// The app's process ends: its activities, services, receivers and providers are gone without their callbacks,
-        /// as when a phone's process dies.
-        /// </summary>
-        internal void EndProcess()
-        {
-            stack.Clear();
-            services.Clear();
-            receivers.Clear();
-            lock (providers)
-            {
-                providers.Clear();
-            }
-            Application = null;
-            InBackground = true;
-            ProcessEnded = true;
-        }
-
-        /// <summary>The app's receivers that its manifest declares ([BroadcastReceiver] with an [IntentFilter] taking the action).</summary>
-        private void DeliverToManifestReceivers(Context from, Intent intent)
-        {
-            if (intent.Package != null && intent.Package != PackageName)
-            {
-                return;
-            }
-            foreach (var type in FindTypes<BroadcastReceiver>())
-            {
-                if (type.GetCustomAttributes(typeof(BroadcastReceiverAttribute), false).Length > 0
-                    && type.GetCustomAttributes(typeof(IntentFilterAttribute), false).Cast<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)))
-                {
-                    Post(() => ((BroadcastReceiver)Construct(type)).OnReceive(Application ?? from, intent));
-                }
-            }
-        }
-
-        /// <summary>The app's [ContentProvider] for a content URI's authority, created and started on first use.</summary>
-        internal ContentProvider ProviderFor(Android.Net.Uri uri)
-        {
-            if (uri?.Scheme != ContentResolver.SchemeContent || uri.Authority == null)
-            {
-                return null;
-            }
-            lock (providers)
-            {
-                if (!providers.TryGetValue(uri.Authority, out var provider))
-                {
-                    var type = FindTypes<ContentProvider>().FirstOrDefault(t => t.GetCustomAttributes(typeof(ContentProviderAttribute), false)
-                        .Cast<ContentProviderAttribute>().Any(a => a.Authorities.Contains(uri.Authority)));
-                    provider = type == null ? null : (ContentProvider)Construct(type);
-                    provider?.OnCreate();
-                    providers[uri.Authority] = provider;
-                }
-                return provider;
             }
         }
     }

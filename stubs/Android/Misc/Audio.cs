@@ -150,7 +150,22 @@ namespace Android.Media
         private DateTime startedAt;
         private int generation;
 
-        public bool Looping { get; set; }
+        private bool looping;
+
+        /// <summary>A looping player plays until stopped; one that stops looping ends with the current round.</summary>
+        public bool Looping
+        {
+            get => looping;
+            set
+            {
+                var stopsLooping = looping && !value && IsPlaying;
+                looping = value;
+                if (stopsLooping)
+                {
+                    WaitForEnd(generation);
+                }
+            }
+        }
 
         public bool IsPlaying { get; private set; }
 
@@ -231,24 +246,22 @@ namespace Android.Media
             IsPlaying = true;
             startedAt = DateTime.UtcNow;
             AndroidHost.Current.Phone.Playback(name, true);
-            WaitForEnd(++generation);
+            generation++;
+            if (!Looping)
+            {
+                WaitForEnd(generation);
+            }
         }
 
         private void WaitForEnd(int run)
         {
             AndroidHost.Current.Post(() =>
             {
-                if (run != generation || !IsPlaying)
+                if (run == generation && IsPlaying && !Looping)
                 {
-                    return;
+                    Halt(duration);
+                    Completion?.Invoke(this, EventArgs.Empty);
                 }
-                if (Looping)
-                {
-                    WaitForEnd(run);
-                    return;
-                }
-                Halt(duration);
-                Completion?.Invoke(this, EventArgs.Empty);
             }, Math.Max(duration - CurrentPosition, 0));
         }
 
