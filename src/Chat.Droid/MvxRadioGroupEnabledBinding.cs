@@ -1,4 +1,5 @@
 using System;
+using Android.Views;
 using Cirrious.MvvmCross.Binding;
 using Cirrious.MvvmCross.Binding.Droid.Target;
 using Cirrious.MvvmCross.Binding.Droid.Views;
@@ -6,7 +7,7 @@ using Cirrious.MvvmCross.Binding.Droid.Views;
 namespace Chat.Droid
 {
 	/// <summary>
-	/// "Enabled" of a radio group: its option buttons take the value too (a confirmed poll can no
+	/// "Enabled" of a radio group: its option rows and buttons take the value too (a confirmed poll can no
 	/// longer be changed).
 	/// </summary>
 	public class MvxRadioGroupEnabledBinding : MvxAndroidTargetBinding
@@ -18,15 +19,15 @@ namespace Chat.Droid
 
 		protected override void SetValueImpl(object target, object value)
 		{
-			var radioGroup = (MvxRadioGroup)target;
-			var enabled = (bool)value;
-			radioGroup.Enabled = enabled;
-			for (int i = 0; i < radioGroup.ChildCount; i++)
-			{
-				var button = SelectedPollingOptionBinding.FindRadioButton(radioGroup.GetChildAt(i));
-				if (button != null)
-					button.Enabled = enabled;
-			}
+			SetEnabled((MvxRadioGroup)target, (bool)value);
+		}
+
+		static void SetEnabled(View view, bool enabled)
+		{
+			view.Enabled = enabled;
+			if (view is ViewGroup group)
+				for (int i = 0; i < group.ChildCount; i++)
+					SetEnabled(group.GetChildAt(i), enabled);
 		}
 
 		public override MvxBindingMode DefaultMode

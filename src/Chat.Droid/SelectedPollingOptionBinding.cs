@@ -1,8 +1,5 @@
 using System;
-using Android.Views;
-using Android.Widget;
 using Cirrious.MvvmCross.Binding;
-using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Binding.Droid.Target;
 using Cirrious.MvvmCross.Binding.Droid.Views;
 
@@ -22,64 +19,23 @@ namespace Chat.Droid
 
 		protected override void SetValueImpl(object target, object value)
 		{
-			var radioGroup = (MvxRadioGroup)target;
-			for (int i = 0; i < radioGroup.ChildCount; i++)
-			{
-				var child = radioGroup.GetChildAt(i);
-				var button = FindRadioButton(child);
-				if (button != null && value != null && Equals(OptionOf(child), value))
-				{
-					radioGroup.Check(button.Id);
-					return;
-				}
-			}
-			radioGroup.ClearCheck();
+			((MvxRadioGroup)target).SelectedItem = value;
 		}
 
 		public override void SubscribeToEvents()
 		{
-			((MvxRadioGroup)Target).CheckedChange += RadioGroupCheckedChange;
+			((MvxRadioGroup)Target).SelectedItemChanged += RadioGroupSelectedItemChanged;
 		}
 
-		void RadioGroupCheckedChange(object sender, RadioGroup.CheckedChangeEventArgs e)
+		void RadioGroupSelectedItemChanged(object sender, EventArgs e)
 		{
-			var radioGroup = (MvxRadioGroup)Target;
-			for (int i = 0; i < radioGroup.ChildCount; i++)
-			{
-				var child = radioGroup.GetChildAt(i);
-				if (FindRadioButton(child)?.Id == e.CheckedId)
-				{
-					FireValueChanged(OptionOf(child));
-					return;
-				}
-			}
-		}
-
-		internal static RadioButton FindRadioButton(View view)
-		{
-			if (view is RadioButton button)
-				return button;
-			if (view is ViewGroup group)
-			{
-				for (int i = 0; i < group.ChildCount; i++)
-				{
-					var found = FindRadioButton(group.GetChildAt(i));
-					if (found != null)
-						return found;
-				}
-			}
-			return null;
-		}
-
-		static object OptionOf(View child)
-		{
-			return (child as IMvxDataConsumer)?.DataContext;
+			FireValueChanged(((MvxRadioGroup)Target).SelectedItem);
 		}
 
 		protected override void Dispose(bool isDisposing)
 		{
 			if (isDisposing && Target is MvxRadioGroup radioGroup)
-				radioGroup.CheckedChange -= RadioGroupCheckedChange;
+				radioGroup.SelectedItemChanged -= RadioGroupSelectedItemChanged;
 			base.Dispose(isDisposing);
 		}
 

@@ -1,16 +1,13 @@
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
-using Cirrious.CrossCore;
-using Cirrious.MvvmCross.Droid.Platform;
-using Cirrious.MvvmCross.ViewModels;
 
 namespace Chat.Droid
 {
 	/// <summary>
 	/// The launcher, also started by BaseActivity when a screen is re-created after the process was
-	/// killed: it runs Setup once a process and then lets the app's start show its first screen.
-	/// No history, so Back never returns to it.
+	/// killed: Setup sets the framework up once a process and then lets the app's start show its
+	/// first screen. No history, so Back never returns to it.
 	/// </summary>
 	[Activity(MainLauncher = true, NoHistory = true, Label = "@string/app_name",
 		ScreenOrientation = ScreenOrientation.Portrait)]
@@ -20,8 +17,7 @@ namespace Chat.Droid
 		{
 			base.OnCreate(bundle);
 
-			MvxAndroidSetupSingleton.EnsureSingletonAvailable(ApplicationContext).EnsureInitialized();
-			Mvx.Resolve<IMvxAppStart>().Start();
+			new Setup(ApplicationContext).Initialize();
 		}
 	}
 }

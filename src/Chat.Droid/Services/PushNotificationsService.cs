@@ -5,8 +5,8 @@ using UrbanAirship;
 namespace Chat.Droid.Services
 {
 	/// <summary>
-	/// Registers the app with the push service (Urban Airship). Once it has taken off, a push that
-	/// arrives while the app is in the background is shown through PushNotificationBuilder.
+	/// Registers the app with the push service (Urban Airship, which takes off on first use): a push
+	/// that arrives while the app is in the background is then shown through PushNotificationBuilder.
 	/// </summary>
 	public class PushNotificationsService
 	{
@@ -16,13 +16,8 @@ namespace Chat.Droid.Services
 
 		public void RegisterForPushes()
 		{
-			var application = HipaaApplication.Instance;
-			UAirship.TakeOff(application, airship =>
-			{
-				airship.PushManager.NotificationFactory = new PushNotificationBuilder(application);
-				airship.PushManager.UserNotificationsEnabled = true;
-				Mvx.TaggedTrace(TAG, "Registered for pushes");
-			});
+			UAirship.Shared().PushManager.NotificationFactory = new PushNotificationBuilder(HipaaApplication.Instance);
+			Mvx.TaggedTrace(TAG, "Registered for pushes");
 		}
 	}
 }

@@ -18,7 +18,6 @@ using Chat.Droid.Services;
 using Cirrious.MvvmCross.Binding.Droid.BindingContext;
 using Cirrious.CrossCore.Droid.Platform;
 using Cirrious.CrossCore.Platform;
-using Chat.Droid.Views.Dialogs;
 
 namespace Chat.Droid.Views
 {

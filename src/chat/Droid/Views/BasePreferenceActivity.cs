@@ -1,4 +1,5 @@
 using Android.Views;
+using Cirrious.MvvmCross.Droid.Views;
 
 namespace Chat.Droid.Views
 {

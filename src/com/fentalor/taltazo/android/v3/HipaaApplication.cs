@@ -4,6 +4,7 @@ using Android.Runtime;
 using Chat.Core;
 using Chat.Core.Helpers;
 using Chat.Core.Helpers.Telemetry;
+using Chat.Droid;
 using Chat.Droid.Helpers;
 using Android.OS;
 
