@@ -6,6 +6,7 @@ namespace Chat.Core.Model
     {
         public string Name { get; set; }
         public int UserId { get; set; }
+        public string AvatarUrl { get; set; }
 
         /// <summary>False for a person of the address book who has no account yet.</summary>
         public bool IsRegisteredUser { get; set; }
@@ -17,6 +18,8 @@ namespace Chat.Core.Model
     /// <summary>A row of the organisation's directory.</summary>
     public abstract class DirectoryEntry
     {
+        public string Name { get; set; }
+
         public virtual bool IsGroup() => false;
         public virtual bool IsContact() => false;
     }
@@ -36,6 +39,9 @@ namespace Chat.Core.Model
         public int SmId { get; set; }
 
         public bool IsRegisteredUser { get; set; }
+
+        /// <summary>Picked to start a chat with.</summary>
+        public bool IsSelected { get; set; }
 
         public override bool IsContact() => true;
     }

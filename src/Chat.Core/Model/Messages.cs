@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using Chat.Core.Enums;
 using Cirrious.MvvmCross.ViewModels;
 
 namespace Chat.Core.Model
@@ -9,13 +12,17 @@ namespace Chat.Core.Model
     public class Message : MvxNotifyPropertyChanged
     {
         string _url;
+        MessageStatus _status;
 
         public string Id { get; set; }
         public int Sender { get; set; }
+        public string SenderName { get; set; }
+        public string SenderAvatarUrl { get; set; }
         public ContentType ContentType { get; set; }
         public string DisplayBody { get; set; }
+        public DateTime Time { get; set; }
 
-        /// <summary>Where the message's file is kept; null until it is downloaded.</summary>
+        /// <summary>Where the message's file is kept (a file-store path); null until it is downloaded.</summary>
         public string Url
         {
             get => _url;
@@ -26,17 +33,35 @@ namespace Chat.Core.Model
             }
         }
 
+        public MessageStatus Status
+        {
+            get => _status;
+            set
+            {
+                _status = value;
+                RaisePropertyChanged(nameof(Status));
+                RaisePropertyChanged(nameof(StatusText));
+            }
+        }
+
+        /// <summary>The receipt line: the status and the time, e.g. "Read 14:05".</summary>
+        public string StatusText => $"{Status} {Time:HH:mm}";
+
         /// <summary>The contact an away message escalates to.</summary>
         public Contact EscalationContact { get; set; }
 
         public bool IsNotification { get; set; }
         public bool NotificationRequiresConfirmation { get; set; }
         public NotificationData Notification { get; set; }
+        public List<AttachmentData> Attachments { get; set; }
     }
 
     /// <summary>A notification's own data as the server sends it.</summary>
     public class NotificationData
     {
+        /// <summary>A poll's options.</summary>
+        public List<string> options { get; set; }
+
         /// <summary>The option the user chose in a poll.</summary>
         public string confirmed_option { get; set; }
     }
@@ -59,6 +84,7 @@ namespace Chat.Core.Model
     {
         string _url;
 
+        public string Name { get; set; }
         public bool IsAudio { get; set; }
         public bool IsVoiceRecording { get; set; }
         public bool IsImage { get; set; }
@@ -67,7 +93,7 @@ namespace Chat.Core.Model
         /// <summary>Set once the file turned out not to play.</summary>
         public bool IsInvalid { get; private set; }
 
-        /// <summary>Where the file is kept; null until it is downloaded.</summary>
+        /// <summary>Where the file is kept (a file-store path); null until it is downloaded.</summary>
         public string Url
         {
             get => _url;
@@ -89,5 +115,11 @@ namespace Chat.Core.Model
     public class LastThread
     {
         public ThreadType ThreadType { get; set; }
+        public string Title { get; set; }
+        public string AvatarUrl { get; set; }
+        public string LastMessageText { get; set; }
+        public string LastMessageTime { get; set; }
+        public int UnreadCount { get; set; }
+        public bool HasUnread => UnreadCount > 0;
     }
 }

@@ -3,9 +3,13 @@ using Cirrious.MvvmCross.ViewModels;
 
 namespace Chat.Core.ViewModels
 {
-    /// <summary>An audio or video call: its controls and the views the streams show in.</summary>
+    /// <summary>An audio or video call: who, its state, its controls and the views the streams show in.</summary>
     public class CallViewModel : BaseViewModel
     {
+        string _groupName;
+        string _groupAvatarUrl;
+        string _callStatus;
+        bool _callEnded;
         bool _isSpeakerEnabled;
         bool _isAudioPublishingEnabled = true;
         bool _isVideoPublishingEnabled;
@@ -14,8 +18,16 @@ namespace Chat.Core.ViewModels
 
         public CallViewModel()
         {
+            ToggleSpeakerCommand = new MvxCommand(() => IsSpeakerEnabled = !IsSpeakerEnabled);
+            ToggleMuteCommand = new MvxCommand(() => IsAudioPublishingEnabled = !IsAudioPublishingEnabled);
+            ToggleVideoCommand = new MvxCommand(() => IsVideoPublishingEnabled = !IsVideoPublishingEnabled);
             CancelCall = new MvxCommand<bool>(byUser => throw new NotImplementedException());
         }
+
+        public string GroupName { get => _groupName; set => SetProperty(ref _groupName, value); }
+        public string GroupAvatarUrl { get => _groupAvatarUrl; set => SetProperty(ref _groupAvatarUrl, value); }
+        public string CallStatus { get => _callStatus; set => SetProperty(ref _callStatus, value); }
+        public bool CallEnded { get => _callEnded; set => SetProperty(ref _callEnded, value); }
 
         public bool IsSpeakerEnabled { get => _isSpeakerEnabled; set => SetProperty(ref _isSpeakerEnabled, value); }
         public bool IsAudioPublishingEnabled { get => _isAudioPublishingEnabled; set => SetProperty(ref _isAudioPublishingEnabled, value); }
@@ -31,8 +43,15 @@ namespace Chat.Core.ViewModels
         /// <summary>The view the user's own stream shows in.</summary>
         public object SecondaryStreamContainer { get; set; }
 
+        public IMvxCommand ToggleSpeakerCommand { get; }
+        public IMvxCommand ToggleMuteCommand { get; }
+        public IMvxCommand ToggleVideoCommand { get; }
+
         /// <summary>Hangs up.</summary>
         public IMvxCommand CancelCall { get; }
+
+        /// <summary>Leaves the ended call's screen.</summary>
+        public IMvxCommand CloseCommand => NavigateBack;
 
         /// <summary>Puts the streams into the containers and the controls in line with the call.</summary>
         public void UpdateStreamingControls()

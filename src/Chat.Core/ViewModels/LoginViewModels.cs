@@ -14,12 +14,20 @@ namespace Chat.Core.ViewModels
         string _logToken;
         LoginScreenType _screenType;
         string _ssoOrganizationName;
+        string _email;
+        string _password;
 
         public LoginViewModel()
         {
             SwitchEnvironmentCommand = new MvxCommand<string>(id => Settings.EnvironmentId = id, id => Environments.GetEnvironment(id) != null);
+            LoginCommand = new MvxCommand(() => throw new NotImplementedException());
+            SsoLoginCommand = new MvxCommand(() => throw new NotImplementedException());
+            ShowRegistrationCommand = new MvxCommand(() => ShowViewModel<RegistrationViewModel>());
+            ShowForgotPasswordCommand = new MvxCommand(() => ShowViewModel<ForgotPasswordViewModel>());
         }
 
+        public string Email { get => _email; set => SetProperty(ref _email, value); }
+        public string Password { get => _password; set => SetProperty(ref _password, value); }
         public bool InProgress { get => _inProgress; set => SetProperty(ref _inProgress, value); }
         public string LogToken { get => _logToken; set => SetProperty(ref _logToken, value); }
         public LoginScreenType ScreenType { get => _screenType; set => SetProperty(ref _screenType, value); }
@@ -29,6 +37,14 @@ namespace Chat.Core.ViewModels
 
         /// <summary>Takes an environment's id.</summary>
         public IMvxCommand SwitchEnvironmentCommand { get; }
+
+        public IMvxCommand LoginCommand { get; }
+
+        /// <summary>Signs in through the organisation's page (AuthSSOView).</summary>
+        public IMvxCommand SsoLoginCommand { get; }
+
+        public IMvxCommand ShowRegistrationCommand { get; }
+        public IMvxCommand ShowForgotPasswordCommand { get; }
 
         /// <summary>Sends the log; LogToken then names it.</summary>
         public async Task UploadLog()
@@ -41,15 +57,48 @@ namespace Chat.Core.ViewModels
     public class RegistrationViewModel : BaseViewModel
     {
         bool _inProgress;
+        string _firstName;
+        string _lastName;
+        string _email;
+        string _password;
+        string _confirmPassword;
+        bool _termsAccepted;
+
+        public RegistrationViewModel()
+        {
+            ShowTermsCommand = new MvxCommand(() => throw new NotImplementedException());
+            RegisterCommand = new MvxCommand(() => throw new NotImplementedException());
+        }
 
         public bool InProgress { get => _inProgress; set => SetProperty(ref _inProgress, value); }
+        public string FirstName { get => _firstName; set => SetProperty(ref _firstName, value); }
+        public string LastName { get => _lastName; set => SetProperty(ref _lastName, value); }
+        public string Email { get => _email; set => SetProperty(ref _email, value); }
+        public string Password { get => _password; set => SetProperty(ref _password, value); }
+        public string ConfirmPassword { get => _confirmPassword; set => SetProperty(ref _confirmPassword, value); }
+        public bool TermsAccepted { get => _termsAccepted; set => SetProperty(ref _termsAccepted, value); }
+
+        /// <summary>Shows the terms in the app's web view.</summary>
+        public IMvxCommand ShowTermsCommand { get; }
+
+        public IMvxCommand RegisterCommand { get; }
     }
 
     public class ForgotPasswordViewModel : BaseViewModel
     {
         bool _inProgress;
+        string _email;
+
+        public ForgotPasswordViewModel()
+        {
+            ResetPasswordCommand = new MvxCommand(() => throw new NotImplementedException());
+        }
 
         public bool InProgress { get => _inProgress; set => SetProperty(ref _inProgress, value); }
+        public string Email { get => _email; set => SetProperty(ref _email, value); }
+
+        /// <summary>Asks the server to mail a way to set a new password.</summary>
+        public IMvxCommand ResetPasswordCommand { get; }
     }
 
     /// <summary>
