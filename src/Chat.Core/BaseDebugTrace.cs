@@ -6,8 +6,8 @@ using Cirrious.CrossCore.Platform;
 namespace Chat.Core
 {
     /// <summary>
-    /// The app's trace: each line is kept in the log that ReadLog gives (its last 256 KB, for log
-    /// uploads and crash reports) and written to the debug output.
+    /// The app's trace: each line goes to the debug output and to the log that ReadLog gives for
+    /// log uploads and crash reports; past 256 KB the log keeps its newer half.
     /// </summary>
     public class BaseDebugTrace : IMvxTrace
     {
