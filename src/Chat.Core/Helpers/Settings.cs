@@ -15,6 +15,7 @@ namespace Chat.Core.Helpers
     public static class Settings
     {
         const string FileName = "settings.json";
+        const string DefaultAgoraAppId = "YOUR_AGORA_APP_ID";
         static readonly object SyncRoot = new object();
         static JObject _values;
 
@@ -39,7 +40,9 @@ namespace Chat.Core.Helpers
         /// <summary>The signed-in user's profile; an empty one when nobody is signed in.</summary>
         public static UserProfile LoggedUser { get => Get<UserProfile>() ?? new UserProfile(); set => Set(value); }
 
-        public static string AgoraAppId { get => Get<string>(); set => Set(value); }
+        /// <summary>The app's Agora id: the one kept, else the app's own (which the engine needs at setup).</summary>
+        public static string AgoraAppId { get => Get<string>() ?? DefaultAgoraAppId; set => Set(value); }
+
         public static string AgoraAppCert { get => Get<string>(); set => Set(value); }
 
         /// <summary>Shown once the help screen's version entry was tapped often enough.</summary>
