@@ -13,6 +13,7 @@ using Cirrious.CrossCore.Droid;
 using Cirrious.CrossCore;
 using Chat.Core.ViewModels;
 using Android.Util;
+using Chat.Core.Enums;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.Binding.BindingContext;
 using Cirrious.MvvmCross.Binding.Droid.BindingContext;
