@@ -111,6 +111,7 @@ namespace Chat.Core.ViewModels
             CallConference = new MvxCommand<Message>(message => throw new NotImplementedException());
             ShowImage = new MvxCommand<AttachmentData>(attachment => throw new NotImplementedException());
             ShowFile = new MvxCommand<AttachmentData>(attachment => throw new NotImplementedException());
+            LoadPreviousMessagesCommand = new MvxCommand(() => throw new NotImplementedException());
         }
 
         public string GroupName { get => _groupName; set => SetProperty(ref _groupName, value); }
@@ -121,6 +122,7 @@ namespace Chat.Core.ViewModels
         public IMvxCommand CallConference { get; }
         public IMvxCommand ShowImage { get; }
         public IMvxCommand ShowFile { get; }
+        public IMvxCommand LoadPreviousMessagesCommand { get; }
     }
 
     /// <summary>A group's members, name and picture.</summary>

@@ -45,7 +45,8 @@ namespace chat.Tests.App
             }
             Environment.SetEnvironmentVariable("DRANENEX_SERVER_URL", url);
             Environment.SetEnvironmentVariable("PUSH_SERVICE_URL", url);
-            Host = global::Device.Device.Boot(DeviceDir = NewDir());
+            Environment.SetEnvironmentVariable("TALTAZO_SERVER_URL", url);
+            Host = global::Device.Device.Boot(DeviceDir = NewDir(), oldVersion: OldVersion);
         }
 
         /// <summary>
@@ -53,6 +54,11 @@ namespace chat.Tests.App
         /// </summary>
         protected string LastCode(string address) =>
             Server.Services.GetRequiredService<Outbox>().Messages.Last(m => m.Address == address).Code;
+
+        /// <summary>
+        /// Whether the phone runs the other version of the program (MvvmCross) instead of DraneNex.
+        /// </summary>
+        protected virtual bool OldVersion => false;
 
         /// <summary>
         /// The data folder of the phone in use.
@@ -73,7 +79,7 @@ namespace chat.Tests.App
         protected void Reboot(string dir = null)
         {
             Host.Dispose();
-            Host = global::Device.Device.Boot(DeviceDir = dir ?? DeviceDir);
+            Host = global::Device.Device.Boot(DeviceDir = dir ?? DeviceDir, oldVersion: OldVersion);
         }
 
         /// <summary>

@@ -18,6 +18,7 @@ using Chat.Droid.Services;
 using Cirrious.MvvmCross.Binding.Droid.BindingContext;
 using Cirrious.CrossCore.Droid.Platform;
 using Cirrious.CrossCore.Platform;
+using Chat.Droid.Views.Dialogs;
 
 namespace Chat.Droid.Views
 {
