@@ -23,7 +23,7 @@ namespace Server
     }
 
     /// <summary>
-    /// Runs PUT /blob/{id} and GET /blob/{id} for a signed-in user (header Authorization: the
+    /// Runs PUT, GET and DELETE /blob/{id} for a signed-in user (header Authorization: the
     /// session token). The bytes are ciphertext the client made; the server never opens them. A
     /// blob that would take the user past the plan's storage is refused.
     /// </summary>
@@ -58,6 +58,20 @@ namespace Server
                 return Results.Text("{}", "application/json");
             });
         }
+
+        /// <summary>
+        /// Frees the user's own blob (the plan's storage counts it no longer).
+        /// </summary>
+        public IResult Delete(string id, HttpRequest request) => Run(id, request, email =>
+        {
+            if (db.Find<Blob>(id)?.Owner != email)
+            {
+                return Error(404, "unknown_blob", "There is no blob of yours with this id.");
+            }
+            File.Delete(Path.Combine(dir, id));
+            db.Delete<Blob>(id);
+            return Results.Text("{}", "application/json");
+        });
 
         public IResult Get(string id, HttpRequest request) => Run(id, request, email =>
             db.Find<Blob>(id) == null

@@ -168,6 +168,8 @@ namespace Server
 
             invite.Response = response;
             db.Update(invite);
+            // Answered: its popup no longer waits for the user's other phones.
+            db.Execute("delete from Event where Owner = ? and EntityType = ? and EntityId = ?", invite.Email, PopupEntity, invite.Domain);
             return new JsonObject();
         }
 
@@ -199,7 +201,7 @@ namespace Server
             var invite = PendingEnterpriseInvite(email, domain) ?? new EnterpriseInvite { Id = Guid.NewGuid().ToString(), Email = email, Domain = domain };
             invite.CompanyName = Str(b, "companyName");
             MailCode(invite);
-            Append(email, PopupEntity, "enterpriseInvite", new JsonObject { ["kind"] = "enterpriseInvite", ["domain"] = domain, ["companyName"] = invite.CompanyName });
+            Append(email, PopupEntity, domain, new JsonObject { ["kind"] = "enterpriseInvite", ["domain"] = domain, ["companyName"] = invite.CompanyName });
             return new JsonObject();
         }
 
@@ -257,6 +259,7 @@ namespace Server
             {
                 ["id"] = entry.Id, ["name"] = entry.Name, ["email"] = entry.Email, ["phone"] = entry.Phone, ["status"] = entry.Status,
                 ["userId"] = other?.Id ?? 0, ["publicKey"] = shown?.PublicKey, ["profileName"] = shown?.FullName,
+                ["statusMessage"] = shown?.StatusMessage,
                 ["enterprise"] = domain != null && other?.EnterpriseDomain == domain, ["deleted"] = deleted,
             }, entry.Id);
         }

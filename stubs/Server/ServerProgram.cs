@@ -18,7 +18,7 @@ using Microsoft.Extensions.Logging;
 namespace Server
 {
     /// <summary>
-    /// Serves POST /command/{name}, PUT and GET /blob/{id}, GET /sso/{domain}/login, GET /push/{token} and POST /admin/{name} over plain HTTP.
+    /// Serves POST /command/{name}, PUT, GET and DELETE /blob/{id}, GET /sso/{domain}/login, GET /push/{token} and POST /admin/{name} over plain HTTP.
     /// Options: --urls URLS, --data DIR (holds server.db and blobs/), --min-version V, --play-key KEY (the store's public key),
     /// --storage BYTES (the trial's blob storage).
     /// </summary>
@@ -87,6 +87,7 @@ namespace Server
             app.MapPost("/admin/{name}", (string name, HttpRequest request, AccountCommands commands) => Answer(name, true, request, commands));
             app.MapPut("/blob/{id}", (string id, HttpRequest request, BlobCommands blobs) => blobs.Put(id, request));
             app.MapGet("/blob/{id}", (string id, HttpRequest request, BlobCommands blobs) => blobs.Get(id, request));
+            app.MapDelete("/blob/{id}", (string id, HttpRequest request, BlobCommands blobs) => blobs.Delete(id, request));
             app.MapGet("/sso/{domain}/login", (string domain, Sso sso) => sso.LoginPage(domain));
             app.MapGet("/gif/{file}", (string file) => AccountCommands.Gif(file));
             app.MapGet("/push/{token}", (string token, AccountCommands commands) => Results.Text(commands.FetchPushes(token).ToJsonString(), "application/json"));

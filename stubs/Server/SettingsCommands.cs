@@ -33,7 +33,7 @@ namespace Server
 
         /// <summary>
         /// Without a code: e-mails one to the new address (the password's verifier must match). With
-        /// the code: the account, its sessions, devices, contacts, invitations and events move to
+        /// the code: the account, its sessions, devices, contacts, invitations, events and blobs move to
         /// the new email, which is verified.
         /// </summary>
         private JsonObject ChangeEmail(JsonObject b)
@@ -79,6 +79,7 @@ namespace Server
             db.Execute("update ContactEntry set Email = ? where Email = ?", email, old);
             db.Execute("update EnterpriseInvite set Email = ? where Email = ?", email, old);
             db.Execute("update Event set Owner = ? where Owner = ?", email, old);
+            db.Execute("update Blob set Owner = ? where Owner = ?", email, old);
             db.Execute("update Session set Email = ?, Code = null, CodePhone = null where Email = ?", email, old);
             db.Execute("delete from Pending where Email = ?", old);
             ProfileChanged(account);

@@ -744,11 +744,13 @@ namespace CalraRen.Chat
         }
 
         /// <summary>
-        /// Invites the address-book contact; gives the new contact's id.
+        /// Invites the address-book contact; gives the id of the contact of that email, new or (as
+        /// the server keeps it) the one the user has.
         /// </summary>
         public string Invite(NativeContact contact)
         {
-            var id = Guid.NewGuid().ToString("N");
+            var id = (contact.Email == null ? null : sync.Storage.GetContactIdByEmailHash(EvdavanCrypto.HashSha256(contact.Email.ToLowerInvariant())))
+                     ?? Guid.NewGuid().ToString("N");
             Invite(contact.Email, contact.FullName, contact.Phone, id).ContinueWith(x => Log.Error(x.Exception), TaskContinuationOptions.OnlyOnFaulted);
             return id;
         }

@@ -346,7 +346,7 @@ namespace CalraRen.Chat
                         return (type, null);
                     }
                     Storage.UpdateContact(new EntityUpdate(contactId, new Dictionary<string, string> {["ProfileName"] = profile.Value<string>("fullName"),
-                        ["PictureUri"] = profile.Value<string>("picture")}));
+                        ["PictureUri"] = profile.Value<string>("picture"), ["StatusMessage"] = profile.Value<string>("status")}));
                     return (EntityType.Contact, new ItemUpdate(UpdateType.Update, contactId));
                 case EntityType.Contact:
                     return (type, ApplyContact(JObject.Parse(data)));
@@ -406,6 +406,7 @@ namespace CalraRen.Chat
                 UserId = data.Value<int>("userId"),
                 PublicKey = data.Value<string>("publicKey"),
                 ProfileName = data.Value<string>("profileName"),
+                StatusMessage = data.Value<string>("statusMessage"),
                 IsEnterpriseContact = data.Value<bool>("enterprise")
             };
             if (Storage.GetContact(id) == null)

@@ -59,6 +59,18 @@ namespace chat.Tests.App
             WaitFor("\"Hi Ann\"");
         }
 
+        [Fact]
+        public void ATextLeftUnsentIsTheDraftOnTheChatTab()
+        {
+            OpenConversationWith("Bob Reed");
+            Host.TypeText("et_message", "See you at six");
+            Host.Back();
+            Host.SelectItem("vpMainContent", 0);
+            Assert.Contains("\"Draft\"", WaitFor("\"See you at six\""));
+            Host.Tap("Bob Reed");
+            Assert.Contains("EditText #et_message \"See you at six\"", WaitFor("ConversationActivity"));
+        }
+
         /// <summary>
         /// A small picture in the device's folder, for the picker to hand over.
         /// </summary>

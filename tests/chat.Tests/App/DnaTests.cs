@@ -33,6 +33,13 @@ namespace chat.Tests.App
             Host.SelectMenuItem("nav_dna");
             WaitFor("switchView");
             Host.Tap("switchView");
+            Assert.Equal("ok", global::Device.Device.Run(Host, "finger bad"));
+            WaitFor("Fingerprint sign-in stays off.");
+            Host.PressDialogButton("OK");
+            Host.SelectMenuItem("nav_home");
+            Host.SelectMenuItem("nav_dna");
+            Assert.Contains("Switch #switchView unchecked", WaitFor("switchView"));
+            Host.Tap("switchView");
             Assert.Equal("ok", global::Device.Device.Run(Host, "finger ok"));
             Host.SelectMenuItem("nav_logout");
             WaitFor("ivFingerprint");

@@ -101,7 +101,8 @@ namespace chat.Tests.App
             Host.PressDialogButton("positive");
             Host.Back();
             Assert.DoesNotContain("      [2]\n", WaitFor("MainActivity"));
-            Assert.Single(ChatApp.Instance.Sync.Storage.GetAllGalleryItems());
+            var left = ChatApp.Instance.Sync.Storage.GetAllGalleryItems().Single();
+            WaitFor($"\"{CalraRen.Chat.Model.ChatLicense.FormatBytes(ChatApp.Instance.ExternalStorage.Download(left.Id).Result.Length)} of ");
         }
 
         [Fact]

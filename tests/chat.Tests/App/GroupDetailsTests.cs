@@ -19,8 +19,10 @@ namespace chat.Tests.App
             SignIn("ann@example.com", Password);
         }
 
-        [Fact]
-        public void AMemberRemovedOnTheGroupDetailsNoLongerHasTheConversation()
+        /// <summary>
+        /// Ann starts a group with Bob and Cy from the Chat tab's button.
+        /// </summary>
+        private void StartGroup()
         {
             Host.Tap("new_fab_main");
             WaitFor("\"Cy Moss\"");
@@ -30,6 +32,12 @@ namespace chat.Tests.App
             WaitFor("#android:text1 \"2\"");
             Host.SelectMenuItem("miDone");
             WaitFor(Conversation);
+        }
+
+        [Fact]
+        public void AMemberRemovedOnTheGroupDetailsNoLongerHasTheConversation()
+        {
+            StartGroup();
             // The group's row on the Chat tab shows, with a picture of its own.
             Host.Back();
             Host.Tap("Bob Reed, Cy Moss");
@@ -51,6 +59,25 @@ namespace chat.Tests.App
             WaitFor("\"Ann Lee\"");
             Host.SelectItem("vpMainContent", 0);
             WaitFor("Start a conversation.");
+        }
+
+        [Fact]
+        public void TheProfileOfAMemberWhoIsNoContactOpensFromTheGroupDetails()
+        {
+            StartGroup();
+            Host.Back();
+            Host.SelectMenuItem("nav_logout");
+            SignIn("cy@example.com", Password);
+            Host.Tap("Bob Reed, Ann Lee");
+            WaitFor(Conversation);
+            Host.SelectMenuItem("action_details");
+            WaitFor("\"Bob Reed\"");
+            // Cy invites Bob, whose row then has its menu (it comes first).
+            Host.Tap("tvInvite");
+            WaitFor("Invite Sent");
+            Host.Tap("ivMore");
+            Host.PressDialogButton("View Profile");
+            Assert.Contains("\"bob@example.com\"", WaitFor("ViewProfileActivity"));
         }
 
         [Fact]

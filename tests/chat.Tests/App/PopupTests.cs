@@ -42,6 +42,14 @@ namespace chat.Tests.App
             Host.Tap("Join");
             WaitFor("activity chat.Droid.App.Main.MainActivity");
             Assert.Equal(LicenseStatus.Paid, ChatApp.Instance.LicenseManager.License.Status);
+
+            // Ann's second phone does not ask again.
+            NewDevice();
+            Step("Welcome Back", ("etEmail", "ann@example.com"));
+            Step("Verification", ("etPassword", Password));
+            Step("\"Start a conversation.\"", ("etVerificationCode", LastCode("+15550001111")));
+            Host.Wait(1000);
+            Assert.DoesNotContain("Join Acme", Host.DescribeScreen());
         }
 
         [Fact]

@@ -13,9 +13,11 @@ namespace chat.Tests.App
     {
         private const string Password = "correct horse 42";
 
+        private readonly CalraRen.Chat.Model.Account ann;
+
         public ProfileTests()
         {
-            CreateAccount("ann@example.com", Password);
+            ann = CreateAccount("ann@example.com", Password);
         }
 
         private void OpenAccount()
@@ -28,8 +30,9 @@ namespace chat.Tests.App
         }
 
         [Fact]
-        public void ANameAndStatusSavedShowInTheDrawer()
+        public void ANameAndStatusSavedShowInTheDrawerAndOnAContactsProfile()
         {
+            MakeContacts(ann, CreateAccount("bob@example.com", Password, "+15550002222", "Bob Reed"));
             OpenAccount();
             Host.TypeText("etUsername", "Ann Brook");
             Host.TypeText("etStatusMessage", "On leave");
@@ -37,6 +40,14 @@ namespace chat.Tests.App
             WaitFor("activity chat.Droid.App.Main.MainActivity");
             Host.SelectMenuItem("home");
             Assert.Contains("\"On leave\"", WaitFor("EditText #all_uis_full_name \"Ann Brook\""));
+
+            Host.SelectMenuItem("nav_logout");
+            SignIn("bob@example.com", Password);
+            Host.SelectItem("vpMainContent", 1);
+            WaitFor("\"Ann Brook\"");
+            Host.Tap("iv_more");
+            Host.PressDialogButton("View Profile");
+            Assert.Contains("TextView #tv_status \"\"On leave\"\"", WaitFor("ViewProfileActivity"));
         }
 
         [Fact]

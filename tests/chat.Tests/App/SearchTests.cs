@@ -42,6 +42,18 @@ namespace chat.Tests.App
         }
 
         [Fact]
+        public void APhoneContactsResultOpensTheConversationWithThatContact()
+        {
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DeviceDir, "contacts.json"),
+                "[{\"id\": \"7\", \"name\": \"Bobby Reed\", \"email\": \"bob@example.com\", \"phone\": \"+15550002222\"}]");
+            Host.SelectMenuItem("menu_search_action");
+            WaitFor("SearchActivity");
+            Host.TypeText("android:search_src_text", "Bobby");
+            Host.Tap("Bobby Reed");
+            Assert.Contains("#android:text1 \"Bob Reed\"", WaitFor(Conversation));
+        }
+
+        [Fact]
         public void TwoContactsChosenFromTheChatButtonStartAGroupConversation()
         {
             Host.Tap("new_fab_main");

@@ -122,6 +122,7 @@ namespace chat.Tests.App
         [Fact]
         public void ANewEmailTakesTheCodeSentToItAndSignsIn()
         {
+            ChatApp.Instance.ExternalStorage.Upload("photo", new byte[100]).Wait();
             TapRow(6, "input_new_email");
             Host.TypeText("input_master_password", Password);
             Host.TypeText("input_new_email", "ann@mail.example");
@@ -134,21 +135,20 @@ namespace chat.Tests.App
 
             SignInAgain("ann@mail.example", Password);
             Assert.Contains("\"ann@mail.example\"", OpenSettings());
+            Assert.Equal("100 B", ChatApp.Instance.LicenseManager.License.UsedStorageString);
         }
 
         [Fact]
         public void ANewPhoneTakesTheCodeTextedToIt()
         {
             TapRow(7, "et_chm_new_phonenumber");
-            Host.TypeText("et_chm_new_phonenumber", "555 000 9999");
+            Host.SelectItem("sp_chm_region", 2);
+            Host.TypeText("et_chm_new_phonenumber", "07700 900123");
             Host.Tap("ll_next");
             WaitFor("et_chm_code");
-            Host.TypeText("et_chm_code", LastCode("+15550009999"));
+            Host.TypeText("et_chm_code", LastCode("+447700900123"));
             Host.Tap("ll_next");
-            WaitFor("\"Auto Logout\"");
-
-            SignInAgain("ann@example.com", Password);
-            Assert.Contains("\"+15550009999\"", OpenSettings());
+            Assert.Contains("\"+447700900123\"", WaitFor("\"Auto Logout\""));
         }
 
         [Fact]

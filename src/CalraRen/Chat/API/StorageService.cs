@@ -32,10 +32,15 @@ namespace CalraRen.Chat.API
         /// The bytes stored under the id.
         /// </summary>
         Task<byte[]> Download(string blobId);
+
+        /// <summary>
+        /// Frees the user's blob of the id.
+        /// </summary>
+        Task Delete(string blobId);
     }
 
     /// <summary>
-    /// Blob storage on the account server: PUT and GET {server}/blob/{id} with the session's
+    /// Blob storage on the account server: PUT, GET and DELETE {server}/blob/{id} with the session's
     /// token. A server that can't be reached ends in HttpRequestException, a refusal in
     /// EvdavanException, as EvdavanApp.Command does.
     /// </summary>
@@ -57,6 +62,11 @@ namespace CalraRen.Chat.API
         public Task<byte[]> Download(string blobId)
         {
             return Send(HttpMethod.Get, blobId, null);
+        }
+
+        public Task Delete(string blobId)
+        {
+            return Send(HttpMethod.Delete, blobId, null);
         }
 
         private async Task<byte[]> Send(HttpMethod method, string blobId, HttpContent content)

@@ -114,6 +114,10 @@ namespace CalraRen.Chat.Model
         public string ProfileName { get; set; }
         public string PublicKey { get; set; }
         public string PictureUri { get; set; }
+        /// <summary>
+        /// The status the contact saved in their account (ContactStatusString is the invitation's state).
+        /// </summary>
+        public string StatusMessage { get; set; }
         public ContactStatus Status { get; set; }
         public DateTime StatusTimeStamp { get; set; }
         public int UserId { get; set; }

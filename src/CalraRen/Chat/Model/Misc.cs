@@ -270,11 +270,13 @@ namespace CalraRen.Chat.Model
         public string Caption => $"{Name} (+{RegionPrefix})";
 
         /// <summary>
-        /// The number with this region's dialling code, e.g. "+15550001234"; null when it has no digits.
+        /// The number with this region's dialling code, e.g. "+15550001234", without the national
+        /// trunk 0 (which Italy keeps); null when it has no digits.
         /// </summary>
         public string FullNumber(string number)
         {
             var digits = new string((number ?? "").Where(char.IsDigit).ToArray());
+            digits = digits.StartsWith("0") && CountryCode != "IT" ? digits.Substring(1) : digits;
             return digits.Length == 0 ? null : "+" + RegionPrefix + digits;
         }
 

@@ -25,6 +25,8 @@ namespace CalraRen.Chat.Storage
         public string PictureUri { get; set; }
         [JsonProperty(PropertyName = "G")]
         public string ProfileName { get; set; }
+        [JsonProperty(PropertyName = "S")]
+        public string StatusMessage { get; set; }
     }
 
     /// <summary>

@@ -575,7 +575,8 @@ namespace CalraRen.Chat.Storage
                 OrganizationName = contact.OrganizationName,
                 FullName = contact.FullName,
                 PictureUri = contact.PictureUri,
-                ProfileName = contact.ProfileName
+                ProfileName = contact.ProfileName,
+                StatusMessage = contact.StatusMessage
             };
             var storageContact = new DraneNexContact
             {
@@ -621,6 +622,7 @@ namespace CalraRen.Chat.Storage
                 PublicKey = contact.PublicKey,
                 PictureUri = ce.PictureUri,
                 ProfileName = ce.ProfileName,
+                StatusMessage = ce.StatusMessage,
                 UserId = contact.UserId,
                 IsEnterpriseContact = contact.IsEnterpriseContact
             };
@@ -647,6 +649,7 @@ namespace CalraRen.Chat.Storage
             update.UpdateField("Phone", x => contact.Phone = x);
             update.UpdateField("Email", x => contact.Email = x);
             update.UpdateField("PictureUri", x => contact.PictureUri = x);
+            update.UpdateField("StatusMessage", x => contact.StatusMessage = x);
 
             sqLiteDatabase.Database.Update(ContactModelToStorage(contact));
         }

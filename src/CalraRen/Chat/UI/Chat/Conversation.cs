@@ -225,9 +225,16 @@ namespace CalraRen.Chat.UI.Chat
             }
         }
 
+        /// <summary>
+        /// The text being written, kept as the conversation's draft until it is sent.
+        /// </summary>
         public string MessageText
         {
-            set => messageText = value;
+            set
+            {
+                messageText = value;
+                sync.Storage.SetMessageDraft(conversationId, value);
+            }
         }
 
         /// <summary>
@@ -288,7 +295,7 @@ namespace CalraRen.Chat.UI.Chat
         {
             var text = messageText?.Trim();
             var files = attachments.ToArray();
-            messageText = null;
+            MessageText = null;
             attachments.Clear();
             if (!string.IsNullOrEmpty(text))
             {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
+using CalraRen.Chat.Logging;
 using CalraRen.Chat.Model;
 using CalraRen.Chat.UI.Chat;
 using CalraRen.Chat.UI.Chat.Contacts;
@@ -78,6 +79,7 @@ namespace CalraRen.Chat.UI.Gallery
     /// </summary>
     public class GalleryVM : IGallery
     {
+        private static readonly Logger Log = new Logger(typeof(GalleryVM));
         private readonly SyncManager sync;
         private readonly LicenseManager licenseManager;
 
@@ -140,16 +142,27 @@ namespace CalraRen.Chat.UI.Gallery
         public void Delete(string itemId) => Delete(new[] {itemId});
 
         /// <summary>
-        /// Takes the items out of the gallery; a message's blob stays with its message.
+        /// Takes the items out of the gallery; a message's blob stays with its message, and the
+        /// blobs of the user's own uploads are freed on the server.
         /// </summary>
-        public void Delete(string[] itemIds)
+        public async void Delete(string[] itemIds)
         {
+            var uploads = itemIds.Select(sync.Storage.GetGalleryItem).Where(x => x != null && x.OrigMsgId == null).ToArray();
             foreach (var id in itemIds)
             {
                 sync.Storage.DeleteGalleryItem(id);
             }
             sync.ReportGalleryChanged(itemIds.Select(x => new ItemUpdate(UpdateType.Delete, x)));
             sync.SendGalleryItems(itemIds);
+            try
+            {
+                await Task.WhenAll(uploads.Select(x => ChatApp.Instance.ExternalStorage.Delete(x.Id)));
+                licenseManager.RefreshEvdavanLicense();
+            }
+            catch (Exception e)
+            {
+                Log.Error(e);
+            }
         }
 
         /// <summary>

@@ -124,6 +124,11 @@ namespace CalraRen.Chat.UI.Settings
 
         public SettingsItem[] SettingsItems => settingsItems ?? (settingsItems = CreateItems().ToArray());
 
+        /// <summary>
+        /// The rows are built again at the next read, after another screen changed the account.
+        /// </summary>
+        public void Refresh() => settingsItems = null;
+
         private IEnumerable<SettingsItem> CreateItems()
         {
             var email = accountManager.CurrentAccount?.Email;

@@ -95,7 +95,9 @@ namespace chat.Droid.App.Conversation
                 return;
             }
 
-            vm = ViewModelFactory.CreateConversationVM(Intent.GetStringExtra("conversationId"));
+            // Search starts it for contacts instead: their conversation, as a tap on a contact opens it.
+            vm = ViewModelFactory.CreateConversationVM(Intent.GetStringExtra("conversationId") ?? (Intent.GetStringArrayExtra("newParticipants") is string[] ids
+                ? ChatApp.Instance.ContactsManager.GetConversationFor(ids) : null));
             var conversation = vm.Conversation;
             if (conversation == null)
             {
@@ -112,6 +114,7 @@ namespace chat.Droid.App.Conversation
             rvMessages.SetAdapter(messagesAdapter);
 
             etMessage = FindViewById<EditText>(Resource.Id.et_message);
+            etMessage.Text = conversation.Draft;
             FindViewById(Resource.Id.iv_send).Click += (sender, args) =>
             {
                 vm.MessageText = etMessage.Text;
@@ -282,6 +285,18 @@ namespace chat.Droid.App.Conversation
         {
             base.OnResume();
             IsOpeningAttachment = false;
+        }
+
+        /// <summary>
+        /// What is written and not sent stays as the conversation's draft.
+        /// </summary>
+        protected override void OnPause()
+        {
+            if (etMessage != null)
+            {
+                vm.MessageText = etMessage.Text;
+            }
+            base.OnPause();
         }
 
         protected override void OnStop()

@@ -196,13 +196,13 @@ namespace chat.Droid.App.ViewProfile
 
             var tvStatus = FindViewById<TextView>(Resource.Id.tv_status);
             // Returns early, so nothing after this runs when there is no status.
-            if (string.IsNullOrEmpty(contactProfileVm.ChatContact.ContactStatusString))
+            if (string.IsNullOrEmpty(contactProfileVm.ChatContact.StatusMessage))
             {
                 tvStatus.Visibility = ViewStates.Gone;
                 return;
             }
 
-            tvStatus.Text = $"\"{contactProfileVm.ChatContact.ContactStatusString}\"";
+            tvStatus.Text = $"\"{contactProfileVm.ChatContact.StatusMessage}\"";
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace chat.Droid.App.Common.Adapters
                     // The menu indices follow the order of the labels array above: 0 is View
                     // Profile and 1 is Remove.
                     case 0:
-                        var  intent =  ApplicationUtilities.ViewProfile(vh.ItemView.Context, groupDetailsVM.ConversationVm.Conversation.Id,  groupParticipant.ConversationParticipant.LookupContact(ChatApp.Instance.Sync.Storage));
+                        var  intent =  ApplicationUtilities.ViewProfile(vh.ItemView.Context, groupDetailsVM.ConversationVm.Conversation.Id,  groupDetailsVM.ConversationVm.LookupContact(groupParticipant.ConversationParticipant));
                         activity.StartActivity(intent);
                         break;
                     case 1:

@@ -77,6 +77,15 @@ namespace chat.Droid.App.Dna.Fragments
             return view;
         }
 
+        public override void OnHiddenChanged(bool hidden)
+        {
+            // Shown again: the rows are bound again, so the fingerprint switch shows what the finger decided.
+            if (!hidden)
+            {
+                dnaItemsListAdapter?.NotifyDataSetChanged();
+            }
+        }
+
         public override void OnSaveInstanceState(Bundle outState)
         {
             // The key is written before the base call, so it is in the bundle that OnCreate reads

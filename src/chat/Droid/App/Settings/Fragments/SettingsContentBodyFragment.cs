@@ -82,6 +82,12 @@ namespace chat.Droid.App.Settings.Fragments
                 rvSettings.SetAdapter(settingsRecyclerAdapter);
                 rvSettings.SetLayoutManager(new LinearLayoutManager(Activity));
             }
+            else if (settingsRecyclerAdapter != null)
+            {
+                // Back from a screen that changed the account (its phone): the rows are bound again.
+                settingsVM.Refresh();
+                settingsRecyclerAdapter.NotifyItemRangeChanged(0, settingsRecyclerAdapter.ItemCount);
+            }
         }
 
         public override void OnSaveInstanceState(Bundle outState)
