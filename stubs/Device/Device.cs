@@ -10,7 +10,8 @@ using Android.Content;
 namespace Device
 {
     /// <summary>
-    /// One command a line: screen, type ID TEXT, tap ID, longtap ID, link ID [TEXT], pull ID, item LIST INDEX [tap|longtap],
+    /// One command a line: screen, type ID TEXT, tap ID|TEXT, longtap ID|TEXT (the rest of the line; ID#N is the N-th of
+    /// the views that share an id), link ID [TEXT], pull ID, item LIST INDEX [tap|longtap],
     /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY|ACTION [type=MIME] [key=value ...] (a value with spaces in
     /// quotes; android.intent.extra.STREAM=FILE shares a file, repeated for SEND_MULTIPLE), pick FILE... (answers the
     /// pending pick or capture), vault login EMAIL PASSWORD (with --vault), notification INDEX (taps a kept notification),
@@ -53,14 +54,11 @@ namespace Device
                 case "screen":
                     return host.DescribeScreen();
                 case "type":
-                    host.TypeText(parts[1], parts.Length > 2 ? parts[2] : "");
-                    break;
+                    return host.TypeText(parts[1], parts.Length > 2 ? parts[2] : "") ?? "ok";
                 case "tap":
-                    host.Tap(parts[1]);
-                    break;
+                    return host.Tap(line.Trim().Substring(4).Trim()) ?? "ok";
                 case "longtap":
-                    host.LongTap(parts[1]);
-                    break;
+                    return host.LongTap(line.Trim().Substring(8).Trim()) ?? "ok";
                 case "pull":
                     host.PullToRefresh(parts[1]);
                     break;
@@ -69,8 +67,7 @@ namespace Device
                     break;
                 case "item":
                     var rest = parts[2].Split(' ');
-                    host.SelectItem(parts[1], int.Parse(rest[0]), rest.Length > 1 && rest[1] == "longtap");
-                    break;
+                    return host.SelectItem(parts[1], int.Parse(rest[0]), rest.Length > 1 && rest[1] == "longtap") ?? "ok";
                 case "menu":
                     if (!host.SelectMenuItem(line.Trim().Substring(5)))
                     {
@@ -108,8 +105,7 @@ namespace Device
                     host.WaitForIdle();
                     break;
                 case "swipe":
-                    host.Swipe(parts[1], parts.Length < 3 || parts[2] != "back");
-                    break;
+                    return host.Swipe(parts[1], parts.Length < 3 || parts[2] != "back") ?? "ok";
                 case "pick":
                     host.Pick(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToArray());
                     break;

@@ -18,10 +18,15 @@ namespace Android.App
         public Window TopWindow => Invoke(() => openPopups.LastOrDefault()?.Window ?? TopDialog?.Window ?? TopActivity?.Window);
 
         /// <summary>
-        /// A view on screen by id name ("btnLogin", "android:button1"), searched in the top window first, then
-        /// the windows below; when no id matches, a shown view whose text (or hint, or content description) equals it.
+        /// A view on screen by id name ("btnLogin", "android:button1"; "spinner#2" for the second of the views
+        /// that share an id), searched in the top window first, then the windows below; when no id matches, a
+        /// shown view whose text (or hint, or content description) equals it.
         /// </summary>
         public View FindView(string idOrText) => Invoke(() => FindViewOnUi(idOrText));
+
+        /// <summary>The views a user sees in a window, in the order the screen lists them (the toolbar's action views last).</summary>
+        private IEnumerable<View> WindowViews(Window w) =>
+            VisibleViews(w.DecorView).Concat(w == TopActivity?.Window ? ActionViews(TopActivity) : Enumerable.Empty<View>());
 
         private IEnumerable<Window> WindowsTopFirst()
         {
@@ -39,25 +44,47 @@ namespace Android.App
             }
         }
 
-        private View FindViewOnUi(string idOrText)
+        private View FindViewOnUi(string idOrText) => Locate(idOrText).View;
+
+        /// <summary>The view, and the window it is in.</summary>
+        private (View View, Window Window) Locate(string idOrText)
         {
-            var id = IdFor(idOrText);
+            // "ID#N": the N-th of the views that share the id, in the order the screen lists them.
+            var ordinal = System.Text.RegularExpressions.Regex.Match(idOrText ?? "", "^(.+)#([0-9]+)$");
+            var shared = ordinal.Success ? IdFor(ordinal.Groups[1].Value) : 0;
+            var id = shared != 0 ? shared : IdFor(idOrText);
+            var nth = shared != 0 ? int.Parse(ordinal.Groups[2].Value) : 1;
             foreach (var w in WindowsTopFirst())
             {
-                var views = VisibleViews(w.DecorView).Concat(w == TopActivity?.Window ? ActionViews(TopActivity) : Enumerable.Empty<View>()).ToList();
-                var byId = id == 0 ? null : views.FirstOrDefault(v => v.Id == id);
+                var views = WindowViews(w).ToList();
+                var byId = id == 0 ? null : views.Where(v => v.Id == id).Skip(nth - 1).FirstOrDefault();
                 if (byId != null)
                 {
-                    return byId;
+                    return (byId, w);
                 }
                 var byText = views.FirstOrDefault(v => v is TextView t && (t.Text == idOrText || (string.IsNullOrEmpty(t.Text) && t.Hint == idOrText)))
                     ?? views.FirstOrDefault(v => v.ContentDescription == idOrText);
                 if (byText != null)
                 {
-                    return byText;
+                    return (byText, w);
                 }
             }
-            return null;
+            return (null, null);
+        }
+
+        /// <summary>Why a finger cannot act on the view (disabled, or behind an open dialog); null when it can.</summary>
+        private string Unreachable(string idOrText)
+        {
+            var (view, window) = Locate(idOrText);
+            if (view == null)
+            {
+                throw new InvalidOperationException("No view \"" + idOrText + "\" is shown.");
+            }
+            if (WindowsTopFirst().TakeWhile(w => w != window).Any(w => openDialogs.Any(d => d.Window == w)))
+            {
+                return $"\"{idOrText}\" is behind the dialog: nothing happens";
+            }
+            return view.Enabled ? null : $"\"{idOrText}\" is disabled: nothing happens";
         }
 
         private int IdFor(string name)
@@ -96,6 +123,11 @@ namespace Android.App
                 {
                     children = children.Where(c => !IsClosedDrawer(drawer, c)).ToArray();
                 }
+                if (group is RecyclerView rv)
+                {
+                    // The attached items, in the list's order.
+                    children = rv.Holders.Where(h => h?.ItemView.Parent == rv).Select(h => h.ItemView).ToArray();
+                }
                 foreach (var child in children)
                 {
                     foreach (var v in VisibleViews(child))
@@ -120,16 +152,20 @@ namespace Android.App
             return view;
         }
 
-        /// <summary>Taps a view: item touch listeners of a list around it, then its touch listener, then its click (a disabled view ignores it).</summary>
-        public void Tap(string idOrText)
+        /// <summary>
+        /// Taps a view: item touch listeners of a list around it, then its touch listener, then its click. A disabled
+        /// view, or one behind an open dialog, takes nothing: the answer says why (null when the tap went through).
+        /// </summary>
+        public string Tap(string idOrText)
         {
             // As a user waits a moment for what the app is still putting on the screen.
             for (var clock = System.Diagnostics.Stopwatch.StartNew(); clock.ElapsedMilliseconds < 5000 && Invoke(() => FindViewOnUi(idOrText)) == null;)
             {
                 Wait(100);
             }
-            Invoke(() => TapView(Require(idOrText), false));
+            var refused = Invoke(() => Unreachable(idOrText) ?? TapView(Require(idOrText), false));
             WaitForIdle();
+            return refused;
         }
 
         /// <summary>Pulls a list down to refresh it (a SwipeRefreshLayout).</summary>
@@ -139,34 +175,40 @@ namespace Android.App
             WaitForIdle();
         }
 
-        /// <summary>Swipes a paged list (one with a snap helper) to its next page, or back to the one before.</summary>
-        public void Swipe(string idOrText, bool next)
+        /// <summary>Swipes a paged list (one with a snap helper) to its next page, or back to the one before; as Tap, the answer says why nothing happened.</summary>
+        public string Swipe(string idOrText, bool next)
         {
-            Invoke(() => ((RecyclerView)Require(idOrText)).Fling(next ? 4000 : -4000, next ? 4000 : -4000));
-            WaitForIdle();
-        }
-
-        /// <summary>Long-taps a view (held for 600 ms).</summary>
-        public void LongTap(string idOrText)
-        {
-            Invoke(() => TapView(Require(idOrText), true));
-            WaitForIdle();
-        }
-
-        /// <summary>Taps a view object directly (tests that hold a view).</summary>
-        public void TapView(View view, bool longPress)
-        {
-            if (!view.Enabled)
+            var refused = Invoke(() =>
             {
-                return;
-            }
+                if (Unreachable(idOrText) is string why)
+                {
+                    return why;
+                }
+                ((RecyclerView)Require(idOrText)).Fling(next ? 4000 : -4000, next ? 4000 : -4000);
+                return null;
+            });
+            WaitForIdle();
+            return refused;
+        }
+
+        /// <summary>Long-taps a view (held for 600 ms); as Tap, the answer says why nothing happened.</summary>
+        public string LongTap(string idOrText)
+        {
+            var refused = Invoke(() => Unreachable(idOrText) ?? TapView(Require(idOrText), true));
+            WaitForIdle();
+            return refused;
+        }
+
+        /// <summary>Taps a view object directly (tests that hold a view); null, or why a disabled view took nothing.</summary>
+        public string TapView(View view, bool longPress)
+        {
             var rv = Ancestors(view).OfType<RecyclerView>().FirstOrDefault();
             if (rv != null)
             {
                 var holder = rv.FindContainingViewHolder(view);
                 if (holder != null && TouchItem(rv, holder.AdapterPosition, longPress))
                 {
-                    return;
+                    return null;
                 }
             }
             // A finger on a view that takes no clicks (or long presses) lands on the nearest ancestor that does (a list row, say).
@@ -180,6 +222,11 @@ namespace Android.App
             {
                 view = held;
             }
+            // A disabled view takes the touch and does nothing.
+            if (!view.Enabled)
+            {
+                return "the view is disabled: nothing happens";
+            }
             var down = MotionEvent.Obtain(0, 0, MotionEventActions.Down, 1, 1, 0);
             var up = MotionEvent.Obtain(0, longPress ? 600 : 100, MotionEventActions.Up, 1, 1, 0);
             if (view.DispatchTouchEvent(down))
@@ -189,7 +236,7 @@ namespace Android.App
                     PumpFor(600);
                 }
                 view.DispatchTouchEvent(up);
-                return;
+                return null;
             }
             if (longPress)
             {
@@ -199,6 +246,7 @@ namespace Android.App
             {
                 view.PerformClick();
             }
+            return null;
         }
 
         /// <summary>A drawer child (one with a layout_gravity) that is not open is off screen.</summary>
@@ -249,12 +297,16 @@ namespace Android.App
         /// <summary>
         /// Acts on item INDEX of a list-like view: a RecyclerView item is touched (then clicked when no listener
         /// takes the touch), a ListView/GridView item clicked, a Spinner item selected, a ViewPager page turned,
-        /// a TabLayout tab selected, a NavigationView menu item chosen.
+        /// a TabLayout tab selected, a NavigationView menu item chosen. As Tap, the answer says why nothing happened.
         /// </summary>
-        public void SelectItem(string listIdOrText, int index, bool longPress = false)
+        public string SelectItem(string listIdOrText, int index, bool longPress = false)
         {
-            Invoke(() =>
+            var refused = Invoke(() =>
             {
+                if (Unreachable(listIdOrText) is string why)
+                {
+                    return why;
+                }
                 var list = Require(listIdOrText);
                 switch (list)
                 {
@@ -270,9 +322,9 @@ namespace Android.App
                             }
                             else
                             {
-                                // A row that takes no clicks itself is tapped on its (innermost) button.
-                                (holder.ItemView.HasOnClickListeners ? holder.ItemView
-                                    : VisibleViews(holder.ItemView).LastOrDefault(v => v.HasOnClickListeners) ?? holder.ItemView).PerformClick();
+                                // A row where nothing under the finger takes clicks is tapped on its (innermost) button.
+                                (RowTarget(holder.ItemView)
+                                    ?? VisibleViews(holder.ItemView).LastOrDefault(v => v.HasOnClickListeners) ?? holder.ItemView).PerformClick();
                             }
                         }
                         break;
@@ -313,24 +365,50 @@ namespace Android.App
                     default:
                         throw new InvalidOperationException($"{listIdOrText} is a {list.GetType().Name}, not a list.");
                 }
+                return null;
             });
             WaitForIdle();
+            return refused;
         }
 
-        /// <summary>Types into an edit text: it takes focus and its text becomes TEXT (text watchers run).</summary>
-        public void TypeText(string idOrText, string text)
+        /// <summary>
+        /// The view that a finger in the middle of a row lands on: down through the shown child on top that spans
+        /// the row's width, the deepest of them that takes clicks (null when none does).
+        /// </summary>
+        private static View RowTarget(View row)
         {
-            Invoke(() =>
+            View target = null;
+            for (var v = row; v != null; v = (v as ViewGroup)?.Children.Reverse().FirstOrDefault(c =>
+                c.Visibility == ViewStates.Visible && (c.LayoutParameters?.Width ?? ViewGroup.LayoutParams.MatchParent) == ViewGroup.LayoutParams.MatchParent))
+            {
+                target = v.HasOnClickListeners ? v : target;
+            }
+            return target;
+        }
+
+        /// <summary>
+        /// Types into an edit text: it takes focus and its text becomes TEXT (text watchers run). A disabled field,
+        /// or one behind an open dialog, takes nothing: the answer says why (null when typed).
+        /// </summary>
+        public string TypeText(string idOrText, string text)
+        {
+            var refused = Invoke(() =>
             {
                 var view = Require(idOrText);
                 if (!(view is EditText edit))
                 {
                     throw new InvalidOperationException($"\"{idOrText}\" is a {view.GetType().Name}, not an edit text.");
                 }
+                if (Unreachable(idOrText) is string why)
+                {
+                    return why;
+                }
                 edit.RequestFocus();
                 edit.Text = text;
+                return null;
             });
             WaitForIdle();
+            return refused;
         }
 
         /// <summary>Presses the keyboard's action key (Done, Next, Search, ...) on an edit text.</summary>
@@ -439,6 +517,7 @@ namespace Android.App
             else
             {
                 sb.AppendLine("activity " + top.GetType().FullName + (ScreenTitle(top) is string title ? " \"" + title + "\"" : ""));
+                Number(top.Window);
                 DescribeView(sb, top.Window.DecorView, 1);
                 if (top.OptionsMenu is Menu menu && menu.Items.Any(i => i.IsVisible))
                 {
@@ -453,11 +532,13 @@ namespace Android.App
             foreach (var d in openDialogs)
             {
                 sb.AppendLine("dialog " + d.GetType().Name + (d.Title != null ? " \"" + d.Title + "\"" : ""));
+                Number(d.Window);
                 DescribeView(sb, d.Window.DecorView, 1);
             }
             foreach (var p in openPopups)
             {
                 sb.AppendLine("popup");
+                Number(p.Window);
                 DescribeView(sb, p.Window.DecorView, 1);
             }
             lock (Notifications)
@@ -483,8 +564,25 @@ namespace Android.App
                     sb.AppendLine("intent for another app: " + other.Action + (other.Data == null ? "" : " " + other.Data));
                 }
             }
+            ordinals.Clear();
             return sb.ToString();
         });
+
+        /// <summary>Which of the views that share an id in the window each is: the second and later show as #ID#N.</summary>
+        private readonly Dictionary<View, int> ordinals = new Dictionary<View, int>();
+
+        private void Number(Window w)
+        {
+            ordinals.Clear();
+            foreach (var shared in WindowViews(w).Where(v => v.Id > 0).GroupBy(v => v.Id).Where(g => g.Count() > 1))
+            {
+                var n = 0;
+                foreach (var v in shared)
+                {
+                    ordinals[v] = ++n;
+                }
+            }
+        }
 
         private static string ScreenTitle(Activity activity)
         {
@@ -532,7 +630,7 @@ namespace Android.App
             {
                 for (var i = 0; i < rv.Holders.Count; i++)
                 {
-                    if (rv.Holders[i]?.ItemView is View item && item.Visibility != ViewStates.Gone)
+                    if (rv.Holders[i]?.ItemView is View item && item.Parent == rv && item.Visibility != ViewStates.Gone)
                     {
                         sb.Append(' ', depth * 2).AppendLine("[" + i + "]");
                         DescribeView(sb, item, depth + 1);
@@ -581,7 +679,7 @@ namespace Android.App
             parts.Add(type.Name);
             if (name != null)
             {
-                parts.Add("#" + name);
+                parts.Add("#" + name + (ordinals.TryGetValue(v, out var nth) && nth > 1 ? "#" + nth : ""));
             }
             switch (v)
             {
@@ -635,6 +733,10 @@ namespace Android.App
                     break;
                 case Android.Webkit.WebView wv:
                     parts.Add("url=" + wv.Url);
+                    if (!string.IsNullOrEmpty(wv.PageText))
+                    {
+                        parts.Add("\"" + wv.PageText + "\"");
+                    }
                     break;
                 case Android.Support.V7.Widget.Toolbar tb when tb.Title != null && tb.TitleShown:
                     parts.Add("\"" + tb.Title + "\"");

@@ -116,7 +116,8 @@ namespace Android.App
 
         /// <summary>
         /// Selects a menu item of the top activity by id name or title: its options menu, else a toolbar's own menu,
-        /// else a navigation drawer's menu ("home"/"up" presses the toolbar's up button). False when no such item is visible.
+        /// else a navigation drawer's menu ("home"/"up" presses the toolbar's up button). False when no such item is visible
+        /// (an item's handler that returns false has still run).
         /// </summary>
         public bool SelectMenuItem(string idOrTitle)
         {
@@ -139,14 +140,16 @@ namespace Android.App
                 var item = FindMenuItem(activity.OptionsMenu, idOrTitle);
                 if (item != null)
                 {
-                    return DispatchMenuItem(activity, item);
+                    DispatchMenuItem(activity, item);
+                    return true;
                 }
                 foreach (var toolbar in FindViews(activity.Window.DecorView).OfType<Android.Support.V7.Widget.Toolbar>())
                 {
                     var tbItem = FindMenuItem((Menu)toolbar.Menu, idOrTitle);
                     if (tbItem != null)
                     {
-                        return toolbar.PerformMenuItemClick(tbItem);
+                        toolbar.PerformMenuItemClick(tbItem);
+                        return true;
                     }
                 }
                 foreach (var nav in FindViews(activity.Window.DecorView).OfType<Android.Support.Design.Widget.NavigationView>())

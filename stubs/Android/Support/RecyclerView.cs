@@ -14,7 +14,8 @@ namespace Android.Support.V7.Widget
     /// <summary>
     /// A list that binds a holder for every item of its adapter on a layout pass (the UI thread's next turn
     /// after the adapter is set or notified). Items are stacked (or put in a grid) with their sizes, so
-    /// FindChildViewUnder and the visible-position queries answer from that geometry.
+    /// FindChildViewUnder and the visible-position queries answer from that geometry. A paged list (one with
+    /// a PagerSnapHelper) binds and attaches to the window only the page shown, as a phone does.
     /// </summary>
     public class RecyclerView : ViewGroup
     {
@@ -32,6 +33,8 @@ namespace Android.Support.V7.Widget
         private IOnItemTouchListener activeTouchListener;
         private int scrollOffset;
         private int pendingScrollPosition = -1;
+        private readonly HashSet<ViewHolder> unbound = new HashSet<ViewHolder>();
+        private bool laying;
 
         public RecyclerView(Context context) : base(context) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -115,7 +118,7 @@ namespace Android.Support.V7.Widget
 
         // ---------------------------------------------------------------- positions and geometry
 
-        public ViewHolder FindViewHolderForAdapterPosition(int position) => position >= 0 && position < holders.Count && !NeedsLayout ? holders[position] : null;
+        public ViewHolder FindViewHolderForAdapterPosition(int position) => position >= 0 && position < holders.Count && !NeedsLayout && holders[position]?.ItemView.Parent == this ? holders[position] : null;
 
         public ViewHolder FindViewHolderForLayoutPosition(int position) => FindViewHolderForAdapterPosition(position);
 
@@ -143,6 +146,9 @@ namespace Android.Support.V7.Widget
         public long GetChildItemId(View child) => GetChildViewHolder(child)?.ItemId ?? NoPosition;
 
         private bool NeedsLayout => fullRebind || pendingOps.Count > 0;
+
+        /// <summary>A list that a PagerSnapHelper turns into pages, one shown at a time.</summary>
+        private bool Paged => OnFlingListenerValue is PagerSnapHelper;
 
         /// <summary>The item rectangle in this view's coordinates (scroll applied), or null.</summary>
         internal Rect ItemRect(int position)
@@ -240,6 +246,10 @@ namespace Android.Support.V7.Widget
             var clamped = Math.Max(0, Math.Min(offset, Math.Max(0, total - extent)));
             var delta = clamped - scrollOffset;
             scrollOffset = clamped;
+            if (delta != 0 && Paged && !laying)
+            {
+                SyncChildren();
+            }
             if (delta != 0)
             {
                 foreach (var s in scrollListeners.ToArray())
@@ -284,6 +294,11 @@ namespace Android.Support.V7.Widget
 
         internal void RequestFullRebind()
         {
+            // As on Android, the holders shown no longer map to an item until they are bound again.
+            foreach (var h in holders.Where(h => h != null))
+            {
+                h.AdapterPositionValue = NoPosition;
+            }
             fullRebind = true;
             pendingOps.Clear();
             RequestLayoutPass();
@@ -325,6 +340,19 @@ namespace Android.Support.V7.Widget
             {
                 return;
             }
+            laying = true;
+            try
+            {
+                Lay();
+            }
+            finally
+            {
+                laying = false;
+            }
+        }
+
+        private void Lay()
+        {
             if (fullRebind)
             {
                 fullRebind = false;
@@ -362,7 +390,16 @@ namespace Android.Support.V7.Widget
             {
                 return;
             }
-            SyncChildren();
+            var paged = Paged;
+            if (paged)
+            {
+                // Pages take the list's width wherever they are: the page to show follows from the scroll.
+                ComputeRects();
+            }
+            else
+            {
+                SyncChildren();
+            }
             if (pendingScrollPosition >= 0)
             {
                 var p = pendingScrollPosition;
@@ -373,6 +410,11 @@ namespace Android.Support.V7.Widget
             {
                 layoutManager.PendingState = null;
                 SetScrollOffset(state.GetInt("offset"));
+            }
+            if (paged)
+            {
+                SetScrollOffset(scrollOffset);
+                SyncChildren();
             }
             foreach (var s in scrollListeners.ToArray())
             {
@@ -404,6 +446,11 @@ namespace Android.Support.V7.Widget
                     var h = holders[start];
                     holders.RemoveAt(start);
                     dirty.Remove(h);
+                    if (h != null)
+                    {
+                        // A removed item's holder maps to none while it goes.
+                        h.AdapterPositionValue = NoPosition;
+                    }
                     Recycle(h);
                 }
             });
@@ -458,6 +505,10 @@ namespace Android.Support.V7.Widget
                         Recycle(h);
                         holders[i] = CreateAndBind(i);
                     }
+                    else if (Paged && h.ItemView.Parent != this)
+                    {
+                        unbound.Add(h);
+                    }
                     else
                     {
                         var list = payloads.TryGetValue(h, out var p) ? new List<Java.Lang.Object> { p } : new List<Java.Lang.Object>();
@@ -488,7 +539,15 @@ namespace Android.Support.V7.Widget
             holder.ItemViewTypeValue = type;
             holder.AdapterPositionValue = position;
             holder.Owner = this;
-            adapter.BindViewHolderInternal(holder, position, new List<Java.Lang.Object>());
+            if (Paged)
+            {
+                // A page is bound when it comes into view.
+                unbound.Add(holder);
+            }
+            else
+            {
+                adapter.BindViewHolderInternal(holder, position, new List<Java.Lang.Object>());
+            }
             return holder;
         }
 
@@ -504,6 +563,7 @@ namespace Android.Support.V7.Widget
                 adapter?.OnViewDetachedFromWindow(holder);
             }
             holder.AdapterPositionValue = NoPosition;
+            unbound.Remove(holder);
             adapter?.OnViewRecycled(holder);
             if (holder.IsRecyclable)
             {
@@ -521,26 +581,36 @@ namespace Android.Support.V7.Widget
             rects.Clear();
         }
 
+        /// <summary>Attaches the items shown (all, or a paged list's page in view) and detaches the others.</summary>
         private void SyncChildren()
         {
-            var wanted = holders.Where(h => h != null).Select(h => h.ItemView).ToList();
+            var shown = Paged ? new HashSet<int>(VisiblePositions(false)) : null;
+            var wanted = holders.Where((h, i) => h != null && (shown == null || shown.Contains(i))).Select(h => h.ItemView).ToList();
             foreach (var child in Children.ToArray())
             {
                 if (!wanted.Contains(child))
                 {
                     RemoveView(child);
+                    if (GetChildViewHolder(child) is ViewHolder hidden)
+                    {
+                        adapter.OnViewDetachedFromWindow(hidden);
+                    }
                 }
             }
             for (var i = 0; i < holders.Count; i++)
             {
                 var h = holders[i];
-                if (h == null)
+                if (h == null || !wanted.Contains(h.ItemView))
                 {
                     continue;
                 }
                 if (h.ItemView.Parent == null)
                 {
-                    AddView(h.ItemView, i, h.ItemView.LayoutParameters ?? new LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent));
+                    if (unbound.Remove(h))
+                    {
+                        adapter.BindViewHolderInternal(h, i, new List<Java.Lang.Object>());
+                    }
+                    AddView(h.ItemView, Math.Min(i, ChildCount), h.ItemView.LayoutParameters ?? new LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent));
                     adapter.OnViewAttachedToWindow(h);
                 }
             }

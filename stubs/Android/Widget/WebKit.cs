@@ -215,6 +215,23 @@ namespace Android.Webkit
         /// <summary>The body of the last page loaded (host listings and tests).</summary>
         public string Content { get; private set; }
 
+        private string contentType;
+
+        /// <summary>The text a reader sees on the page (no markup, scripts or styles); null for a picture or no page.</summary>
+        internal string PageText
+        {
+            get
+            {
+                if (Content == null || !(contentType ?? "text/html").StartsWith("text/"))
+                {
+                    return null;
+                }
+                var options = System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline;
+                var text = System.Text.RegularExpressions.Regex.Replace(Content, "<(script|style|head)[^>]*>.*?</\\1>|<[^>]*>", " ", options);
+                return System.Text.RegularExpressions.Regex.Replace(System.Net.WebUtility.HtmlDecode(text), "\\s+", " ").Trim();
+            }
+        }
+
         public float Scale { get; private set; } = 1f;
 
         public bool CanGoBack() => history.Count > 1;
@@ -286,6 +303,7 @@ namespace Android.Webkit
             Task.Run(async () =>
             {
                 string body = null;
+                string type = null;
                 WebResourceError error = null;
                 WebResourceResponse httpError = null;
                 try
@@ -294,6 +312,7 @@ namespace Android.Webkit
                     if (uri.IsFile)
                     {
                         body = System.IO.File.ReadAllText(uri.LocalPath);
+                        type = MimeTypeMap.Singleton.GetMimeTypeFromExtension(MimeTypeMap.GetFileExtensionFromUrl(url));
                     }
                     else if (uri.Scheme == "http" || uri.Scheme == "https")
                     {
@@ -308,6 +327,7 @@ namespace Android.Webkit
                             }
                             using (var response = await Http.SendAsync(request))
                             {
+                                type = response.Content.Headers.ContentType?.MediaType;
                                 body = await response.Content.ReadAsStringAsync();
                                 if (!response.IsSuccessStatusCode)
                                 {
@@ -333,11 +353,11 @@ namespace Android.Webkit
                 {
                     error = new WebResourceError(ClientError.BadUrl, e.Message);
                 }
-                Looper.MainLooper.Post(() => Finish(generation, url, body, error, httpError));
+                Looper.MainLooper.Post(() => Finish(generation, url, body, type, error, httpError));
             });
         }
 
-        private void Finish(int generation, string url, string body, WebResourceError error, WebResourceResponse httpError)
+        private void Finish(int generation, string url, string body, string type, WebResourceError error, WebResourceResponse httpError)
         {
             if (generation != loadGeneration)
             {
@@ -353,6 +373,7 @@ namespace Android.Webkit
                 client.OnReceivedHttpError(this, request, httpError);
             }
             Content = body;
+            contentType = type;
             var title = body == null ? null : System.Text.RegularExpressions.Regex.Match(body, "<title>(.*?)</title>", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline).Groups[1].Value;
             if (!string.IsNullOrEmpty(title))
             {
@@ -375,7 +396,7 @@ namespace Android.Webkit
             history.Add(Url);
             client.OnPageStarted(this, Url, null);
             var url = Url;
-            Looper.MainLooper.Post(() => Finish(generation, url, data, null, null));
+            Looper.MainLooper.Post(() => Finish(generation, url, data, mimeType, null, null));
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using CalraRen.Chat;
 using Xunit;
 
 namespace chat.Tests.App
@@ -111,6 +112,24 @@ namespace chat.Tests.App
             SwitchTo("bob@example.com");
             OpenConversationWith("Ann Lee");
             Assert.Equal(2, Pictures(WaitFor("#tv_timestamp")));
+        }
+
+        [Fact]
+        public void AGifSearchedByNameIsSent()
+        {
+            OpenConversationWith("Bob Reed");
+            Host.Tap("iv_attach");
+            Host.Tap("tv_attach_gifs");
+            WaitFor("          [7]\n");
+            Host.TypeText("et_gif_search", "dance");
+            for (var i = 0; i < 50 && Host.DescribeScreen().Contains("          [1]\n"); i++)
+            {
+                Host.Wait(100);
+            }
+            Host.SelectItem("rv_attachments", 0);
+            WaitFor("#tv_timestamp");
+            var conversation = Assert.Single(ChatApp.Instance.Sync.Storage.GetAllConversations());
+            Assert.EndsWith("/gif/dance.gif", Assert.Single(ChatApp.Instance.Sync.Storage.GetConversation(conversation.Id, true).Messages).Text);
         }
 
         /// <summary>

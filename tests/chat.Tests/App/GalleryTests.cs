@@ -75,11 +75,12 @@ namespace chat.Tests.App
 
             OpenPreview();
             var preview = WaitFor("#rv_preview");
-            Assert.All(items, x => Assert.Contains(x.Id, preview));
             Host.Swipe("rv_preview", true);
+            var swiped = WaitFor("[1]\n");
+            Assert.All(items, x => Assert.Contains(x.Id, preview + swiped));
             Host.SelectMenuItem("action_toggle_favorite");
             var second = ChatApp.Instance.Sync.Storage.GetAllGalleryItems().Single(x => x.IsFavorite);
-            Assert.Contains(second.Id, preview.Substring(preview.IndexOf("[1]")));
+            Assert.Contains(second.Id, swiped);
             Host.Back();
 
             // Ann's other phone has the same gallery, from the server.

@@ -21,8 +21,8 @@ namespace chat.Tests.App
         {
             var screen = WaitFor("TextView \"ENCRYPTION ON\"");
             Assert.Contains("TextView #android:text1 \"Chat\"", screen);
-            Assert.Contains("TextView #android:text1 \"Contacts\"", screen);
-            Assert.Contains("TextView #android:text1 \"Gallery\"", screen);
+            Assert.Contains("TextView #android:text1#2 \"Contacts\"", screen);
+            Assert.Contains("TextView #android:text1#3 \"Gallery\"", screen);
             Host.SelectMenuItem("home");
             Assert.Contains("EditText #all_uis_full_name \"Ann Lee\"", WaitFor("drawer-open"));
         }

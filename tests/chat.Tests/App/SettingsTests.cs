@@ -159,8 +159,7 @@ namespace chat.Tests.App
             WaitFor("\"Support\"");
             Host.Tap("Privacy Policy");
             Assert.Contains("\"Privacy Policy\"", WaitFor("activity chat.Droid.App.Help.XmlParser.XmlParserActivity"));
-            Assert.Contains("We do not sell your data.",
-                Host.Invoke(() => Host.TopActivity.FindViewById<Android.Webkit.WebView>(chat.Droid.Resource.Id.wv_message_body).Content));
+            WaitFor("We do not sell your data.");
             Host.Back();
 
             Host.Tap("Support");

@@ -61,7 +61,7 @@ namespace chat.Tests.App
             Host.TapLink("tvTermsPrivacy", "Terms of Use");
             var screen = WaitFor("activity chat.Droid.App.Help.XmlParser.XmlParserActivity");
             Assert.Contains("\"Terms of Use\"", screen);
-            Assert.Contains("master password", Host.Invoke(() => Host.TopActivity.FindViewById<Android.Webkit.WebView>(chat.Droid.Resource.Id.wv_message_body).Content));
+            WaitFor("master password");
         }
     }
 

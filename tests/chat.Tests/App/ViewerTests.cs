@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using CalraRen.Chat;
 using SkiaSharp;
@@ -24,7 +25,13 @@ namespace chat.Tests.App
             WaitFor("\"Bob Reed\"");
             Host.Tap("Bob Reed");
             WaitFor("activity chat.Droid.App.Conversation.ConversationActivity");
-            var path = Path.Combine(DeviceDir, "beach.png");
+            SendPhoto("beach.png");
+            WaitFor("SKCanvasView #skcvAnimation");
+        }
+
+        private void SendPhoto(string name)
+        {
+            var path = Path.Combine(DeviceDir, name);
             using (var bitmap = new SKBitmap(64, 48))
             using (var png = SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100))
             {
@@ -34,7 +41,21 @@ namespace chat.Tests.App
             Host.Tap("tv_attach_device");
             Host.Pick(path);
             Host.Tap("iv_send");
-            WaitFor("SKCanvasView #skcvAnimation");
+        }
+
+        [Fact]
+        public void TheViewerSavesThePageSwipedTo()
+        {
+            SendPhoto("hill.png");
+            WaitFor("#skcvAnimation#2");
+            Host.Tap("skcvAnimation#2");
+            WaitFor("action_save \"Save\"");
+            Host.Swipe("rvSlider", false);
+            Host.SelectMenuItem("action_save");
+            WaitFor("menu: action_favorite");
+            var conversation = Assert.Single(ChatApp.Instance.Sync.Storage.GetAllConversations());
+            var first = ChatApp.Instance.Sync.Storage.GetConversation(conversation.Id, true).Messages.OrderBy(x => x.Created).First();
+            Assert.Equal(first.Id, Assert.Single(ChatApp.Instance.Sync.Storage.GetAllGalleryItems()).OrigMsgId);
         }
 
         [Fact]
