@@ -235,7 +235,8 @@ namespace CalraRen.Chat
 
         /// <summary>
         /// Wraps the signed-in account's data key with a new master password; the current one's
-        /// verifier proves the change to the server. The new keys are kept for the next sign-in.
+        /// verifier proves the change to the server. The new keys are kept for the next sign-in, and
+        /// a sync brings the organisation's rules anew, so its demand for a new password ends.
         /// </summary>
         public async Task ChangePassword(string currentPassword, string newPassword)
         {
@@ -256,6 +257,7 @@ namespace CalraRen.Chat
             commonStorage.SaveAccountKeys(new AccountRecord(account.Email, record.EnterpriseDomain, encryptedDataKey,
                 EvdavanCrypto.Base64UrlEncode(salt), record.Iterations, record.EncryptedPrivateKey));
             account.ChangeMasterPassword(newPassword);
+            await ChatApp.Instance.Sync.Sync().Catch(Observable.Return(Unit.Default));
         }
 
         /// <summary>

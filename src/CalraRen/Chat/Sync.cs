@@ -25,8 +25,8 @@ namespace CalraRen.Chat
     /// events after the last one the device has, applies each to the storage, keeps it in the
     /// archive, and reports the lists that changed, with the licence. It runs at sign-in, after the
     /// app's own commands, when a screen asks, and every few seconds while a screen of the app is in
-    /// front. WhenSyncStatus goes Syncing, FullContactsSync when contacts changed, Completed, then
-    /// Enforcements, when the screens may check the organisation's rules, and back to Done.
+    /// front. WhenSyncStatus goes Syncing, FullContactsSync when contacts changed, Completed, Done,
+    /// then Enforcements, where it rests: the screens may check the organisation's rules.
     ///
     /// Records the clients share are encrypted: a conversation's records with its key, which goes
     /// to each participant wrapped with their public key; the server's own events (profiles,
@@ -247,8 +247,8 @@ namespace CalraRen.Chat
                     ChatApp.Instance.AccountManager.InvitesChanged(invites["received"].ToObject<Invite[]>());
                 }
                 syncStatus.OnNext(SyncStatus.Completed);
-                syncStatus.OnNext(SyncStatus.Enforcements);
                 syncStatus.OnNext(SyncStatus.Done);
+                syncStatus.OnNext(SyncStatus.Enforcements);
             }
             catch (Exception e)
             {

@@ -1,4 +1,5 @@
 using CalraRen.Chat;
+using System.Reactive.Linq;
 using CalraRen.Chat.Model;
 using Xunit;
 
@@ -25,6 +26,17 @@ namespace chat.Tests.App
             Step("InvitePromptActivity", ("etPassword", Password));
             Host.Tap("tvInvite");
             WaitFor("activity chat.Droid.App.Main.InviteContactsActivity");
+        }
+
+        [Fact]
+        public void APopupQueuedAfterSignInShowsAfterHomeAndBack()
+        {
+            SignIn("ann@example.com", Password);
+            Admin("popup", new {email = "ann@example.com", kind = "inviteFriends"});
+            ChatApp.Instance.Sync.Sync().Wait();
+            Host.Home();
+            Host.BringToFront();
+            WaitFor("InvitePromptActivity");
         }
 
         [Fact]

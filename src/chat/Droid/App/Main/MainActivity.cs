@@ -723,9 +723,9 @@ namespace chat.Droid.App.Main
         private bool alreadyLaunched = false;
         private void CheckShouldSync()
         {
-            // Once launched, the status subscription has already ended at Enforcements. A fresh
-            // Enforcements status seen here must therefore start resolution directly.
-            if (alreadyLaunched)
+            // Once launched, the status subscription has already ended at Enforcements. The status
+            // rests there after each sync, so seen here, on a first start too, it starts resolution directly.
+            if (alreadyLaunched || ChatApp.Instance.Sync.SyncStatus == SyncStatus.Enforcements)
             {
                 //comes from resume
                 if (ChatApp.Instance.Sync.SyncStatus == SyncStatus.Enforcements)
@@ -735,9 +735,8 @@ namespace chat.Droid.App.Main
             }
             else
             {
-                // alreadyLaunched is set only when the status is not Enforcements. If the activity
-                // starts while enforcements are pending, nothing is resolved here, and the next
-                // call to this method (OnStart or session established) tries again.
+                // Reached only while the status is not Enforcements: the subscription below resolves
+                // them when the running or next sync gets there.
                 if (ChatApp.Instance.Sync.SyncStatus != SyncStatus.Enforcements)
                 {
                     alreadyLaunched = true;
