@@ -110,8 +110,9 @@ namespace CalraRen.Chat
         /// </summary>
         public string ProcessPushEvent(string category, string info, bool silent, bool appIsActive)
         {
-            // In front, the new events are pulled now rather than at the next periodic sync.
-            if (appIsActive && AccountManager?.CurrentAccount != null)
+            // Signed in, the new events are pulled now, in the background too, so that a tapped
+            // notification finds what it tells of.
+            if (AccountManager?.CurrentAccount != null)
             {
                 Sync.Sync().Subscribe(_ => { }, e => { });
             }

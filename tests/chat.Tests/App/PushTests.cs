@@ -50,6 +50,19 @@ namespace chat.Tests.App
         }
 
         [Fact]
+        public void AnInvitationAcceptedWhileAwayComesAsANotificationThatOpensTheNewConversation()
+        {
+            var cara = CreateAccount("cara@example.com", Password, "+15550003333", "Cara Diaz");
+            SignIn("bob@example.com", Password);
+            Host.Home();
+            MakeContacts(ChatApp.Instance.AccountManager.CurrentAccount, cara);
+            WaitFor("notification [0] DraneNex: cara@example.com accepted your invitation.");
+            Host.Wait(1000);
+            Host.OpenNotificationAt(0);
+            Assert.Contains("\"Cara Diaz\"", WaitFor("activity chat.Droid.App.Conversation.ConversationActivity"));
+        }
+
+        [Fact]
         public void ADeletedTokenIsReplacedOnTheServerAndPushesReachTheNewOne()
         {
             var cara = CreateAccount("cara@example.com", Password, "+15550003333", "Cara Diaz");
