@@ -1,6 +1,7 @@
 #region
 
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
@@ -82,7 +83,7 @@ namespace chat.Droid.App
         public IObservable<Unit> WhenBackgroundImageLoadedInitially => this.whenBackgroundImageLoadedInitially;
 
         private readonly Dictionary<string, object> storedObjects = new Dictionary<string, object>();
-        private readonly Dictionary<string, int> stringIdCache = new Dictionary<string, int>();
+        private readonly ConcurrentDictionary<string, int> stringIdCache = new ConcurrentDictionary<string, int>();
 
         private async void LoadBlueLoginTheme()
         {
