@@ -146,7 +146,8 @@ namespace chat.Tests.App
         }
 
         /// <summary>
-        /// The sheet offers it again; "cancel all" takes it away, without "Files Uploaded".
+        /// The sheet offers it again; "cancel all" takes it away, without "Files Uploaded". The
+        /// uploads after it have rows of their own.
         /// </summary>
         [Fact]
         public void AnUploadPastThePlansStorageIsOfferedAgain()
@@ -160,6 +161,13 @@ namespace chat.Tests.App
             var screen = WaitFor("MainActivity");
             Assert.DoesNotContain("#uploads_recycler", screen);
             Assert.DoesNotContain("Files Uploaded", screen);
+
+            Host.Tap("new_fab_main");
+            Host.Pick(Photo("hill.png", SKColors.Green));
+            WaitFor("snackbar: Files Uploaded");
+            Host.Tap("new_fab_main");
+            Host.Pick(Photo("rock.png", SKColors.Black, 400));
+            Assert.Contains("\"rock.png.jpg\"", WaitFor("Upload failed. Tap to retry."));
         }
     }
 }

@@ -355,7 +355,7 @@ namespace chat.Droid.App.Main
             // queue is shown straight away.
             if (UploadsQueue.Any())
             {
-                uploadsAdapter.UpdateUploads(UploadsQueue);
+                uploadsAdapter.UpdateUploads(UploadsQueue.ToList());
             }
         }
 
@@ -559,7 +559,7 @@ namespace chat.Droid.App.Main
                     break;
             }
 
-            uploadsAdapter.UpdateUploads(UploadsQueue);
+            uploadsAdapter.UpdateUploads(UploadsQueue.ToList());
 
             // expand when there's new uploads
             RlUploadBottomSheet.Post(() =>
