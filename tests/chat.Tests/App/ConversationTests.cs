@@ -1,3 +1,6 @@
+using System.Reactive.Linq;
+using CalraRen.Chat;
+using CalraRen.Chat.Crypto;
 using Xunit;
 
 namespace chat.Tests.App
@@ -200,6 +203,29 @@ namespace chat.Tests.App
             Assert.DoesNotContain("Oops", WaitFor("\"Hello again\""));
             Host.SelectMenuItem("action_leave");
             Assert.DoesNotContain("Hello again", WaitFor("MainActivity"));
+        }
+
+        /// <summary>
+        /// The periodic sync lands while the finger is on the group's row: the row still stands for
+        /// the group.
+        /// </summary>
+        [Fact]
+        public void ALongPressThatSpansASyncLeavesItsOwnConversation()
+        {
+            MakeContacts(ann, CreateAccount("cara@example.com", Password, "+15550003333", "Cara Diaz"));
+            ChatApp.Instance.Sync.Sync().Wait();
+            string Id(string email) => ChatApp.Instance.Sync.Storage.GetContactIdByEmailHash(EvdavanCrypto.HashSha256(email));
+            ChatApp.Instance.ContactsManager.GetConversationFor(Id("bob@example.com"), Id("cara@example.com"));
+            Host.Wait(100);
+            var single = ChatApp.Instance.ContactsManager.GetConversationFor(Id("bob@example.com"));
+            ChatApp.Instance.Sync.Sync().Wait();
+            var screen = WaitFor("\"Bob Reed, Cara Diaz\"");
+            Assert.True(screen.IndexOf("[1]") < screen.IndexOf("Cara Diaz"), screen);
+
+            ChatApp.Instance.Sync.WhenSyncStatus.Skip(1).FirstAsync(x => x == SyncStatus.Syncing).Wait();
+            Host.SelectItem("rvConversations", 1, true);
+            Host.PressDialogButton("Leave Group");
+            Assert.Equal(single, Assert.Single(ChatApp.Instance.Sync.Storage.GetAllConversations()).Id);
         }
     }
 }

@@ -97,6 +97,13 @@ namespace CalraRen.Chat.Model
         {
             Messages = messages.ToList();
         }
+
+        /// <summary>
+        /// The same conversation, as each read of the storage gives a new object.
+        /// </summary>
+        public override bool Equals(object obj) => obj is Conversation other && other.Id == Id;
+
+        public override int GetHashCode() => Id?.GetHashCode() ?? 0;
     }
 
     /// <summary>

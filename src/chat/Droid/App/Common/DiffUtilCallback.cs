@@ -6,8 +6,9 @@ using Android.Support.V7.Util;
 namespace chat.Droid.App.Common
 {
     /// <summary>
-    /// Compares an old and a new snapshot of a list for DiffUtil. Items are matched by Equals; a
-    /// null list (before the first load) counts as empty.
+    /// Compares an old and a new snapshot of a list for DiffUtil. Items are matched by Equals (the
+    /// same conversation or contact), and each one set again is bound again, as what its row shows
+    /// may have changed; a null list (before the first load) counts as empty.
     /// </summary>
     public class DiffUtilCallback<T> : DiffUtil.Callback
     {
@@ -31,7 +32,7 @@ namespace chat.Droid.App.Common
 
         public override bool AreContentsTheSame(int oldItemPosition, int newItemPosition)
         {
-            return AreItemsTheSame(oldItemPosition, newItemPosition);
+            return false;
         }
     }
 }

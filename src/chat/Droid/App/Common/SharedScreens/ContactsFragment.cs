@@ -146,8 +146,6 @@ namespace chat.Droid.App.Common.SharedScreens
                         return;
                     var contacts = contactsVM.GetContacts("").ToArray();
                     contactsAdapter.SetData(contacts);
-                    // The diff compares ids only, so rows whose contact changed are bound again here.
-                    contactsAdapter.NotifyDataSetChanged();
                     // The delay lets RecyclerView bind its holders before SetDivider looks them up
                     // by position; holders not yet laid out are skipped.
                     rvContacts.PostDelayed(SetDivider, 50);
