@@ -19,6 +19,7 @@ namespace Chat.Core
             Mvx.RegisterSingleton<IDataService>(() => new DataService());
             Mvx.RegisterSingleton<ICacheService>(() => new CacheService());
             Mvx.RegisterSingleton<ISettingsService>(() => new SettingsService());
+            Mvx.RegisterSingleton(() => new SessionService());
 
             RegisterAppStart<SplashViewModel>();
             Settings.AppIsInitialized = true;

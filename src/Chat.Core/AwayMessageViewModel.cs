@@ -1,12 +1,15 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Globalization;
 using System.Runtime.CompilerServices;
+using Chat.Core.Client;
 using Chat.Core.Interfaces;
 using Chat.Core.Model;
 using Chat.Core.ViewModels;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
+using Newtonsoft.Json.Linq;
 
 namespace Chat.Core
 {
@@ -31,7 +34,33 @@ namespace Chat.Core
             SelectEscalationContactCommand = new MvxCommand<Contact>(contact => EscalationContact = contact);
             ShowInvalidPresenceSettingsCommand = new MvxCommand(() =>
                 Mvx.Resolve<IDialogService>().Show("The away message has to end after it starts.", "Away message"));
-            SavePresenceSettingsCommand = new MvxCommand<bool>(navigatingAway => throw new NotImplementedException());
+            SavePresenceSettingsCommand = new MvxCommand<bool>(async navigatingAway => await Call(() => ApiClient.Post("saveAway", new
+            {
+                enabled = IsAwayEnabled, text = AwayMessageText, daily = Daily, start = StartDate, end = EndDate,
+                escalate = IsEscalationEnabled, escalationUserId = EscalationContact?.UserId ?? 0,
+            }), "Away message"));
+        }
+
+        /// <summary>Shows the away message the server keeps (once saved) and the contacts to escalate to.</summary>
+        public override async void Start()
+        {
+            base.Start();
+            JObject away = null;
+            if (!await Call(async () => away = await ApiClient.Post("away"), "Away message"))
+                return;
+            foreach (var contact in away["contacts"])
+                EscalationContacts.Add(new Contact { UserId = (int)contact["userId"], Name = (string)contact["name"], IsRegisteredUser = true });
+            if (away["start"].Type == JTokenType.Date)
+            {
+                IsAwayEnabled = (bool)away["enabled"];
+                AwayMessageText = (string)away["text"];
+                Daily = (bool)away["daily"];
+                StartDate = (DateTime)away["start"];
+                EndDate = (DateTime)away["end"];
+                IsEscalationEnabled = (bool)away["escalate"];
+                EscalationContact = EscalationContacts.FirstOrDefault(c => c.UserId == (int)away["escalationUserId"]);
+            }
+            HasBeenModified = false;
         }
 
         public bool IsAwayEnabled { get => _isAwayEnabled; set => Change(ref _isAwayEnabled, value); }

@@ -18,7 +18,8 @@ using Microsoft.Extensions.Logging;
 namespace Server
 {
     /// <summary>
-    /// Serves POST /command/{name}, PUT and GET /blob/{id}, GET /sso/{domain}/login, GET /push/{token} and POST /admin/{name} over plain HTTP.
+    /// Serves POST /command/{name}, PUT and GET /blob/{id}, GET /sso/{domain}/login, GET /push/{token}, POST /admin/{name}
+    /// and the other version's routes under /taltazo/ (TaltazoCommands) over plain HTTP.
     /// Options: --urls URLS, --data DIR (holds server.db and blobs/), --min-version V, --play-key KEY (the store's public key),
     /// --storage BYTES (the trial's blob storage).
     /// </summary>
@@ -80,6 +81,7 @@ namespace Server
             builder.Services.AddSingleton(new Play(playKey));
             builder.Services.AddSingleton<Sso>();
             builder.Services.AddSingleton<BlobCommands>();
+            builder.Services.AddSingleton<TaltazoCommands>();
             builder.Services.AddSingleton(s => new AccountCommands(s.GetRequiredService<Store>(), s.GetRequiredService<Sso>(), s.GetRequiredService<Outbox>(), minVersion));
 
             var app = builder.Build();
@@ -90,6 +92,7 @@ namespace Server
             app.MapGet("/sso/{domain}/login", (string domain, Sso sso) => sso.LoginPage(domain));
             app.MapGet("/gif/{file}", (string file) => AccountCommands.Gif(file));
             app.MapGet("/push/{token}", (string token, AccountCommands commands) => Results.Text(commands.FetchPushes(token).ToJsonString(), "application/json"));
+            TaltazoCommands.Map(app);
             return app;
         }
 

@@ -9,7 +9,7 @@ namespace Chat.Core.Helpers
 {
     /// <summary>
     /// The app's settings. The kept ones live in settings.json in the app's folder (through the
-    /// file store): read on first use, written on each change. AppIsActive and AppIsInitialized
+    /// file store): read on first use of that store, written on each change. AppIsActive and AppIsInitialized
     /// last as long as the process, so a process the system re-creates starts with them false.
     /// </summary>
     public static class Settings
@@ -18,6 +18,7 @@ namespace Chat.Core.Helpers
         const string DefaultAgoraAppId = "YOUR_AGORA_APP_ID";
         static readonly object SyncRoot = new object();
         static JObject _values;
+        static IMvxFileStore _store;
 
         /// <summary>True while one of the app's screens is in front.</summary>
         public static bool AppIsActive { get; set; }
@@ -30,6 +31,9 @@ namespace Chat.Core.Helpers
 
         /// <summary>The token of the kept session; empty when nobody is signed in.</summary>
         public static string SessionToken { get => Get<string>(); set => Set(value); }
+
+        /// <summary>The passcode's salted hash ("salt:hash", base64); null when none is set.</summary>
+        public static string Passcode { get => Get<string>(); set => Set(value); }
 
         /// <summary>The signed-in user's id.</summary>
         public static int Me { get => Get<int>(); set => Set(value); }
@@ -85,10 +89,13 @@ namespace Chat.Core.Helpers
         {
             get
             {
-                if (_values == null)
+                // A new setup (a new app on the host) reads its own folder's settings.
+                var store = Mvx.Resolve<IMvxFileStore>();
+                if (_values == null || store != _store)
                 {
                     string text;
-                    _values = Mvx.Resolve<IMvxFileStore>().TryReadTextFile(FileName, out text) ? JObject.Parse(text) : new JObject();
+                    _store = store;
+                    _values = store.TryReadTextFile(FileName, out text) ? JObject.Parse(text) : new JObject();
                 }
                 return _values;
             }

@@ -1,13 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Auth0.SDK;
 using Chat.Core.Model;
 
 namespace Chat.Core.Interfaces
 {
     /// <summary>
     /// What the platform offers the core: its facts, network, address book, transfers, sounds,
-    /// error reports and metrics, and crypto.
+    /// error reports and metrics, crypto, and sign-in through an organisation's directory (Auth0).
     /// </summary>
     public interface IDeviceService
     {
@@ -59,5 +60,9 @@ namespace Chat.Core.Interfaces
         byte[] AesEncryptAsByteArray(byte[] buffer, string key);
         string AesDecryptAsString(string cipherText, string key);
         byte[] AesDecryptAsByteArray(byte[] encryptedBuffer, string key);
+        Task<Auth0User> LoginWithAuth0(string login, string password, string connection);
+
+        /// <summary>The directories (Active Directory connections) the app's Auth0 tenant signs in through.</summary>
+        Task<List<Connection>> GetAuth0ADList();
     }
 }

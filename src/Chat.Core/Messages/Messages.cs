@@ -1,4 +1,5 @@
 using Cirrious.MvvmCross.Plugins.Messenger;
+using Newtonsoft.Json.Linq;
 
 namespace Chat.Core.Messages
 {
@@ -8,6 +9,19 @@ namespace Chat.Core.Messages
         public MobilePasscodeWrongMessage(object sender) : base(sender)
         {
         }
+    }
+
+    /// <summary>An event the server pushed over the live link: its type and the whole message.</summary>
+    public class ServerEventMessage : MvxMessage
+    {
+        public ServerEventMessage(object sender, string type, JObject data) : base(sender)
+        {
+            Type = type;
+            Data = data;
+        }
+
+        public string Type { get; }
+        public JObject Data { get; }
     }
 
     /// <summary>The other side of an Agora call turned its video off (muted) or on.</summary>

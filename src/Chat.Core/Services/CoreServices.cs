@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Chat.Core.Client;
 using Chat.Core.Helpers;
 using Chat.Core.Interfaces;
 using Chat.Core.Model;
@@ -10,9 +11,9 @@ namespace Chat.Core.Services
 {
     public class ChatService : IChatService
     {
-        public Task<UploadLogResult> UploadLog(UploadLogReason reason)
+        public async Task<UploadLogResult> UploadLog(UploadLogReason reason)
         {
-            throw new NotImplementedException();
+            return (await ApiClient.Post("log", new { reason = reason.ToString(), log = GetLog() })).ToObject<UploadLogResult>();
         }
 
         public string GetLog()

@@ -1,14 +1,30 @@
 using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
+using Chat.Core.Client;
+using Chat.Core.Helpers;
 using Chat.Core.Interfaces;
+using Chat.Core.Messages;
 using Chat.Core.Model;
+using Chat.Core.Resources;
+using Chat.Core.Services;
+using Cirrious.CrossCore;
+using Cirrious.MvvmCross.Plugins.File;
+using Cirrious.MvvmCross.Plugins.Messenger;
+using Cirrious.MvvmCross.Plugins.PictureChooser;
 using Cirrious.MvvmCross.ViewModels;
+using Newtonsoft.Json.Linq;
 
 namespace Chat.Core.ViewModels
 {
     /// <summary>The user's own profile: names, phone and picture, saved when leaving the screen.</summary>
     public class ProfileViewModel : BaseViewModel
     {
+        const int PictureSize = 480;
         readonly IDeviceService _device;
+        JObject _saved;
+        byte[] _newPicture;
         string _firstName;
         string _lastName;
         string _phone;
@@ -18,10 +34,23 @@ namespace Chat.Core.ViewModels
         public ProfileViewModel(IDeviceService device)
         {
             _device = device;
-            ChooseProfilePicture = new MvxCommand(() => throw new NotImplementedException());
-            ChooseProfilePictureFromCameraCommand = new MvxCommand(() => throw new NotImplementedException());
-            SaveProfileCommand = new MvxCommand<bool>(navigatingAway => throw new NotImplementedException());
-            ShowWhyCannotSaveProfileCommand = new MvxCommand(() => throw new NotImplementedException());
+            ChooseProfilePicture = new MvxCommand(() =>
+                Mvx.Resolve<IMvxPictureChooserTask>().ChoosePictureFromLibrary(PictureSize, 90, TakePicture, () => { }));
+            ChooseProfilePictureFromCameraCommand = new MvxCommand(() =>
+                Mvx.Resolve<IMvxPictureChooserTask>().TakePicture(PictureSize, 90, TakePicture, () => { }));
+            SaveProfileCommand = new MvxCommand<bool>(async navigatingAway => await Call(async () => Show(await ApiClient.Post("saveProfile", new
+            {
+                firstName = FirstName, lastName = LastName, phone = Phone,
+                picture = _newPicture == null ? null : Convert.ToBase64String(_newPicture),
+            })), "Profile"));
+            ShowWhyCannotSaveProfileCommand = new MvxCommand(() => Mvx.Resolve<IDialogService>().Show(
+                !HasNetworkConnection ? "The profile can't be saved without a network connection." : Problem, "Profile"));
+        }
+
+        public override async void Start()
+        {
+            base.Start();
+            await Call(async () => Show(await ApiClient.Post("profile")), "Profile");
         }
 
         public string FirstName { get => _firstName; set => SetProperty(ref _firstName, value); }
@@ -30,14 +59,54 @@ namespace Chat.Core.ViewModels
         public string Email { get => _email; set => SetProperty(ref _email, value); }
         public string ProfilePictureUrl { get => _profilePictureUrl; set => SetProperty(ref _profilePictureUrl, value); }
 
-        public bool IsProfileChanged => throw new NotImplementedException();
-        public bool ProfileIsValid => throw new NotImplementedException();
+        public bool IsProfileChanged => _saved != null && (_newPicture != null || FirstName != (string)_saved["firstName"]
+            || LastName != (string)_saved["lastName"] || (Phone ?? "") != ((string)_saved["phone"] ?? ""));
+
+        public bool ProfileIsValid => Problem == null;
         public bool HasNetworkConnection => _device.HasNetwork;
 
         public IMvxCommand ChooseProfilePicture { get; }
         public IMvxCommand ChooseProfilePictureFromCameraCommand { get; }
         public IMvxCommand SaveProfileCommand { get; }
         public IMvxCommand ShowWhyCannotSaveProfileCommand { get; }
+
+        /// <summary>Why the profile can't be saved; null when it can.</summary>
+        string Problem => string.IsNullOrWhiteSpace(FirstName) || string.IsNullOrWhiteSpace(LastName) ? "Your first and last name are needed."
+            : !string.IsNullOrEmpty(Phone) && !System.Text.RegularExpressions.Regex.IsMatch(Phone, @"^\+?[0-9 ()-]{7,20}$") ? "The phone number is not valid."
+            : null;
+
+        /// <summary>Shows the profile as the server keeps it; its picture goes to the app's folder.</summary>
+        void Show(JObject profile)
+        {
+            _saved = profile;
+            _newPicture = null;
+            FirstName = (string)profile["firstName"];
+            LastName = (string)profile["lastName"];
+            Phone = (string)profile["phone"];
+            Email = (string)profile["email"];
+            var picture = (string)profile["picture"];
+            if (picture != null)
+                ProfilePictureUrl = KeepPicture(Convert.FromBase64String(picture));
+        }
+
+        void TakePicture(Stream stream)
+        {
+            var bytes = new MemoryStream();
+            stream.CopyTo(bytes);
+            _newPicture = bytes.ToArray();
+            ProfilePictureUrl = KeepPicture(_newPicture);
+        }
+
+        /// <summary>A file of its own for each picture, so the image view sees the new one.</summary>
+        string KeepPicture(byte[] picture)
+        {
+            var files = Mvx.Resolve<IMvxFileStore>();
+            if (ProfilePictureUrl != null && files.Exists(ProfilePictureUrl))
+                files.DeleteFile(ProfilePictureUrl);
+            var path = $"profile_{Guid.NewGuid():N}.jpg";
+            files.WriteFile(path, picture);
+            return path;
+        }
     }
 
     /// <summary>
@@ -48,12 +117,19 @@ namespace Chat.Core.ViewModels
     {
         string _prompt;
         string _passcode;
+        string _chosen;
 
         public PasscodeViewModel(IPasscodeProvider passcodeProvider)
         {
             PasscodeProvider = passcodeProvider;
-            SubmitCommand = new MvxCommand(() => throw new NotImplementedException());
-            CancelCommand = new MvxCommand(() => throw new NotImplementedException());
+            SubmitCommand = new MvxCommand(Submit);
+            CancelCommand = new MvxCommand(() =>
+            {
+                if (CurrentMode == PasscodeMode.Authenticate)
+                    Mvx.Resolve<IDeviceService>().TerminateApp("The passcode was not entered");
+                else
+                    Close(this);
+            });
         }
 
         public void Init(PasscodeMode mode)
@@ -79,5 +155,55 @@ namespace Chat.Core.ViewModels
         public IMvxCommand SubmitCommand { get; }
 
         public IMvxCommand CancelCommand { get; }
+
+        /// <summary>
+        /// Asks for the new passcode twice, then keeps its salted hash; or, asked for, opens the
+        /// conversations when it matches the kept one.
+        /// </summary>
+        void Submit()
+        {
+            var typed = Passcode ?? "";
+            Passcode = "";
+            if (CurrentMode == PasscodeMode.Authenticate)
+            {
+                var kept = Settings.Passcode.Split(':');
+                if (Hash(typed, Convert.FromBase64String(kept[0])) == kept[1])
+                    Mvx.Resolve<SessionService>().ShowHome();
+                else
+                    Wrong();
+            }
+            else if (_chosen == null)
+            {
+                if (typed.Length < 4)
+                {
+                    Mvx.Resolve<IDialogService>().Show("The passcode needs at least 4 digits.", LocalizedResources.Passcode_Label);
+                    return;
+                }
+                _chosen = typed;
+                Prompt = "Confirm the passcode";
+            }
+            else if (typed != _chosen)
+            {
+                _chosen = null;
+                Prompt = "Choose a passcode";
+                Wrong();
+            }
+            else
+            {
+                var salt = RandomNumberGenerator.GetBytes(16);
+                Settings.Passcode = Convert.ToBase64String(salt) + ":" + Hash(typed, salt);
+                Close(this);
+            }
+        }
+
+        void Wrong()
+        {
+            Mvx.Resolve<IMvxMessenger>().Publish(new MobilePasscodeWrongMessage(this));
+        }
+
+        static string Hash(string passcode, byte[] salt)
+        {
+            return Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(passcode, salt, 10000, HashAlgorithmName.SHA256, 32));
+        }
     }
 }

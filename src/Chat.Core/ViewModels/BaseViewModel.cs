@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Chat.Core.Interfaces;
+using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
 
 namespace Chat.Core.ViewModels
@@ -33,6 +37,30 @@ namespace Chat.Core.ViewModels
         /// <summary>The screen left the front.</summary>
         public virtual void OnDeactivated()
         {
+        }
+
+        /// <summary>
+        /// Runs work that asks the server with the screen busy; a failure shows its message under
+        /// the title. False when it failed.
+        /// </summary>
+        protected async Task<bool> Call(Func<Task> work, string title)
+        {
+            Busy = true;
+            try
+            {
+                await work();
+                return true;
+            }
+            catch (Exception e)
+            {
+                Mvx.TaggedTrace("[VM]", "{0} failed: {1}", title, e);
+                Mvx.Resolve<IDialogService>().Show(e.Message, title);
+                return false;
+            }
+            finally
+            {
+                Busy = false;
+            }
         }
 
         protected void SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)

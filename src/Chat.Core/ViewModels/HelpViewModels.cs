@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Chat.Core.Client;
 using Chat.Core.Helpers;
 using Chat.Core.Interfaces;
 using Chat.Core.Model;
@@ -11,6 +12,7 @@ namespace Chat.Core.ViewModels
 {
     public class HelpViewModel : BaseViewModel
     {
+        const string FeedbackAddress = "support@taltazo.example";
         readonly IDeviceService _device;
 
         public HelpViewModel(IDeviceService device)
@@ -18,8 +20,10 @@ namespace Chat.Core.ViewModels
             _device = device;
             StatusCommand = new MvxCommand(() => ShowViewModel<StatusViewModel>());
             SwitchEnvironmentCommand = new MvxCommand<string>(id => Settings.EnvironmentId = id, id => Environments.GetEnvironment(id) != null);
-            OpenWebPageCommand = new MvxCommand<string>(page => throw new NotImplementedException());
-            SendFeedbackCommand = new MvxCommand(() => throw new NotImplementedException());
+            OpenWebPageCommand = new MvxCommand<string>(page =>
+                ShowViewModel<InAppWebViewModel>(new { startAddress = ApiClient.Url("page/" + Uri.EscapeDataString(page)) }));
+            SendFeedbackCommand = new MvxCommand(() => Mvx.Resolve<IComposeEmailService>().ComposeEmail("Feedback",
+                $"\n\n{_device.GetDeviceName()}, Android {_device.GetDeviceOsVersion()}, app {ApplicationVersion} ({ApplicationVersionCode})", new[] { FeedbackAddress }));
         }
 
         public string ApplicationVersion => _device.GetAppVersion().ToString();
@@ -50,8 +54,7 @@ namespace Chat.Core.ViewModels
         /// <summary>Sends the log; LogToken then names it.</summary>
         public async Task UploadLog()
         {
-            var result = await Mvx.Resolve<IChatService>().UploadLog(UploadLogReason.User);
-            LogToken = result?.name;
+            await Call(async () => LogToken = (await Mvx.Resolve<IChatService>().UploadLog(UploadLogReason.User)).name, "Upload log");
         }
     }
 

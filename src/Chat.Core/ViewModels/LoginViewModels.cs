@@ -1,15 +1,21 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
+using Chat.Core.Client;
 using Chat.Core.Helpers;
 using Chat.Core.Interfaces;
 using Chat.Core.Model;
+using Chat.Core.Services;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Chat.Core.ViewModels
 {
     public class LoginViewModel : BaseViewModel
     {
+        readonly IDeviceService _device;
         bool _inProgress;
         string _logToken;
         LoginScreenType _screenType;
@@ -17,11 +23,12 @@ namespace Chat.Core.ViewModels
         string _email;
         string _password;
 
-        public LoginViewModel()
+        public LoginViewModel(IDeviceService device)
         {
+            _device = device;
             SwitchEnvironmentCommand = new MvxCommand<string>(id => Settings.EnvironmentId = id, id => Environments.GetEnvironment(id) != null);
-            LoginCommand = new MvxCommand(() => throw new NotImplementedException());
-            SsoLoginCommand = new MvxCommand(() => throw new NotImplementedException());
+            LoginCommand = new MvxCommand(async () => await Login());
+            SsoLoginCommand = new MvxCommand(async () => await SsoLogin());
             ShowRegistrationCommand = new MvxCommand(() => ShowViewModel<RegistrationViewModel>());
             ShowForgotPasswordCommand = new MvxCommand(() => ShowViewModel<ForgotPasswordViewModel>());
         }
@@ -49,8 +56,39 @@ namespace Chat.Core.ViewModels
         /// <summary>Sends the log; LogToken then names it.</summary>
         public async Task UploadLog()
         {
-            var result = await Mvx.Resolve<IChatService>().UploadLog(UploadLogReason.User);
-            LogToken = result?.name;
+            await Call(async () => LogToken = (await Mvx.Resolve<IChatService>().UploadLog(UploadLogReason.User)).name, "Upload log");
+        }
+
+        async Task Login()
+        {
+            if (string.IsNullOrWhiteSpace(Email) || string.IsNullOrEmpty(Password))
+            {
+                Mvx.Resolve<IDialogService>().Show("Enter your email and password.", "Sign in");
+                return;
+            }
+            InProgress = true;
+            await Call(async () => Mvx.Resolve<SessionService>().SignIn(await ApiClient.Post("login", new { email = Email, password = Password })), "Sign in");
+            InProgress = false;
+        }
+
+        /// <summary>
+        /// The organisation of the email signs in on its page; one whose directory the app's Auth0
+        /// tenant knows checks the password there first.
+        /// </summary>
+        async Task SsoLogin()
+        {
+            InProgress = true;
+            await Call(async () =>
+            {
+                var organization = await ApiClient.Post("sso", new { email = Email });
+                SsoOrganizationName = (string)organization["organization"];
+                ScreenType = LoginScreenType.Sso;
+                var directory = (await _device.GetAuth0ADList()).FirstOrDefault(c => c.name == SsoOrganizationName);
+                if (directory != null)
+                    await _device.LoginWithAuth0(Email, Password, directory.name);
+                ShowViewModel<AuthSSOViewModel>(new { startUrl = (string)organization["url"] });
+            }, "Single sign-on");
+            InProgress = false;
         }
     }
 
@@ -66,8 +104,8 @@ namespace Chat.Core.ViewModels
 
         public RegistrationViewModel()
         {
-            ShowTermsCommand = new MvxCommand(() => throw new NotImplementedException());
-            RegisterCommand = new MvxCommand(() => throw new NotImplementedException());
+            ShowTermsCommand = new MvxCommand(() => ShowViewModel<InAppWebViewModel>(new { startAddress = ApiClient.Url("page/terms") }));
+            RegisterCommand = new MvxCommand(async () => await Register());
         }
 
         public bool InProgress { get => _inProgress; set => SetProperty(ref _inProgress, value); }
@@ -82,6 +120,23 @@ namespace Chat.Core.ViewModels
         public IMvxCommand ShowTermsCommand { get; }
 
         public IMvxCommand RegisterCommand { get; }
+
+        async Task Register()
+        {
+            var problem = string.IsNullOrWhiteSpace(FirstName) || string.IsNullOrWhiteSpace(LastName) || string.IsNullOrWhiteSpace(Email)
+                ? "Fill in your name and email."
+                : Password != ConfirmPassword ? "The passwords don't match."
+                : !TermsAccepted ? "Accept the terms to create an account." : null;
+            if (problem != null)
+            {
+                Mvx.Resolve<IDialogService>().Show(problem, "Registration");
+                return;
+            }
+            InProgress = true;
+            await Call(async () => Mvx.Resolve<SessionService>().SignIn(await ApiClient.Post("register",
+                new { firstName = FirstName, lastName = LastName, email = Email, password = Password })), "Registration");
+            InProgress = false;
+        }
     }
 
     public class ForgotPasswordViewModel : BaseViewModel
@@ -91,7 +146,7 @@ namespace Chat.Core.ViewModels
 
         public ForgotPasswordViewModel()
         {
-            ResetPasswordCommand = new MvxCommand(() => throw new NotImplementedException());
+            ResetPasswordCommand = new MvxCommand(async () => await ResetPassword());
         }
 
         public bool InProgress { get => _inProgress; set => SetProperty(ref _inProgress, value); }
@@ -99,6 +154,17 @@ namespace Chat.Core.ViewModels
 
         /// <summary>Asks the server to mail a way to set a new password.</summary>
         public IMvxCommand ResetPasswordCommand { get; }
+
+        async Task ResetPassword()
+        {
+            InProgress = true;
+            if (await Call(() => ApiClient.Post("resetPassword", new { email = Email }), "Password reset"))
+            {
+                await Mvx.Resolve<IDialogService>().Show($"If {Email} has an account, a mail with a link to set a new password is on its way.", "Password reset");
+                Close(this);
+            }
+            InProgress = false;
+        }
     }
 
     /// <summary>
@@ -109,11 +175,18 @@ namespace Chat.Core.ViewModels
     {
         public AuthSSOViewModel()
         {
-            DisableSSOCommand = new MvxCommand(() => throw new NotImplementedException());
-            StartProcessingCommand = new MvxCommand<Uri>(uri => throw new NotImplementedException());
-            UriLoadedCommand = new MvxCommand<Uri>(uri => throw new NotImplementedException());
-            TokenLoadedCommand = new MvxCommand<string>(token => throw new NotImplementedException());
-            NavigationFailedCommand = new MvxCommand(() => throw new NotImplementedException());
+            DisableSSOCommand = new MvxCommand(() => ShowViewModel<LoginViewModel>());
+            StartProcessingCommand = new MvxCommand<Uri>(uri => Mvx.TaggedTrace("[SSO]", "Loading {0}", uri));
+            UriLoadedCommand = new MvxCommand<Uri>(uri => Mvx.TaggedTrace("[SSO]", "Going to {0}", uri));
+            TokenLoadedCommand = new MvxCommand<string>(async json => await SignIn(JsonConvert.DeserializeObject<string>(json)));
+            NavigationFailedCommand = new MvxCommand(() =>
+                Mvx.Resolve<IDialogService>().Show("The organisation's sign-in page could not be loaded.", "Single sign-on"));
+        }
+
+        public void Init(string startUrl)
+        {
+            AuthStartUrl = startUrl;
+            AuthFinish = "/taltazo/sso/";
         }
 
         /// <summary>The organisation's sign-in page.</summary>
@@ -132,5 +205,18 @@ namespace Chat.Core.ViewModels
         public IMvxCommand TokenLoadedCommand { get; }
 
         public IMvxCommand NavigationFailedCommand { get; }
+
+        /// <summary>The page's token is a session of the member the organisation signed in.</summary>
+        async Task SignIn(string token)
+        {
+            if (string.IsNullOrEmpty(token))
+            {
+                Mvx.Resolve<IDialogService>().Show("The organisation did not sign you in.", "Single sign-on");
+                return;
+            }
+            Settings.SessionToken = token;
+            if (!await Call(async () => Mvx.Resolve<SessionService>().SignIn(new JObject { ["token"] = token, ["user"] = await ApiClient.Post("profile") }), "Single sign-on"))
+                Settings.SessionToken = null;
+        }
     }
 }

@@ -192,6 +192,7 @@ namespace Android.Webkit
     public class WebView : AbsoluteLayout
     {
         private static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        private const string AssetPrefix = "file:///android_asset/";
         private WebViewClient client = new WebViewClient();
         private WebChromeClient chromeClient = new WebChromeClient();
         private readonly List<string> history = new List<string>();
@@ -277,6 +278,12 @@ namespace Android.Webkit
 
         public void LoadUrl(string url, IDictionary<string, string> additionalHttpHeaders)
         {
+            // A javascript: address runs in the page shown, as a phone does.
+            if (url.StartsWith("javascript:", StringComparison.Ordinal))
+            {
+                EvaluateJavascript(url.Substring("javascript:".Length), null);
+                return;
+            }
             var generation = ++loadGeneration;
             Url = url;
             OriginalUrl = url;
@@ -291,7 +298,14 @@ namespace Android.Webkit
                 try
                 {
                     var uri = new Uri(url);
-                    if (uri.IsFile)
+                    if (url.StartsWith(AssetPrefix, StringComparison.Ordinal))
+                    {
+                        using (var asset = new System.IO.StreamReader(Context.Assets.Open(url.Substring(AssetPrefix.Length))))
+                        {
+                            body = asset.ReadToEnd();
+                        }
+                    }
+                    else if (uri.IsFile)
                     {
                         body = System.IO.File.ReadAllText(uri.LocalPath);
                     }
@@ -329,7 +343,7 @@ namespace Android.Webkit
                 {
                     error = new WebResourceError(ClientError.Timeout, "net::ERR_TIMED_OUT");
                 }
-                catch (Exception e) when (e is UriFormatException || e is System.IO.IOException)
+                catch (Exception e) when (e is UriFormatException || e is System.IO.IOException || e is Java.IO.IOException)
                 {
                     error = new WebResourceError(ClientError.BadUrl, e.Message);
                 }
@@ -379,19 +393,36 @@ namespace Android.Webkit
         }
 
         /// <summary>
-        /// Runs the page's inline scripts, then the given script, in Jint; the callback gets the
-        /// result as JSON ("null" for undefined) on the UI thread's next turn, as a phone gives it.
+        /// Runs the page's inline scripts, then the given script, in Jint (document.getElementById gives an element's
+        /// value); the callback gets the result as JSON ("null" for undefined or an error) on the UI thread's next
+        /// turn, as a phone gives it.
         /// </summary>
         public void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
             var engine = new Jint.Engine();
+            // The page's elements that have an id, each with its value attribute.
+            var elements = new Dictionary<string, Dictionary<string, string>>();
+            foreach (System.Text.RegularExpressions.Match tag in System.Text.RegularExpressions.Regex.Matches(Content ?? "", "<[a-z]+\\b[^>]*\\bid=\"([^\"]*)\"[^>]*>", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+            {
+                var value = System.Text.RegularExpressions.Regex.Match(tag.Value, "\\bvalue=\"([^\"]*)\"");
+                elements[tag.Groups[1].Value] = new Dictionary<string, string> { ["value"] = System.Net.WebUtility.HtmlDecode(value.Groups[1].Value) };
+            }
+            engine.Execute("var document = { elements: " + System.Text.Json.JsonSerializer.Serialize(elements)
+                + ", getElementById: function (id) { return this.elements[id] || null; } };");
             foreach (System.Text.RegularExpressions.Match page in System.Text.RegularExpressions.Regex.Matches(Content ?? "",
                 "<script[^>]*>(.*?)</script>", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline))
             {
                 engine.Execute(page.Groups[1].Value);
             }
-            var result = engine.Evaluate("JSON.stringify(" + script + ")");
-            var json = result.Type == Jint.Runtime.Types.String ? result.ToString() : "null";
+            var json = "null";
+            try
+            {
+                var result = engine.Evaluate("JSON.stringify(" + script + ")");
+                json = result.Type == Jint.Runtime.Types.String ? result.ToString() : "null";
+            }
+            catch (Jint.Runtime.JavaScriptException)
+            {
+            }
             Looper.MainLooper.Post(() => resultCallback?.OnReceiveValue(new Java.Lang.String(json)));
         }
 

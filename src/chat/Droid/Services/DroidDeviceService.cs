@@ -161,7 +161,9 @@ namespace Chat.Droid.Services
 		{
 			Mvx.TaggedTrace(MvxTraceLevel.Diagnostic, "[DevS]", "TerminateApp: [{0}]", new Object[]{ reason});
 			
-			HelperFunctions.TerminateApp();
+			// Exiter clears the app's screens before it ends the process, so none is re-created later.
+			var context = Application.Context;
+			context.StartActivity(new Intent(context, typeof(Views.Exiter)).AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask));
 		}        
 		#endregion
 
