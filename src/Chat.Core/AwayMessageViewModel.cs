@@ -59,8 +59,8 @@ namespace Chat.Core
                 EndDate = (DateTime)away["end"];
                 IsEscalationEnabled = (bool)away["escalate"];
                 EscalationContact = EscalationContacts.FirstOrDefault(c => c.UserId == (int)away["escalationUserId"]);
+                HasBeenModified = false;
             }
-            HasBeenModified = false;
         }
 
         public bool IsAwayEnabled { get => _isAwayEnabled; set => Change(ref _isAwayEnabled, value); }

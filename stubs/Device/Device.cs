@@ -60,7 +60,7 @@ namespace Device
                     host.TypeText(parts[1], parts.Length > 2 ? parts[2] : "");
                     break;
                 case "tap":
-                    host.Tap(parts[1]);
+                    host.Tap(line.Trim().Substring(4).Trim());
                     break;
                 case "longtap":
                     host.LongTap(parts[1]);

@@ -35,6 +35,9 @@ namespace Chat.Core.Helpers
         /// <summary>The passcode's salted hash ("salt:hash", base64); null when none is set.</summary>
         public static string Passcode { get => Get<string>(); set => Set(value); }
 
+        /// <summary>The organisation of the last single sign-on, which the login screen offers again.</summary>
+        public static string SsoOrganization { get => Get<string>(); set => Set(value); }
+
         /// <summary>The signed-in user's id.</summary>
         public static int Me { get => Get<int>(); set => Set(value); }
 

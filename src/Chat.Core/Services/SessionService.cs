@@ -53,9 +53,8 @@ namespace Chat.Core.Services
         /// <summary>Opens the live link of a kept session.</summary>
         public void Connect()
         {
-            // An app set up anew (a new host) has a session service of its own.
             var server = Environments.ServerUrl;
-            if (server == null || string.IsNullOrEmpty(Settings.SessionToken) || Mvx.Resolve<SessionService>() != this)
+            if (server == null || string.IsNullOrEmpty(Settings.SessionToken) || IsLeftOver)
                 return;
 
             if (_socket == null)
@@ -71,9 +70,14 @@ namespace Chat.Core.Services
             Task.Run(() => _socket.Open());
         }
 
+        /// <summary>An app set up anew (a new host) has a session service of its own; this one's link is left over.</summary>
+        bool IsLeftOver => Mvx.Resolve<SessionService>() != this;
+
         void OnEvent(JObject message)
         {
             var type = (string)message["type"];
+            if (IsLeftOver)
+                return;
             Mvx.TaggedTrace("[Session]", "Event {0}", type);
             if (type == "signedOut")
                 SignOut();

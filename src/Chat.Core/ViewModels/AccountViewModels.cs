@@ -22,6 +22,7 @@ namespace Chat.Core.ViewModels
     public class ProfileViewModel : BaseViewModel
     {
         const int PictureSize = 480;
+        const string PictureFile = "profile.jpg";
         readonly IDeviceService _device;
         JObject _saved;
         byte[] _newPicture;
@@ -86,7 +87,7 @@ namespace Chat.Core.ViewModels
             Email = (string)profile["email"];
             var picture = (string)profile["picture"];
             if (picture != null)
-                ProfilePictureUrl = KeepPicture(Convert.FromBase64String(picture));
+                KeepPicture(Convert.FromBase64String(picture));
         }
 
         void TakePicture(Stream stream)
@@ -94,18 +95,15 @@ namespace Chat.Core.ViewModels
             var bytes = new MemoryStream();
             stream.CopyTo(bytes);
             _newPicture = bytes.ToArray();
-            ProfilePictureUrl = KeepPicture(_newPicture);
+            KeepPicture(_newPicture);
         }
 
-        /// <summary>A file of its own for each picture, so the image view sees the new one.</summary>
-        string KeepPicture(byte[] picture)
+        /// <summary>Keeps the picture in the app's folder; the image view loads it anew.</summary>
+        void KeepPicture(byte[] picture)
         {
-            var files = Mvx.Resolve<IMvxFileStore>();
-            if (ProfilePictureUrl != null && files.Exists(ProfilePictureUrl))
-                files.DeleteFile(ProfilePictureUrl);
-            var path = $"profile_{Guid.NewGuid():N}.jpg";
-            files.WriteFile(path, picture);
-            return path;
+            Mvx.Resolve<IMvxFileStore>().WriteFile(PictureFile, picture);
+            ProfilePictureUrl = null;
+            ProfilePictureUrl = PictureFile;
         }
     }
 

@@ -4,6 +4,7 @@ using Chat.Core.Client;
 using Chat.Core.Helpers;
 using Chat.Core.Interfaces;
 using Chat.Core.Model;
+using Chat.Core.Services;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.Plugins.File;
 using Cirrious.MvvmCross.ViewModels;
@@ -19,7 +20,12 @@ namespace Chat.Core.ViewModels
         {
             _device = device;
             StatusCommand = new MvxCommand(() => ShowViewModel<StatusViewModel>());
-            SwitchEnvironmentCommand = new MvxCommand<string>(id => Settings.EnvironmentId = id, id => Environments.GetEnvironment(id) != null);
+            // The session belongs to the environment it was made in.
+            SwitchEnvironmentCommand = new MvxCommand<string>(id =>
+            {
+                Settings.EnvironmentId = id;
+                Mvx.Resolve<SessionService>().SignOut();
+            }, id => Environments.GetEnvironment(id) != null);
             OpenWebPageCommand = new MvxCommand<string>(page =>
                 ShowViewModel<InAppWebViewModel>(new { startAddress = ApiClient.Url("page/" + Uri.EscapeDataString(page)) }));
             SendFeedbackCommand = new MvxCommand(() => Mvx.Resolve<IComposeEmailService>().ComposeEmail("Feedback",

@@ -31,6 +31,8 @@ namespace Chat.Core.ViewModels
             SsoLoginCommand = new MvxCommand(async () => await SsoLogin());
             ShowRegistrationCommand = new MvxCommand(() => ShowViewModel<RegistrationViewModel>());
             ShowForgotPasswordCommand = new MvxCommand(() => ShowViewModel<ForgotPasswordViewModel>());
+            SsoOrganizationName = Settings.SsoOrganization;
+            ScreenType = SsoOrganizationName == null ? LoginScreenType.Standard : LoginScreenType.Sso;
         }
 
         public string Email { get => _email; set => SetProperty(ref _email, value); }
@@ -39,7 +41,7 @@ namespace Chat.Core.ViewModels
         public string LogToken { get => _logToken; set => SetProperty(ref _logToken, value); }
         public LoginScreenType ScreenType { get => _screenType; set => SetProperty(ref _screenType, value); }
 
-        /// <summary>The organisation whose single sign-on the email field offers.</summary>
+        /// <summary>The organisation whose single sign-on the email field offers (the last one used).</summary>
         public string SsoOrganizationName { get => _ssoOrganizationName; set => SetProperty(ref _ssoOrganizationName, value); }
 
         /// <summary>Takes an environment's id.</summary>
@@ -81,7 +83,7 @@ namespace Chat.Core.ViewModels
             await Call(async () =>
             {
                 var organization = await ApiClient.Post("sso", new { email = Email });
-                SsoOrganizationName = (string)organization["organization"];
+                SsoOrganizationName = Settings.SsoOrganization = (string)organization["organization"];
                 ScreenType = LoginScreenType.Sso;
                 var directory = (await _device.GetAuth0ADList()).FirstOrDefault(c => c.name == SsoOrganizationName);
                 if (directory != null)
@@ -175,7 +177,11 @@ namespace Chat.Core.ViewModels
     {
         public AuthSSOViewModel()
         {
-            DisableSSOCommand = new MvxCommand(() => ShowViewModel<LoginViewModel>());
+            DisableSSOCommand = new MvxCommand(() =>
+            {
+                Settings.SsoOrganization = null;
+                ShowViewModel<LoginViewModel>();
+            });
             StartProcessingCommand = new MvxCommand<Uri>(uri => Mvx.TaggedTrace("[SSO]", "Loading {0}", uri));
             UriLoadedCommand = new MvxCommand<Uri>(uri => Mvx.TaggedTrace("[SSO]", "Going to {0}", uri));
             TokenLoadedCommand = new MvxCommand<string>(async json => await SignIn(JsonConvert.DeserializeObject<string>(json)));

@@ -203,14 +203,25 @@ namespace Android.App
         {
         }
 
+        /// <summary>A managed dialog is created once, until RemoveDialog dismisses and forgets it.</summary>
         public void ShowDialog(int id)
         {
-            OnCreateDialog(id)?.Show();
+            if (!managedDialogs.TryGetValue(id, out var dialog))
+            {
+                managedDialogs[id] = dialog = OnCreateDialog(id);
+            }
+            dialog?.Show();
         }
 
         public void RemoveDialog(int id)
         {
+            if (managedDialogs.Remove(id, out var dialog))
+            {
+                dialog?.Dismiss();
+            }
         }
+
+        private readonly Dictionary<int, Dialog> managedDialogs = new Dictionary<int, Dialog>();
 
         public void SetRequestedOrientation(ScreenOrientation orientation)
         {

@@ -379,6 +379,11 @@ namespace Android.Content.PM
                 // The phone's authenticator app takes otpauth: links.
                 list.Add(new ResolveInfo { ActivityInfo = new ActivityInfo { Name = "Authenticator", PackageName = "com.example.authenticator" } });
             }
+            else if (Array.IndexOf(AndroidHost.PickActions, intent.Action) >= 0)
+            {
+                // The phone's picker and camera take picks and captures (the device's pick answers them).
+                list.Add(new ResolveInfo { ActivityInfo = new ActivityInfo { Name = intent.Action, PackageName = "com.android.documentsui" } });
+            }
             else if (host.OtherAppFor(intent) is OtherApp other)
             {
                 var application = new ApplicationInfo { PackageName = other.PackageName };

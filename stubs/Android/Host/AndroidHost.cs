@@ -291,7 +291,7 @@ namespace Android.App
         /// <summary>Intents no activity here handles (a browser, mail, the store, a chooser, ...), newest last.</summary>
         public List<Intent> ExternalIntents { get; } = new List<Intent>();
 
-        private static readonly string[] PickActions =
+        internal static readonly string[] PickActions =
         {
             Intent.ActionGetContent, Intent.ActionPick, Intent.ActionOpenDocument, Android.Provider.MediaStore.ActionImageCapture, Android.Provider.MediaStore.ActionVideoCapture,
         };
@@ -426,9 +426,10 @@ namespace Android.App
                     return;
                 }
                 // Its browser opens web addresses, its store app the market: ones, its
-                // authenticator app otpauth: ones, and its contacts app adds a contact.
+                // authenticator app otpauth: ones, its mail app writes to mailto: ones, and its contacts app adds a contact.
                 if (intent.Action == Intent.ActionChooser || intent.Action == "android.intent.action.INSERT" || (intent.Action == Intent.ActionView &&
-                    (intent.Data?.Scheme?.StartsWith("http") == true || intent.Data?.Scheme == "market" || intent.Data?.Scheme == "otpauth")))
+                    (intent.Data?.Scheme?.StartsWith("http") == true || intent.Data?.Scheme == "market" || intent.Data?.Scheme == "otpauth"))
+                    || (intent.Action == Intent.ActionSendto && intent.Data?.Scheme == "mailto"))
                 {
                     return;
                 }
@@ -458,6 +459,8 @@ namespace Android.App
         private void Launch(Activity caller, Intent intent, Type type, int requestCode, (string Package, Action<Result, Intent> OnResult) otherCaller = default)
         {
             InBackground = false;
+            // An activity started after the app's process ended (e.g. just before it ended itself) starts a new one.
+            CreateApplication();
             var attr = type.GetCustomAttribute<ActivityAttribute>();
             var flags = intent.Flags;
             var launchMode = attr?.LaunchMode ?? LaunchMode.Multiple;

@@ -370,6 +370,7 @@ namespace Android.Webkit
             var title = body == null ? null : System.Text.RegularExpressions.Regex.Match(body, "<title>(.*?)</title>", System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline).Groups[1].Value;
             if (!string.IsNullOrEmpty(title))
             {
+                title = System.Net.WebUtility.HtmlDecode(title);
                 Title = title;
                 chromeClient.OnReceivedTitle(this, title);
             }

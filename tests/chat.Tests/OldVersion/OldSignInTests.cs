@@ -65,6 +65,18 @@ namespace chat.Tests.OldVersion
             WaitFor("activity Chat.Droid.Views.ThreadsView");
             Host.Tap("ThreadsProfileButton");
             WaitFor("\"eve@acme.example\"");
+
+            // Help's hidden environment switch signs out; the login screen offers the organisation again.
+            Host.Back();
+            Host.Tap("ThreadsHelpButton");
+            for (var i = 0; i < 7; i++)
+            {
+                Host.Tap("Version");
+            }
+            Host.Tap("Environment");
+            Host.PressDialogButton("Staging");
+            Host.PressDialogButton("OK");
+            WaitFor("EditText #UserEmailText \"\" hint=\"acme.example email\"");
         }
 
         /// <summary>
