@@ -25,8 +25,8 @@ namespace CalraRen.Chat
     /// events after the last one the device has, applies each to the storage, keeps it in the
     /// archive, and reports the lists that changed, with the licence. It runs at sign-in, after the
     /// app's own commands, when a screen asks, and every few seconds while a screen of the app is in
-    /// front. WhenSyncStatus goes Syncing, FullContactsSync when contacts changed, Completed, then
-    /// Enforcements, when the screens may check the organisation's rules, and back to Done.
+    /// front. WhenSyncStatus goes Syncing, FullContactsSync when contacts changed, Completed, Done,
+    /// then Enforcements, where it rests: the screens may check the organisation's rules.
     ///
     /// Records the clients share are encrypted: a conversation's records with its key, which goes
     /// to each participant wrapped with their public key; the server's own events (profiles,
@@ -247,8 +247,8 @@ namespace CalraRen.Chat
                     ChatApp.Instance.AccountManager.InvitesChanged(invites["received"].ToObject<Invite[]>());
                 }
                 syncStatus.OnNext(SyncStatus.Completed);
-                syncStatus.OnNext(SyncStatus.Enforcements);
                 syncStatus.OnNext(SyncStatus.Done);
+                syncStatus.OnNext(SyncStatus.Enforcements);
             }
             catch (Exception e)
             {
@@ -346,7 +346,7 @@ namespace CalraRen.Chat
                         return (type, null);
                     }
                     Storage.UpdateContact(new EntityUpdate(contactId, new Dictionary<string, string> {["ProfileName"] = profile.Value<string>("fullName"),
-                        ["PictureUri"] = profile.Value<string>("picture")}));
+                        ["PictureUri"] = profile.Value<string>("picture"), ["StatusMessage"] = profile.Value<string>("status")}));
                     return (EntityType.Contact, new ItemUpdate(UpdateType.Update, contactId));
                 case EntityType.Contact:
                     return (type, ApplyContact(JObject.Parse(data)));
@@ -406,6 +406,7 @@ namespace CalraRen.Chat
                 UserId = data.Value<int>("userId"),
                 PublicKey = data.Value<string>("publicKey"),
                 ProfileName = data.Value<string>("profileName"),
+                StatusMessage = data.Value<string>("statusMessage"),
                 IsEnterpriseContact = data.Value<bool>("enterprise")
             };
             if (Storage.GetContact(id) == null)

@@ -1,3 +1,6 @@
+using System.Reactive.Linq;
+using CalraRen.Chat;
+using CalraRen.Chat.Crypto;
 using Xunit;
 
 namespace chat.Tests.App
@@ -59,6 +62,18 @@ namespace chat.Tests.App
             WaitFor("\"Hi Ann\"");
         }
 
+        [Fact]
+        public void ATextLeftUnsentIsTheDraftOnTheChatTab()
+        {
+            OpenConversationWith("Bob Reed");
+            Host.TypeText("et_message", "See you at six");
+            Host.Back();
+            Host.SelectItem("vpMainContent", 0);
+            Assert.Contains("\"Draft\"", WaitFor("\"See you at six\""));
+            Host.Tap("Bob Reed");
+            Assert.Contains("EditText #et_message \"See you at six\"", WaitFor("ConversationActivity"));
+        }
+
         /// <summary>
         /// A small picture in the device's folder, for the picker to hand over.
         /// </summary>
@@ -111,6 +126,24 @@ namespace chat.Tests.App
             SwitchTo("bob@example.com");
             OpenConversationWith("Ann Lee");
             Assert.Equal(2, Pictures(WaitFor("#tv_timestamp")));
+        }
+
+        [Fact]
+        public void AGifSearchedByNameIsSent()
+        {
+            OpenConversationWith("Bob Reed");
+            Host.Tap("iv_attach");
+            Host.Tap("tv_attach_gifs");
+            WaitFor("          [7]\n");
+            Host.TypeText("et_gif_search", "dance");
+            for (var i = 0; i < 50 && Host.DescribeScreen().Contains("          [1]\n"); i++)
+            {
+                Host.Wait(100);
+            }
+            Host.SelectItem("rv_attachments", 0);
+            WaitFor("#tv_timestamp");
+            var conversation = Assert.Single(ChatApp.Instance.Sync.Storage.GetAllConversations());
+            Assert.EndsWith("/gif/dance.gif", Assert.Single(ChatApp.Instance.Sync.Storage.GetConversation(conversation.Id, true).Messages).Text);
         }
 
         /// <summary>
@@ -200,6 +233,29 @@ namespace chat.Tests.App
             Assert.DoesNotContain("Oops", WaitFor("\"Hello again\""));
             Host.SelectMenuItem("action_leave");
             Assert.DoesNotContain("Hello again", WaitFor("MainActivity"));
+        }
+
+        /// <summary>
+        /// The periodic sync lands while the finger is on the group's row: the row still stands for
+        /// the group.
+        /// </summary>
+        [Fact]
+        public void ALongPressThatSpansASyncLeavesItsOwnConversation()
+        {
+            MakeContacts(ann, CreateAccount("cara@example.com", Password, "+15550003333", "Cara Diaz"));
+            ChatApp.Instance.Sync.Sync().Wait();
+            string Id(string email) => ChatApp.Instance.Sync.Storage.GetContactIdByEmailHash(EvdavanCrypto.HashSha256(email));
+            ChatApp.Instance.ContactsManager.GetConversationFor(Id("bob@example.com"), Id("cara@example.com"));
+            Host.Wait(100);
+            var single = ChatApp.Instance.ContactsManager.GetConversationFor(Id("bob@example.com"));
+            ChatApp.Instance.Sync.Sync().Wait();
+            var screen = WaitFor("\"Bob Reed, Cara Diaz\"");
+            Assert.True(screen.IndexOf("[1]") < screen.IndexOf("Cara Diaz"), screen);
+
+            ChatApp.Instance.Sync.WhenSyncStatus.Skip(1).FirstAsync(x => x == SyncStatus.Syncing).Wait();
+            Host.SelectItem("rvConversations", 1, true);
+            Host.PressDialogButton("Leave Group");
+            Assert.Equal(single, Assert.Single(ChatApp.Instance.Sync.Storage.GetAllConversations()).Id);
         }
     }
 }

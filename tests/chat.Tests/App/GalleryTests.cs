@@ -75,11 +75,12 @@ namespace chat.Tests.App
 
             OpenPreview();
             var preview = WaitFor("#rv_preview");
-            Assert.All(items, x => Assert.Contains(x.Id, preview));
             Host.Swipe("rv_preview", true);
+            var swiped = WaitFor("[1]\n");
+            Assert.All(items, x => Assert.Contains(x.Id, preview + swiped));
             Host.SelectMenuItem("action_toggle_favorite");
             var second = ChatApp.Instance.Sync.Storage.GetAllGalleryItems().Single(x => x.IsFavorite);
-            Assert.Contains(second.Id, preview.Substring(preview.IndexOf("[1]")));
+            Assert.Contains(second.Id, swiped);
             Host.Back();
 
             // Ann's other phone has the same gallery, from the server.
@@ -101,7 +102,8 @@ namespace chat.Tests.App
             Host.PressDialogButton("positive");
             Host.Back();
             Assert.DoesNotContain("      [2]\n", WaitFor("MainActivity"));
-            Assert.Single(ChatApp.Instance.Sync.Storage.GetAllGalleryItems());
+            var left = ChatApp.Instance.Sync.Storage.GetAllGalleryItems().Single();
+            WaitFor($"\"{CalraRen.Chat.Model.ChatLicense.FormatBytes(ChatApp.Instance.ExternalStorage.Download(left.Id).Result.Length)} of ");
         }
 
         [Fact]
@@ -146,7 +148,8 @@ namespace chat.Tests.App
         }
 
         /// <summary>
-        /// The sheet offers it again; "cancel all" takes it away, without "Files Uploaded".
+        /// The sheet offers it again; "cancel all" takes it away, without "Files Uploaded". The
+        /// uploads after it have rows of their own.
         /// </summary>
         [Fact]
         public void AnUploadPastThePlansStorageIsOfferedAgain()
@@ -160,6 +163,13 @@ namespace chat.Tests.App
             var screen = WaitFor("MainActivity");
             Assert.DoesNotContain("#uploads_recycler", screen);
             Assert.DoesNotContain("Files Uploaded", screen);
+
+            Host.Tap("new_fab_main");
+            Host.Pick(Photo("hill.png", SKColors.Green));
+            WaitFor("snackbar: Files Uploaded");
+            Host.Tap("new_fab_main");
+            Host.Pick(Photo("rock.png", SKColors.Black, 400));
+            Assert.Contains("\"rock.png.jpg\"", WaitFor("Upload failed. Tap to retry."));
         }
     }
 }

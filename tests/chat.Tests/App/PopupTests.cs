@@ -1,4 +1,5 @@
 using CalraRen.Chat;
+using System.Reactive.Linq;
 using CalraRen.Chat.Model;
 using Xunit;
 
@@ -28,6 +29,17 @@ namespace chat.Tests.App
         }
 
         [Fact]
+        public void APopupQueuedAfterSignInShowsAfterHomeAndBack()
+        {
+            SignIn("ann@example.com", Password);
+            Admin("popup", new {email = "ann@example.com", kind = "inviteFriends"});
+            ChatApp.Instance.Sync.Sync().Wait();
+            Host.Home();
+            Host.BringToFront();
+            WaitFor("InvitePromptActivity");
+        }
+
+        [Fact]
         public void JoiningAnOrganisationWithItsCodeChangesTheLicence()
         {
             Admin("enterprise-invite", new {email = "ann@example.com", domain = "acme.example", companyName = "Acme"});
@@ -42,6 +54,14 @@ namespace chat.Tests.App
             Host.Tap("Join");
             WaitFor("activity chat.Droid.App.Main.MainActivity");
             Assert.Equal(LicenseStatus.Paid, ChatApp.Instance.LicenseManager.License.Status);
+
+            // Ann's second phone does not ask again.
+            NewDevice();
+            Step("Welcome Back", ("etEmail", "ann@example.com"));
+            Step("Verification", ("etPassword", Password));
+            Step("\"Start a conversation.\"", ("etVerificationCode", LastCode("+15550001111")));
+            Host.Wait(1000);
+            Assert.DoesNotContain("Join Acme", Host.DescribeScreen());
         }
 
         [Fact]
