@@ -69,7 +69,7 @@ namespace Server
     /// the WebSocket /taltazo/socket, whose first frame {"type":"auth","token":T} names the session; the server then
     /// sends {"type":"ready"} and pushes each event of the user as {"type":...} to all the user's phones (Push).
     /// </summary>
-    internal sealed class TaltazoCommands
+    internal sealed partial class TaltazoCommands
     {
         private const string SupportAddress = "support@taltazo.example";
         private static readonly TimeSpan ResetLife = TimeSpan.FromHours(1);
@@ -108,6 +108,7 @@ namespace Server
                 ["away"] = (b, u, r) => Away(Me(u)),
                 ["saveAway"] = (b, u, r) => SaveAway(b, Me(u)),
             };
+            AddChatCommands();
         }
 
         public static void Map(WebApplication app)
@@ -121,6 +122,7 @@ namespace Server
                 "<form method=\"post\"><input type=\"password\" name=\"password\"><button>Set the password</button></form>"));
             app.MapPost("/taltazo/reset/{token}", (string token, HttpRequest request, TaltazoCommands t) => t.SetPassword(token, request));
             app.Map("/taltazo/socket", (HttpContext context, TaltazoCommands t) => t.Socket(context));
+            MapChat(app);
         }
 
         /// <summary>
@@ -150,14 +152,14 @@ namespace Server
             }
         }
 
-        private async Task<IResult> Answer(string name, HttpRequest request)
+        private async Task<IResult> Answer(string name, HttpRequest request, Func<JsonObject, TaltazoUser, HttpRequest, JsonObject> command = null)
         {
             int status = 200;
             JsonObject answer;
             try
             {
                 var body = await JsonNode.ParseAsync(request.Body) as JsonObject ?? throw BadRequest("The body must be a JSON object.");
-                if (!commands.TryGetValue(name, out var command))
+                if (command == null && !commands.TryGetValue(name, out command))
                 {
                     throw new ApiException(404, "unknown_command", $"There is no command {name}.");
                 }
@@ -179,6 +181,7 @@ namespace Server
                 answer = new JsonObject { ["error"] = "bad_request", ["message"] = e.Message };
             }
 
+            SendQueued();
             return Results.Text(answer.ToJsonString(), "application/json", Encoding.UTF8, status);
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Chat.Core.Enums;
+using Chat.Core.Helpers;
 using Cirrious.MvvmCross.ViewModels;
 
 namespace Chat.Core.Model
@@ -44,8 +45,14 @@ namespace Chat.Core.Model
             }
         }
 
-        /// <summary>The receipt line: the status and the time, e.g. "Read 14:05".</summary>
-        public string StatusText => $"{Status} {Time:HH:mm}";
+        /// <summary>
+        /// The receipt line: the status and time of the user's own message ("Read 14:05"), the time of another's; then
+        /// the answers to the user's notification.
+        /// </summary>
+        public string StatusText => (Sender == Settings.Me ? $"{Status} " : "") + $"{Time:HH:mm}" + (Answers == null ? "" : " · " + Answers);
+
+        /// <summary>Who confirmed the user's notification or answered its poll, and how.</summary>
+        public string Answers { get; set; }
 
         /// <summary>The contact an away message escalates to.</summary>
         public Contact EscalationContact { get; set; }
@@ -114,7 +121,12 @@ namespace Chat.Core.Model
     /// <summary>A conversation in the list, with its last message.</summary>
     public class LastThread
     {
+        public int GroupId { get; set; }
         public ThreadType ThreadType { get; set; }
+
+        /// <summary>The organisation's group whose messages are notifications.</summary>
+        public bool IsNotification { get; set; }
+
         public string Title { get; set; }
         public string AvatarUrl { get; set; }
         public string LastMessageText { get; set; }

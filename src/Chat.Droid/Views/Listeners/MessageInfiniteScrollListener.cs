@@ -14,8 +14,13 @@ namespace Chat.Droid.Views.Listeners
 		int _requestedAtCount = -1;
 
 		public MessageInfiniteScrollListener(NotificationsViewModel viewModel)
+			: this(viewModel.LoadPreviousMessagesCommand)
 		{
-			_loadPreviousMessages = viewModel.LoadPreviousMessagesCommand;
+		}
+
+		public MessageInfiniteScrollListener(IMvxCommand loadPreviousMessages)
+		{
+			_loadPreviousMessages = loadPreviousMessages;
 		}
 
 		public void OnScroll(AbsListView view, int firstVisibleItem, int visibleItemCount, int totalItemCount)
