@@ -11,8 +11,8 @@ namespace Device
 {
     /// <summary>
     /// One command a line: screen, type ID TEXT, tap ID|TEXT, longtap ID|TEXT (the rest of the line; ID#N is the N-th of
-    /// the views that share an id), link ID [TEXT], pull ID, item LIST INDEX [tap|longtap],
-    /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY|ACTION [type=MIME] [key=value ...] (a value with spaces in
+    /// the views that share an id), hold ID MS (a finger held on the view for MS), link ID [TEXT], pull ID,
+    /// item LIST INDEX [tap|longtap], menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY|ACTION [type=MIME] [key=value ...] (a value with spaces in
     /// quotes; android.intent.extra.STREAM=FILE shares a file, repeated for SEND_MULTIPLE), pick FILE... (answers the
     /// pending pick or capture), vault login EMAIL PASSWORD (with --vault), notification INDEX (taps a kept notification),
     /// swipe LIST [back], finger ok|bad|enrol (touches the fingerprint sensor, or enrols another finger), wait MS, quit.
@@ -63,6 +63,8 @@ namespace Device
                     return host.Tap(line.Trim().Substring(4).Trim()) ?? "ok";
                 case "longtap":
                     return host.LongTap(line.Trim().Substring(8).Trim()) ?? "ok";
+                case "hold":
+                    return host.Hold(parts[1], int.Parse(parts[2])) ?? "ok";
                 case "pull":
                     host.PullToRefresh(parts[1]);
                     break;

@@ -36,9 +36,9 @@ namespace Chat.Core.Services
 
     /// <summary>
     /// A conversation's messages as a screen shows them: the latest page from the server, older pages on request, and
-    /// what the server's events bring (new messages, answers, read marks). The rows are the messages oldest first with
-    /// a date row ("--") before each day's first, and a presence row ("-d") at the end while the other user of a
-    /// one-to-one chat is away. Files come into the app's folder (chat/) as the messages come; while the screen is in
+    /// what the server's events bring (new messages, answers, read marks). The rows are a presence row ("-d") first
+    /// while the other user of a one-to-one chat is away, then the messages oldest first with a date row ("--") before
+    /// each day's first. Files come into the app's folder (chat/) as the messages come; while the screen is in
     /// front, what others sent is marked read.
     /// </summary>
     public class Conversation
@@ -48,6 +48,7 @@ namespace Chat.Core.Services
         readonly MvxSubscriptionToken _events;
         string _away;
         int _readUpTo;
+        int _markedUpTo;
         bool _active;
 
         public Conversation(int groupId, RowCollection<Message> rows)
@@ -73,14 +74,17 @@ namespace Chat.Core.Services
             }
         }
 
-        /// <summary>Loads the latest messages; answers the group ({id, type, title, picture, away}).</summary>
-        public async Task<JObject> Load()
+        /// <summary>The conversation's title, when it loads and when the group changes.</summary>
+        public event Action<string> TitleChanged;
+
+        /// <summary>Loads the latest messages, and the group's title and away message.</summary>
+        public async Task Load()
         {
             var answer = await ApiClient.Post("messages", new { groupId = GroupId });
             _messages.Clear();
             _away = (string)answer["group"]["away"];
             AddPage(answer);
-            return (JObject)answer["group"];
+            TitleChanged?.Invoke((string)answer["group"]["title"]);
         }
 
         public async Task LoadPrevious()
@@ -119,6 +123,8 @@ namespace Chat.Core.Services
         {
             if (e.Type == "message" && (int)e.Data["message"]["groupId"] == GroupId)
                 Add(e.Data["message"]);
+            else if (e.Type == "group" && (int)e.Data["groupId"] == GroupId)
+                Load().NoWarning();
             else if (e.Type == "status" && (int)e.Data["groupId"] == GroupId)
             {
                 _readUpTo = Math.Max(_readUpTo, (int)e.Data["upTo"]);
@@ -130,22 +136,22 @@ namespace Chat.Core.Services
         void ShowRows()
         {
             var rows = new List<Message>();
+            if (_away != null)
+                rows.Add(new Message { Id = "-d", Time = DateTime.Now, DisplayBody = "Away: " + _away });
             foreach (var message in _messages.OrderBy(Number))
             {
                 if (rows.LastOrDefault()?.Time.Date != message.Time.Date)
                     rows.Add(new Message { Id = "--", Time = message.Time, DisplayBody = message.Time.ToString("D") });
                 rows.Add(message);
             }
-            if (_away != null)
-                rows.Add(new Message { Id = "-d", Time = DateTime.Now, DisplayBody = "Away: " + _away });
             _rows.Reset(rows);
         }
 
         void MarkRead()
         {
             var last = _messages.Where(m => m.Sender != Settings.Me).Select(Number).DefaultIfEmpty().Max();
-            if (_active && last > 0)
-                ApiClient.Post("read", new { groupId = GroupId, upTo = last }).NoWarning();
+            if (_active && last > _markedUpTo)
+                ApiClient.Post("read", new { groupId = GroupId, upTo = _markedUpTo = last }).NoWarning();
         }
 
         static int Number(Message message) => int.Parse(message.Id);

@@ -182,8 +182,9 @@ namespace Chat.Core.ViewModels
         protected async Task Open(int groupId)
         {
             Conversation = new Conversation(groupId, Messages) { Active = true };
+            Conversation.TitleChanged += title => Title = title;
             IsNewChat = false;
-            Title = (string)(await Conversation.Load())["title"];
+            await Conversation.Load();
         }
 
         /// <summary>Sends a text, a file of the app's folder or a picture; a new chat starts with the recipients picked.</summary>
@@ -260,12 +261,13 @@ namespace Chat.Core.ViewModels
         public void Init(int groupId)
         {
             _conversation = new Conversation(groupId, Messages);
+            _conversation.TitleChanged += title => GroupName = title;
         }
 
         public override async void Start()
         {
             base.Start();
-            await Call(async () => GroupName = (string)(await _conversation.Load())["title"], "Notifications");
+            await Call(() => _conversation.Load(), "Notifications");
         }
 
         public override void OnActivated()

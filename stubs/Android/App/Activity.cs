@@ -199,9 +199,8 @@ namespace Android.App
 
         public bool ShouldShowRequestPermissionRationale(string permission) => false;
 
-        public void RegisterForContextMenu(View view)
-        {
-        }
+        /// <summary>A long press on the view (an item of a list) shows this activity's context menu.</summary>
+        public void RegisterForContextMenu(View view) => view.ContextMenuActivity = this;
 
         /// <summary>A managed dialog is created once, until RemoveDialog dismisses and forgets it.</summary>
         public void ShowDialog(int id)

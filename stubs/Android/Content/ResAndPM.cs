@@ -374,6 +374,11 @@ namespace Android.Content.PM
             {
                 list.Add(new ResolveInfo { ActivityInfo = new ActivityInfo { Name = type.FullName, PackageName = host.PackageName } });
             }
+            else if (intent.Action == Intent.ActionView && host.ProviderFor(intent.Data) != null)
+            {
+                // The phone's file viewer shows files that apps hand out through their content providers.
+                list.Add(new ResolveInfo { ActivityInfo = new ActivityInfo { Name = "Viewer", PackageName = "com.android.documentsui" } });
+            }
             else if (intent.Action == Intent.ActionView && intent.Data?.Scheme == "otpauth")
             {
                 // The phone's authenticator app takes otpauth: links.

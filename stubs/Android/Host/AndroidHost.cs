@@ -417,6 +417,12 @@ namespace Android.App
                     StartInOtherApp(app, from as Activity, new Intent(intent), requestCode);
                     return;
                 }
+                // Its file viewer shows a file that an app hands out through its content provider.
+                if (intent.Action == Intent.ActionView && ProviderFor(intent.Data)?.OpenFile(intent.Data, "r") is ParcelFileDescriptor shown)
+                {
+                    AddMessage("viewer", $"shows {Path.GetFileName(shown.Path)} ({new FileInfo(shown.Path).Length} bytes)");
+                    return;
+                }
                 // The phone's picker and camera take a pick or capture started for a result (also
                 // in a chooser); here it waits for Pick.
                 var target = intent.Action == Intent.ActionChooser ? intent.GetParcelableExtra(Intent.ExtraIntent) as Intent ?? intent : intent;
@@ -428,7 +434,7 @@ namespace Android.App
                 // Its browser opens web addresses, its store app the market: ones, its
                 // authenticator app otpauth: ones, its mail app writes to mailto: ones, and its contacts app adds a contact.
                 if (intent.Action == Intent.ActionChooser || intent.Action == "android.intent.action.INSERT" || (intent.Action == Intent.ActionView &&
-                    (intent.Data?.Scheme?.StartsWith("http") == true || intent.Data?.Scheme == "market" || intent.Data?.Scheme == "otpauth"))
+                    (intent.Data?.Scheme?.StartsWith("http") == true || intent.Data?.Scheme == "market" || intent.Data?.Scheme == "otpauth" || intent.Data?.Scheme == "mailto"))
                     || (intent.Action == Intent.ActionSendto && intent.Data?.Scheme == "mailto"))
                 {
                     return;
@@ -747,6 +753,11 @@ namespace Android.App
                 if (dialog != null)
                 {
                     dialog.OnBackPressed();
+                    return;
+                }
+                if (ContextMenu != null)
+                {
+                    ContextMenu = null;
                     return;
                 }
                 TopActivity?.OnBackPressed();

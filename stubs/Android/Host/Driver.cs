@@ -199,6 +199,30 @@ namespace Android.App
             return refused;
         }
 
+        /// <summary>
+        /// Holds a finger on a view for the given time (the view shows pressed), then lifts it there; as Tap, the answer
+        /// says why nothing happened.
+        /// </summary>
+        public string Hold(string idOrText, int millis)
+        {
+            var refused = Invoke(() =>
+            {
+                if (Unreachable(idOrText) is string why)
+                {
+                    return why;
+                }
+                var view = Require(idOrText);
+                view.Pressed = true;
+                view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 1, 1, 0));
+                PumpFor(millis);
+                view.DispatchTouchEvent(MotionEvent.Obtain(0, millis, MotionEventActions.Up, 1, 1, 0));
+                view.Pressed = false;
+                return null;
+            });
+            WaitForIdle();
+            return refused;
+        }
+
         /// <summary>Taps a view object directly (tests that hold a view); null, or why a disabled view took nothing.</summary>
         public string TapView(View view, bool longPress)
         {
@@ -426,6 +450,7 @@ namespace Android.App
                 var view = (TextView)Require(idOrText);
                 var text = view.TextFormatted;
                 IEnumerable<(Java.Lang.Object what, int start, int end, Android.Text.SpanTypes flags)> spans = (text as Android.Text.SpannableStringBuilder)?.Spans
+                    ?? (text as Android.Text.SpannableString)?.Spans
                     ?? (IEnumerable<(Java.Lang.Object, int, int, Android.Text.SpanTypes)>)Array.Empty<(Java.Lang.Object, int, int, Android.Text.SpanTypes)>();
                 var plain = text.ToString();
                 var links = spans.Where(s => s.what is Android.Text.Style.ClickableSpan).ToList();
@@ -434,7 +459,18 @@ namespace Android.App
                 {
                     throw new InvalidOperationException($"\"{idOrText}\" has no link" + (spanText == null ? "." : $" \"{spanText}\"."));
                 }
-                ((Android.Text.Style.ClickableSpan)link.what).OnClick(view);
+                if (!(view.MovementMethod is Android.Text.Method.LinkMovementMethod))
+                {
+                    ((Android.Text.Style.ClickableSpan)link.what).OnClick(view);
+                    return;
+                }
+                // A finger on the middle of the link: the view's touch handling (its movement method) follows it.
+                var middle = (link.start + link.end) / 2;
+                var line = plain.Substring(0, middle).Count(c => c == '\n');
+                var x = middle - view.Layout.GetLineStart(line) + view.TotalPaddingLeft - view.ScrollX;
+                var y = line * view.LineHeight + view.TotalPaddingTop - view.ScrollY;
+                view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, x, y, 0));
+                view.DispatchTouchEvent(MotionEvent.Obtain(0, 100, MotionEventActions.Up, x, y, 0));
             });
             WaitForIdle();
         }
@@ -528,6 +564,11 @@ namespace Android.App
                         DescribeView(sb, item.ActionView, 1);
                     }
                 }
+            }
+            if (ContextMenu is Menu context)
+            {
+                sb.AppendLine("context menu" + (context.HeaderTitle == null ? "" : " \"" + context.HeaderTitle + "\"") + ": "
+                    + string.Join(", ", context.Items.Select(i => Resources.IdName(i.ItemId) + " \"" + i.Title + "\"")));
             }
             foreach (var d in openDialogs)
             {

@@ -111,6 +111,22 @@ namespace Android.App
             activity.OptionsMenu = show ? menu : null;
         }
 
+        /// <summary>The context menu shown over its activity (a long press on a list that the activity registered), until an item or Back closes it.</summary>
+        public Menu ContextMenu { get; private set; }
+
+        /// <summary>Builds and shows the activity's context menu for the view; false when it has no items.</summary>
+        internal bool ShowContextMenu(Activity activity, View view, IContextMenuContextMenuInfo info)
+        {
+            var menu = new Menu(activity);
+            activity.OnCreateContextMenu(menu, view, info);
+            foreach (var item in menu.Items)
+            {
+                item.MenuInfo = info;
+            }
+            ContextMenu = menu.Items.Count > 0 ? menu : null;
+            return ContextMenu != null;
+        }
+
         /// <summary>The top activity's options menu as built by OnCreateOptionsMenu (null when none shows).</summary>
         public Menu OptionsMenu => Invoke(() => TopActivity?.OptionsMenu);
 
@@ -127,6 +143,13 @@ namespace Android.App
                 if (activity == null)
                 {
                     return false;
+                }
+                if (FindMenuItem(ContextMenu, idOrTitle) is MenuItem chosen)
+                {
+                    var owner = (Activity)ContextMenu.Context;
+                    ContextMenu = null;
+                    owner.OnContextItemSelected(chosen);
+                    return true;
                 }
                 if (idOrTitle == "home" || idOrTitle == "up")
                 {

@@ -158,6 +158,10 @@ namespace Android.Util
             }
             if (view is Android.Widget.TextView tv)
             {
+                if (Get("autoLink") == "email")
+                {
+                    tv.AutoLinkMask = Android.Text.Util.MatchOptions.EmailAddresses;
+                }
                 if (Get("text") is string text)
                 {
                     tv.Text = resources?.ResolveText(text) ?? text;

@@ -301,7 +301,8 @@ namespace Android.Text
 
         public int GetLineForVertical(int vertical) => Math.Max(0, Math.Min(LineCount - 1, vertical / Math.Max(1, view.LineHeight)));
 
-        public int GetOffsetForHorizontal(int line, float horiz) => 0;
+        /// <summary>Nothing is measured: a character is a pixel wide.</summary>
+        public int GetOffsetForHorizontal(int line, float horiz) => Math.Min(GetLineEnd(line), GetLineStart(line) + Math.Max(0, (int)horiz));
 
         public int GetLineStart(int line)
         {
@@ -477,7 +478,20 @@ namespace Android.Text.Method
 
         public static LinkMovementMethod Instance => instance ??= new LinkMovementMethod();
 
-        public virtual bool OnTouchEvent(TextView widget, ISpannable buffer, MotionEvent e) => false;
+        /// <summary>A finger lifted on a link (a ClickableSpan) clicks it.</summary>
+        public virtual bool OnTouchEvent(TextView widget, ISpannable buffer, MotionEvent e)
+        {
+            if (e.Action != MotionEventActions.Up)
+            {
+                return e.Action == MotionEventActions.Down;
+            }
+            var layout = widget.Layout;
+            var line = layout.GetLineForVertical((int)e.GetY() - widget.TotalPaddingTop + widget.ScrollY);
+            var offset = layout.GetOffsetForHorizontal(line, e.GetX() - widget.TotalPaddingLeft + widget.ScrollX);
+            var link = buffer.GetSpans(offset, offset, Java.Lang.Class.FromType(typeof(Style.ClickableSpan))).FirstOrDefault() as Style.ClickableSpan;
+            link?.OnClick(widget);
+            return link != null;
+        }
     }
 
     public class PasswordTransformationMethod : Java.Lang.Object, ITransformationMethod
@@ -514,6 +528,17 @@ namespace Android.Text.Util
 
     public static class Linkify
     {
+        /// <summary>The text with a mailto: link over each email address, as a text view with autoLink="email" shows it.</summary>
+        internal static SpannableStringBuilder EmailLinks(string text)
+        {
+            var links = new SpannableStringBuilder(text);
+            foreach (Match m in Regex.Matches(text, @"[\w.+-]+@[\w-]+(\.[\w-]+)+"))
+            {
+                links.SetSpan(new Style.URLSpan("mailto:" + m.Value), m.Index, m.Index + m.Length, SpanTypes.ExclusiveExclusive);
+            }
+            return links;
+        }
+
         public static bool AddLinks(TextView text, MatchOptions mask)
         {
             text.AutoLinkMask = mask;

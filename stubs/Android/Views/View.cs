@@ -197,6 +197,9 @@ namespace Android.Views
 
         public bool Pressed { get; set; }
 
+        /// <summary>The activity that registered the view for its context menu.</summary>
+        internal Android.App.Activity ContextMenuActivity { get; set; }
+
         public bool Activated { get; set; }
 
         public bool SoundEffectsEnabled { get; set; } = true;

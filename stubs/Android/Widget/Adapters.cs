@@ -393,6 +393,10 @@ namespace Android.Widget
                 ItemLongClick(this, args);
                 handled |= args.Handled;
             }
+            if (!handled && ContextMenuActivity != null)
+            {
+                handled = Android.App.AndroidHost.Current.ShowContextMenu(ContextMenuActivity, this, new AdapterContextMenuInfo(view, position, id));
+            }
             return handled;
         }
 
@@ -664,8 +668,18 @@ namespace Android.Widget
 
         public void ClearChoices() => checkedPositions.Clear();
 
-        public void SetOnScrollListener(IOnScrollListener l)
+        private IOnScrollListener scrollListener;
+
+        /// <summary>As all the rows show, the list is at its top: the listener hears so after each layout of the rows.</summary>
+        public void SetOnScrollListener(IOnScrollListener l) => scrollListener = l;
+
+        internal override void Rebind()
         {
+            base.Rebind();
+            if (scrollListener is IOnScrollListener l)
+            {
+                Post(() => l.OnScroll(this, FirstVisiblePosition, Count, Count));
+            }
         }
 
         public void SmoothScrollToPosition(int position)

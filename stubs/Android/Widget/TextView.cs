@@ -70,6 +70,11 @@ namespace Android.Widget
             BeforeTextChanged?.Invoke(this, beforeArgs);
             text = value;
             formatted = styled;
+            if (styled == null && AutoLinkMask.HasFlag(Android.Text.Util.MatchOptions.EmailAddresses))
+            {
+                formatted = Android.Text.Util.Linkify.EmailLinks(value);
+                MovementMethod ??= Android.Text.Method.LinkMovementMethod.Instance;
+            }
             OnTextChanged(new Java.Lang.String(value), 0, old.Length, value.Length);
             foreach (var w in watchers.ToArray())
             {
@@ -203,6 +208,10 @@ namespace Android.Widget
         public Android.Text.Util.MatchOptions AutoLinkMask { get; set; }
 
         public Layout Layout => new Layout(this);
+
+        /// <summary>A touch goes to the movement method, which follows links.</summary>
+        public override bool OnTouchEvent(MotionEvent e) =>
+            MovementMethod is Android.Text.Method.LinkMovementMethod links && TextFormatted is ISpannable spannable ? links.OnTouchEvent(this, spannable, e) : base.OnTouchEvent(e);
 
         public TextPaint Paint { get; } = new TextPaint();
 
