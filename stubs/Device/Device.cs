@@ -12,7 +12,7 @@ namespace Device
     /// <summary>
     /// One command a line: screen, type ID TEXT, tap ID|TEXT, longtap ID|TEXT (the rest of the line; ID#N is the N-th of
     /// the views that share an id), hold ID MS (a finger held on the view for MS), link ID [TEXT], pull ID,
-    /// item LIST INDEX [tap|longtap], menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY|ACTION [type=MIME] [key=value ...] (a value with spaces in
+    /// item LIST INDEX [tap|longtap], menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY|ACTION [type=MIME] [data=URI] [key=value ...] (a value with spaces in
     /// quotes; android.intent.extra.STREAM=FILE shares a file, repeated for SEND_MULTIPLE), pick FILE... (answers the
     /// pending pick or capture), vault login EMAIL PASSWORD (with --vault), notification INDEX (taps a kept notification),
     /// swipe LIST [back], finger ok|bad|enrol (touches the fingerprint sensor, or enrols another finger), wait MS, quit.
@@ -149,6 +149,10 @@ namespace Device
                 {
                     intent.SetType(pair[1]);
                 }
+                else if (pair[0] == "data")
+                {
+                    intent.SetData(Android.Net.Uri.Parse(pair[1]));
+                }
                 else if (pair[0] == Intent.ExtraStream)
                 {
                     // The sending app hands out a content URI of its file.
@@ -181,6 +185,11 @@ namespace Device
                 Environment.SetEnvironmentVariable("PUSH_SERVICE_URL", Environment.GetEnvironmentVariable("DRANENEX_SERVER_URL"));
             }
             var host = Boot(dataDir, args.Contains("--vault"), args.Contains("--fingerprint"), args.Contains("--old-version"));
+            if (args.Contains("--outlook"))
+            {
+                // Outlook, another app on the phone: it takes the mails written in it.
+                host.Install(new OtherApp("com.microsoft.office.outlook", new byte[0]) { Activities = { [Intent.ActionSendto] = _ => (Result.Ok, null) } });
+            }
             string line;
             while ((line = Console.ReadLine()) != null)
             {

@@ -109,6 +109,7 @@ namespace Server
                 ["saveAway"] = (b, u, r) => SaveAway(b, Me(u)),
             };
             AddChatCommands();
+            AddDirectoryCommands();
         }
 
         public static void Map(WebApplication app)

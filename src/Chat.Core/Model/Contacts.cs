@@ -39,6 +39,8 @@ namespace Chat.Core.Model
         public int SmId { get; set; }
 
         public bool IsRegisteredUser { get; set; }
+        public string Email { get; set; }
+        public string Phone { get; set; }
 
         /// <summary>Picked to start a chat with.</summary>
         public bool IsSelected { get; set; }

@@ -375,7 +375,7 @@ namespace Android.App
             {
                 foreach (var filter in t.GetCustomAttributes<IntentFilterAttribute>())
                 {
-                    if (filter.Actions.Contains(intent.Action) && MimeMatches(filter, intent.Type))
+                    if (filter.Actions.Contains(intent.Action) && MimeMatches(filter, intent.Type) && (filter.DataScheme == null || filter.DataScheme == intent.Data?.Scheme))
                     {
                         return t;
                     }
@@ -432,10 +432,10 @@ namespace Android.App
                     return;
                 }
                 // Its browser opens web addresses, its store app the market: ones, its
-                // authenticator app otpauth: ones, its mail app writes to mailto: ones, and its contacts app adds a contact.
+                // authenticator app otpauth: ones, its mail app writes to mailto: ones, its messages app to sms: ones, and its contacts app adds a contact.
                 if (intent.Action == Intent.ActionChooser || intent.Action == "android.intent.action.INSERT" || (intent.Action == Intent.ActionView &&
                     (intent.Data?.Scheme?.StartsWith("http") == true || intent.Data?.Scheme == "market" || intent.Data?.Scheme == "otpauth" || intent.Data?.Scheme == "mailto"))
-                    || (intent.Action == Intent.ActionSendto && intent.Data?.Scheme == "mailto"))
+                    || (intent.Action == Intent.ActionSendto && (intent.Data?.Scheme == "mailto" || intent.Data?.Scheme == "sms")))
                 {
                     return;
                 }

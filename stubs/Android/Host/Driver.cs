@@ -419,7 +419,9 @@ namespace Android.App
             var refused = Invoke(() =>
             {
                 var view = Require(idOrText);
-                if (!(view is EditText edit))
+                // A field made of several views (a recipients field) takes the text in its edit box, as a finger on it would.
+                var edit = view as EditText ?? (view is ViewGroup ? FindViews(view).OfType<EditText>().FirstOrDefault() : null);
+                if (edit == null)
                 {
                     throw new InvalidOperationException($"\"{idOrText}\" is a {view.GetType().Name}, not an edit text.");
                 }
@@ -602,7 +604,7 @@ namespace Android.App
                 // The last intent that another app took (a browser, the store, an authenticator app, ...).
                 if (ExternalIntents.LastOrDefault() is Android.Content.Intent other)
                 {
-                    sb.AppendLine("intent for another app: " + other.Action + (other.Data == null ? "" : " " + other.Data));
+                    sb.AppendLine("intent for another app: " + other.Action + (other.Data == null ? "" : " " + other.Data) + (other.Package == null ? "" : " (" + other.Package + ")"));
                 }
             }
             ordinals.Clear();
