@@ -478,19 +478,18 @@ namespace Android.Text.Method
 
         public static LinkMovementMethod Instance => instance ??= new LinkMovementMethod();
 
-        /// <summary>A finger lifted on a link (a ClickableSpan) clicks it.</summary>
+        /// <summary>A finger on a link (a ClickableSpan) takes the touch; lifted there, it clicks the link.</summary>
         public virtual bool OnTouchEvent(TextView widget, ISpannable buffer, MotionEvent e)
         {
-            if (e.Action != MotionEventActions.Up)
-            {
-                return e.Action == MotionEventActions.Down;
-            }
             var layout = widget.Layout;
             var line = layout.GetLineForVertical((int)e.GetY() - widget.TotalPaddingTop + widget.ScrollY);
             var offset = layout.GetOffsetForHorizontal(line, e.GetX() - widget.TotalPaddingLeft + widget.ScrollX);
             var link = buffer.GetSpans(offset, offset, Java.Lang.Class.FromType(typeof(Style.ClickableSpan))).FirstOrDefault() as Style.ClickableSpan;
-            link?.OnClick(widget);
-            return link != null;
+            if (e.Action == MotionEventActions.Up)
+            {
+                link?.OnClick(widget);
+            }
+            return link != null && (e.Action == MotionEventActions.Up || e.Action == MotionEventActions.Down);
         }
     }
 
