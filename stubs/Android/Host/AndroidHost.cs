@@ -375,7 +375,7 @@ namespace Android.App
             {
                 foreach (var filter in t.GetCustomAttributes<IntentFilterAttribute>())
                 {
-                    if (filter.Actions.Contains(intent.Action) && MimeMatches(filter, intent.Type))
+                    if (filter.Actions.Contains(intent.Action) && MimeMatches(filter, intent.Type) && (filter.DataScheme == null || filter.DataScheme == intent.Data?.Scheme))
                     {
                         return t;
                     }
@@ -417,6 +417,12 @@ namespace Android.App
                     StartInOtherApp(app, from as Activity, new Intent(intent), requestCode);
                     return;
                 }
+                // Its file viewer shows a file that an app hands out through its content provider.
+                if (intent.Action == Intent.ActionView && ProviderFor(intent.Data)?.OpenFile(intent.Data, "r") is ParcelFileDescriptor shown)
+                {
+                    AddMessage("viewer", $"shows {Path.GetFileName(shown.Path)} ({new FileInfo(shown.Path).Length} bytes)");
+                    return;
+                }
                 // The phone's picker and camera take a pick or capture started for a result (also
                 // in a chooser); here it waits for Pick.
                 var target = intent.Action == Intent.ActionChooser ? intent.GetParcelableExtra(Intent.ExtraIntent) as Intent ?? intent : intent;
@@ -426,10 +432,10 @@ namespace Android.App
                     return;
                 }
                 // Its browser opens web addresses, its store app the market: ones, its
-                // authenticator app otpauth: ones, its mail app writes to mailto: ones, and its contacts app adds a contact.
+                // authenticator app otpauth: ones, its mail app writes to mailto: ones, its messages app to sms: ones, and its contacts app adds a contact.
                 if (intent.Action == Intent.ActionChooser || intent.Action == "android.intent.action.INSERT" || (intent.Action == Intent.ActionView &&
-                    (intent.Data?.Scheme?.StartsWith("http") == true || intent.Data?.Scheme == "market" || intent.Data?.Scheme == "otpauth"))
-                    || (intent.Action == Intent.ActionSendto && intent.Data?.Scheme == "mailto"))
+                    (intent.Data?.Scheme?.StartsWith("http") == true || intent.Data?.Scheme == "market" || intent.Data?.Scheme == "otpauth" || intent.Data?.Scheme == "mailto"))
+                    || (intent.Action == Intent.ActionSendto && (intent.Data?.Scheme == "mailto" || intent.Data?.Scheme == "sms")))
                 {
                     return;
                 }
@@ -747,6 +753,11 @@ namespace Android.App
                 if (dialog != null)
                 {
                     dialog.OnBackPressed();
+                    return;
+                }
+                if (ContextMenu != null)
+                {
+                    ContextMenu = null;
                     return;
                 }
                 TopActivity?.OnBackPressed();

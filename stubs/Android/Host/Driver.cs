@@ -199,6 +199,30 @@ namespace Android.App
             return refused;
         }
 
+        /// <summary>
+        /// Holds a finger on a view for the given time (the view shows pressed), then lifts it there; as Tap, the answer
+        /// says why nothing happened.
+        /// </summary>
+        public string Hold(string idOrText, int millis)
+        {
+            var refused = Invoke(() =>
+            {
+                if (Unreachable(idOrText) is string why)
+                {
+                    return why;
+                }
+                var view = Require(idOrText);
+                view.Pressed = true;
+                view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 1, 1, 0));
+                PumpFor(millis);
+                view.DispatchTouchEvent(MotionEvent.Obtain(0, millis, MotionEventActions.Up, 1, 1, 0));
+                view.Pressed = false;
+                return null;
+            });
+            WaitForIdle();
+            return refused;
+        }
+
         /// <summary>Taps a view object directly (tests that hold a view); null, or why a disabled view took nothing.</summary>
         public string TapView(View view, bool longPress)
         {
@@ -395,7 +419,9 @@ namespace Android.App
             var refused = Invoke(() =>
             {
                 var view = Require(idOrText);
-                if (!(view is EditText edit))
+                // A field made of several views (a recipients field) takes the text in its edit box, as a finger on it would.
+                var edit = view as EditText ?? (view is ViewGroup ? FindViews(view).OfType<EditText>().FirstOrDefault() : null);
+                if (edit == null)
                 {
                     throw new InvalidOperationException($"\"{idOrText}\" is a {view.GetType().Name}, not an edit text.");
                 }
@@ -426,6 +452,7 @@ namespace Android.App
                 var view = (TextView)Require(idOrText);
                 var text = view.TextFormatted;
                 IEnumerable<(Java.Lang.Object what, int start, int end, Android.Text.SpanTypes flags)> spans = (text as Android.Text.SpannableStringBuilder)?.Spans
+                    ?? (text as Android.Text.SpannableString)?.Spans
                     ?? (IEnumerable<(Java.Lang.Object, int, int, Android.Text.SpanTypes)>)Array.Empty<(Java.Lang.Object, int, int, Android.Text.SpanTypes)>();
                 var plain = text.ToString();
                 var links = spans.Where(s => s.what is Android.Text.Style.ClickableSpan).ToList();
@@ -434,7 +461,18 @@ namespace Android.App
                 {
                     throw new InvalidOperationException($"\"{idOrText}\" has no link" + (spanText == null ? "." : $" \"{spanText}\"."));
                 }
-                ((Android.Text.Style.ClickableSpan)link.what).OnClick(view);
+                if (!(view.MovementMethod is Android.Text.Method.LinkMovementMethod))
+                {
+                    ((Android.Text.Style.ClickableSpan)link.what).OnClick(view);
+                    return;
+                }
+                // A finger on the middle of the link: the view's touch handling (its movement method) follows it.
+                var middle = (link.start + link.end) / 2;
+                var line = plain.Substring(0, middle).Count(c => c == '\n');
+                var x = middle - view.Layout.GetLineStart(line) + view.TotalPaddingLeft - view.ScrollX;
+                var y = line * view.LineHeight + view.TotalPaddingTop - view.ScrollY;
+                view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, x, y, 0));
+                view.DispatchTouchEvent(MotionEvent.Obtain(0, 100, MotionEventActions.Up, x, y, 0));
             });
             WaitForIdle();
         }
@@ -529,6 +567,11 @@ namespace Android.App
                     }
                 }
             }
+            if (ContextMenu is Menu context)
+            {
+                sb.AppendLine("context menu" + (context.HeaderTitle == null ? "" : " \"" + context.HeaderTitle + "\"") + ": "
+                    + string.Join(", ", context.Items.Select(i => Resources.IdName(i.ItemId) + " \"" + i.Title + "\"")));
+            }
             foreach (var d in openDialogs)
             {
                 sb.AppendLine("dialog " + d.GetType().Name + (d.Title != null ? " \"" + d.Title + "\"" : ""));
@@ -561,7 +604,7 @@ namespace Android.App
                 // The last intent that another app took (a browser, the store, an authenticator app, ...).
                 if (ExternalIntents.LastOrDefault() is Android.Content.Intent other)
                 {
-                    sb.AppendLine("intent for another app: " + other.Action + (other.Data == null ? "" : " " + other.Data));
+                    sb.AppendLine("intent for another app: " + other.Action + (other.Data == null ? "" : " " + other.Data) + (other.Package == null ? "" : " (" + other.Package + ")"));
                 }
             }
             ordinals.Clear();
