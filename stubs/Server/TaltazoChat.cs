@@ -85,7 +85,6 @@ namespace Server
     internal sealed partial class TaltazoCommands
     {
         private const int Page = 20;
-        private static readonly string[] SentKinds = { "Text", "Image", "AudioMessage", "Video" };
         private static readonly string[] NotificationKinds = { "Standard", "Polling", "Conference" };
         private static readonly Dictionary<string, string> FileLabels = new Dictionary<string, string>
         {
@@ -216,23 +215,20 @@ namespace Server
         }
 
         /// <summary>
-        /// A text, or a file the user uploaded; to a one-to-one chat whose other user is away, the away message answers
-        /// (once in a row), naming the colleague to escalate to.
+        /// A text, a file the user uploaded (a picture, an audio message, a video) or a kind the phones of other versions
+        /// send (a call record, ...); to a one-to-one chat whose other user is away, the away message answers (once in a
+        /// row), naming the colleague to escalate to.
         /// </summary>
         private JsonObject Send(JsonObject b, TaltazoUser me)
         {
             var group = Group(b, me);
             var kind = Str(b, "kind");
-            if (!SentKinds.Contains(kind))
+            if (kind == "Escalation" || NotificationKinds.Contains(kind) || !kind.All(char.IsAsciiLetter))
             {
-                throw BadRequest($"A message can't be of the kind {kind}.");
+                throw BadRequest($"A phone can't send a message of the kind {kind}.");
             }
-            var message = new TaltazoMessage { GroupId = group.Id, SenderId = me.Id, Kind = kind, Time = DateTime.Now };
-            if (kind == "Text")
-            {
-                message.Text = Str(b, "text");
-            }
-            else
+            var message = new TaltazoMessage { GroupId = group.Id, SenderId = me.Id, Kind = kind, Time = DateTime.Now, Text = kind == "Text" ? Str(b, "text") : Opt(b, "text") };
+            if (FileLabels.ContainsKey(kind) || Opt(b, "file") != null)
             {
                 message.File = Uploaded(Str(b, "file"), me).Key;
                 message.FileName = Opt(b, "fileName");

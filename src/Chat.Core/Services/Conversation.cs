@@ -36,7 +36,7 @@ namespace Chat.Core.Services
 
     /// <summary>
     /// A conversation's messages as a screen shows them: the latest page from the server, older pages on request, and
-    /// what the server's events bring (new messages, answers, read marks). The rows are a presence row ("-d") first
+    /// what the server's events bring (new messages, answers, read marks, and all anew when the live link opens again). The rows are a presence row ("-d") first
     /// while the other user of a one-to-one chat is away, then the messages oldest first with a date row ("--") before
     /// each day's first. Files come into the app's folder (chat/) as the messages come; while the screen is in
     /// front, what others sent is marked read.
@@ -123,7 +123,7 @@ namespace Chat.Core.Services
         {
             if (e.Type == "message" && (int)e.Data["message"]["groupId"] == GroupId)
                 Add(e.Data["message"]);
-            else if (e.Type == "group" && (int)e.Data["groupId"] == GroupId)
+            else if (e.Type == "ready" || (e.Type == "group" && (int)e.Data["groupId"] == GroupId))
                 Load().NoWarning();
             else if (e.Type == "status" && (int)e.Data["groupId"] == GroupId)
             {
@@ -138,11 +138,13 @@ namespace Chat.Core.Services
             var rows = new List<Message>();
             if (_away != null)
                 rows.Add(new Message { Id = "-d", Time = DateTime.Now, DisplayBody = "Away: " + _away });
+            DateTime? day = null;
             foreach (var message in _messages.OrderBy(Number))
             {
-                if (rows.LastOrDefault()?.Time.Date != message.Time.Date)
+                if (day != message.Time.Date)
                     rows.Add(new Message { Id = "--", Time = message.Time, DisplayBody = message.Time.ToString("D") });
                 rows.Add(message);
+                day = message.Time.Date;
             }
             _rows.Reset(rows);
         }

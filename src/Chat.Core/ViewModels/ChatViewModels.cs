@@ -48,7 +48,7 @@ namespace Chat.Core.ViewModels
             ShowHelpCommand = new MvxCommand(() => ShowViewModel<HelpViewModel>());
             _events = messenger.SubscribeOnMainThread<ServerEventMessage>(e =>
             {
-                if (e.Type == "message" || e.Type == "group")
+                if (e.Type == "message" || e.Type == "group" || e.Type == "ready")
                     Load();
             });
         }
