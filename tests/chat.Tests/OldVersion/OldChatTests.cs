@@ -43,12 +43,13 @@ namespace chat.Tests.OldVersion
         [Fact]
         public void TwoUsersExchangeTextsAPictureAndAnAudioMessageAndReadThem()
         {
-            var (bob, _) = Register("bob@acme.example", "Bob");
-            var (_, ann) = Register("ann@acme.example", "Ann");
-            Chat(bob, ann);
-            LogIn("ann@acme.example", "secret123", "ThreadTitle \"Bob Diaz\"");
+            Register("bob@acme.example", "Bob");
+            Register("ann@acme.example", "Ann");
+            LogIn("ann@acme.example", "secret123", "activity Chat.Droid.Views.ThreadsView");
             var annsPhone = DeviceDir;
-            Host.SelectItem("threadViews_listView", 0);
+            Host.Tap("ThreadsNewChatButton");
+            WaitFor("TextView #contact_name \"Bob Diaz\"");
+            Host.SelectItem("chat_contactsListView", 0);
             Host.TypeText("chat_messageEditText", "Hello Bob");
             Host.Tap("chat_sendButton");
             WaitFor("TextView #awayMessageView \"Hello Bob\"");
