@@ -20,6 +20,9 @@ namespace Chat.Core
             Mvx.RegisterSingleton<ICacheService>(() => new CacheService());
             Mvx.RegisterSingleton<ISettingsService>(() => new SettingsService());
             Mvx.RegisterSingleton(() => new SessionService());
+            var calls = new CallService();
+            Mvx.RegisterSingleton(calls);
+            Mvx.RegisterSingleton<ICallAgService>(calls);
 
             RegisterAppStart<SplashViewModel>();
             Settings.AppIsInitialized = true;

@@ -15,7 +15,9 @@ namespace Device
     /// menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY|ACTION [type=MIME] [key=value ...] (a value with spaces in
     /// quotes; android.intent.extra.STREAM=FILE shares a file, repeated for SEND_MULTIPLE), pick FILE... (answers the
     /// pending pick or capture), vault login EMAIL PASSWORD (with --vault), notification INDEX (taps a kept notification),
-    /// swipe LIST [back], finger ok|bad|enrol (touches the fingerprint sensor, or enrols another finger), wait MS, quit.
+    /// swipe LIST [back], finger ok|bad|enrol (touches the fingerprint sensor, or enrols another finger), phone ACTION
+    /// (ring NUMBER, answer, hangup, near, far, bluetooth on|off, headset on|off), restrict KEY=VALUE... (the app's MDM
+    /// restrictions), wait MS, quit.
     /// </summary>
     public static class Device
     {
@@ -34,6 +36,11 @@ namespace Device
             if (vault)
             {
                 host.Install(new Vault());
+            }
+            // The other version's calls meet in the rooms of its server, where the phones of other processes are too.
+            if (oldVersion && Environment.GetEnvironmentVariable("TALTAZO_SERVER_URL") is string server && server != "")
+            {
+                Libraries.Calls.CallRooms.Relay = new Libraries.Calls.ServerRelay(server);
             }
             host.Fingerprint.Enrolled = fingerprint;
             host.Boot();
@@ -123,6 +130,11 @@ namespace Device
                         return "nothing listens to the fingerprint sensor";
                     }
                     break;
+                case "phone":
+                    return host.Phone.Act(line.Trim().Substring(5)) ?? "ok";
+                case "restrict":
+                    host.Restrict(line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries).Skip(1));
+                    break;
                 case "wait":
                     host.Wait(int.Parse(parts[1]));
                     break;
@@ -176,7 +188,7 @@ namespace Device
             // The push service's stand-in is the server's, unless PUSH_SERVICE_URL names another.
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("PUSH_SERVICE_URL")))
             {
-                Environment.SetEnvironmentVariable("PUSH_SERVICE_URL", Environment.GetEnvironmentVariable("DRANENEX_SERVER_URL"));
+                Environment.SetEnvironmentVariable("PUSH_SERVICE_URL", Environment.GetEnvironmentVariable(args.Contains("--old-version") ? "TALTAZO_SERVER_URL" : "DRANENEX_SERVER_URL"));
             }
             var host = Boot(dataDir, args.Contains("--vault"), args.Contains("--fingerprint"), args.Contains("--old-version"));
             string line;

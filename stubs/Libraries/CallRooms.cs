@@ -1,9 +1,15 @@
 // Part of the SDK stand-ins: where the sessions of the call SDKs' stand-ins (OpenTok, Agora) meet. A session or channel
 // is a room; each phone's session is a member that hears who joins and leaves and what the others send. The relay that
-// carries this is in this process by default; a host whose phones run in other processes sets one that goes through a server.
+// carries this is in this process by default; a host whose phones run in other processes sets one that goes through a server
+// (ServerRelay: the media service's stand-in in stubs/Server, /rooms/{room}/{member}).
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.WebSockets;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace Libraries.Calls
 {
@@ -90,6 +96,105 @@ namespace Libraries.Calls
                 {
                     target.Received(from, kind, data);
                 }
+            }
+        }
+    }
+    /// <summary>
+    /// The rooms of the media service's stand-in on a server: each member of a room is a WebSocket to
+    /// {server}/rooms/{room}/{member}, whose frames say who joined or left ({"joined"|"left": id}) and what the others sent
+    /// ({"from", "kind", "data"}); a member sends {"to", "kind", "data"}.
+    /// </summary>
+    public sealed class ServerRelay : IRoomRelay
+    {
+        private readonly string url;
+        private readonly Dictionary<(string, string), ClientWebSocket> sockets = new Dictionary<(string, string), ClientWebSocket>();
+
+        /// <param name="server">The server's address, http://host:port.</param>
+        public ServerRelay(string server)
+        {
+            url = "ws" + server.TrimEnd('/').Substring(4);
+        }
+
+        public void Join(string room, IRoomMember member)
+        {
+            var socket = new ClientWebSocket();
+            socket.ConnectAsync(new Uri(url + "/rooms/" + Uri.EscapeDataString(room) + "/" + Uri.EscapeDataString(member.Id)), CancellationToken.None).Wait();
+            lock (sockets)
+            {
+                sockets[(room, member.Id)] = socket;
+            }
+            Task.Run(() => Listen(socket, member));
+        }
+
+        public void Leave(string room, IRoomMember member)
+        {
+            ClientWebSocket socket;
+            lock (sockets)
+            {
+                if (!sockets.Remove((room, member.Id), out socket))
+                {
+                    return;
+                }
+            }
+            lock (socket)
+            {
+                socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None).Wait();
+            }
+        }
+
+        public void Send(string room, string from, string to, string kind, string data)
+        {
+            ClientWebSocket socket;
+            lock (sockets)
+            {
+                if (!sockets.TryGetValue((room, from), out socket))
+                {
+                    return;
+                }
+            }
+            lock (socket)
+            {
+                socket.SendAsync(JsonSerializer.SerializeToUtf8Bytes(new { to, kind, data }), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+            }
+        }
+
+        private static async Task Listen(ClientWebSocket socket, IRoomMember member)
+        {
+            var buffer = new byte[8192];
+            var text = new System.IO.MemoryStream();
+            try
+            {
+                while (true)
+                {
+                    var result = await socket.ReceiveAsync(buffer, CancellationToken.None);
+                    if (result.MessageType == WebSocketMessageType.Close)
+                    {
+                        return;
+                    }
+                    text.Write(buffer, 0, result.Count);
+                    if (!result.EndOfMessage)
+                    {
+                        continue;
+                    }
+                    var frame = JsonNode.Parse(text.ToArray());
+                    text.SetLength(0);
+                    if (frame["joined"] is JsonNode joined)
+                    {
+                        member.Joined(joined.GetValue<string>());
+                    }
+                    else if (frame["left"] is JsonNode left)
+                    {
+                        member.Left(left.GetValue<string>());
+                    }
+                    else
+                    {
+                        member.Received(frame["from"].GetValue<string>(), frame["kind"].GetValue<string>(), frame["data"].GetValue<string>());
+                    }
+                }
+            }
+            catch (WebSocketException)
+            {
+                // The server went away: the room is gone for this member.
             }
         }
     }

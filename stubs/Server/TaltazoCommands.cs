@@ -69,7 +69,7 @@ namespace Server
     /// the WebSocket /taltazo/socket, whose first frame {"type":"auth","token":T} names the session; the server then
     /// sends {"type":"ready"} and pushes each event of the user as {"type":...} to all the user's phones (Push).
     /// </summary>
-    internal sealed class TaltazoCommands
+    internal sealed partial class TaltazoCommands
     {
         private const string SupportAddress = "support@taltazo.example";
         private static readonly TimeSpan ResetLife = TimeSpan.FromHours(1);
@@ -108,6 +108,7 @@ namespace Server
                 ["away"] = (b, u, r) => Away(Me(u)),
                 ["saveAway"] = (b, u, r) => SaveAway(b, Me(u)),
             };
+            AddCalls();
         }
 
         public static void Map(WebApplication app)
@@ -121,6 +122,7 @@ namespace Server
                 "<form method=\"post\"><input type=\"password\" name=\"password\"><button>Set the password</button></form>"));
             app.MapPost("/taltazo/reset/{token}", (string token, HttpRequest request, TaltazoCommands t) => t.SetPassword(token, request));
             app.Map("/taltazo/socket", (HttpContext context, TaltazoCommands t) => t.Socket(context));
+            MapCalls(app);
         }
 
         /// <summary>
@@ -391,6 +393,7 @@ namespace Server
             try
             {
                 Push(session.UserId, new JsonObject { ["type"] = "ready" });
+                RingAgain(session.UserId);
                 // The phones send nothing after their credentials yet; the loop waits for the close.
                 while (await Receive(socket, stopping) != null)
                 {

@@ -70,7 +70,7 @@ namespace Chat.Core.Businesslayer
             _userToken = userToken;
             _doOnHold = onHold;
             _ctqContext = ctqContext;
-            _messenger = _messenger ?? Mvx.Resolve<IMvxMessenger>();
+            _messenger = Mvx.Resolve<IMvxMessenger>();
         }
 
         public virtual void EndSession()

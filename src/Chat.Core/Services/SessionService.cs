@@ -60,6 +60,7 @@ namespace Chat.Core.Services
 
             if (_socket == null)
             {
+                Mvx.Resolve<IDeviceService>().InitializePushPlatform();
                 _socket = Mvx.Resolve<IWebSocketService>();
                 _socket.Opened += (s, e) => _socket.SendCredentials(JsonConvert.SerializeObject(new { type = "auth", token = Settings.SessionToken }));
                 _socket.MessageReceived += (s, e) => OnEvent(JObject.Parse(e.Message));

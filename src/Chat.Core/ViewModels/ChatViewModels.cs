@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using Chat.Core.Interfaces;
 using Chat.Core.Model;
+using Chat.Core.Services;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
 
@@ -133,8 +134,8 @@ namespace Chat.Core.ViewModels
 
         public GroupInfoViewModel()
         {
-            StartVideoCall = new MvxCommand<Contact>(contact => throw new NotImplementedException());
-            StartAudioCall = new MvxCommand<Contact>(contact => throw new NotImplementedException());
+            StartVideoCall = new MvxCommand<Contact>(async contact => await Call(() => Mvx.Resolve<CallService>().Start(contact, CallType.Video), "Call"));
+            StartAudioCall = new MvxCommand<Contact>(async contact => await Call(() => Mvx.Resolve<CallService>().Start(contact, CallType.Audio), "Call"));
             SaveGroupInformation = new MvxCommand(() => throw new NotImplementedException());
             AddContactsCommand = new MvxCommand(() => throw new NotImplementedException());
             PickImage = new MvxCommand(() => throw new NotImplementedException());

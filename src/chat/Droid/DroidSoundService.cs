@@ -33,6 +33,10 @@ namespace Chat.Droid
 
         private static MediaPlayer _player = null;
 
+        private AudioServiceListener _callFocus;
+        private BroadcastReceiver _bluetoothReceiver;
+        private bool _callOnSpeaker;
+
         /// <summary>
         /// Set by PrepareForRecording; while true, non-forced PlaySound calls and non-forced
         /// StopAudioSession calls do nothing.
@@ -40,7 +44,8 @@ namespace Chat.Droid
         public bool LockedForPlayback { get; private set; }
 
         /// <summary>
-        /// Passing force clears the playback lock even while recording holds it.
+        /// Passing force clears the playback lock even while recording holds it. A call's audio session ends too:
+        /// the audio focus goes back and Bluetooth headsets are no longer followed.
         /// </summary>
         public void StopAudioSession(bool force = false)
         {
@@ -50,6 +55,18 @@ namespace Chat.Droid
             }
 
             this.LockedForPlayback = false;
+
+            var context = Application.Context;
+            if (_callFocus != null)
+            {
+                ((AudioManager)context.GetSystemService(Context.AudioService)).AbandonAudioFocus(_callFocus);
+                _callFocus = null;
+            }
+            if (_bluetoothReceiver != null)
+            {
+                context.UnregisterReceiver(_bluetoothReceiver);
+                _bluetoothReceiver = null;
+            }
         }
 
 		public void PrepareForRecording()
@@ -113,6 +130,7 @@ namespace Chat.Droid
             bool wiredheadsetConnected = audioManager.WiredHeadsetOn;
             var currentMode = audioManager.Mode;
             bool currentSpeakerOn = audioManager.SpeakerphoneOn;
+            _callOnSpeaker = isSpeaker;
 
             Mvx.TaggedTrace("OpenTok-Droid", "isSpeaker: {0}, isWiredHeadsetOn:{1}, currentMode:{2}, currentSpeakerOn:{3}, currentBluetoothOn:{4}",
                         isSpeaker, wiredheadsetConnected, currentMode, currentSpeakerOn, bluetoothHeadsetConnected);
@@ -157,8 +175,18 @@ namespace Chat.Droid
             Mvx.TaggedTrace("OpenTok-Droid", "isSpeaker-AFTER: " + audioManager.SpeakerphoneOn, new object[0]); 
         }
 
+        /// <summary>
+        /// The call takes the audio focus: while another (a phone call) holds it nothing rings, and when it comes back
+        /// the sound goes where the call had it. A Bluetooth headset that comes or goes is told to the app
+        /// (BluetoothStateChangedMessage), which routes the call's sound again.
+        /// </summary>
         public void PrepareToCall()
         {
+            var context = Application.Context;
+            _callFocus = new AudioServiceListener(() => SwitchSoundOutput(_callOnSpeaker), StopSound);
+            ((AudioManager)context.GetSystemService(Context.AudioService)).RequestAudioFocus(_callFocus, Stream.VoiceCall, AudioFocus.GainTransient);
+            _bluetoothReceiver = new com.fentalor.taltazo.android.v3.BluetoothReceiver();
+            context.RegisterReceiver(_bluetoothReceiver, new IntentFilter("android.bluetooth.headset.profile.action.CONNECTION_STATE_CHANGED"));
         }
 
         public void PlaySound(SoundType soundType, bool looped, bool force, bool isVideo)

@@ -516,7 +516,8 @@ namespace Android.App
             }
             else
             {
-                sb.AppendLine("activity " + top.GetType().FullName + (ScreenTitle(top) is string title ? " \"" + title + "\"" : ""));
+                sb.AppendLine("activity " + top.GetType().FullName + (ScreenTitle(top) is string title ? " \"" + title + "\"" : "")
+                    + (top.Window.Attributes.ScreenBrightness == 0 ? " (screen dark)" : ""));
                 Number(top.Window);
                 DescribeView(sb, top.Window.DecorView, 1);
                 if (top.OptionsMenu is Menu menu && menu.Items.Any(i => i.IsVisible))
@@ -555,6 +556,10 @@ namespace Android.App
                 {
                     sb.AppendLine(m.ToString());
                 }
+            }
+            if (Phone.Playing.Count > 0)
+            {
+                sb.AppendLine("playing: " + string.Join(", ", Phone.Playing));
             }
             lock (ExternalIntents)
             {

@@ -139,6 +139,41 @@ namespace Android.App
             host.WaitForIdle();
         }
 
+        /// <summary>
+        /// What a person does to the phone, as the device's "phone" command gives it: ring NUMBER, answer, hangup (the
+        /// phone's own calls), near, far (the proximity sensor), bluetooth on|off, headset on|off. Null when done.
+        /// </summary>
+        public string Act(string action)
+        {
+            var words = action.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var on = words.ElementAtOrDefault(1) == "on";
+            switch (words.FirstOrDefault())
+            {
+                case "ring":
+                    SetCallState(CallState.Ringing, words.ElementAtOrDefault(1));
+                    break;
+                case "answer":
+                    SetCallState(CallState.Offhook);
+                    break;
+                case "hangup":
+                    SetCallState(CallState.Idle);
+                    break;
+                case "near":
+                case "far":
+                    SetProximity(words[0] == "near");
+                    break;
+                case "bluetooth":
+                    SetBluetoothHeadset(on);
+                    break;
+                case "headset":
+                    WiredHeadsetConnected = on;
+                    break;
+                default:
+                    return "phone ring NUMBER|answer|hangup|near|far|bluetooth on|off|headset on|off";
+            }
+            return null;
+        }
+
         // ---------------------------------------------------------------- sounds
 
         /// <summary>What the phone's media players play now (a raw resource's name or a file), oldest first.</summary>
@@ -178,6 +213,24 @@ namespace Android.App
 
         /// <summary>The app's restrictions as a device-management app sets them (RestrictionsManager).</summary>
         public Bundle ApplicationRestrictions { get; set; } = new Bundle();
+
+        /// <summary>Sets the app's restrictions from "key=value" pairs; a value of digits is a number.</summary>
+        public void Restrict(IEnumerable<string> pairs)
+        {
+            var bundle = new Bundle();
+            foreach (var pair in pairs.Select(p => p.Split('=', 2)))
+            {
+                if (int.TryParse(pair[1], out var number))
+                {
+                    bundle.PutInt(pair[0], number);
+                }
+                else
+                {
+                    bundle.PutString(pair[0], pair[1]);
+                }
+            }
+            ApplicationRestrictions = bundle;
+        }
 
         /// <summary>The system services that read the phone's hardware.</summary>
         private Java.Lang.Object HardwareService(string name)

@@ -174,10 +174,16 @@ namespace Android.Telephony
 
         public PhoneType PhoneType => PhoneType.Gsm;
 
-        public CallState CallState => phone.CallState;
+        public CallState CallState => Phone.CallState;
 
         /// <summary>With CallState the listener hears the current state at once, then each change; with None it hears nothing more.</summary>
-        public void Listen(PhoneStateListener listener, [GeneratedEnum] PhoneStateListenerFlags events) => phone.Listen(listener, events);
+        public void Listen(PhoneStateListener listener, [GeneratedEnum] PhoneStateListenerFlags events) => Phone.Listen(listener, events);
+
+        /// <summary>
+        /// The phone of the host that runs now: a manager that an app of an earlier host in this process kept (in a static)
+        /// serves the new one, as the app's new process would have a manager of its own.
+        /// </summary>
+        private PhoneHardware Phone => AndroidHost.Current?.Phone ?? phone;
     }
 
     public class PhoneStateListener : Java.Lang.Object

@@ -24,6 +24,10 @@ namespace Chat.Droid.Presenters
 
 		public void Show(MvxViewModelRequest request)
 		{
+			// The call's screen shows the one it covers, blurred.
+			if (request.ViewModelType == typeof(CallViewModel))
+				CallView.BackgroundImage = DroidBlurImageService.Instance.GetBackgroundImage(Activity);
+
 			_viewPresenter.Show(request);
 		}
 

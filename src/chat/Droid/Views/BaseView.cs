@@ -219,6 +219,7 @@ namespace Chat.Droid.Views
 			TypedViewModel = (CallViewModel)DataContext;
 
 			InitControls();
+			ApplyBlurredBackground();
 
 			// Positions are applied after InitControls, because OnConfigurationChanged uses the
 			// same order.

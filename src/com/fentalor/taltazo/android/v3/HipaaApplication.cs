@@ -44,6 +44,9 @@ namespace com.fentalor.taltazo.android.v3
 
             _helper = new LifecycleHelper();
             RegisterActivityLifecycleCallbacks(_helper);
+
+            // The chat's uploads and downloads run in the transfer service, reached through Binder once bound.
+            BindService(new Android.Content.Intent(this, typeof(DroidTransferService)), new DroidTransferServiceConnection(this), Android.Content.Bind.AutoCreate);
         }
     }
 }
