@@ -108,6 +108,7 @@ namespace Server
                 ["away"] = (b, u, r) => Away(Me(u)),
                 ["saveAway"] = (b, u, r) => SaveAway(b, Me(u)),
             };
+            AddChatCommands();
             AddCalls();
         }
 
@@ -122,6 +123,7 @@ namespace Server
                 "<form method=\"post\"><input type=\"password\" name=\"password\"><button>Set the password</button></form>"));
             app.MapPost("/taltazo/reset/{token}", (string token, HttpRequest request, TaltazoCommands t) => t.SetPassword(token, request));
             app.Map("/taltazo/socket", (HttpContext context, TaltazoCommands t) => t.Socket(context));
+            MapChat(app);
             MapCalls(app);
         }
 
@@ -152,14 +154,14 @@ namespace Server
             }
         }
 
-        private async Task<IResult> Answer(string name, HttpRequest request)
+        private async Task<IResult> Answer(string name, HttpRequest request, Func<JsonObject, TaltazoUser, HttpRequest, JsonObject> command = null)
         {
             int status = 200;
             JsonObject answer;
             try
             {
                 var body = await JsonNode.ParseAsync(request.Body) as JsonObject ?? throw BadRequest("The body must be a JSON object.");
-                if (!commands.TryGetValue(name, out var command))
+                if (command == null && !commands.TryGetValue(name, out command))
                 {
                     throw new ApiException(404, "unknown_command", $"There is no command {name}.");
                 }
@@ -181,6 +183,7 @@ namespace Server
                 answer = new JsonObject { ["error"] = "bad_request", ["message"] = e.Message };
             }
 
+            SendQueued();
             return Results.Text(answer.ToJsonString(), "application/json", Encoding.UTF8, status);
         }
 
