@@ -1,6 +1,7 @@
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
+using Chat.Core.Services;
 
 namespace Chat.Droid
 {
@@ -17,6 +18,9 @@ namespace Chat.Droid
 		{
 			base.OnCreate(bundle);
 
+			// A tapped push (PushNotificationBuilder) names its conversation.
+			if (int.TryParse(Intent.GetStringExtra("group"), out var group))
+				SessionService.Pushed = (Intent.GetStringExtra("type"), group);
 			new Setup(ApplicationContext).Initialize();
 		}
 	}

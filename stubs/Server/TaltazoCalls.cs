@@ -62,7 +62,7 @@ namespace Server
             commands["holdCall"] = (b, u, r) =>
             {
                 var call = FindCall(b, Me(u));
-                Push(Other(call, u), new JsonObject { ["type"] = "callHold", ["id"] = call.Id, ["hold"] = b["hold"]?.GetValue<bool>() ?? false });
+                Later(Other(call, u), new JsonObject { ["type"] = "callHold", ["id"] = call.Id, ["hold"] = b["hold"]?.GetValue<bool>() ?? false });
                 return new JsonObject();
             };
         }
@@ -83,7 +83,7 @@ namespace Server
             var video = b["video"]?.GetValue<bool>() ?? false;
             var call = new TaltazoCall { Caller = me.Id, Callee = callee.Id, Video = video, Provider = Str(b, "provider"), Room = Store.NewToken(), State = "ringing", Started = DateTime.UtcNow };
             db.Insert(call);
-            Push(callee.Id, new JsonObject { ["type"] = "call", ["call"] = CallJson(call, callee) });
+            Later(callee.Id, new JsonObject { ["type"] = "call", ["call"] = CallJson(call, callee) });
             Airship(call, "calling", $"{Name(me)} is calling you ({(video ? "video" : "audio")}).");
             return CallJson(call, me);
         }
@@ -113,38 +113,70 @@ namespace Server
             call.State = "answered";
             call.Answered = DateTime.UtcNow;
             db.Update(call);
-            Push(call.Caller, new JsonObject { ["type"] = "callAnswered", ["id"] = call.Id });
+            Later(call.Caller, new JsonObject { ["type"] = "callAnswered", ["id"] = call.Id });
             Airship(call, "accept", null);
             return CallJson(call, me);
         }
 
-        /// <summary>A ringing call hung up is missed (by the caller) or declined (by the callee); an answered one ends.</summary>
+        /// <summary>
+        /// A ringing call hung up is missed (by the caller) or declined (by the callee); an answered one ends. Its record
+        /// goes into the one-to-one chat of its users.
+        /// </summary>
         private JsonObject EndCall(TaltazoCall call, TaltazoUser me)
         {
             if (call.State == "ringing" || call.State == "answered")
             {
                 call.State = call.State == "answered" ? "ended" : me.Id == call.Caller ? "missed" : "declined";
                 db.Update(call);
-                Push(Other(call, me), new JsonObject { ["type"] = "callEnded", ["id"] = call.Id, ["state"] = call.State });
+                Later(Other(call, me), new JsonObject { ["type"] = "callEnded", ["id"] = call.Id, ["state"] = call.State });
                 if (call.State != "ended")
                 {
                     Airship(call, "decline", null);
                 }
+                var kind = call.Video ? "Video" : "Audio";
+                Post(new TaltazoMessage
+                {
+                    GroupId = Chat(new JsonObject { ["userIds"] = new JsonArray(call.Callee) }, db.Find<TaltazoUser>(call.Caller))["id"].GetValue<int>(),
+                    SenderId = call.Caller,
+                    Kind = (call.State == "ended" ? "" : "Missed") + (call.Video ? "VideoCall" : "AudioCall"),
+                    Text = call.State == "ended" ? $"{kind} call, {DateTime.UtcNow - call.Answered:m\\:ss}" : $"{(call.State == "missed" ? "Missed" : "Declined")} {kind.ToLowerInvariant()} call",
+                    Time = DateTime.Now,
+                });
             }
             return CallJson(call, me);
         }
 
-        /// <summary>Queues a push about the call for each channel of the callee; "accept" and "decline" take the ringing one away.</summary>
-        private void Airship(TaltazoCall call, string state, string alert)
+        /// <summary>Queues a push about the call for the callee's phones; "accept" and "decline" take the ringing one away.</summary>
+        private void Airship(TaltazoCall call, string state, string alert) => ToPhones(call.Callee, new JsonObject
         {
-            var push = new JsonObject
+            ["alert"] = alert,
+            ["type"] = call.Video ? "call_video" : "call_audio",
+            ["group"] = call.Id.ToString(),
+            ["callstate"] = state,
+        });
+
+        /// <summary>Queues a push of a conversation's message for a member's phones, unless the member sent it.</summary>
+        private void PushMessage(TaltazoMessage message, int userId)
+        {
+            if (userId == message.SenderId)
             {
-                ["alert"] = alert,
-                ["type"] = call.Video ? "call_video" : "call_audio",
-                ["group"] = call.Id.ToString(),
-                ["callstate"] = state,
-            };
-            foreach (var channel in db.Table<TaltazoPushChannel>().Where(c => c.UserId == call.Callee).ToList())
+                return;
+            }
+            var unread = db.ExecuteScalar<int>("SELECT COUNT(*) FROM TaltazoMessage m JOIN TaltazoMember u ON u.GroupId = m.GroupId AND u.UserId = ? " +
+                "WHERE m.GroupId = ? AND m.Id > u.ReadUpTo AND m.SenderId <> ?", userId, message.GroupId, userId);
+            ToPhones(userId, new JsonObject
+            {
+                ["alert"] = Name(db.Find<TaltazoUser>(message.SenderId)) + ": " + (message.Text ?? (FileLabels.TryGetValue(message.Kind, out var label) ? label : message.Kind)),
+                ["type"] = NotificationKinds.Contains(message.Kind) ? "notification" : "chat",
+                ["group"] = message.GroupId.ToString(),
+                ["unread"] = unread.ToString(),
+            });
+        }
+
+        /// <summary>Queues the push for each Urban Airship channel of the user's phones.</summary>
+        private void ToPhones(int userId, JsonObject push)
+        {
+            foreach (var channel in db.Table<TaltazoPushChannel>().Where(c => c.UserId == userId).ToList())
             {
                 db.Insert(new PushMessage { Token = channel.ChannelId, Data = push.ToJsonString() });
             }

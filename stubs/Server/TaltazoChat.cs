@@ -402,6 +402,7 @@ namespace Server
             foreach (var member in Members(message.GroupId))
             {
                 Later(member.UserId, new JsonObject { ["type"] = "message", ["message"] = MessageJson(message, member.UserId) });
+                PushMessage(message, member.UserId);
             }
         }
 

@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
 using Chat.Core.Client;
 using Chat.Core.Enums;
@@ -237,29 +236,17 @@ namespace Chat.Core.Services
             return Mvx.Resolve<IMvxFileStore>().Exists(path) || await Transfer(path, ApiClient.Url("file/" + key), false) ? path : null;
         }
 
-        /// <summary>The one place where the chat's files go to the server (PUT to their address) and come from it (GET).</summary>
-        static async Task<bool> Transfer(string path, string url, bool upload)
+        /// <summary>
+        /// The one place where the chat's files go to the server (PUT to their address) and come from it (GET): the
+        /// platform's transfer service.
+        /// </summary>
+        static Task<bool> Transfer(string path, string url, bool upload)
         {
-            var files = Mvx.Resolve<IMvxFileStore>();
-            try
-            {
-                using (var client = HttpClientFactory.Instance.GetHttpClient())
-                {
-                    if (upload)
-                        return files.TryReadBinaryFile(path, out var data) && (await client.PutAsync(url, new ByteArrayContent(data))).IsSuccessStatusCode;
-                    var response = await client.GetAsync(url);
-                    if (!response.IsSuccessStatusCode)
-                        return false;
-                    files.EnsureFolderExists("chat");
-                    files.WriteFile(path, await response.Content.ReadAsByteArrayAsync());
-                    return true;
-                }
-            }
-            catch (HttpRequestException e)
-            {
-                Mvx.TaggedTrace("[Chat]", "Transfer of {0} failed: {1}", path, e.Message);
-                return false;
-            }
+            var device = Mvx.Resolve<IDeviceService>();
+            if (upload)
+                return device.UploadFile(path, url, 0);
+            Mvx.Resolve<IMvxFileStore>().EnsureFolderExists("chat");
+            return device.DownloadFile(path, url, 0);
         }
 
         /// <summary>Opens a file of the app's folder in an app that shows it.</summary>

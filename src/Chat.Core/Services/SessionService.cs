@@ -32,10 +32,17 @@ namespace Chat.Core.Services
             ShowHome();
         }
 
+        /// <summary>The push the user tapped to start the app (its type and group): the home screen opens its conversation.</summary>
+        public static (string Type, int GroupId) Pushed { get; set; }
+
         /// <summary>The conversations, and over them the passcode's set-up when the organisation demands one.</summary>
         public void ShowHome()
         {
             ShowViewModel<ThreadsViewModel>(new { clearBackStack = true });
+            var (type, groupId) = Pushed;
+            Pushed = default;
+            if (type == "chat" || type == "notification")
+                ShowViewModel(type == "chat" ? typeof(ChatViewModel) : typeof(NotificationsViewModel), new { groupId });
             if (Settings.Passcode == null && Mvx.Resolve<IPasscodeProvider>().PasscodeEnforced)
                 ShowViewModel<PasscodeViewModel>(new { mode = PasscodeMode.Setup });
         }

@@ -252,7 +252,9 @@ namespace Chat.Core.ViewModels
         {
             SendConfirmation = new MvxCommand<Message>(async message => await Confirm(message, null));
             SendPollingConfirmation = new MvxCommand<PollingConfirmation>(async confirmation => await Confirm(confirmation.Message, confirmation.Option));
-            CallConference = new MvxCommand<Message>(message => throw new NotImplementedException());
+            // The conference is a call with the notification's sender.
+            CallConference = new MvxCommand<Message>(async message => await Call(() =>
+                Mvx.Resolve<CallService>().Start(new Contact { UserId = message.Sender, Name = message.SenderName }, CallType.Audio), "Call"));
             ShowImage = new MvxCommand<AttachmentData>(attachment => Conversation.OpenFile(attachment.Url));
             ShowFile = new MvxCommand<AttachmentData>(attachment => Conversation.OpenFile(attachment.Url));
             LoadPreviousMessagesCommand = new MvxCommand(async () => await Call(() => _conversation.LoadPrevious(), "Notifications"), () => _conversation.HasMore);

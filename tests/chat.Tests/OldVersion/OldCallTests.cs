@@ -1,65 +1,64 @@
 using System.Collections.Concurrent;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Net.Http.Json;
-using System.Text.Json.Nodes;
 using Com.Opentok.Android;
 using DT.Xamarin.Agora;
-using Server;
 using Xunit;
 
 namespace chat.Tests.OldVersion
 {
     /// <summary>
-    /// Ann's phone is the device; Bob is played through the server's routes, his media through the call SDKs' stand-ins,
-    /// which meet Ann's in the server's rooms.
+    /// Ann's phone is the device; Bob is played through the server's routes, and his phone's media through the call
+    /// SDKs' stand-ins, which meet Ann's in the server's rooms.
     /// </summary>
     [Collection("Device")]
     public class OldCallTests : OldVersionTest
     {
         private readonly ConcurrentQueue<string> bobHeard = new ConcurrentQueue<string>();
-        private readonly JsonNode bob;
-        private readonly int annId;
+        private readonly (string Token, int Id) bob;
+        private readonly int ann;
 
         public OldCallTests()
         {
-            annId = Post("register", new {firstName = "Ann", lastName = "Lee", email = "ann@acme.example", password = "secret123"})
-                .Content.ReadFromJsonAsync<JsonNode>().Result["user"]["id"].GetValue<int>();
-            bob = Post("register", new {firstName = "Bob", lastName = "Ray", email = "bob@acme.example", password = "secret123"})
-                .Content.ReadFromJsonAsync<JsonNode>().Result;
-            LogIn("ann@acme.example", "secret123", "activity Chat.Droid.Views.ThreadsView");
+            bob = Register("bob@acme.example", "Bob");
+            ann = Register("ann@acme.example", "Ann").Id;
         }
 
         [Fact]
-        public void AVideoCallRingsIsAnsweredAndHungUpOnBothPhones()
+        public void AVideoCallFromGroupInfoIsAnsweredHungUpAndRecordedInTheChat()
         {
-            var call = BobCalls("opentok", true);
-            var session = new Session(Host.Application, call["apiKey"].GetValue<string>(), call["room"].GetValue<string>());
+            Call(bob.Token, "chat", new {userIds = new[] {ann}});
+            LogIn("ann@acme.example", "secret123", "ThreadTitle \"Bob Diaz\"");
+            Host.SelectItem("threadViews_listView", 0);
+            Host.Tap("chat_groupInfoButton");
+            WaitFor("groupinfo_contactName \"Bob Diaz\"");
+            Host.Tap("contact_video");
+            WaitFor("playing: raw/call_dialing");
+
+            // The first call of the server; Bob's answer gives him the call's room.
+            var call = Call(bob.Token, "answerCall", new {id = 1});
+            var session = new Session(Host.Application, (string)call["apiKey"], (string)call["room"]);
             session.Connected += (s, e) => session.Publish(new Publisher(Host.Application, "Bob"));
             session.StreamReceived += (s, e) => bobHeard.Enqueue("stream");
-            session.ConnectionDestroyed += (s, e) => bobHeard.Enqueue("left");
-            session.Connect(call["token"].GetValue<string>());
-
-            WaitFor("playing: raw/sound_ringtone");
-            Host.Tap("btnAnswer");
+            session.Connect((string)call["token"]);
             WaitFor("\"Connected\"");
             Heard("stream");
 
-            Host.Tap("btnCallEnd");
-            WaitFor("\"Call ended\"");
-            Heard("left");
-            Assert.Equal("ended", Bob("endCall", new {id = call["id"].GetValue<int>()})["state"].GetValue<string>());
+            Call(bob.Token, "endCall", new {id = 1});
             session.Disconnect();
+            WaitFor("\"Call ended\"");
+            Host.Tap("btnClose");
+            Host.Back();
+            WaitFor("\"Video call, 0:");
         }
 
         [Fact]
-        public void APhoneCallHoldsTheCallAndMutesItForTheOtherSide()
+        public void AnAudioCallRingsIsHeldByAPhoneCallAndHungUpOnBothSides()
         {
-            var call = BobCalls("agora", false);
+            LogIn("ann@acme.example", "secret123", "activity Chat.Droid.Views.ThreadsView");
+            var call = Call(bob.Token, "call", new {userId = ann, video = false, provider = "agora"});
             var engine = RtcEngine.Create(Host.Application, "bob", new BobsEngine(bobHeard));
-            engine.JoinChannel("key", call["room"].GetValue<string>(), null, bob["user"]["id"].GetValue<int>());
-            WaitFor("Incoming audio call");
+            engine.JoinChannel("key", (string)call["room"], null, bob.Id);
+            WaitFor("playing: raw/sound_ringtone");
             Host.Tap("btnAnswer");
             WaitFor("\"Connected\"");
 
@@ -69,17 +68,11 @@ namespace chat.Tests.OldVersion
             global::Device.Device.Run(Host, "phone hangup");
             WaitFor("\"Connected\"");
             Heard("muted False");
+
+            Host.Tap("btnCallEnd");
+            WaitFor("\"Call ended\"");
+            Assert.Equal("ended", (string)Call(bob.Token, "endCall", new {id = (int)call["id"]})["state"]);
             engine.LeaveChannel();
-        }
-
-        private JsonNode BobCalls(string provider, bool video) => Bob("call", new {userId = annId, video, provider});
-
-        private JsonNode Bob(string name, object body)
-        {
-            using var http = new HttpClient();
-            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", bob["token"].GetValue<string>());
-            var answer = http.PostAsJsonAsync(ServerProgram.Address(Server) + "/taltazo/" + name, body).Result;
-            return answer.EnsureSuccessStatusCode().Content.ReadFromJsonAsync<JsonNode>().Result;
         }
 
         /// <summary>Waits until Bob's phone has heard the event.</summary>

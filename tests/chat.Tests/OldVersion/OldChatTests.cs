@@ -1,9 +1,7 @@
 using System.IO;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
-using Server;
 using SkiaSharp;
 using Xunit;
 
@@ -120,22 +118,6 @@ namespace chat.Tests.OldVersion
             LogIn("bob@acme.example", "secret123", "ThreadTitle \"Notifications\"");
             Host.SelectItem("threadViews_listView", 0);
             WaitFor("· Ann Diaz: No\"");
-        }
-
-        /// <summary>An account made as registration does: its session token and user id.</summary>
-        private (string Token, int Id) Register(string email, string firstName)
-        {
-            var answer = JsonNode.Parse(Post("register", new {firstName, lastName = "Diaz", email, password = "secret123"}).Content.ReadAsStringAsync().Result);
-            return ((string)answer["token"], (int)answer["user"]["id"]);
-        }
-
-        /// <summary>One of the other version's commands, by the user of the session.</summary>
-        private JsonNode Call(string token, string name, object body)
-        {
-            using var http = new HttpClient();
-            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            var answer = http.PostAsJsonAsync(ServerProgram.Address(Server) + "/taltazo/" + name, body).Result;
-            return JsonNode.Parse(answer.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result);
         }
 
         /// <summary>The user's chat with the others: its id.</summary>

@@ -1,5 +1,7 @@
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Text.Json.Nodes;
 using Server;
 
 namespace chat.Tests.OldVersion
@@ -28,6 +30,22 @@ namespace chat.Tests.OldVersion
         {
             Post("register", new {firstName, lastName = "Lee", email, password}).EnsureSuccessStatusCode();
             return LogIn(email, password, "activity Chat.Droid.Views.ThreadsView");
+        }
+
+        /// <summary>An account made as registration does: its session token and user id.</summary>
+        protected (string Token, int Id) Register(string email, string firstName)
+        {
+            var answer = JsonNode.Parse(Post("register", new {firstName, lastName = "Diaz", email, password = "secret123"}).Content.ReadAsStringAsync().Result);
+            return ((string)answer["token"], (int)answer["user"]["id"]);
+        }
+
+        /// <summary>One of the other version's commands, by the user of the session.</summary>
+        protected JsonNode Call(string token, string name, object body)
+        {
+            using var http = new HttpClient();
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            var answer = http.PostAsJsonAsync(ServerProgram.Address(Server) + "/taltazo/" + name, body).Result;
+            return JsonNode.Parse(answer.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result);
         }
 
         protected string LogIn(string email, string password, string expected)
