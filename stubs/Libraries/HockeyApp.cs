@@ -1,7 +1,7 @@
 // Stand-in for the HockeyApp SDK (HockeyApp.Android), crash reporting: once registered, a crash of the app (an exception
-// the host's UI thread lets through) is written as a report under files/HockeyApp of the data folder. At the next
-// registration, reports that the listener uploads automatically are sent with its description: they are kept in
-// files/HockeyApp/sent, the stand-in for the crash service.
+// the host's UI thread lets through) is written as a report under files/HockeyApp of the data folder, with the
+// listener's description of that moment. At the next registration, reports that the listener uploads automatically are
+// sent: they are kept in files/HockeyApp/sent, the stand-in for the crash service.
 using System;
 using System.IO;
 using System.Linq;
@@ -20,7 +20,7 @@ namespace HockeyApp.Android
         /// </summary>
         public virtual bool IgnoreDefaultHandler() => false;
 
-        /// <summary>Sent with each report.</summary>
+        /// <summary>Kept with each report when the crash happens.</summary>
         public virtual string Description => null;
     }
 
@@ -37,15 +37,22 @@ namespace HockeyApp.Android
             var folder = Directory.CreateDirectory(Path.Combine(context.FilesDir.AbsolutePath, "HockeyApp")).FullName;
             if (listener?.ShouldAutoUploadCrashes() == true)
             {
-                Send(folder, appIdentifier, listener);
+                Send(folder, appIdentifier);
             }
             AndroidEnvironment.UnhandledExceptionRaiser -= handler;
-            handler = (sender, e) => File.WriteAllText(Path.Combine(folder, Guid.NewGuid() + ".stacktrace"),
-                "Package: " + context.PackageName + "\nDate: " + DateTime.UtcNow.ToString("O") + "\n\n" + e.Exception);
+            handler = (sender, e) =>
+            {
+                var report = Path.Combine(folder, Guid.NewGuid().ToString());
+                File.WriteAllText(report + ".stacktrace", "Package: " + context.PackageName + "\nDate: " + DateTime.UtcNow.ToString("O") + "\n\n" + e.Exception);
+                if (listener?.Description is string description)
+                {
+                    File.WriteAllText(report + ".description", description);
+                }
+            };
             AndroidEnvironment.UnhandledExceptionRaiser += handler;
         }
 
-        private static void Send(string folder, string appIdentifier, CrashManagerListener listener)
+        private static void Send(string folder, string appIdentifier)
         {
             var reports = Directory.GetFiles(folder, "*.stacktrace").OrderBy(File.GetLastWriteTimeUtc).ToArray();
             if (reports.Length == 0)
@@ -56,7 +63,9 @@ namespace HockeyApp.Android
             foreach (var report in reports)
             {
                 var name = Path.GetFileNameWithoutExtension(report);
-                File.WriteAllText(Path.Combine(sent, name + ".description"), "App: " + appIdentifier + "\n\n" + listener.Description);
+                var description = Path.ChangeExtension(report, ".description");
+                File.WriteAllText(Path.Combine(sent, name + ".description"), "App: " + appIdentifier + "\n\n" + (File.Exists(description) ? File.ReadAllText(description) : ""));
+                File.Delete(description);
                 File.Move(report, Path.Combine(sent, name + ".stacktrace"), true);
             }
         }

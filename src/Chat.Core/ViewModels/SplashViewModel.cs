@@ -1,5 +1,6 @@
 using Chat.Core.Helpers;
 using Chat.Core.Helpers.Telemetry;
+using Chat.Core.Interfaces;
 using Chat.Core.Model;
 using Chat.Core.Services;
 using Cirrious.CrossCore;
@@ -17,6 +18,17 @@ namespace Chat.Core.ViewModels
         {
             base.OnActivated();
             CTQ.End(CTQ.Scenarios.ColdStart);
+
+            // The app's version state: an update since the version the phone had before, and the first launch.
+            var versioning = Mvx.Resolve<IVersioningService>();
+            var version = Mvx.Resolve<IDeviceService>().GetAppVersion();
+            var previous = versioning.GetPreviouslyInstalledVersion();
+            if (previous == null)
+                versioning.OnSuccessfulUpdate(version);
+            else if (previous != version)
+                versioning.OnApplicationUpdate(previous, version);
+            if (versioning.IsFirstLaunch())
+                versioning.CompleteFirstLaunch();
 
             var session = Mvx.Resolve<SessionService>();
             session.Connect();
