@@ -44,7 +44,7 @@ namespace Server
     {
         /// <summary>The OpenTok project's key that the sessions' tokens belong to.</summary>
         private const string OpenTokApiKey = "taltazo";
-        private static readonly Dictionary<string, Dictionary<string, WebSocket>> Rooms = new Dictionary<string, Dictionary<string, WebSocket>>();
+        private readonly Dictionary<string, Dictionary<string, WebSocket>> rooms = new Dictionary<string, Dictionary<string, WebSocket>>();
 
         private void AddCalls()
         {
@@ -69,7 +69,7 @@ namespace Server
 
         private static void MapCalls(WebApplication app)
         {
-            app.Map("/rooms/{room}/{member}", (string room, string member, HttpContext context) => Room(room, member, context));
+            app.Map("/rooms/{room}/{member}", (string room, string member, HttpContext context, TaltazoCommands t) => t.Room(room, member, context));
         }
 
         /// <summary>Rings the user: the call over the live link, and a push for the phones that are not connected.</summary>
@@ -213,7 +213,7 @@ namespace Server
         /// ({"left": id}); a frame {"to": id or null, "kind", "data"} goes to that member, or to all the others, as
         /// {"from", "kind", "data"}.
         /// </summary>
-        private static async Task Room(string room, string member, HttpContext context)
+        private async Task Room(string room, string member, HttpContext context)
         {
             if (!context.WebSockets.IsWebSocketRequest)
             {
@@ -222,11 +222,11 @@ namespace Server
             }
             using var socket = await context.WebSockets.AcceptWebSocketAsync();
             KeyValuePair<string, WebSocket>[] others;
-            lock (Rooms)
+            lock (rooms)
             {
-                if (!Rooms.TryGetValue(room, out var members))
+                if (!rooms.TryGetValue(room, out var members))
                 {
-                    Rooms[room] = members = new Dictionary<string, WebSocket>();
+                    rooms[room] = members = new Dictionary<string, WebSocket>();
                 }
                 others = members.ToArray();
                 members[member] = socket;
@@ -246,12 +246,12 @@ namespace Server
                     Send(target.Value, new JsonObject { ["from"] = member, ["kind"] = frame["kind"]?.DeepClone(), ["data"] = frame["data"]?.DeepClone() });
                 }
             }
-            lock (Rooms)
+            lock (rooms)
             {
-                Rooms[room].Remove(member);
-                if (Rooms[room].Count == 0)
+                rooms[room].Remove(member);
+                if (rooms[room].Count == 0)
                 {
-                    Rooms.Remove(room);
+                    rooms.Remove(room);
                 }
             }
             foreach (var other in Members(room))
@@ -260,11 +260,11 @@ namespace Server
             }
         }
 
-        private static KeyValuePair<string, WebSocket>[] Members(string room)
+        private KeyValuePair<string, WebSocket>[] Members(string room)
         {
-            lock (Rooms)
+            lock (rooms)
             {
-                return Rooms.TryGetValue(room, out var members) ? members.ToArray() : new KeyValuePair<string, WebSocket>[0];
+                return rooms.TryGetValue(room, out var members) ? members.ToArray() : new KeyValuePair<string, WebSocket>[0];
             }
         }
 

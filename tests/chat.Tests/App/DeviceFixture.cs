@@ -167,6 +167,7 @@ namespace chat.Tests.App
         {
             Host.Dispose();
             Server?.StopAsync().Wait();
+            Server?.DisposeAsync().AsTask().Wait();
             foreach (var dir in dirs.Where(Directory.Exists))
             {
                 Directory.Delete(dir, true);
