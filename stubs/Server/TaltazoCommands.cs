@@ -110,6 +110,7 @@ namespace Server
             };
             AddChatCommands();
             AddDirectoryCommands();
+            AddCalls();
         }
 
         public static void Map(WebApplication app)
@@ -124,6 +125,7 @@ namespace Server
             app.MapPost("/taltazo/reset/{token}", (string token, HttpRequest request, TaltazoCommands t) => t.SetPassword(token, request));
             app.Map("/taltazo/socket", (HttpContext context, TaltazoCommands t) => t.Socket(context));
             MapChat(app);
+            MapCalls(app);
         }
 
         /// <summary>
@@ -395,6 +397,7 @@ namespace Server
             try
             {
                 Push(session.UserId, new JsonObject { ["type"] = "ready" });
+                RingAgain(session.UserId);
                 // The phones send nothing after their credentials yet; the loop waits for the close.
                 while (await Receive(socket, stopping) != null)
                 {

@@ -32,10 +32,17 @@ namespace Chat.Core.Services
             ShowHome();
         }
 
+        /// <summary>The push the user tapped to start the app (its type and group): the home screen opens its conversation.</summary>
+        public static (string Type, int GroupId) Pushed { get; set; }
+
         /// <summary>The conversations, and over them the passcode's set-up when the organisation demands one.</summary>
         public void ShowHome()
         {
             ShowViewModel<ThreadsViewModel>(new { clearBackStack = true });
+            var (type, groupId) = Pushed;
+            Pushed = default;
+            if (type == "chat" || type == "notification")
+                ShowViewModel(type == "chat" ? typeof(ChatViewModel) : typeof(NotificationsViewModel), new { groupId });
             if (Settings.Passcode == null && Mvx.Resolve<IPasscodeProvider>().PasscodeEnforced)
                 ShowViewModel<PasscodeViewModel>(new { mode = PasscodeMode.Setup });
         }
@@ -59,6 +66,7 @@ namespace Chat.Core.Services
 
             if (_socket == null)
             {
+                Mvx.Resolve<IDeviceService>().InitializePushPlatform();
                 _socket = Mvx.Resolve<IWebSocketService>();
                 _socket.Opened += (s, e) => _socket.SendCredentials(JsonConvert.SerializeObject(new { type = "auth", token = Settings.SessionToken }));
                 _socket.MessageReceived += (s, e) => OnEvent(JObject.Parse(e.Message));
