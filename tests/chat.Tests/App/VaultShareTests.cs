@@ -67,14 +67,15 @@ namespace chat.Tests.App
             Host.SelectMenuItem("nav_logout");
             WaitFor("Welcome Back");
             Device.Device.Run(Host, "intent " + intent);
-            Step("ShareActivity", ("etPassword", Password));
+            // Bob signed up on this phone too, maybe in the second of Ann's sign-in: she picks her account.
+            SignIn("ann@example.com", Password, "ShareActivity");
             WaitFor("\"Bob Reed\"");
             Host.Tap("Bob Reed");
             WaitFor("\"Share to Bob Reed?\"");
             Host.PressDialogButton("Share");
             WaitFor("(no activity)");
             Device.Device.Run(Host, "intent LaunchActivity");
-            Step("activity chat.Droid.App.Main.MainActivity", ("etPassword", Password));
+            SignIn("ann@example.com", Password);
             WaitFor("\"Bob Reed\"");
         }
 
