@@ -33,8 +33,8 @@ namespace Server
 
         /// <summary>
         /// Without a code: e-mails one to the new address (the password's verifier must match). With
-        /// the code: the account, its sessions, devices, contacts, invitations, events and blobs move to
-        /// the new email, which is verified.
+        /// the code: the account, its sessions, devices, contacts, invitations, events, blobs, purchases,
+        /// family plan, push tokens and passed second factors move to the new email, which is verified.
         /// </summary>
         private JsonObject ChangeEmail(JsonObject b)
         {
@@ -80,6 +80,12 @@ namespace Server
             db.Execute("update EnterpriseInvite set Email = ? where Email = ?", email, old);
             db.Execute("update Event set Owner = ? where Owner = ?", email, old);
             db.Execute("update Blob set Owner = ? where Owner = ?", email, old);
+            db.Execute("update Purchase set Email = ? where Email = ?", email, old);
+            db.Execute("update FamilyInvite set Owner = ? where Owner = ?", email, old);
+            db.Execute("update FamilyInvite set Email = ? where Email = ?", email, old);
+            db.Execute("update PushToken set Email = ? where Email = ?", email, old);
+            db.Execute("update SecondFactorPassed set Email = ? where Email = ?", email, old);
+            db.Execute("update PasswordChangeDemand set Email = ? where Email = ?", email, old);
             db.Execute("update Session set Email = ?, Code = null, CodePhone = null where Email = ?", email, old);
             db.Execute("delete from Pending where Email = ?", old);
             ProfileChanged(account);
