@@ -83,7 +83,7 @@ namespace Chat.Core.Helpers
         public static string ChannelKey(string appId, string appCertificate, string channelName, long unixTs, int randomInt, long uid, long expiredTs)
         {
             var salt = randomInt.ToString("x8");
-            var content = string.Concat(appId, unixTs, salt, channelName, uid, expiredTs);
+            var content = string.Concat("ACS", appId, unixTs, salt, channelName, uid.ToString("D10"), expiredTs.ToString("D10"));
             using (var hmac = new HMACSHA1(Encoding.UTF8.GetBytes(appCertificate ?? string.Empty)))
             {
                 var signature = Convert.ToHexString(hmac.ComputeHash(Encoding.UTF8.GetBytes(content))).ToLowerInvariant();

@@ -210,6 +210,7 @@ namespace Chat.Droid
         /// </summary>
         public void SetupRemoteVideo(Object fullScreenVideoContainer)
 		{
+            (this._remoteSurfaceView?.Parent as Android.Views.ViewGroup)?.RemoveView(this._remoteSurfaceView);
             this._remoteStreamContainer = fullScreenVideoContainer as Android.Widget.FrameLayout;
 
             this._remoteSurfaceView = DT.Xamarin.Agora.RtcEngine.CreateRendererView(Android.App.Application.Context);

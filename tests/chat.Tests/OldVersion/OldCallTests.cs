@@ -75,6 +75,16 @@ namespace chat.Tests.OldVersion
             engine.LeaveChannel();
         }
 
+        [Fact]
+        public void TheAgoraChannelKeyIsTheDynamicKeyOfVersion4()
+        {
+            // Agora's sample inputs; the signature is HMAC-SHA1 over "ACS", the app id, time stamp, salt, channel, and
+            // the uid and expiry as 10 digits, worked out apart from the app.
+            var key = Chat.Core.Helpers.AgoraDynamicKey.ChannelKey("970ca35de60c44645bbae8a215061b33",
+                "5cfd2fd1755d40ecb72977518be15d3b", "7d72365eb983485397e3e3f9d460bdda", 1446455472, 58964981, 2882341273, 1446455471);
+            Assert.Equal("004d0ec5ee3179c964fe7c0485c045541de6bff332b970ca35de60c44645bbae8a215061b3314464554720383bbf51446455471", key);
+        }
+
         /// <summary>Waits until Bob's phone has heard the event.</summary>
         private void Heard(string what)
         {
