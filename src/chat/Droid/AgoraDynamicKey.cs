@@ -184,6 +184,7 @@ namespace Chat.Droid
         public void SetupLocalVideo(Object smallVideoContainer)
         {
             this._localStreamContainer = smallVideoContainer as Android.Widget.FrameLayout;
+            this._localStreamContainer.RemoveAllViews();
 
             var surface = DT.Xamarin.Agora.RtcEngine.CreateRendererView(Android.App.Application.Context);
             this._localStreamContainer.AddView(surface, Android.Views.ViewGroup.LayoutParams.MatchParent, Android.Views.ViewGroup.LayoutParams.MatchParent);
