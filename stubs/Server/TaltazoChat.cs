@@ -73,7 +73,7 @@ namespace Server
         public string Option { get; set; }
     }
 
-    /// <summary>A file of a message or group, under a key that only its members learn; empty until uploaded.</summary>
+    /// <summary>A file of a message or group (or a user's picture), under a key that only its members learn; empty until uploaded.</summary>
     internal sealed class TaltazoFile
     {
         [PrimaryKey]
@@ -134,13 +134,20 @@ namespace Server
             }
         }
 
-        /// <summary>The user's conversations, the latest first, each with its last message and how many are unread.</summary>
+        /// <summary>
+        /// The user's conversations, the latest first, each with its last message and how many are unread; a one-to-one
+        /// chat's picture is the other user's.
+        /// </summary>
         private JsonObject Threads(TaltazoUser me)
         {
             var threads = new List<JsonObject>();
             foreach (var member in db.Query<TaltazoMember>("SELECT * FROM TaltazoMember WHERE UserId = ? AND NOT Hidden", me.Id))
             {
                 var thread = GroupJson(db.Find<TaltazoGroup>(member.GroupId), me.Id);
+                if ((string)thread["type"] == "Direct")
+                {
+                    thread["picture"] = db.Find<TaltazoUser>(Members(member.GroupId).First(m => m.UserId != me.Id).UserId)?.PictureKey;
+                }
                 var last = db.Query<TaltazoMessage>("SELECT * FROM TaltazoMessage WHERE GroupId = ? ORDER BY Id DESC LIMIT 1", member.GroupId).FirstOrDefault();
                 thread["lastMessage"] = last == null ? null : last.Text ?? (FileLabels.TryGetValue(last.Kind, out var label) ? label : last.Kind);
                 thread["lastTime"] = last?.Time;

@@ -34,6 +34,8 @@ namespace Server
         public string LastName { get; set; }
         public string Phone { get; set; }
         public byte[] Picture { get; set; }
+        /// <summary>The key of the picture among the files, for the other user's list of conversations.</summary>
+        public string PictureKey { get; set; }
         public string Salt { get; set; }
         public string PasswordHash { get; set; }
         public bool AwayEnabled { get; set; }
@@ -316,6 +318,7 @@ namespace Server
             if (Opt(b, "picture") is string picture)
             {
                 user.Picture = Convert.FromBase64String(picture);
+                db.Insert(new TaltazoFile { Key = user.PictureKey = Store.NewToken(), OwnerId = user.Id, Data = user.Picture });
             }
             db.Update(user);
             return UserJson(user);

@@ -200,8 +200,8 @@ namespace Chat.Core.Services
             return attachment;
         }
 
-        /// <summary>A conversation's row in the list.</summary>
-        public static LastThread ToThread(JToken json)
+        /// <summary>A conversation's row in the list, with its picture (a group's, or the other user's of a one-to-one chat) fetched.</summary>
+        public static async Task<LastThread> ToThread(JToken json)
         {
             var time = (DateTime?)json["lastTime"];
             return new LastThread
@@ -210,6 +210,7 @@ namespace Chat.Core.Services
                 ThreadType = Enum.Parse<ThreadType>((string)json["type"]),
                 IsNotification = (bool)json["notifications"],
                 Title = (string)json["title"],
+                AvatarUrl = json["picture"]?.Type == JTokenType.String ? await Fetch((string)json["picture"], ".jpg") : null,
                 LastMessageText = (string)json["lastMessage"],
                 LastMessageTime = time == null ? null : time.Value.ToString(time.Value.Date == DateTime.Today ? "HH:mm" : "d MMM"),
                 UnreadCount = (int)json["unread"],

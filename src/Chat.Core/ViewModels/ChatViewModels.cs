@@ -14,6 +14,7 @@ using Cirrious.MvvmCross.Plugins.File;
 using Cirrious.MvvmCross.Plugins.Messenger;
 using Cirrious.MvvmCross.Plugins.PictureChooser;
 using Cirrious.MvvmCross.ViewModels;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Chat.Core.ViewModels
@@ -80,7 +81,7 @@ namespace Chat.Core.ViewModels
         {
             JObject answer = null;
             if (await Call(async () => answer = await ApiClient.Post("threads"), "Conversations"))
-                Threads.Reset(answer["threads"].Select(Conversation.ToThread));
+                Threads.Reset(await Task.WhenAll(answer["threads"].Select(Conversation.ToThread)));
         }
     }
 
@@ -209,15 +210,17 @@ namespace Chat.Core.ViewModels
     }
 
     /// <summary>
-    /// A chat: the conversation groupId, or a new chat (no groupId) whose recipients are to pick; addContacts picks
-    /// people to add to the conversation groupId (a one-to-one chat then makes a group of them all).
+    /// A chat: the conversation groupId, or a new chat (no groupId) whose recipients are to pick (contacts, JSON: picked
+    /// already); addContacts picks people to add to the conversation groupId (a one-to-one chat then makes a group of them all).
     /// </summary>
     public class ChatViewModel : BaseChatViewModel
     {
         int _groupId;
 
-        public void Init(int groupId, bool addContacts)
+        public void Init(int groupId, bool addContacts, string contacts)
         {
+            foreach (var contact in JsonConvert.DeserializeObject<Contact[]>(contacts ?? "[]"))
+                ContactsPicker.SelectedContacts.Add(contact);
             _groupId = groupId;
             IsNewChat = groupId == 0 || addContacts;
             AddTo = addContacts ? groupId : 0;

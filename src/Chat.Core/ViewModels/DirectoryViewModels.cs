@@ -9,6 +9,7 @@ using Chat.Core.Model;
 using Chat.Core.Services;
 using Cirrious.CrossCore;
 using Cirrious.MvvmCross.ViewModels;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Chat.Core.ViewModels
@@ -19,7 +20,7 @@ namespace Chat.Core.ViewModels
     /// </summary>
     public class DirectoryViewModel : BaseViewModel
     {
-        readonly HashSet<int> _selected = new HashSet<int>();
+        readonly Dictionary<int, Contact> _selected = new Dictionary<int, Contact>();
         string _searchText;
         bool _hasSelection;
         string _groupId;
@@ -43,18 +44,22 @@ namespace Chat.Core.ViewModels
             SelectionChangedCommand = new MvxCommand<int>(userId =>
             {
                 if (!_selected.Remove(userId))
-                    _selected.Add(userId);
+                    _selected.Add(userId, new Contact { UserId = userId, Name = Entries.OfType<DirectoryContact>().First(c => c.SmId == userId).Name, IsRegisteredUser = true });
                 HasSelection = _selected.Count > 0;
                 // The row is put back, so that the list shows its new mark.
                 for (var i = 0; i < Entries.Count; i++)
                     if (Entries[i] is DirectoryContact contact && contact.SmId == userId)
                     {
-                        contact.IsSelected = _selected.Contains(userId);
+                        contact.IsSelected = _selected.ContainsKey(userId);
                         Entries[i] = contact;
                     }
             });
-            StartChatCommand = new MvxCommand(async () => await Call(async () =>
-                ShowViewModel<ChatViewModel>(new { groupId = (int)(await Conversation.OpenChat(_selected))["id"] }), "Directory"));
+            StartChatCommand = new MvxCommand(() =>
+            {
+                ShowViewModel<ChatViewModel>(new { contacts = JsonConvert.SerializeObject(_selected.Values) });
+                foreach (var userId in _selected.Keys.ToList())
+                    SelectionChangedCommand.Execute(userId);
+            });
         }
 
         public override async void Start()
@@ -91,7 +96,7 @@ namespace Chat.Core.ViewModels
         /// <summary>Takes the user id of the contact whose selection changes.</summary>
         public IMvxCommand SelectionChangedCommand { get; }
 
-        /// <summary>A chat with the picked contacts.</summary>
+        /// <summary>A new chat with the picked contacts, which its first message starts; the picks are cleared.</summary>
         public IMvxCommand StartChatCommand { get; }
 
         /// <summary>The loading row came into sight: the next page comes.</summary>
@@ -129,7 +134,7 @@ namespace Chat.Core.ViewModels
                     : (DirectoryEntry)new DirectoryContact
                     {
                         eb_contact_id = (string)entry["id"], SmId = (int)entry["userId"], Name = (string)entry["name"], IsRegisteredUser = true,
-                        Email = (string)entry["email"], Phone = (string)entry["phone"], IsSelected = _selected.Contains((int)entry["userId"]),
+                        Email = (string)entry["email"], Phone = (string)entry["phone"], IsSelected = _selected.ContainsKey((int)entry["userId"]),
                     });
             Entries.Add((bool)page["more"] ? new DirectoryLoading() : (DirectoryEntry)new DirectoryEndOfData());
         }, "Directory");

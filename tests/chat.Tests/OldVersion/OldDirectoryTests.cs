@@ -42,6 +42,9 @@ namespace chat.Tests.OldVersion
             Host.Tap("Bob Stone");
             Host.Tap("Carol Diaz");
             Host.Tap("directory_startChatButton");
+            WaitFor("TextView #chat_titleText \"New chat\"");
+            Host.TypeText("chat_messageEditText", "Hello");
+            Host.Tap("chat_sendButton");
             WaitFor("TextView #chat_titleText \"Bob Stone, Carol Diaz\"");
         }
 
