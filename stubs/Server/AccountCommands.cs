@@ -495,7 +495,7 @@ namespace Server
 
         private JsonObject Enterprise(JsonObject b)
         {
-            sso.Enroll(Str(b, "domain").ToLowerInvariant(), Email(b));
+            sso.Enroll(Str(b, "domain").ToLowerInvariant(), Email(b), (string)b["directoryPassword"]);
             return new JsonObject();
         }
 

@@ -18,7 +18,7 @@ using Microsoft.Extensions.Logging;
 namespace Server
 {
     /// <summary>
-    /// Serves POST /command/{name}, PUT, GET and DELETE /blob/{id}, GET /sso/{domain}/login, GET /push/{token}, POST /admin/{name}
+    /// Serves POST /command/{name}, PUT, GET and DELETE /blob/{id}, GET /sso/{domain}/login, GET /auth0/client, POST /auth0/login, GET /push/{token}, POST /admin/{name}
     /// and the other version's routes under /taltazo/ (TaltazoCommands) over plain HTTP.
     /// Options: --urls URLS, --data DIR (holds server.db and blobs/), --min-version V, --play-key KEY (the store's public key),
     /// --storage BYTES (the trial's blob storage).
@@ -91,6 +91,8 @@ namespace Server
             app.MapGet("/blob/{id}", (string id, HttpRequest request, BlobCommands blobs) => blobs.Get(id, request));
             app.MapDelete("/blob/{id}", (string id, HttpRequest request, BlobCommands blobs) => blobs.Delete(id, request));
             app.MapGet("/sso/{domain}/login", (string domain, Sso sso) => sso.LoginPage(domain));
+            app.MapGet("/auth0/client", (Sso sso) => sso.ClientInfo());
+            app.MapPost("/auth0/login", async (HttpRequest request, Sso sso) => sso.DirectoryLogin(await JsonNode.ParseAsync(request.Body) as JsonObject));
             app.MapGet("/gif/{file}", (string file) => AccountCommands.Gif(file));
             app.MapGet("/push/{token}", (string token, AccountCommands commands) => Results.Text(commands.FetchPushes(token).ToJsonString(), "application/json"));
             TaltazoCommands.Map(app);

@@ -1,5 +1,7 @@
-// Stand-in for an enterprise single sign-on provider: its domains, members and sign-in page, apart from the account tables.
+// Stand-in for an enterprise single sign-on provider: its domains, members and sign-in page, apart from the account tables;
+// and for the other version's Auth0 tenant, whose "ad" strategy lists the domains whose members have a directory password.
 using System;
+using System.Linq;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json.Nodes;
@@ -26,6 +28,8 @@ namespace Server
         public string Domain { get; set; }
         public string Email { get; set; }
         public string Secret { get; set; }
+        /// <summary>The hash of the member's password in the domain's directory (Auth0's "ad" connection); null when none.</summary>
+        public string DirectoryPassword { get; set; }
     }
 
     internal sealed class SsoSession
@@ -61,14 +65,50 @@ namespace Server
         }
 
         /// <summary>
-        /// Makes the domain known and the email its member (with a new secret the first time), signed in there.
+        /// Makes the domain known and the email its member (with a new secret the first time), signed in there;
+        /// a directory password puts the member in the domain's directory.
         /// </summary>
-        public void Enroll(string domain, string email)
+        public void Enroll(string domain, string email, string directoryPassword = null)
         {
             db.InsertOrReplace(new SsoDomain { Domain = domain, SignedIn = email });
             if (Member(domain, email) == null)
             {
                 db.Insert(new SsoMember { Domain = domain, Email = email, Secret = Store.NewToken() });
+            }
+            if (directoryPassword != null)
+            {
+                db.Execute("UPDATE SsoMember SET DirectoryPassword = ? WHERE Domain = ? AND Email = ?", Store.Hash(directoryPassword), domain, email);
+            }
+        }
+
+        /// <summary>
+        /// The Auth0 tenant's client info: the "ad" strategy with a connection for each domain that has a directory.
+        /// </summary>
+        public IResult ClientInfo()
+        {
+            var connections = new JsonArray();
+            lock (store.Gate)
+            {
+                foreach (var domain in db.Table<SsoMember>().Where(m => m.DirectoryPassword != null).Select(m => m.Domain).Distinct().ToList())
+                {
+                    connections.Add(new JsonObject { ["name"] = domain });
+                }
+            }
+            var info = new JsonObject { ["strategies"] = new JsonArray(new JsonObject { ["name"] = "ad", ["connections"] = connections }) };
+            return Results.Text(info.ToJsonString(), "application/json");
+        }
+
+        /// <summary>
+        /// The Auth0 tenant's sign-in: a member of the connection's directory with its password.
+        /// </summary>
+        public IResult DirectoryLogin(JsonObject b)
+        {
+            lock (store.Gate)
+            {
+                var member = Member((string)b?["connection"], ((string)b?["username"])?.Trim().ToLowerInvariant());
+                return member?.DirectoryPassword != null && member.DirectoryPassword == Store.Hash((string)b["password"] ?? "")
+                    ? Results.Text(new JsonObject { ["email"] = member.Email }.ToJsonString(), "application/json")
+                    : Results.Text("Wrong email or password.", "text/plain", Encoding.UTF8, 401);
             }
         }
 

@@ -79,6 +79,21 @@ namespace chat.Tests.OldVersion
             WaitFor("EditText #UserEmailText \"\" hint=\"acme.example email\"");
         }
 
+        [Fact]
+        public void ADirectoryPasswordRefused()
+        {
+            Admin("enterprise", new {domain = "acme.example", email = "eve@acme.example", directoryPassword = "dirsecret1"});
+            WaitFor("activity Chat.Droid.Views.LoginView");
+            Host.TypeText("UserEmailText", "eve@acme.example");
+            Host.TypeText("LoginPasswordText", "dirsecret2");
+            Host.Tap("SsoButton");
+            WaitFor("Wrong email or password.");
+            Host.PressDialogButton("positive");
+            Host.TypeText("LoginPasswordText", "dirsecret1");
+            Host.Tap("SsoButton");
+            WaitFor("activity Chat.Droid.Views.ThreadsView");
+        }
+
         /// <summary>
         /// Follows the link of the reset mail and sets the password on its page.
         /// </summary>
