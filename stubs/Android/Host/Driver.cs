@@ -610,11 +610,24 @@ namespace Android.App
                 if (ExternalIntents.LastOrDefault() is Android.Content.Intent other)
                 {
                     sb.AppendLine("intent for another app: " + other.Action + (other.Data == null ? "" : " " + other.Data) + (other.Package == null ? "" : " (" + other.Package + ")"));
+                    // Its extras (a mail's recipients, subject and text, an SMS body), one a line.
+                    foreach (var key in other.Extras?.KeySet() ?? new string[0])
+                    {
+                        sb.AppendLine("  " + key + "=" + ExtraText(other.Extras.Get(key)));
+                    }
                 }
             }
             ordinals.Clear();
             return sb.ToString();
         });
+
+        private static string ExtraText(object value) => value switch
+        {
+            string text => "\"" + text + "\"",
+            bool flag => flag ? "true" : "false",
+            System.Collections.IEnumerable items => "[" + string.Join(", ", items.Cast<object>().Select(ExtraText)) + "]",
+            _ => value?.ToString() ?? "null",
+        };
 
         /// <summary>Which of the views that share an id in the window each is: the second and later show as #ID#N.</summary>
         private readonly Dictionary<View, int> ordinals = new Dictionary<View, int>();

@@ -31,6 +31,8 @@ namespace Android
             public const int SearchSrcText = 0x01020203;
             public const int SearchCloseBtn = 0x01020204;
             public const int SearchButton = 0x01020205;
+            public const int DatePicker = 0x01020206;
+            public const int TimePicker = 0x01020207;
         }
 
         public sealed class Layout

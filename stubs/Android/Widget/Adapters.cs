@@ -650,6 +650,14 @@ namespace Android.Widget
         {
             if (ChoiceMode == ChoiceMode.Single && value)
             {
+                // The row checked before is unchecked.
+                foreach (var p in checkedPositions)
+                {
+                    if (p != position && ViewForPosition(p) is ICheckable before)
+                    {
+                        before.Checked = false;
+                    }
+                }
                 checkedPositions.Clear();
             }
             if (value)
