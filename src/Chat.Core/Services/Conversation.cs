@@ -59,6 +59,9 @@ namespace Chat.Core.Services
 
         public int GroupId { get; }
 
+        /// <summary>A private group or an organisation's group, not a one-to-one chat (known once loaded).</summary>
+        public bool IsGroup { get; private set; }
+
         /// <summary>True while older messages are left to load.</summary>
         public bool HasMore { get; private set; }
 
@@ -82,6 +85,7 @@ namespace Chat.Core.Services
             var answer = await ApiClient.Post("messages", new { groupId = GroupId });
             _messages.Clear();
             _away = (string)answer["group"]["away"];
+            IsGroup = (string)answer["group"]["type"] != "Direct";
             AddPage(answer);
             TitleChanged?.Invoke((string)answer["group"]["title"]);
         }

@@ -129,6 +129,9 @@ namespace Chat.Core.ViewModels
         /// <summary>The group's or the contact's name.</summary>
         public string Title { get => _title; set => SetProperty(ref _title, value); }
 
+        /// <summary>The chat is a group's: its messages show their senders.</summary>
+        public bool IsGroup => Conversation?.IsGroup == true;
+
         /// <summary>True while the recipients are still to pick.</summary>
         public bool IsNewChat { get => _isNewChat; protected set => SetProperty(ref _isNewChat, value); }
 

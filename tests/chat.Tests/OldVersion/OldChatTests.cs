@@ -75,17 +75,25 @@ namespace chat.Tests.OldVersion
             WaitFor("TextView #receivedInformationView \"Read ");
             Host.Tap("audioButtonPlay");
             Assert.NotEmpty(Host.Phone.Playing);
+            // Played to its end, it plays again at the next tap.
+            Host.Wait(2000);
+            Assert.Empty(Host.Phone.Playing);
+            Host.Tap("audioButtonPlay");
+            Host.Wait(300);
+            Assert.NotEmpty(Host.Phone.Playing);
         }
 
         [Fact]
-        public void GroupInfoListsTheMembersAndSavesTheGroupsNameAndPicture()
+        public void AGroupChatShowsItsSendersAndGroupInfoListsTheMembersAndSavesTheGroupsNameAndPicture()
         {
             var (bob, _) = Register("bob@acme.example", "Bob");
             var (_, cara) = Register("cara@acme.example", "Cara");
             var (_, ann) = Register("ann@acme.example", "Ann");
             var group = Chat(bob, ann, cara);
+            Call(bob, "send", new {groupId = group, kind = "Text", text = "Team lunch?"});
             LogIn("ann@acme.example", "secret123", "ThreadTitle \"Cara Diaz, Bob Diaz\"");
             Host.SelectItem("threadViews_listView", 0);
+            WaitFor("TextView #senderInformationView \"Bob Diaz\"");
             Host.Tap("chat_groupInfoButton");
             WaitFor("TextView #groupinfo_contactName \"Cara Diaz\"");
             WaitFor("TextView #groupinfo_contactName#2 \"Bob Diaz\"");

@@ -363,6 +363,8 @@ namespace Chat.Droid.Services
 			UpdateAssociatedCellTime();
 
 			SetIconToPlay();
+			// Gives the focus back, as a stop does, so the next playback's request takes it from no one.
+			StopIfPlaying();
 		}
 
 		#endregion

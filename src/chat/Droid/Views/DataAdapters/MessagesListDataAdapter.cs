@@ -253,7 +253,7 @@ namespace Chat.Droid.Views.DataAdapters
 					bottomMargin = sameSender ? _margin1dp : _margin4dp;
 
 					if (holder.SenderInformationView != null)
-						holder.SenderInformationView.Visibility = _isGroupView && !sameSender
+						holder.SenderInformationView.Visibility = (_isGroupView || _viewModel.IsGroup) && !sameSender
 							? ViewStates.Visible
 							: ViewStates.Gone;
 				}

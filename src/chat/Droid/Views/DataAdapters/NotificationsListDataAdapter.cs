@@ -19,7 +19,7 @@ using Chat.Droid.Services;
 namespace Chat.Droid.Views.DataAdapters
 {
     /// <summary>
-    /// Picks one of four layouts for each message and wires its click handlers. A view holder kept
+    /// Picks one of five layouts for each message and wires its click handlers. A view holder kept
     /// in the row's Tag lets a recycled row reuse the views it has already found.
     /// </summary>
     public class NotificationsListDataAdapter : MvxAdapter
@@ -54,7 +54,8 @@ namespace Chat.Droid.Views.DataAdapters
             Standard,
             Conference,
             Polling,
-            Unknown
+            Unknown,
+            Date
         };
 
         private Context _context;
@@ -68,8 +69,8 @@ namespace Chat.Droid.Views.DataAdapters
         /// </summary>
         private Dictionary<String, int> AttachmentsHeight;
         /// <summary>
-        /// One entry per view type, and ViewTypeCount is the count of this map. Four entries give
-        /// view types 0 to 3.
+        /// One entry per view type, and ViewTypeCount is the count of this map. Five entries give
+        /// view types 0 to 4.
         /// </summary>
         private static readonly Dictionary<int, int> _viewTypeToTemplateMapping =
         new Dictionary<int, int>
@@ -78,6 +79,7 @@ namespace Chat.Droid.Views.DataAdapters
 			{ (int)NotificationViewType.Conference, Resource.Layout.ChatsListItemConferenceNotification },
 			{ (int)NotificationViewType.Polling, Resource.Layout.ChatsListItemPollingNotification },
 			{ (int)NotificationViewType.Unknown, Resource.Layout.ChatsListItemMessages },
+			{ (int)NotificationViewType.Date, Resource.Layout.time_and_date_cell },
         };
 
         public override int ViewTypeCount
@@ -107,13 +109,17 @@ namespace Chat.Droid.Views.DataAdapters
         }
 
         /// <summary>
-        /// IsNotification is checked first, so a message that is not a notification always maps to
-        /// Unknown (the plain message layout) whatever its ContentType.
+        /// A date row ("--") takes the chat's date layout. IsNotification is checked next, so any other message
+        /// that is not a notification maps to Unknown (the plain message layout) whatever its ContentType.
         /// </summary>
         private System.Int32 ConvertMessageToViewType(Message message)
         {
             int viewType = -1;
-            if (!message.IsNotification)
+            if (message.Id == "--")
+            {
+                viewType = (int)NotificationViewType.Date;
+            }
+            else if (!message.IsNotification)
             {
                 viewType = (int)NotificationViewType.Unknown;
             }
