@@ -1,6 +1,9 @@
-// Part of the Android host stand-in: EXIF orientation from JPEG files, the media retriever, fingerprint (no sensor) and small namespaces the app imports.
+// Part of the Android host stand-in: EXIF orientation from JPEG files, the media retriever (an MP4's header), fingerprint (no sensor) and small namespaces the app imports.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
@@ -130,10 +133,14 @@ namespace Android.Media
         }
     }
 
-    /// <summary>No media decoder runs here: frames and metadata are not available.</summary>
+    /// <summary>
+    /// No decoder runs here: a video's header tells its length and picture size (an MP4's moov: mvhd, the video trak's
+    /// tkhd), and a frame is a black picture of that size. A file that is no MP4 fails as a phone's retriever does.
+    /// </summary>
     public class MediaMetadataRetriever : Java.Lang.Object
     {
-        private string source;
+        private long durationMs;
+        private int width, height;
 
         public void SetDataSource(string path)
         {
@@ -141,18 +148,124 @@ namespace Android.Media
             {
                 throw new Java.Lang.IllegalArgumentException("No such file: " + path);
             }
-            source = path;
+            using (var s = File.OpenRead(path))
+            {
+                if (!Mp4Header.Read(new BinaryReader(s), out durationMs, out width, out height))
+                {
+                    throw new Java.Lang.RuntimeException("setDataSource failed: status = 0x80000000");
+                }
+            }
         }
 
         public void SetDataSource(Context context, Android.Net.Uri uri) => SetDataSource(AndroidHost.Current.ContentResolver.LocalPath(uri));
 
-        public string ExtractMetadata(MetadataKey keyCode) => throw new NotImplementedException("The stand-in has no media decoder (" + source + ").");
+        public string ExtractMetadata(MetadataKey keyCode) => keyCode == MetadataKey.Duration ? durationMs.ToString() : null;
 
-        public Android.Graphics.Bitmap GetFrameAtTime(long timeUs, Option option) => throw new NotImplementedException("The stand-in has no media decoder (" + source + ").");
+        /// <summary>Null when the file has no video track, as on a phone.</summary>
+        public Android.Graphics.Bitmap GetFrameAtTime(long timeUs, Option option) => Frame(width, height);
 
-        public Android.Graphics.Bitmap GetScaledFrameAtTime(long timeUs, Option option, int dstWidth, int dstHeight) => throw new NotImplementedException("The stand-in has no media decoder (" + source + ").");
+        /// <summary>The frame scaled to fit dstWidth x dstHeight, keeping its aspect ratio.</summary>
+        public Android.Graphics.Bitmap GetScaledFrameAtTime(long timeUs, Option option, int dstWidth, int dstHeight)
+        {
+            var scale = width == 0 ? 0 : Math.Min((double)dstWidth / width, (double)dstHeight / height);
+            return Frame((int)Math.Max(1, Math.Round(width * scale)), (int)Math.Max(1, Math.Round(height * scale)));
+        }
 
-        public void Release() => source = null;
+        private Android.Graphics.Bitmap Frame(int w, int h)
+        {
+            if (width == 0)
+            {
+                return null;
+            }
+            var frame = Android.Graphics.Bitmap.CreateBitmap(w, h, Android.Graphics.Bitmap.Config.Argb8888);
+            frame.EraseColor(Android.Graphics.Color.Black);
+            return frame;
+        }
+
+        public void Release() => width = height = 0;
+    }
+
+    /// <summary>Walks an ISO media file's boxes (MP4, 3GP, MOV): the movie's duration and the video track's size.</summary>
+    internal static class Mp4Header
+    {
+        public static bool Read(BinaryReader r, out long durationMs, out int width, out int height)
+        {
+            durationMs = 0;
+            width = height = 0;
+            try
+            {
+                var moov = Boxes(r, 0, r.BaseStream.Length).FirstOrDefault(b => b.type == "moov");
+                var mvhd = Boxes(r, moov.start, moov.end).FirstOrDefault(b => b.type == "mvhd");
+                if (mvhd.type == null)
+                {
+                    return false;
+                }
+                r.BaseStream.Position = mvhd.start;
+                var v1 = r.ReadByte() == 1;
+                r.BaseStream.Position = mvhd.start + (v1 ? 20 : 12);
+                var timescale = Be(r, 4);
+                var duration = Be(r, v1 ? 8 : 4);
+                if (timescale == 0)
+                {
+                    return false;
+                }
+                durationMs = duration * 1000 / timescale;
+                foreach (var trak in Boxes(r, moov.start, moov.end).Where(b => b.type == "trak").ToList())
+                {
+                    var boxes = Boxes(r, trak.start, trak.end).ToList();
+                    var mdia = boxes.FirstOrDefault(b => b.type == "mdia");
+                    var hdlr = Boxes(r, mdia.start, mdia.end).FirstOrDefault(b => b.type == "hdlr");
+                    var tkhd = boxes.FirstOrDefault(b => b.type == "tkhd");
+                    r.BaseStream.Position = hdlr.start + 8;
+                    if (hdlr.type != null && tkhd.end - tkhd.start >= 84 && Encoding.ASCII.GetString(r.ReadBytes(4)) == "vide")
+                    {
+                        r.BaseStream.Position = tkhd.end - 8;
+                        width = (int)(Be(r, 4) >> 16);
+                        height = (int)(Be(r, 4) >> 16);
+                        break;
+                    }
+                }
+                return true;
+            }
+            catch (EndOfStreamException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>The boxes between start and end: type and body; a size of 1 is followed by a 64-bit one, 0 runs to the end.</summary>
+        private static IEnumerable<(string type, long start, long end)> Boxes(BinaryReader r, long start, long end)
+        {
+            for (var at = start; at + 8 <= end;)
+            {
+                r.BaseStream.Position = at;
+                var size = Be(r, 4);
+                var type = Encoding.ASCII.GetString(r.ReadBytes(4));
+                var body = at + 8;
+                if (size == 1)
+                {
+                    size = Be(r, 8);
+                    body += 8;
+                }
+                size = size == 0 ? end - at : size;
+                if (size < body - at || size > end - at)
+                {
+                    yield break;
+                }
+                yield return (type, body, at + size);
+                at += size;
+            }
+        }
+
+        private static long Be(BinaryReader r, int bytes)
+        {
+            var b = r.ReadBytes(bytes);
+            if (b.Length < bytes)
+            {
+                throw new EndOfStreamException();
+            }
+            return b.Aggregate(0L, (v, x) => (v << 8) | x);
+        }
     }
 }
 
