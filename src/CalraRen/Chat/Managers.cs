@@ -746,13 +746,17 @@ namespace CalraRen.Chat
         }
 
         /// <summary>
-        /// Invites the address-book contact; gives the id of the contact of that email, new or (as
-        /// the server keeps it) the one the user has.
+        /// Invites the address-book contact; gives the id of the contact of that email, new, or the
+        /// one the user has (a contact or one invited), for whom nothing new is sent.
         /// </summary>
         public string Invite(NativeContact contact)
         {
-            var id = (contact.Email == null ? null : sync.Storage.GetContactIdByEmailHash(EvdavanCrypto.HashSha256(contact.Email.ToLowerInvariant())))
-                     ?? Guid.NewGuid().ToString("N");
+            var id = contact.Email == null ? null : sync.Storage.GetContactIdByEmailHash(EvdavanCrypto.HashSha256(contact.Email.ToLowerInvariant()));
+            if (id != null)
+            {
+                return id;
+            }
+            id = Guid.NewGuid().ToString("N");
             Invite(contact.Email, contact.FullName, contact.Phone, id).ContinueWith(x => Log.Error(x.Exception), TaskContinuationOptions.OnlyOnFaulted);
             return id;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using CalraRen.Chat;
 using SkiaSharp;
 using Xunit;
@@ -170,6 +171,23 @@ namespace chat.Tests.App
             Host.Tap("new_fab_main");
             Host.Pick(Photo("rock.png", SKColors.Black, 400));
             Assert.Contains("\"rock.png.jpg\"", WaitFor("Upload failed. Tap to retry."));
+        }
+
+        /// <summary>
+        /// A refused upload's row keeps its retry, once, while a later upload is stored.
+        /// </summary>
+        [Fact]
+        public void ARefusedUploadKeepsItsRetryAfterALaterOneIsStored()
+        {
+            Host.Tap("new_fab_main");
+            Host.Pick(Photo("noise.png", SKColors.Black, 400));
+            WaitFor("Upload failed. Tap to retry.");
+            Host.Tap("new_fab_main");
+            Host.Pick(Photo("hill.png", SKColors.Green));
+            WaitFor("#iv_gallery image");
+            var screen = WaitFor("Upload failed. Tap to retry.");
+            Assert.DoesNotContain("UPLOADING", screen);
+            Assert.Single(Regex.Matches(screen, "src=ic_refresh"));
         }
     }
 }

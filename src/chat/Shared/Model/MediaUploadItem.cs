@@ -63,8 +63,11 @@ namespace chat.Shared.Model
         [JsonIgnore]
         public IObservable<UploadState> WhenStateChanged => whenStateChanged;
 
+        /// <summary>
+        /// A new subscriber hears the current state at once, as a row bound again asks for it.
+        /// </summary>
         [JsonIgnore]
-        private readonly Subject<UploadState> whenStateChanged = new Subject<UploadState>();
+        private readonly BehaviorSubject<UploadState> whenStateChanged = new BehaviorSubject<UploadState>(UploadState.Queued);
 
         /// <summary>
         /// The file and its thumbnail while they wait in the queue, in memory only.

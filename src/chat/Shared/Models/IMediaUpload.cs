@@ -74,6 +74,7 @@ namespace chat.Shared.Models
                 GalleryVM.AddUpload(sync, id, EvdavanCrypto.Base64UrlEncode(key), MediaTypeOf(item.Body));
                 item.SetState(UploadState.Done, 1);
                 Uploads.Remove(item);
+                whenUploadsChanged.OnNext(Unit.Default);
                 ChatApp.Instance.LicenseManager.RefreshEvdavanLicense();
             }
             catch (Exception e)
@@ -86,6 +87,7 @@ namespace chat.Shared.Models
         internal void Cancel(MediaUploadItem item)
         {
             Uploads.Remove(item);
+            whenUploadsChanged.OnNext(Unit.Default);
         }
 
         /// <summary>

@@ -50,6 +50,8 @@ namespace chat.Droid.App.Main.Adapters
 			holder.IvAvatar.SetImageBitmap(bmp);
 			holder.TvInfo.Text = "upload_progress_caps".Tr();
 			holder.TvName.Text = item.OriginalFileName;
+			// A row bound again shows its item afresh; a failed one hears its state again.
+			holder.HideRetry?.Invoke();
 		}
 
 		public void UpdateProgress(RecyclerView.ViewHolder viewHolder, double progress)
@@ -77,6 +79,8 @@ namespace chat.Droid.App.Main.Adapters
 				return;
 			}
 
+			// A row shows a single retry icon, for the item it shows now.
+			holder.HideRetry?.Invoke();
 			holder.PbProgress.ProgressTintList = ColorStateList.ValueOf(Color.ParseColor("#555555"));
 			var ivRetry = new ImageView(viewHolder.ItemView.Context);
 			rl.AddView(ivRetry);
@@ -89,24 +93,23 @@ namespace chat.Droid.App.Main.Adapters
 			ivRetry.LayoutParameters = holder.IvCancel.LayoutParameters;
 			holder.IvCancel.TranslationX = -ApplicationUtilities.ConvertDpToPixels(30);
 			holder.TvInfo.Text = "ChatMediaUploadRetry".Tr();
-			Action disposeRetryEvents = null;
 			EventHandler retryClick = (sender, args) =>
 			{
 				holder.PbProgress.ProgressTintList = ColorStateList.ValueOf(Color.ParseColor("#33FF33"));
 				uploadItem.Retry();
-				rl.RemoveView(ivRetry);
-				holder.IvCancel.TranslationX = 0;
+				holder.HideRetry();
 				holder.TvInfo.Text = "upload_progress_caps".Tr();
-				// The handlers are removed once a retry fires, so a second tap does not retry
-				// again. Calling ShowRetry again adds another icon.
-				disposeRetryEvents?.Invoke();
 			};
 			ivRetry.Click += retryClick;
 			rl.Click += retryClick;
-			disposeRetryEvents = () =>
+			// The handlers are removed once a retry fires, so a second tap does not retry again.
+			holder.HideRetry = () =>
 			{
 				ivRetry.Click -= retryClick;
 				rl.Click -= retryClick;
+				rl.RemoveView(ivRetry);
+				holder.IvCancel.TranslationX = 0;
+				holder.HideRetry = null;
 			};
 		}
 

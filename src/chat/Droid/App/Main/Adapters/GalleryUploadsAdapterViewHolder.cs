@@ -16,6 +16,8 @@ namespace chat.Droid.App.Main.Adapters
 		public TextView TvName;
 		public TextView TvInfo;
 		public ProgressBar PbProgress;
+		/// <summary>Takes the retry icon off the row; null while none is shown.</summary>
+		public Action HideRetry;
 		
 		/// <summary>
 		/// Sizes are converted once per holder. For example, 50dp is 100px at 2x density.

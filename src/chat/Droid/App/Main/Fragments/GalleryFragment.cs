@@ -616,7 +616,7 @@ namespace chat.Droid.App.Main.Fragments
                 }
                 else if (adapter.IsSelect)
                 {
-                    view.FindViewById<CheckBox>(Resource.Id.cbGallerySelect).Toggle();
+                    view.FindViewById<CheckBox>(Resource.Id.cb_select).Toggle();
 
                     var offset = GetOffset(adapter, item);
 
