@@ -3,6 +3,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Text.RegularExpressions;
 using Android.App;
 using Android.Content;
@@ -12,7 +14,8 @@ namespace Device
     /// <summary>
     /// One command a line: screen, type ID TEXT, tap ID|TEXT, longtap ID|TEXT (the rest of the line; ID#N is the N-th of
     /// the views that share an id), hold ID MS (a finger held on the view for MS), link ID [TEXT], pull ID,
-    /// item LIST INDEX [tap|longtap], menu ITEM, dialog BUTTON, back, home MS, intent ACTIVITY|ACTION [type=MIME] [data=URI] [key=value ...] (a value with spaces in
+    /// item LIST INDEX [tap|longtap], menu ITEM, dialog BUTTON, back, home MS, kill (the system ends the app's process in the
+    /// background, keeping its task; the device goes on in a new process), intent ACTIVITY|ACTION [type=MIME] [data=URI] [key=value ...] (a value with spaces in
     /// quotes; android.intent.extra.STREAM=FILE shares a file, repeated for SEND_MULTIPLE), pick FILE... (answers the
     /// pending pick or capture), vault login EMAIL PASSWORD (with --vault), notification INDEX (taps a kept notification),
     /// swipe LIST [back], finger ok|bad|enrol (touches the fingerprint sensor, or enrols another finger), phone ACTION
@@ -21,7 +24,10 @@ namespace Device
     /// </summary>
     public static class Device
     {
-        public static AndroidHost Boot(string dataDir, bool vault = false, bool fingerprint = false, bool oldVersion = false)
+        /// <summary>Set by kill: what the system keeps of the app for its next process.</summary>
+        private static string killed;
+
+        public static AndroidHost Boot(string dataDir, bool vault = false, bool fingerprint = false, bool oldVersion = false, string keptTask = null)
         {
             Directory.CreateDirectory(dataDir);
             // On a phone the app's personal folder is in its own data folder; .NET gives it as
@@ -43,6 +49,12 @@ namespace Device
                 Libraries.Calls.CallRooms.Relay = new Libraries.Calls.ServerRelay(server);
             }
             host.Fingerprint.Enrolled = fingerprint;
+            // After kill the app's new process waits in the background for its next start.
+            if (keptTask != null)
+            {
+                host.KeepTask(keptTask);
+                return host;
+            }
             host.Boot();
             // The start screen plays an intro of a few seconds before it takes input.
             host.WaitForIdle(30000, 3000);
@@ -84,7 +96,7 @@ namespace Device
                 case "menu":
                     if (!host.SelectMenuItem(line.Trim().Substring(5)))
                     {
-                        return "no menu item " + line.Trim().Substring(5);
+                        return host.TopDialog != null ? $"\"{line.Trim().Substring(5)}\" is behind the dialog: nothing happens" : "no menu item " + line.Trim().Substring(5);
                     }
                     break;
                 case "dialog":
@@ -98,6 +110,9 @@ namespace Device
                     host.Home();
                     host.Wait(int.Parse(parts[1]));
                     host.BringToFront();
+                    break;
+                case "kill":
+                    killed = host.EndProcessKeepingTask();
                     break;
                 case "intent":
                     // An action that a service's filter takes starts that service, as the system would.
@@ -196,14 +211,22 @@ namespace Device
             {
                 Environment.SetEnvironmentVariable("PUSH_SERVICE_URL", Environment.GetEnvironmentVariable(args.Contains("--old-version") ? "TALTAZO_SERVER_URL" : "DRANENEX_SERVER_URL"));
             }
-            var host = Boot(dataDir, args.Contains("--vault"), args.Contains("--fingerprint"), args.Contains("--old-version"));
+            // --task FILE: this process follows one that kill ended; the file holds what the system kept of the app.
+            var taskIndex = Array.IndexOf(args, "--task");
+            var keptTask = taskIndex >= 0 ? File.ReadAllText(args[taskIndex + 1]) : null;
+            if (taskIndex >= 0)
+            {
+                File.Delete(args[taskIndex + 1]);
+                args = args.Take(taskIndex).Concat(args.Skip(taskIndex + 2)).ToArray();
+            }
+            var host = Boot(dataDir, args.Contains("--vault"), args.Contains("--fingerprint"), args.Contains("--old-version"), keptTask);
             if (args.Contains("--outlook"))
             {
                 // Outlook, another app on the phone: it takes the mails written in it.
                 host.Install(new OtherApp("com.microsoft.office.outlook", new byte[0]) { Activities = { [Intent.ActionSendto] = _ => (Result.Ok, null) } });
             }
             string line;
-            while ((line = Console.ReadLine()) != null)
+            while ((line = ReadLine()) != null)
             {
                 string output;
                 try
@@ -227,10 +250,42 @@ namespace Device
                 }
 
                 host.Crashes.Clear();
+                if (killed != null)
+                {
+                    // The app's process ended: the device goes on in a new process (this one's threads and statics end with it),
+                    // on the same standard input and output.
+                    var file = Path.GetTempFileName();
+                    File.WriteAllText(file, killed);
+                    var self = Path.GetFileNameWithoutExtension(Environment.ProcessPath) == "dotnet" ? new[] { Environment.ProcessPath, typeof(Device).Assembly.Location } : new[] { Environment.ProcessPath };
+                    var environment = Environment.GetEnvironmentVariables().Cast<System.Collections.DictionaryEntry>().Select(e => e.Key + "=" + e.Value);
+                    execve(Environment.ProcessPath, self.Concat(args).Concat(new[] { "--task", file, null }).ToArray(), environment.Append(null).ToArray());
+                    throw new InvalidOperationException("The device could not start its new process: error " + Marshal.GetLastPInvokeError());
+                }
             }
 
             host.Dispose();
             return 0;
+        }
+
+        [DllImport("libc", SetLastError = true)]
+        private static extern int execve(string path, string[] argv, string[] envp);
+
+        private static readonly Stream Input = Console.OpenStandardInput();
+
+        /// <summary>A line of standard input, read a byte at a time so that none of the next lines is taken from the new process of kill.</summary>
+        private static string ReadLine()
+        {
+            var bytes = new List<byte>();
+            var one = new byte[1];
+            while (Input.Read(one, 0, 1) == 1)
+            {
+                if (one[0] == '\n')
+                {
+                    return Encoding.UTF8.GetString(bytes.ToArray()).TrimEnd('\r');
+                }
+                bytes.Add(one[0]);
+            }
+            return bytes.Count > 0 ? Encoding.UTF8.GetString(bytes.ToArray()) : null;
         }
     }
 }

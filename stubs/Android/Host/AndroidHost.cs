@@ -140,6 +140,10 @@ namespace Android.App
 
         private void OnUiException(Exception e)
         {
+            if (e is ProcessEndedException)
+            {
+                return;
+            }
             if (Android.Runtime.AndroidEnvironment.RaiseUnhandled(e))
             {
                 return;
@@ -190,21 +194,23 @@ namespace Android.App
         /// <summary>Creates the [Application] class and runs OnCreate, then starts the MainLauncher activity.</summary>
         public void Boot()
         {
-            Invoke(() =>
-            {
-                CreateApplication();
-                var launcher = FindTypes<Activity>().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
-                if (launcher == null)
-                {
-                    throw new InvalidOperationException("No activity has [Activity(MainLauncher = true)].");
-                }
-                var intent = new Intent(Intent.ActionMain);
-                intent.AddCategory(Intent.CategoryLauncher);
-                intent.SetClass(Application, launcher);
-                intent.AddFlags(ActivityFlags.NewTask);
-                StartActivity(Application, intent, -1, null);
-            });
+            Invoke(StartLauncher);
             WaitForIdle();
+        }
+
+        private void StartLauncher()
+        {
+            CreateApplication();
+            var launcher = FindTypes<Activity>().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            if (launcher == null)
+            {
+                throw new InvalidOperationException("No activity has [Activity(MainLauncher = true)].");
+            }
+            var intent = new Intent(Intent.ActionMain);
+            intent.AddCategory(Intent.CategoryLauncher);
+            intent.SetClass(Application, launcher);
+            intent.AddFlags(ActivityFlags.NewTask);
+            StartActivity(Application, intent, -1, null);
         }
 
         /// <summary>Creates the [Application] class (or a plain Application) and runs OnCreate, once.</summary>
@@ -405,6 +411,12 @@ namespace Android.App
             {
                 throw new ArgumentNullException(nameof(intent));
             }
+            // The home screen takes a HOME intent: the app goes to the background.
+            if (intent.HasCategory(Intent.CategoryHome))
+            {
+                MoveTaskToBack();
+                return;
+            }
             var type = ResolveActivityType(intent);
             if (type == null)
             {
@@ -472,6 +484,7 @@ namespace Android.App
             var launchMode = attr?.LaunchMode ?? LaunchMode.Multiple;
             if ((flags & ActivityFlags.ClearTask) != 0 && (flags & ActivityFlags.NewTask) != 0)
             {
+                keptTask.Clear();
                 FinishRange(0, null);
             }
             else
@@ -676,7 +689,10 @@ namespace Android.App
             WaitForIdle();
         }
 
-        /// <summary>Brings the task back to the front (as tapping the app icon does when it runs in the background).</summary>
+        /// <summary>
+        /// Taps the app's icon: brings the task back to the front, creating its top activity anew when the system ended the
+        /// app's process, or starts the app from its launcher when no task is left (Back closed it).
+        /// </summary>
         public void BringToFront()
         {
             Invoke(() =>
@@ -685,6 +701,10 @@ namespace Android.App
                 if (TopActivity != null)
                 {
                     ResumeActivity(TopActivity);
+                }
+                else if (!RecreateKeptActivity())
+                {
+                    StartLauncher();
                 }
             });
             WaitForIdle();
@@ -721,7 +741,7 @@ namespace Android.App
                 {
                     ResumeActivity(next);
                 }
-                else
+                else if (!RecreateKeptActivity())
                 {
                     InBackground = true;
                 }

@@ -550,7 +550,8 @@ namespace Android.App
             var top = TopActivity;
             if (top == null || InBackground)
             {
-                sb.AppendLine(top == null ? "(no activity)" : $"(in background; top activity {top.GetType().FullName})");
+                sb.AppendLine(top != null ? $"(in background; top activity {top.GetType().FullName})"
+                    : keptTask.Count > 0 ? $"(in background; the app's process ended; top activity {keptTask[^1].type.FullName})" : "(no activity)");
             }
             else
             {

@@ -133,14 +133,14 @@ namespace Android.App
         /// <summary>
         /// Selects a menu item of the top activity by id name or title: its options menu, else a toolbar's own menu,
         /// else a navigation drawer's menu ("home"/"up" presses the toolbar's up button). False when no such item is visible
-        /// (an item's handler that returns false has still run).
+        /// (an item's handler that returns false has still run), or when it is behind an open dialog (only a context menu is above it).
         /// </summary>
         public bool SelectMenuItem(string idOrTitle)
         {
             var done = Invoke(() =>
             {
                 var activity = TopActivity;
-                if (activity == null)
+                if (activity == null || (openDialogs.Count > 0 && FindMenuItem(ContextMenu, idOrTitle) == null))
                 {
                     return false;
                 }

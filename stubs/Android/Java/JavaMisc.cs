@@ -294,8 +294,8 @@ namespace Java.Lang
 
         public static void Gc() => GC.Collect();
 
-        /// <summary>Ends the app's process (the host drops its activities, services and receivers).</summary>
-        public static void Exit(int status) => AndroidHost.Current?.EndProcess();
+        /// <summary>Ends the app's process at once (the host drops its activities, services and receivers); nothing after it runs.</summary>
+        public static void Exit(int status) => AndroidHost.Current?.EndOwnProcess();
 
         public static void RunFinalizersOnExit(bool value)
         {

@@ -271,12 +271,12 @@ namespace Android.OS
     {
         public static int MyPid() => System.Environment.ProcessId;
 
-        /// <summary>Killing the app's own process ends it; the phone lets it kill no other.</summary>
+        /// <summary>Killing the app's own process ends it at once; the phone lets it kill no other.</summary>
         public static void KillProcess(int pid)
         {
             if (pid == MyPid())
             {
-                AndroidHost.Current?.EndProcess();
+                AndroidHost.Current?.EndOwnProcess();
             }
         }
     }
