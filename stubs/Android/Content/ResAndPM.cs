@@ -420,7 +420,7 @@ namespace Android.Content.PM
 
 namespace Android.Content
 {
-    /// <summary>The phone book is the one content provider installed; media queries return empty cursors; file and resource URIs open.</summary>
+    /// <summary>The phone book and the media store are the content providers installed; file and resource URIs open.</summary>
     public class ContentResolver : Java.Lang.Object
     {
         public const string SchemeContent = "content";
@@ -463,7 +463,7 @@ namespace Android.Content
             }
             if (uri.Scheme == SchemeContent)
             {
-                return Android.Support.V4.Content.FileProvider.PathFor(uri);
+                return uri.Authority != "media" ? Android.Support.V4.Content.FileProvider.PathFor(uri) : long.TryParse(uri.LastPathSegment, out var id) ? MediaPath(id) : null;
             }
             return null;
         }
@@ -478,6 +478,10 @@ namespace Android.Content
             {
                 return provider.Query(uri, projection, selection, selectionArgs, sortOrder);
             }
+            if (uri?.Authority == "media" && uri.PathSegments.Count == 3)
+            {
+                return MediaStore(uri.PathSegments[1] == "images" ? "image/" : "video/", projection ?? new string[0]);
+            }
             var path = LocalPath(uri);
             if (path != null && File.Exists(path))
             {
@@ -486,6 +490,32 @@ namespace Android.Content
                     new[] { new object[] { info.Name, info.Length, path, Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(info.Extension.TrimStart('.')) } });
             }
             return new Android.Database.MatrixCursor(projection ?? new string[0], new object[0][]);
+        }
+
+        /// <summary>The phone's photos and videos: the files in DCIM of the data folder with an image or video type, by name.</summary>
+        private List<string> MediaFiles() => Directory.Exists(Path.Combine(host.DataDir, "DCIM")) ? Directory.GetFiles(Path.Combine(host.DataDir, "DCIM"))
+            .Where(f => MimeOf(f) is string m && (m.StartsWith("image/") || m.StartsWith("video/"))).OrderBy(f => f, StringComparer.Ordinal).ToList() : new List<string>();
+
+        private static string MimeOf(string path) => Android.Webkit.MimeTypeMap.Singleton.GetMimeTypeFromExtension(Path.GetExtension(path).TrimStart('.').ToLowerInvariant());
+
+        /// <summary>A media file's _id is 1000 and its place, so that ids are of one length, as a phone's row ids are.</summary>
+        internal string MediaPath(long id) => MediaFiles() is var files && id >= 1000 && id < 1000 + files.Count ? files[(int)(id - 1000)] : null;
+
+        /// <summary>The media store's URI of a photo or video in DCIM (content://media/external/images/media/ID or .../video/media/ID), else null.</summary>
+        internal Android.Net.Uri MediaUri(string file) => MediaFiles().IndexOf(Path.GetFullPath(file)) is int i && i >= 0
+            ? Android.Net.Uri.Parse((MimeOf(file).StartsWith("image/") ? Android.Provider.MediaStore.Images.Media.ExternalContentUri : Android.Provider.MediaStore.Video.Media.ExternalContentUri) + "/" + (1000 + i)) : null;
+
+        private Android.Database.ICursor MediaStore(string kind, string[] projection)
+        {
+            var files = MediaFiles();
+            return new Android.Database.MatrixCursor(projection, files.Where(f => MimeOf(f).StartsWith(kind)).Select(f => projection.Select(column => column switch
+            {
+                "_id" => (object)(1000L + files.IndexOf(f)),
+                "_data" => f,
+                "mime_type" => MimeOf(f),
+                "date_modified" => new DateTimeOffset(File.GetLastWriteTimeUtc(f)).ToUnixTimeSeconds(),
+                _ => null
+            }).ToArray()).ToArray());
         }
 
         /// <summary>

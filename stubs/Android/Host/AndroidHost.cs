@@ -301,8 +301,9 @@ namespace Android.App
 
         /// <summary>
         /// Answers the newest waiting pick or capture with Ok, as the system picker or camera would: a pick gets content://
-        /// URIs of copies of the files, one as Data, several as ClipData (when it allows multiple); a capture gets the first
-        /// file written to its output Uri, and no data. The activity that asked gets the result as it resumes.
+        /// URIs of the files (the media store's for a file in DCIM, else of a copy), one as Data, several as ClipData (when
+        /// it allows multiple); a capture gets the first file written to its output Uri, and no data. The activity that
+        /// asked gets the result as it resumes.
         /// </summary>
         public void Pick(params string[] files)
         {
@@ -325,12 +326,14 @@ namespace Android.App
                     {
                         throw new InvalidOperationException("The pick takes one file.");
                     }
-                    var uris = files.Select(f =>
+                    // A photo or video of the phone's own (in DCIM) comes as the media store's URI, as the phone's media picker gives it.
+                    var uris = files.Select(f => ContentResolver.MediaUri(f) ?? CopyUri(f)).ToList();
+                    Android.Net.Uri CopyUri(string f)
                     {
                         var copy = new Java.IO.File(GetDir(Path.Combine("picked", Guid.NewGuid().ToString("N"))), Path.GetFileName(f));
                         File.Copy(f, copy.AbsolutePath);
                         return Android.Support.V4.Content.FileProvider.GetUriForFile(Application, "com.android.providers.media.documents", copy);
-                    }).ToList();
+                    }
                     data = new Intent();
                     if (uris.Count == 1)
                     {

@@ -353,8 +353,8 @@ namespace Android.Provider
 
             public static class Thumbnails
             {
-                /// <summary>The device's media store is empty, so no thumbnail exists.</summary>
-                public static Bitmap GetThumbnail(ContentResolver cr, long origId, ThumbnailKind kind, BitmapFactory.Options options) => null;
+                /// <summary>The photo of that media id, decoded (null when the media store has none).</summary>
+                public static Bitmap GetThumbnail(ContentResolver cr, long origId, ThumbnailKind kind, BitmapFactory.Options options) => BitmapFactory.DecodeFile(cr.MediaPath(origId), options);
             }
         }
 
@@ -367,7 +367,24 @@ namespace Android.Provider
 
             public static class Thumbnails
             {
-                public static Bitmap GetThumbnail(ContentResolver cr, long origId, VideoThumbnailKind kind, BitmapFactory.Options options) => null;
+                /// <summary>A frame of the video of that media id, at most 512x384 (null when the media store has none).</summary>
+                public static Bitmap GetThumbnail(ContentResolver cr, long origId, VideoThumbnailKind kind, BitmapFactory.Options options)
+                {
+                    var retriever = new Android.Media.MediaMetadataRetriever();
+                    try
+                    {
+                        retriever.SetDataSource(cr.MediaPath(origId));
+                        return retriever.GetScaledFrameAtTime(0, Android.Media.Option.ClosestSync, 512, 384);
+                    }
+                    catch (Java.Lang.Exception)
+                    {
+                        return null;
+                    }
+                    finally
+                    {
+                        retriever.Release();
+                    }
+                }
             }
         }
     }

@@ -245,8 +245,11 @@ namespace chat.Droid.App.Conversation
                     {
                         // Attachments are read from files, as the device's gallery gives them: a
                         // picked item is copied into the cache first.
-                        var isImage = ContentResolver.GetType(uri)?.StartsWith("image") == true;
-                        var file = new Java.IO.File(CacheDir, Guid.NewGuid().ToString("N") + "_" + uri.LastPathSegment);
+                        var type = ContentResolver.GetType(uri);
+                        var isImage = type?.StartsWith("image") == true;
+                        // A media store URI ends in the item's id, not its name: the copy takes the extension of its type.
+                        var name = uri.LastPathSegment + (System.IO.Path.HasExtension(uri.LastPathSegment) ? "" : "." + Android.Webkit.MimeTypeMap.Singleton.GetExtensionFromMimeType(type));
+                        var file = new Java.IO.File(CacheDir, Guid.NewGuid().ToString("N") + "_" + name);
                         using (var input = ContentResolver.OpenInputStream(uri))
                         using (var output = System.IO.File.Create(file.AbsolutePath))
                         {
