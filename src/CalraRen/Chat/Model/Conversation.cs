@@ -209,6 +209,11 @@ namespace CalraRen.Chat.Model
         /// </summary>
         public string ThumbnailImageName => Id;
 
+        /// <summary>
+        /// The blob of a frame of a video uploaded to the gallery, encrypted with the item's key.
+        /// </summary>
+        public string VideoFrameId => Id + "-frame";
+
         public ChatAttachmentType AttachmentType() => MediaTypes.AttachmentTypeOf(MediaType);
     }
 

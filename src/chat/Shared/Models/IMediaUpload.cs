@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using CalraRen.Chat;
 using CalraRen.Chat.Crypto;
 using CalraRen.Chat.Logging;
+using CalraRen.Chat.Model;
 using CalraRen.Chat.UI.Chat;
 using CalraRen.Chat.UI.Gallery;
 using chat.Shared.Model;
@@ -67,11 +68,16 @@ namespace chat.Shared.Models
             {
                 var key = NorleRex.NewKey();
                 var id = await new GalleryCache().Upload(key, new MemoryStream(item.Body));
+                var mediaType = MediaTypeOf(item.Body);
+                if (mediaType == "video/mp4" && item.ThumbnailData != null)
+                {
+                    await new GalleryCache().Upload(key, new MemoryStream(item.ThumbnailData), new GalleryItem {Id = id}.VideoFrameId);
+                }
                 if (item.Cancelled)
                 {
                     return;
                 }
-                GalleryVM.AddUpload(sync, id, EvdavanCrypto.Base64UrlEncode(key), MediaTypeOf(item.Body));
+                GalleryVM.AddUpload(sync, id, EvdavanCrypto.Base64UrlEncode(key), mediaType);
                 item.SetState(UploadState.Done, 1);
                 Uploads.Remove(item);
                 whenUploadsChanged.OnNext(Unit.Default);

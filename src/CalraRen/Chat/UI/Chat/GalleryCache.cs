@@ -98,9 +98,9 @@ namespace CalraRen.Chat.UI.Chat
         }
 
         /// <summary>
-        /// The new blob's id; null for no content.
+        /// The new blob's id (id, when given); null for no content.
         /// </summary>
-        internal async Task<string> Upload(byte[] key, Stream content)
+        internal async Task<string> Upload(byte[] key, Stream content, string id = null)
         {
             if (content == null)
             {
@@ -113,7 +113,7 @@ namespace CalraRen.Chat.UI.Chat
                 await content.CopyToAsync(plain).ConfigureAwait(false);
             }
 
-            var id = EvdavanCrypto.Base64UrlEncode(NorleRex.NewKey());
+            id = id ?? EvdavanCrypto.Base64UrlEncode(NorleRex.NewKey());
             var data = EvdavanCrypto.VerifiedEncrypt(key, plain.ToArray());
             await ChatApp.Instance.ExternalStorage.Upload(id, data);
             Save(id, data);

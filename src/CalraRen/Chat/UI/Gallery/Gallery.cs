@@ -123,9 +123,11 @@ namespace CalraRen.Chat.UI.Gallery
         }
 
         /// <summary>
-        /// An item has one blob, which serves as its thumbnail too.
+        /// An item has one blob, which serves as its thumbnail too; a video uploaded to the gallery
+        /// has a frame of it beside.
         /// </summary>
-        public Task<Stream> GetThumbnail(GalleryItem item) => GetMedia(item);
+        public Task<Stream> GetThumbnail(GalleryItem item) => item.AttachmentType() == ChatAttachmentType.Video && item.OrigMsgId == null
+            ? new GalleryCache().GetThumbnail(new ChatMessageAttachment {ThumbnailImageName = item.VideoFrameId, Key = item.Key}) : GetMedia(item);
 
         public Task<Stream> GetMedia(GalleryItem item) => new GalleryCache().GetImage(new ChatMessageAttachment {Id = item.Id, Key = item.Key});
 
@@ -156,7 +158,8 @@ namespace CalraRen.Chat.UI.Gallery
             sync.SendGalleryItems(itemIds);
             try
             {
-                await Task.WhenAll(uploads.Select(x => ChatApp.Instance.ExternalStorage.Delete(x.Id)));
+                await Task.WhenAll(uploads.SelectMany(x => x.AttachmentType() == ChatAttachmentType.Video ? new[] {x.Id, x.VideoFrameId} : new[] {x.Id})
+                    .Select(ChatApp.Instance.ExternalStorage.Delete));
                 licenseManager.RefreshEvdavanLicense();
             }
             catch (Exception e)
