@@ -68,14 +68,14 @@ namespace chat.Shared.Models
             {
                 var key = NorleRex.NewKey();
                 var id = await new GalleryCache().Upload(key, new MemoryStream(item.Body));
+                if (item.Cancelled)
+                {
+                    return;
+                }
                 var mediaType = MediaTypeOf(item.Body);
                 if (mediaType == "video/mp4" && item.ThumbnailData != null)
                 {
                     await new GalleryCache().Upload(key, new MemoryStream(item.ThumbnailData), new GalleryItem {Id = id}.VideoFrameId);
-                }
-                if (item.Cancelled)
-                {
-                    return;
                 }
                 GalleryVM.AddUpload(sync, id, EvdavanCrypto.Base64UrlEncode(key), mediaType);
                 item.SetState(UploadState.Done, 1);
