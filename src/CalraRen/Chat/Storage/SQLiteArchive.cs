@@ -120,16 +120,21 @@ namespace CalraRen.Chat.Storage
                         x.KeyId,
                         x.FloatId);
                 });
-                // Only some fields are copied here; EntityType, EntityId, Attachment and the erase
-                // flags keep their defaults.
+                // All item fields are copied here; IsLocal keeps its default.
                 i2Add.Select(x => new ArchiveRecord
                 {
                     KeyId = x.KeyId,
                     EventId = x.EventId,
                     FloatId = x.FloatId,
+                    EntityType = x.EntityType,
+                    EntityId = x.EntityId,
                     Data = x.Data,
                     ShareWith = x.ShareWith,
-                    StopShares = StringExtensions.SerializeStringArray(x.StopShares)
+                    StopShares = StringExtensions.SerializeStringArray(x.StopShares),
+                    Attachment = x.Attachment,
+                    EraseEvent = x.EraseEvent,
+                    EraseChain = x.EraseChain,
+                    Silent = x.Silent
                 }).ForEach(x =>
                 {
                     sqLiteDatabase.Database.Insert(x);
