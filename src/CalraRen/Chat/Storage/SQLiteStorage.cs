@@ -651,7 +651,9 @@ namespace CalraRen.Chat.Storage
             update.UpdateField("PictureUri", x => contact.PictureUri = x);
             update.UpdateField("StatusMessage", x => contact.StatusMessage = x);
 
-            sqLiteDatabase.Database.Update(ContactModelToStorage(contact));
+            var stored = ContactModelToStorage(contact);
+            stored.StatusTimeStamp = contact.StatusTimeStamp;
+            sqLiteDatabase.Database.Update(stored);
         }
 
         /// <summary>
