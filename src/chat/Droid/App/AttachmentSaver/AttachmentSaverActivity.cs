@@ -45,6 +45,7 @@ namespace chat.Droid.App.AttachmentSaver
         private const int ContactListResult = 105;
         private readonly IMedia mediaVm = ViewModelFactory.CreateMediaVM();
         private readonly CompositeDisposable disposables = new CompositeDisposable();
+        private readonly SerialDisposable messagesSubscription = new SerialDisposable();
 
         private CoordinatorLayout clContainer;
         private ConversationVM cVmFromIntent;
@@ -73,9 +74,9 @@ namespace chat.Droid.App.AttachmentSaver
         protected override void OnStart()
         {
             base.OnStart();
-            // The subscription is made on every OnStart but only disposed in OnDestroy, so each
-            // stop/start cycle adds another observer.
-            cVmFromIntent.WhenMessagesChanged.ObserveOn(SynchronizationContext.Current).Subscribe(x =>
+            // The subscription is made on every OnStart and replaces the one before, so only one
+            // observer is active at a time, also while the screen is stopped.
+            messagesSubscription.Disposable = cVmFromIntent.WhenMessagesChanged.ObserveOn(SynchronizationContext.Current).Subscribe(x =>
                  {
                      foreach (var update in x)
                      {
@@ -95,13 +96,13 @@ namespace chat.Droid.App.AttachmentSaver
                              rvSlider.ScrollToPosition(currentScrolledPosition);
                          }
                      }
-                 })
-                 .AddToDisposable(disposables);
+                 });
         }
 
         protected override void OnDestroy()
         {
             base.OnDestroy();
+            messagesSubscription.Dispose();
             disposables.Dispose();
         }
 
