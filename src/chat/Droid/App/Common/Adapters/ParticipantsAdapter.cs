@@ -137,7 +137,8 @@ namespace chat.Droid.App.Common.Adapters
                 // recycled holder.
                 vh.IvParticipant.SetColorFilter(Color.ParseColor("#00ffffff"), PorterDuff.Mode.SrcAtop);
 
-                var isSelected = SelectedParticipants.FirstOrDefault(x => x.ConversationParticipant.ContactId == participant.ContactId);
+                var isSelected = SelectedParticipants.FirstOrDefault(x => !string.IsNullOrEmpty(participant.ContactId) && x.ConversationParticipant.ContactId == participant.ContactId
+                                                                          || !string.IsNullOrEmpty(participant.PublicKeyHash) && x.ConversationParticipant.PublicKeyHash == participant.PublicKeyHash);
                 // This compares the selected ContactId against this row's PublicKeyHash. It only
                 // matches when a participant's ContactId holds its hash.
                 var isSelectedByHash = SelectedParticipants.FirstOrDefault(x => x.ConversationParticipant.ContactId == participant.PublicKeyHash);
