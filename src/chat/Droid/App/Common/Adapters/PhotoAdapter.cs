@@ -216,7 +216,9 @@ namespace chat.Droid.App.Common.Adapters
                     var wrIV = ImageItem(viewHolder.IvGallery);
                     // Media-mode images are keyed by attachment file name and decoded with the
                     // attachment's key bytes.
+                    guard.LockPasscode(viewHolder.IvGallery.GetHashCode());
                     imageCache.GetImageCacheTask<SkiaSharp.SKBitmap>(media.Attachment.FileName())
+                        .TaskGuard(guard, viewHolder.IvGallery.GetHashCode())
                         .LoadStream(() => media.GalleryCache.LoadAttachment(media.Attachment.FileName(), media.Attachment.KeyBytes()))
                         .ImageWidth(200)
                         .Consumer(x =>
@@ -374,8 +376,8 @@ namespace chat.Droid.App.Common.Adapters
                 container.LayoutParameters = lParams;
 
                 // The item view is replaced by the view the stealth-mode wrapper gives back.
-                StealthModeExtWR = new WeakReference<StealthModeRecyclerViewHolderExtensions>(new StealthModeRecyclerViewHolderExtensions(itemView));
-                StealthModeExtWR.TryGetTarget(out StealthModeExt);
+                StealthModeExt = new StealthModeRecyclerViewHolderExtensions(itemView);
+                StealthModeExtWR = new WeakReference<StealthModeRecyclerViewHolderExtensions>(StealthModeExt);
                 ItemView = StealthModeExt.GetView();
             }
 
