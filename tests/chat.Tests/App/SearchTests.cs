@@ -42,6 +42,21 @@ namespace chat.Tests.App
         }
 
         [Fact]
+        public void AMessageSharedFromAnotherAppDuringASearchIsFoundInItsNewConversation()
+        {
+            Host.SelectMenuItem("menu_search_action");
+            WaitFor("SearchActivity");
+            global::Device.Device.Run(Host, "intent android.intent.action.SEND type=text/plain android.intent.extra.TEXT=\"Meet at the harbor\"");
+            WaitFor("\"Bob Reed\"");
+            Host.Tap("Bob Reed");
+            WaitFor("\"Share to Bob Reed?\"");
+            Host.PressDialogButton("Share");
+            WaitFor("activity chat.Droid.App.Common.SharedScreens.SearchActivity");
+            Host.TypeText("android:search_src_text", "harbor");
+            Assert.Contains("\"Meet at the harbor\"", WaitFor("\"Messages\""));
+        }
+
+        [Fact]
         public void APhoneContactsResultOpensTheConversationWithThatContact()
         {
             System.IO.File.WriteAllText(System.IO.Path.Combine(DeviceDir, "contacts.json"),

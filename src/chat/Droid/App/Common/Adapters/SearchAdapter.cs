@@ -93,18 +93,17 @@ namespace chat.Droid.App.Common.Adapters
                 return;
             }
 
-            // Checks the message list of the last SetNewResults, not Results, so a header is added
-            // only when that set had no messages; results appended here do not change
-            // searchResults.Messages.
-            if (searchResults.Messages.IsEmpty())
+            var start = Results.Count;
+            // A header is added only when Results does not hold the messages header yet.
+            if (!Results.Contains("ChatMessages".Tr()))
             {
                 Results.Add("ChatMessages".Tr());
             }
 
             Results.Add(result);
-            // The new item always goes at the end, so only that one position is reported instead
+            // The new items always go at the end, so only those positions are reported instead
             // of rebinding the whole list.
-            NotifyItemInserted(Results.Count - 1);
+            NotifyItemRangeInserted(start, Results.Count - start);
         }
 
         /// <summary>
@@ -167,10 +166,10 @@ namespace chat.Droid.App.Common.Adapters
                         var partitions =  MessagePartitioner.SearchPartition(searchResult.Text, searchResult.SearchText);
                         var ssb = HighlightCharacters(partitions);
 
-                        // Assumes the conversation list loaded in the constructor still holds this
-                        // message's conversation; a conversation created later gives null here and
-                        // the next line throws.
-                        var c = conversations.FirstOrDefault(x => x.Id == searchResult.ConversationId);
+                        // Looks in the conversation list loaded in the constructor first, then
+                        // reloads from storage for a conversation created later.
+                        var c = conversations.FirstOrDefault(x => x.Id == searchResult.ConversationId)
+                            ?? ChatApp.Instance.Sync.Storage.GetAllConversations().FirstOrDefault(x => x.Id == searchResult.ConversationId);
                         if (c.ActiveParticipants.Length == 1)
                         {
                             CalraRen.Chat.Model.ChatContact contact = null;
@@ -316,6 +315,7 @@ namespace chat.Droid.App.Common.Adapters
                             else
                             {
                                 nativeContactHolder.TvInvite.Visibility = ViewStates.Visible;
+                                nativeContactHolder.TvInvite.Enabled = true;
                                 nativeContactHolder.TvInvite.StyleActionButtonSettings();
                             }
                         }
@@ -456,7 +456,7 @@ namespace chat.Droid.App.Common.Adapters
         void InviteNativeContactClick(SearchNativeContactHolder.InviteClickEventArgs args)
         {
             // Avoid spamming this button
-            args.ViewHolder.TvInvite.SetOnClickListener(null);
+            args.ViewHolder.TvInvite.Enabled = false;
 
             var result = Results[args.Position] as NativeContactSearchResult;
             if (result != null)
