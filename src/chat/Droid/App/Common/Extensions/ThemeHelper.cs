@@ -103,9 +103,8 @@ namespace chat.Droid.App.Common.Extensions
 
 						break;
 					case ViewGroup viewGroup:
-						// Nested groups are walked recursively, but skipImages is not passed on,
-						// so images inside them are always tinted.
-						viewGroup.ApplyForegroundColors(color);
+						// Nested groups are walked recursively with the same skipImages setting.
+						viewGroup.ApplyForegroundColors(color, skipImages);
 						break;
 					case ImageView imageView:
 						if (skipImages)
