@@ -155,16 +155,10 @@ namespace chat.Droid.App.Common.SharedScreens
 
             if (showInvites)
             {   
-                // This handler is added on every OnStart but never removed, so after several
-                // start/stop cycles one pull runs CheckInvitesFromMain once per handler.
-                swlContacts.Refresh += (sender, args) =>
-                {
-                    CheckInvitesFromMain();
-                    if (swlContacts.Refreshing)
-                    {
-                        swlContacts.Refreshing = false;
-                    }
-                };
+                // The handler is removed before it is added, so repeated start/stop cycles keep a
+                // single handler and one pull runs CheckInvitesFromMain once.
+                swlContacts.Refresh -= OnContactsRefresh;
+                swlContacts.Refresh += OnContactsRefresh;
                 SetupMainViewViaState(contactsVM.GetContacts(""));
 
                 ChatApp.Instance.AccountManager.WhenInvites.ObserveOn(SynchronizationContext.Current).
@@ -282,6 +276,15 @@ namespace chat.Droid.App.Common.SharedScreens
             }
             // Runs in every case, but CheckInvitesFromMain does nothing unless showInvites is set.
             CheckInvitesFromMain();
+        }
+
+        private void OnContactsRefresh(object sender, EventArgs args)
+        {
+            CheckInvitesFromMain();
+            if (swlContacts.Refreshing)
+            {
+                swlContacts.Refreshing = false;
+            }
         }
 
         public override void SetMenuVisibility(bool menuVisible)
