@@ -232,6 +232,8 @@ namespace chat.Droid.App.Conversation.Adapters
                     // The rotation is reset before the asynchronous load, which receives the view
                     // and may rotate it again.
                     deviceGalleryViewHolder.IvGallery.Rotation = 0;
+                    var bindToken = new Java.Lang.Object();
+                    deviceGalleryViewHolder.IvGallery.Tag = bindToken;
                     
                     // Decoding runs off the UI thread. The result is applied through RunOnUiThread
                     // because views may only be touched there.
@@ -240,6 +242,7 @@ namespace chat.Droid.App.Conversation.Adapters
                         var bm = ApplicationUtilities.LoadFromDeviceOrganically(context, mediaData, deviceGalleryViewHolder.IvGallery);
                         ((Activity) context).RunOnUiThread(() =>
                         {
+                            if (!bindToken.Equals(deviceGalleryViewHolder.IvGallery.Tag)) return;
                             deviceGalleryViewHolder.IvGallery.SetImageBitmap(bm);
                         });
                     });
@@ -382,6 +385,8 @@ namespace chat.Droid.App.Conversation.Adapters
             // stops producing frames for this cell.
             if (gifVm is { })
             {
+                gifVm.OnFirstFrameLoaded -= GifAttm_OnFirstFrameLoaded;
+                gifVm.OnUpdateFrame -= ListenToFrame;
                 gifVm.Suspend();
             }
 
