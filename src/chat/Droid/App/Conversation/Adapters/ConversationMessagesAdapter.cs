@@ -53,6 +53,9 @@ namespace chat.Droid.App.Conversation.Adapters
 
         readonly IConversation conversationVM;
         public List<ChatMessage> ChatMessages;
+        // The list the last diff led to. ChatMessages takes it only on the UI thread, so an update
+        // that starts before the previous one reaches the list is diffed from this one.
+        List<ChatMessage> diffedMessages;
         readonly LayoutInflater inflater;
 
         //so we know when each holder is attempting to load a file-attachment, all the attachments load thumbnails in
@@ -87,16 +90,17 @@ namespace chat.Droid.App.Conversation.Adapters
                 // inserts and removals don't jump the visible position. This needs recyclerView to
                 // be set, so it must run only after OnAttachedToRecyclerView.
                 var rvState = recyclerView.GetLayoutManager().OnSaveInstanceState();
-                var prevList = ChatMessages?.ToList();
-                this.ChatMessages = newList;
+                var prevList = diffedMessages?.ToList();
+                diffedMessages = newList;
 
                 // DiffUtil compares against a copy of the old list taken before ChatMessages is
                 // replaced, so the diff still sees the previous items even when the caller passes
                 // the same list it mutated. On the first call prevList is null.
-                DiffUtil.DiffResult res = DiffUtil.CalculateDiff(new chat.Droid.App.Common.DiffUtilCallback<ChatMessage>(prevList, this.ChatMessages));
+                DiffUtil.DiffResult res = DiffUtil.CalculateDiff(new chat.Droid.App.Common.DiffUtilCallback<ChatMessage>(prevList, newList));
 
                 ((Activity)context).RunOnUiThread(() =>
                 {
+                    this.ChatMessages = newList;
                     res.DispatchUpdatesTo(this);
                     recyclerView.GetLayoutManager().OnRestoreInstanceState(rvState);
                     // afterUpdate runs only after the adapter has been notified and the scroll
@@ -508,10 +512,9 @@ namespace chat.Droid.App.Conversation.Adapters
                         button.SetTextSize(ComplexUnitType.Px, 14 * context.Resources.DisplayMetrics.ScaledDensity);
                         button.Click += (object s, EventArgs args) =>
                         {
-                            // The click reads ChatMessages at the bind-time position, not at the
-                            // holder's current position. It relies on the list not having shifted
-                            // since this bind.
-                            var _message = ChatMessages[position];
+                            // The click uses the message this button was bound for, so it stays
+                            // right when the list shifts after this bind.
+                            var _message = message;
                             conversationVM.DisplayProtectedMessage(_message);
                         };
 
