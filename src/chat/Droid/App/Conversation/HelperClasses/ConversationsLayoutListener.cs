@@ -42,8 +42,11 @@ namespace chat.Droid.App.Conversation.HelperClasses
                 // a later portrait layout can offset by it.
                 if (restorPos != null && restoreState != null)
                 {
-                    layoutMgr.OnRestoreInstanceState(restoreState);
-                    cvsActivity.RunOnUiThread(() => { layoutMgr.ScrollToPosition(restorPos.Value); });
+                    cvsActivity.RunOnUiThread(() =>
+                    {
+                        layoutMgr.OnRestoreInstanceState(restoreState);
+                        layoutMgr.ScrollToPosition(restorPos.Value);
+                    });
                     if (isLandscape)
                         cvsActivity.PortraitOldBottom = oldBottom;
                     action.Invoke();
