@@ -24,15 +24,18 @@ namespace chat.Droid.App.Conversation.HelperClasses
 
         public void RecycleUnusedBitmaps()
         {
-            // After this, returned bitmaps are recycled instead of pushed back into the pool.
-            bmStackRecycled = true;
-            foreach (Bitmap bmManaged in bitmapStack)
+            lock (bitmapStack)
             {
-                bmManaged.Recycle();
-                bmManaged.Dispose();
-            }
+                // After this, returned bitmaps are recycled instead of pushed back into the pool.
+                bmStackRecycled = true;
+                foreach (Bitmap bmManaged in bitmapStack)
+                {
+                    bmManaged.Recycle();
+                    bmManaged.Dispose();
+                }
 
-            bitmapStack.Clear();
+                bitmapStack.Clear();
+            }
         }
 
         public IBitmapManaged GetLeasedBitmap => new BorrowedBitmap(this);
@@ -49,7 +52,10 @@ namespace chat.Droid.App.Conversation.HelperClasses
             {
                 this.bmPool = bmPool;
                 // Takes a pooled bitmap if one exists, otherwise allocates a new one.
-                bm = bmPool.bitmapStack.Count == 0 ? Bitmap.CreateBitmap(bmPool.bmWidth, bmPool.bmHeight, bmPool.bmConfig) : bmPool.bitmapStack.Pop();
+                lock (bmPool.bitmapStack)
+                {
+                    bm = bmPool.bitmapStack.Count == 0 ? Bitmap.CreateBitmap(bmPool.bmWidth, bmPool.bmHeight, bmPool.bmConfig) : bmPool.bitmapStack.Pop();
+                }
             }
 
             /// <summary>
@@ -60,15 +66,18 @@ namespace chat.Droid.App.Conversation.HelperClasses
             {
                 System.Threading.Tasks.Task.Run(() =>
                 {
-                    if (--refCounter == 0)
+                    if (System.Threading.Interlocked.Decrement(ref refCounter) == 0)
                     {
-                        if (bmPool.bmStackRecycled)
+                        lock (bmPool.bitmapStack)
                         {
-                            bm.Recycle();
-                            bm.Dispose();
+                            if (bmPool.bmStackRecycled)
+                            {
+                                bm.Recycle();
+                                bm.Dispose();
+                            }
+                            else
+                                bmPool.bitmapStack.Push(bm);
                         }
-                        else
-                            bmPool.bitmapStack.Push(bm);
                     }
                 });
             }
@@ -78,7 +87,7 @@ namespace chat.Droid.App.Conversation.HelperClasses
             /// </summary>
             public IBitmapManaged RetainBm()
             {
-                ++refCounter;
+                System.Threading.Interlocked.Increment(ref refCounter);
                 return this;
             }
         }
