@@ -65,6 +65,11 @@ namespace chat.Droid.App.Dna.Adapters
 
         public override DnaItem this[int position] => dnaEnabledItems[position];
         public override int Count => dnaEnabledItems.Length;
+        public override int ViewTypeCount => 2;
+        public override int GetItemViewType(int position)
+        {
+            return this[position].Type == DnaItemTypes.Fingerprint ? 0 : 1;
+        }
         public override long GetItemId(int position)
         {
             // The position doubles as the id, so ids are not stable if the filtered array changes.
@@ -75,8 +80,8 @@ namespace chat.Droid.App.Dna.Adapters
         {
             View view;
             var item = this[position];
-            // Recycled views are reused as they are. This relies on the row layout matching the
-            // item type, because only one view type is reported.
+            // Recycled views are reused as they are. The row layout matches the item type,
+            // because a separate view type is reported for each layout.
             if (convertView == null)
             {
                 view = ItemView(item);
