@@ -41,7 +41,8 @@ namespace chat.Droid.App.Dna.Fragments
             }
             else
             {
-                DnaVM = ApplicationUtilities.GetInstance(Activity).RetrieveObject<DnaVM>(savedInstanceState.GetString("dnaViewModel"), false);
+                DnaVM = ApplicationUtilities.GetInstance(Activity).RetrieveObject<DnaVM>(savedInstanceState.GetString("dnaViewModel"), false)
+                    ?? new DnaVM(ChatApp.Instance.Platform, ChatApp.Instance.AccountManager);
             }
         }
 
