@@ -141,6 +141,7 @@ namespace chat.Droid.App.EditProfile.Crop
 
         private void ReturnCroppedResult()
         {
+            if (cropper == null) return;
             var bitmap = cropper.GetCroppedBitmap();
             // An empty crop result is ignored and the activity stays open.
             if(bitmap.ByteCount == 0) return;
