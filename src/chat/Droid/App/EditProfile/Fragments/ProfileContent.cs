@@ -245,14 +245,14 @@ namespace chat.Droid.App.EditProfile.Fragments
 
             // Setting the text from the view model comes first; if the observable emits the
             // current text at once, the save item shows on resume. These subscriptions are added
-            // again on every resume and never disposed.
+            // again on every resume and released on every stop.
             etUsername.WhenTextChanged().Subscribe(x =>
             {
                 tilUsername.SetAccentColor(ApplicationUtilities.ToggleTILAccentColor(etUsername),
                     currentTheme.ActionBackgroundColor.GetColor(0));
                 profileVM.Name = x;
                 miSave?.SetVisible(true);
-            });
+            }).AddToDisposable(disposables);
 
             etStatusMessage.WhenTextChanged().Subscribe(x =>
             {
@@ -261,7 +261,7 @@ namespace chat.Droid.App.EditProfile.Fragments
 
                 profileVM.StatusMessage = x;
                 miSave?.SetVisible(true);
-            });
+            }).AddToDisposable(disposables);
         }
 
         void BuildSubscriptions()
@@ -282,8 +282,8 @@ namespace chat.Droid.App.EditProfile.Fragments
         public override void OnStart()
         {
             base.OnStart();
-            // Subscriptions are built on every start but disposed only when the activity finishes,
-            // so each start without finishing adds another set.
+            // Subscriptions are built on every start and released on every stop, so only one set
+            // is active at a time.
             BuildSubscriptions();
         }
 
@@ -295,6 +295,10 @@ namespace chat.Droid.App.EditProfile.Fragments
                 // A CompositeDisposable cannot be reused after Dispose, so this only happens once
                 // the activity is finishing.
                 disposables.Dispose();
+            }
+            else
+            {
+                disposables.Clear();
             }
         }
 
