@@ -309,6 +309,17 @@ namespace Android.Support.V4.App
 
         public Fragment FindFragmentById(int id) => active.LastOrDefault(f => f.Added && f.ContainerId == id);
 
+        /// <summary>Keeps a reference to the fragment in the bundle, as its place among the manager's fragments.</summary>
+        public void PutFragment(Bundle bundle, string key, Fragment fragment)
+        {
+            var index = active.IndexOf(fragment);
+            if (index < 0)
+            {
+                throw new Java.Lang.IllegalStateException("Fragment " + fragment + " is not currently in the FragmentManager");
+            }
+            bundle.PutInt(key, index);
+        }
+
         public void AddOnBackStackChangedListener(IOnBackStackChangedListener listener) => backStackListeners.Add(listener);
 
         public void RemoveOnBackStackChangedListener(IOnBackStackChangedListener listener) => backStackListeners.Remove(listener);

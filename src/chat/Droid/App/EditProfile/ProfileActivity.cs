@@ -82,7 +82,7 @@ namespace chat.Droid.App.EditProfile
             // the id string goes into outState.
             var guid = ApplicationUtilities.GetInstance(this).SaveObject(ProfileVM);
             outState.PutString(ProfileVmGuidKey, guid.ToString());
-            SupportFragmentManager.Fragments.Add(profileContent);
+            SupportFragmentManager.PutFragment(outState, ProfileContentTag, profileContent);
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)
