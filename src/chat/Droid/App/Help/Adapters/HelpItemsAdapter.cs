@@ -89,16 +89,17 @@ namespace chat.Droid.App.Help.Adapters
                 view = LayoutInflater.From(helpContentBodyFragment.Activity)
                     .Inflate(Resource.Layout.help_item, parent, false);
 
-                // Handlers are attached only when a row is first inflated. A recycled row keeps
-                // the item type it was created with, even if it is later bound to a different
-                // position.
-                view.Click += (sender, e) => HandleClicks(helpItemType);
-                view.LongClick += (sender, e) => HandleLongClicks(helpItemType);
+                // Handlers are attached only when a row is first inflated. They read the item
+                // type from the row's holder, which is updated each time the row is bound.
+                var holder = viewHolder;
+                view.Click += (sender, e) => HandleClicks(holder.ItemType);
+                view.LongClick += (sender, e) => HandleLongClicks(holder.ItemType);
 
                 viewHolder.IvHelpIcon = view.FindViewById<ImageView>(Resource.Id.iv_header_icon);
                 viewHolder.TvHelpMessage = view.FindViewById<TextView>(Resource.Id.tv_header_body);
                 view.Tag = viewHolder;
             }
+            viewHolder.ItemType = helpItemType;
             SetIcons(helpItemType, viewHolder);
             viewHolder.TvHelpMessage.Text = helpItems[position].Caption;
             ApplyTheme(viewHolder);
@@ -182,5 +183,6 @@ namespace chat.Droid.App.Help.Adapters
     {
         public ImageView IvHelpIcon { set; get; }
         public TextView TvHelpMessage { get; set; }
+        public HelpItemType ItemType { get; set; }
     }
 }
