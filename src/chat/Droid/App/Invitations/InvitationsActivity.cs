@@ -81,9 +81,9 @@ namespace chat.Droid.App.Invitations {
         protected override void OnStop()
         {
             base.OnStop();
-            // A disposed composite disposes anything added later at once, so a subscription made
-            // in a later OnStart ends immediately.
-            this.disposables.Dispose();
+            // Clearing disposes the current subscriptions but keeps the composite usable, so a
+            // later OnStart can subscribe again.
+            this.disposables.Clear();
         }
 
         readonly CompositeDisposable disposables = new CompositeDisposable();
