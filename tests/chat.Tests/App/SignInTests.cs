@@ -92,6 +92,16 @@ namespace chat.Tests.App
         }
 
         [Fact]
+        public void BackFromThePasswordStepKeepsTheEmail()
+        {
+            NewDevice();
+            Step("Welcome Back", ("etEmail", "ann@example.com"));
+            Host.Back();
+            WaitFor("#etEmail \"ann@example.com\"");
+            Step("Welcome Back");
+        }
+
+        [Fact]
         public void AWrongPasswordOffersToResetIt()
         {
             Step("Welcome Back", ("etEmail", "ann@example.com"));

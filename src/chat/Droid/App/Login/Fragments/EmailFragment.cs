@@ -62,7 +62,7 @@ namespace chat.Droid.App.Login.Fragments {
                 };
             EtEmail.EditorAction += (s, e) =>
             {
-                if (e.ActionId == ImeAction.Done || (e.ActionId == ImeAction.ImeNull &&
+                if (e.ActionId == ImeAction.Done || (e.ActionId == ImeAction.ImeNull && e.Event != null &&
                                                          e.Event.KeyCode == Keycode.Enter &&
                                                          e.Event.Action == KeyEventActions.Down))
                 {
@@ -72,8 +72,12 @@ namespace chat.Droid.App.Login.Fragments {
 
             tvEnterpriseLogin.Click += (s, e) => {Vm?.UseEnterpriseLogin(); };
             // Runs after the listener is attached, so the vault username reaches the view model
-            // and replaces any email set above.
-            EtEmail.Text = chat.Droid.App.Vault.LoginFromVault.LoginFromVaultPresenter.Username;
+            // and, when set, replaces any email set above.
+            var vaultUsername = chat.Droid.App.Vault.LoginFromVault.LoginFromVaultPresenter.Username;
+            if (!string.IsNullOrEmpty(vaultUsername))
+            {
+                EtEmail.Text = vaultUsername;
+            }
         }
 
         /// <summary>
