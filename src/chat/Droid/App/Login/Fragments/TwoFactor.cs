@@ -36,7 +36,7 @@ namespace chat.Droid.App.Login.Fragments
 				// one press submits once rather than twice.
 				if (e.ActionId == ImeAction.Done ||
 					e.ActionId == ImeAction.Next ||
-					e.ActionId == ImeAction.ImeNull && e.Event.KeyCode == Keycode.Enter && e.Event.Action == KeyEventActions.Down)
+					e.ActionId == ImeAction.ImeNull && e.Event != null && e.Event.KeyCode == Keycode.Enter && e.Event.Action == KeyEventActions.Down)
 				{
 					CommitEdit();
 
