@@ -65,6 +65,7 @@ namespace chat.Droid.App.Login
         }
 
         private bool isPaused;
+        private bool navigateOnResume;
         private RelativeLayout rlLoginContainer;
         private ViewGroup vgHeader;
         private ViewGroup vgFooter;
@@ -215,9 +216,9 @@ namespace chat.Droid.App.Login
             ProgressOverlay = FindViewById<ProgressOverlay>(Resource.Id.vgProgress);
             CheckIfUpdateNeeded();
 
-            if (isQuickLogin)
+            if (isQuickLogin && savedInstanceState == null && LoginVM.State is ILoginPassword quickPassword)
             {
-                ((ILoginPassword) LoginVM.State).SetPassword(password);
+                quickPassword.SetPassword(password);
                 LoginVM.Next();
             }
 
@@ -255,13 +256,17 @@ namespace chat.Droid.App.Login
 
                     GC.Collect();
 
-                    if (!isPaused)
+                    RunOnUiThread(() =>
                     {
-                        RunOnUiThread(() =>
+                        if (!isPaused)
                         {
                             NavigateAfterLogin();
-                        });
-                    }
+                        }
+                        else
+                        {
+                            navigateOnResume = true;
+                        }
+                    });
 
                     GC.Collect();
                 }).AddToDisposable(loginDisposable);
@@ -354,7 +359,10 @@ namespace chat.Droid.App.Login
         protected override void OnDestroy()
         {
             base.OnDestroy();
-            LoginVM.Dispose();
+            if (IsFinishing)
+            {
+                LoginVM.Dispose();
+            }
         }
 
         private bool adjustLayoutRequested;
@@ -587,6 +595,11 @@ namespace chat.Droid.App.Login
         {
             base.OnResume();
             isPaused = false;
+            if (navigateOnResume)
+            {
+                navigateOnResume = false;
+                NavigateAfterLogin();
+            }
         }
 
         protected override void OnPostResume()
