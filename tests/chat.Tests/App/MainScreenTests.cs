@@ -38,6 +38,15 @@ namespace chat.Tests.App
         }
 
         [Fact]
+        public void PullToRefreshWithTheServerDownLeavesTheAppRunning()
+        {
+            Server.StopAsync().Wait();
+            Host.PullToRefresh("swlConversations");
+            Host.Wait(2000);
+            WaitFor("TextView \"ENCRYPTION ON\"");
+        }
+
+        [Fact]
         public void StealthModeTurnsOnAndOff()
         {
             Assert.Contains("menu_stealth_mode \"Stealth Mode\" icon=new_ghost_off", Host.DescribeScreen());

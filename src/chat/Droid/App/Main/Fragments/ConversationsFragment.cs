@@ -259,9 +259,12 @@ namespace chat.Droid.App.Main.Fragments
 
 		void DoRefresh(object sender, EventArgs e)
 		{
-			// The spinner is stopped only when ForceSync emits. If it errors or completes with no
+			// The spinner is stopped when ForceSync emits or errors. If it completes with no
 			// value, the spinner stays on.
 			conversationsVM.ForceSync().ObserveOn(SynchronizationContext.Current).Subscribe(_ =>
+			{
+				swlConversations.Refreshing = false;
+			}, ex =>
 			{
 				swlConversations.Refreshing = false;
 			});
