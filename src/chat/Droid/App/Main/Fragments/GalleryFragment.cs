@@ -422,7 +422,9 @@ namespace chat.Droid.App.Main.Fragments
                 .ObserveOn(SynchronizationContext.Current)
                 .Subscribe(x =>
                 {
+                    SelectedMessages.Clear();
                     PhotoAdapter.LoadGalleryItems();
+                    PhotoAdapter.NotifyDataSetChanged();
                     CheckBlankStateView();
                 }).AddToDisposable(disposables);
 
