@@ -418,9 +418,9 @@ namespace chat.Droid.App.Main.Fragments
             try
             {
                 var insStream = Activity.ContentResolver.OpenInputStream(uri);
-                // The first gallery entry whose Id appears in the URI path provides the real file
-                // name and therefore the mime type.
-                string fileName = dataSource.Data.Where(x => uri.Path.Contains(x.Id)).Select(x => x.Path).FirstOrDefault();
+                // The first gallery entry whose Id matches a whole segment of the URI path provides
+                // the real file name and therefore the mime type.
+                string fileName = dataSource.Data.Where(x => uri.Path.Split('/', ':').Contains(x.Id)).Select(x => x.Path).FirstOrDefault();
                 var mimeType = "media/unknown";
                 if (fileName == null)
                 {
@@ -453,7 +453,7 @@ namespace chat.Droid.App.Main.Fragments
                 {
                     ma.ShowProgress(true);
                     // The upload runs 3000 ms later on the UI thread while the progress indicator
-                    // is showing. If Activity is detached by then, the cast of Activity fails.
+                    // is showing, using the activity captured here rather than the current Activity.
                     mainContentView.PostDelayed(async () =>
                     {
                         Stream thumb = null;
@@ -464,7 +464,7 @@ namespace chat.Droid.App.Main.Fragments
                         if (mimeType == "image/jpg" || mimeType == "image/jpeg" || mimeType == "image/png")
                         {
                             var exif = new ExifInterface(insStream);
-                            var bitmap = MediaStore.Images.Media.GetBitmap(Activity.ContentResolver, uri);
+                            var bitmap = MediaStore.Images.Media.GetBitmap(ma.ContentResolver, uri);
                             var cBitmap = AndroidExtensions.ToSKBitmap(bitmap);
                             bitmap.Recycle();
                             bitmap.Dispose();
@@ -476,10 +476,10 @@ namespace chat.Droid.App.Main.Fragments
 
                         if (mimeType == "video/mp4")
                         {
-                            thumb = ApplicationUtilities.GetVideoFrame(Activity, uri).ToStream(ImageQuality.Normal);
+                            thumb = ApplicationUtilities.GetVideoFrame(ma, uri).ToStream(ImageQuality.Normal);
                         }
-                        await ((MainActivity)Activity).MediaUploadVm.Upload(fileName, insThumb, thumb);
-                        ((MainActivity)Activity).UploadsInitialListCount += 1;
+                        await ma.MediaUploadVm.Upload(fileName, insThumb, thumb);
+                        ma.UploadsInitialListCount += 1;
                         ma.ShowProgress(false);
                     }, 3000);
                 }
