@@ -130,10 +130,12 @@ namespace chat.Droid.App.Main {
             Task.Run(()=> {
                 referenceContacts = ((AndroidPlatform)ChatApp.Instance.Platform).GetNativeContacts();
                 foreach (var c in referenceContacts) {
-                    Log.Info(c.Id + " : " + c.FullName + " : " + c.Phone + " : " + c.Email);
+                    Log.Info(c.Id);
                 }
 
                 RunOnUiThread(() => {
+                    if (IsFinishing || IsDestroyed)
+                        return;
                     contactsVM = ViewModelFactory.CreateNativeContactsVM(referenceContacts);
 
                     contactsAdapter = new ListAdapter<string>(this.CreateCell, this.BindHeader, this.BindItem, OnRecycledAction);
