@@ -44,6 +44,7 @@ namespace chat.Droid.App.MessageDetail.Adapters
 
             holder.TvName.Text = item.Participant.DisplayName;
             holder.TvSdInfo.Text = item.StatusText;
+            holder.TvSdInfo.SetCompoundDrawablesRelativeWithIntrinsicBounds(null, null, null, null);
 
             var contact = item.Participant.LookupContact(ChatApp.Instance.Sync.Storage);
 
