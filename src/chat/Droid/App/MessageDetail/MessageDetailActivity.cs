@@ -216,15 +216,21 @@ namespace chat.Droid.App.MessageDetail
         {
             wrIvMessage.TryGetTarget(out var iv);
 
-            var lp = iv.LayoutParameters;
-            // The size is reassigned only when both width and height differ from the frame; a
-            // frame matching in one dimension keeps the old layout size.
-            if (lp.Width != frame.Width && lp.Height != frame.Height)
+            var frameWidth = frame.Width;
+            var frameHeight = frame.Height;
+
+            RunOnUiThread(() =>
             {
-                lp.Width = frame.Width;
-                lp.Height = frame.Height;
-                iv.LayoutParameters = lp;
-            }
+                var lp = iv.LayoutParameters;
+                // The size is reassigned only when both width and height differ from the frame; a
+                // frame matching in one dimension keeps the old layout size.
+                if (lp.Width != frameWidth && lp.Height != frameHeight)
+                {
+                    lp.Width = frameWidth;
+                    lp.Height = frameHeight;
+                    iv.LayoutParameters = lp;
+                }
+            });
 
             // The drawable is held only through a weak reference, so the UI-thread callback may
             // find it already collected and set a null drawable.
