@@ -74,11 +74,11 @@ namespace chat.Droid.App.Settings.Adapters
             switch (viewType)
             {
                 case DropdownType:
-                    // When every entry is true, FirstOrDefault returns the default pair (0,
-                    // false); the test then passes and position 0 is claimed again.
-                    var pairDropdownType = settingsItemPairs.FirstOrDefault(x => !x.Value);
+                    // When no unbound dropdown entry is left, FirstOrDefault returns the default pair
+                    // (0, false); the test then checks the stored entry, so position 0 is not claimed again.
+                    var pairDropdownType = settingsItemPairs.FirstOrDefault(x => !x.Value && settingsVm.SettingsItems[x.Key].DisplayType is IChoiceSelector);
                     var viewToReturnDropdown = new SettingsDropdownViewHolder(inflater.Inflate(Resource.Layout.SettingsDropdownLayout, parent, false), ItemSelected);
-                    if (pairDropdownType.Key >= 0 && !pairDropdownType.Value)
+                    if (pairDropdownType.Key >= 0 && !pairDropdownType.Value && settingsItemPairs.TryGetValue(pairDropdownType.Key, out var dropdownBound) && !dropdownBound && settingsVm.SettingsItems[pairDropdownType.Key].DisplayType is IChoiceSelector)
                     {
                         settingsItemPairs[pairDropdownType.Key] = true;
                         var setting = settingsVm.SettingsItems[pairDropdownType.Key];
@@ -86,9 +86,9 @@ namespace chat.Droid.App.Settings.Adapters
                     }
                     return viewToReturnDropdown;
                 case SwitchType:
-                    var pairSwitchType = settingsItemPairs.FirstOrDefault(x => !x.Value);
+                    var pairSwitchType = settingsItemPairs.FirstOrDefault(x => !x.Value && settingsVm.SettingsItems[x.Key].DisplayType is SwitchDisplayType);
                     var viewToReturnSwitch = new SettingsSwitchViewHolder(inflater.Inflate(Resource.Layout.SettingsSwitchLayout, parent, false), Switched);
-                    if (pairSwitchType.Key >= 0 && !pairSwitchType.Value)
+                    if (pairSwitchType.Key >= 0 && !pairSwitchType.Value && settingsItemPairs.TryGetValue(pairSwitchType.Key, out var switchBound) && !switchBound && settingsVm.SettingsItems[pairSwitchType.Key].DisplayType is SwitchDisplayType)
                     {
                         settingsItemPairs[pairSwitchType.Key] = true;
 
