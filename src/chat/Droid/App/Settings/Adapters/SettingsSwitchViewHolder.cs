@@ -24,11 +24,17 @@ namespace chat.Droid.App.Settings.Adapters
             SState.ThumbDrawable.SetTintList(swTintList);
             SState.TrackDrawable.SetTintList(swTintList);
 
+            SState.CheckedChange -= OnCheckedChange;
             SState.Checked = switchType.State;
-            // Each call adds another handler and none is removed, so a recycled holder bound again
-            // raises the callback once per binding. Setting Checked before subscribing keeps that
-            // assignment from reporting a switch.
-            SState.CheckedChange += (sender, args) => switched(new SwitchEventArgs { Position = AdapterPosition, ViewHolder = this });
+            // The handler is removed before Checked is set and added once afterwards, so a recycled
+            // holder bound again raises the callback once per toggle, and that assignment does not
+            // report a switch.
+            SState.CheckedChange += OnCheckedChange;
+        }
+
+        private void OnCheckedChange(object sender, CompoundButton.CheckedChangeEventArgs args)
+        {
+            switched(new SwitchEventArgs { Position = AdapterPosition, ViewHolder = this });
         }
 
         public class SwitchEventArgs : EventArgs
