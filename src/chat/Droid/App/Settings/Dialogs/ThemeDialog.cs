@@ -56,6 +56,12 @@ namespace chat.Droid.App.Settings.Dialogs
             return builder.Create();
         }
 
+        public override void OnCancel(IDialogInterface dialog)
+        {
+            base.OnCancel(dialog);
+            ChatApp.Instance.ThemeManager.SetTheme(originalTheme);
+        }
+
         private void ThemeSelected(object sender, AdapterView.ItemClickEventArgs e)
         {
             newTheme = themes[e.Position];
