@@ -74,9 +74,9 @@ namespace chat.Droid.App.Settings.Fragments
         {
             base.OnStart();
 
-            // The adapter is created once and kept for later OnStart calls; with no view model the
-            // list stays empty.
-            if (settingsRecyclerAdapter == null && settingsVM != null)
+            // The adapter is created for each new list view and kept for later OnStart calls; with
+            // no view model the list stays empty.
+            if (rvSettings.GetAdapter() == null && settingsVM != null)
             {
                 settingsRecyclerAdapter = new SettingsRecyclerAdapter(Activity, settingsVM);
                 rvSettings.SetAdapter(settingsRecyclerAdapter);
