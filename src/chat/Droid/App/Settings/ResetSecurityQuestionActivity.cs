@@ -159,10 +159,11 @@ namespace chat.Droid.App.Settings
 
         void SetupControls(View mainView, EditText etAnswer, EditText etConfirmAnswer, EditText etCurrentMasterPassword)
         {
-            // Shows a message but does not return, so the later checks still run.
+            // Shows a message and returns, so nothing is saved.
             if (string.IsNullOrEmpty(etCurrentMasterPassword.Text) || string.IsNullOrEmpty(etConfirmAnswer.Text))
             {
                 Snackbar.Make(mainView, "Text cannot be empty", Android.Support.Design.Widget.Snackbar.LengthShort).Show();
+                return;
             }
 
             if (string.IsNullOrEmpty(etAnswer.Text) || string.IsNullOrEmpty(etConfirmAnswer.Text))
