@@ -176,16 +176,18 @@ namespace chat.Droid.App.SharedFromHandler
                     if (uri != null)
                     {
                         // File URIs are looked up through the media store's data column to get a
-                        // path, which the loader then reads with its rotation handling.
+                        // path, falling back to the URI's own path, which the loader then reads
+                        // with its rotation handling.
                         if (uri.Scheme == "file")
                         {
                             // Useful for taking screenshots, or when user selets "Open with".
                             string[] filePathColumn = { MediaStore.Images.ImageColumns.Data };
                             ICursor cursor = ContentResolver.Query(uri, filePathColumn, null, null, null);
-                            // If the query finds no row, GetString on the next line fails, since
-                            // the move result is not checked.
-                            cursor.MoveToFirst();
-                            SkiaSharp.SKBitmap bitmap = SKBitmapUtils.LoadBitmapWithRotation(cursor.GetString(0));
+                            // Without a cursor or a row, the path is taken from the URI itself.
+                            string filePath = uri.Path;
+                            if (cursor != null && cursor.MoveToFirst())
+                                filePath = cursor.GetString(0);
+                            SkiaSharp.SKBitmap bitmap = SKBitmapUtils.LoadBitmapWithRotation(filePath);
                             list.Add(new AttachmentImageAsync(bitmap, ImageQuality.Original));
                         }
                         else if (uri.Scheme == "content")
