@@ -2,6 +2,8 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
+using Microsoft.Extensions.DependencyInjection;
+using Server;
 using Xunit;
 
 namespace chat.Tests.App
@@ -72,6 +74,30 @@ namespace chat.Tests.App
             WaitFor("etPassword");
             Step("authenticator app", ("etPassword", Password));
             Step("activity chat.Droid.App.Main.MainActivity", ("etVerificationCode", Totp(secret)));
+        }
+
+        [Fact]
+        public void AnRsaTokenBecomesTheSecondFactorAfterATextMessageWasStarted()
+        {
+            OpenTwoFactorScreen();
+            WaitFor("two_factor_first_option_switch");
+            Host.Tap("two_factor_first_option_switch");
+            Host.TypeText("phone_number", "+15550002222");
+            Host.Tap("two_factor_body_btn");
+            Host.PressDialogButton("OK");
+            WaitFor("#verify_code ");
+            Host.SelectItem("spinner_otp_choice", 2);
+            Host.Tap("two_factor_body_btn");
+            var outbox = Server.Services.GetRequiredService<Outbox>();
+            var sent = outbox.Messages.Count;
+            Host.PressDialogButton("OK");
+            for (var i = 0; i < 50 && outbox.Messages.Count == sent; i++)
+            {
+                Host.Wait(100);
+            }
+            Host.TypeText("verify_code_2", LastCode(Email));
+            Host.Tap("two_factor_body_btn");
+            WaitFor("activity chat.Droid.App.Main.MainActivity");
         }
 
         [Fact]

@@ -373,11 +373,11 @@ namespace chat.Droid.App.TwoFactorAuthentication.Fragments
                 }
 
                 // For text message and authenticator setup the code field overrides tvCode.
-                // et2FATotp is kept once found, so after an RSA setup that followed one of those
-                // methods it still supplies the code.
+                // et2FATotp is kept once found, but it only supplies the code for those methods.
                 switch (et2FATotp)
                 {
                     case null:
+                    case EditText _ when !(twoFactorVM.SelectedTwoFactorMethod is ITextMessage2Fa || twoFactorVM.SelectedTwoFactorMethod is IAuthenticator2Fa):
                         break;
                     default:
                         tvCode = et2FATotp.Text;
