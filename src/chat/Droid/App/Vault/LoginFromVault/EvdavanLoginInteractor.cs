@@ -35,13 +35,13 @@ namespace chat.Droid.App.Vault.LoginFromVault
 
                 // Subscriptions are made before Next() so that an error, state change or
                 // authentication raised during Next() is not missed.
-                loginVM.WhenError.Subscribe(error =>
+                var errorSubscription = loginVM.WhenError.Subscribe(error =>
                 {
                     observer.OnNext(new LoginUseCaseResult(Outcome.LoginFailed));
                     observer.OnCompleted();
                 });
 
-                loginVM.WhenState.Subscribe(state =>
+                var stateSubscription = loginVM.WhenState.Subscribe(state =>
                 {
                     // A two-factor state emits NeedsTwoFactor without completing, so the stream
                     // stays open for the later authentication.
@@ -56,7 +56,7 @@ namespace chat.Droid.App.Vault.LoginFromVault
                     }
                 });
 
-                ChatApp.Instance.Messenger.WhenAuthenticated
+                var authSubscription = ChatApp.Instance.Messenger.WhenAuthenticated
                     .Subscribe(result =>
                     {
                         observer.OnNext(new LoginUseCaseResult(Outcome.Success));
@@ -64,8 +64,8 @@ namespace chat.Droid.App.Vault.LoginFromVault
                     });
 
                 loginVM.Next();
-                // The inner subscriptions are not disposed when the caller unsubscribes.
-                return Disposable.Empty;
+                // The inner subscriptions are disposed when the caller unsubscribes or the stream ends.
+                return new CompositeDisposable(errorSubscription, stateSubscription, authSubscription);
             });
         }
     }
