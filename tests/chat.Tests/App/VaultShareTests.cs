@@ -49,6 +49,23 @@ namespace chat.Tests.App
         }
 
         [Fact]
+        public void TheVaultsSecondFactorStepStaysWhileTheUserReadsTheCodeInAnotherApp()
+        {
+            Admin("second-factor", new {email = "ann@example.com", method = "sms"});
+            var vault = new Vault();
+            Host.Install(vault);
+            vault.Login("ann@example.com", Password);
+            WaitFor("etVerificationCode");
+            var code = LastCode("+15550001111");
+            Host.Home();
+            Host.BringToFront();
+            Host.Wait(1000);
+            Host.TypeText("etVerificationCode", code);
+            Host.Tap("bottomBarNextButton");
+            WaitFor("com.gallarel.android_apps.evdavan: login to the app: Ok");
+        }
+
+        [Fact]
         public void AnotherAppCallingAsTheVaultIsRefused()
         {
             Host.Install(new Vault());

@@ -105,13 +105,16 @@ namespace chat.Droid.App.Vault.LoginFromVault
             };
         }
 
-        // Start runs on every resume, so returning to this activity, for example from the
-        // two-factor screen, repeats verification and the request handling.
+        // Start runs on every resume until a two-factor step is pending, so the pending
+        // two-factor flow is kept when this activity is returned to.
         protected override void OnResume()
         {
             base.OnResume();
             Log.Debug("OnResume: ");
-            presenter.Start();
+            if (loginVM == null)
+            {
+                presenter.Start();
+            }
         }
 
         public void ShowProgress()
