@@ -211,12 +211,12 @@ namespace chat.Droid.App.Vault.LoginFromVault
 		{
 			Log.Debug("HandlePublicKeyRequest: ");
 
-			if (keyPairStorageProvider.KeyPairExists())
+			// GetKeyPair can return null for blank stored values even though KeyPairExists
+			// passed; such a pair is replaced by a new one below.
+			if (keyPairStorageProvider.KeyPairExists() && keyPairStorageProvider.GetKeyPair() is { } keyPair)
 			{
 				Log.Debug("HandlePublicKeyRequest: key pair already exists");
-				// GetKeyPair can return null for blank stored values even though KeyPairExists
-				// passed.
-				vaultInteractor.RespondWithPublicKey(keyPairStorageProvider.GetKeyPair().PublicKey);
+				vaultInteractor.RespondWithPublicKey(keyPair.PublicKey);
 				view.HideProgress();
 			}
 			else
