@@ -55,6 +55,7 @@ namespace chat.Droid.App.ViewProfile
         private GridLayoutManager gridLayoutManager;
         private int spans;
         private string existingConversationId;
+        private EventHandler chatIconClick;
 
         public IContactProfile ContactProfileVm => contactProfileVm;
 
@@ -127,7 +128,11 @@ namespace chat.Droid.App.ViewProfile
 
             var chatIcon = FindViewById<ImageView>(Resource.Id.iv_continue_chat);
             chatIcon.SetColorFilter(ApplicationUtilities.GetInstance(this).CurrentTheme.ActionBackgroundColor.GetColor());
-            chatIcon.Click += (sender, args) =>
+            if (chatIconClick != null)
+            {
+                chatIcon.Click -= chatIconClick;
+            }
+            chatIconClick = (sender, args) =>
             {
                 var conversationId = ViewModelFactory.CreateContactsVM(ContactSource.AllContacts)
                     .GetConversationFor(this.contact);
@@ -143,6 +148,7 @@ namespace chat.Droid.App.ViewProfile
                 else
                     OnBackPressed();
             };
+            chatIcon.Click += chatIconClick;
             // The conversation id "evdavan" marks a context where chat and edit actions are hidden.
             var enabled = existingConversationId != "evdavan";
             chatIcon.Enabled = enabled;
@@ -217,6 +223,7 @@ namespace chat.Droid.App.ViewProfile
                 return;
             }
 
+            view.Visibility = ViewStates.Visible;
             var tvTitle = view.FindViewById<TextView>(Resource.Id.tv_title_view);
             var tvDetail = view.FindViewById<TextView>(Resource.Id.tv_detail_view);
 
@@ -250,6 +257,12 @@ namespace chat.Droid.App.ViewProfile
                     this.InvalidateOptionsMenu();
                 }).AddToDisposable(disposables);
 
+        }
+
+        protected override void OnStop()
+        {
+            disposables.Clear();
+            base.OnStop();
         }
 
         private void LoadAttachmentsView()
