@@ -10,7 +10,7 @@ using Java.IO;
 
 namespace Chat.Droid
 {
-    [ContentProvider(new string[] { PACKAGE_NAME }, Exported = true)]
+    [ContentProvider(new string[] { PACKAGE_NAME }, Exported = false, GrantUriPermissions = true)]
     public class CustomContentProvider : ContentProvider
     {
         const string PACKAGE_NAME = "com.fentalor.taltazo.android.v3";
