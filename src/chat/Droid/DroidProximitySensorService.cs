@@ -122,8 +122,7 @@ namespace Chat.Droid
             }
 
             this.MaxRange = _proximitySensor.MaximumRange;
-            // Any first reading is at least zero, so it is not below -1 and the first event always
-            // reports "far".
+            // -1 marks that no reading has been received yet.
             this.PrevValue = -1.0f;
 
             OnProximityMonitorStateChanged();
@@ -169,8 +168,8 @@ namespace Chat.Droid
         }
 
         /// <summary>
-        /// Nearness here means a reading lower than the one before it; MaximumRange is only logged,
-        /// so two equal readings in a row report "far".
+        /// Nearness here means a reading lower than MaximumRange; the previous reading is only
+        /// logged.
         /// </summary>
         public void OnSensorChanged(SensorEvent e)
         {
@@ -180,7 +179,7 @@ namespace Chat.Droid
             }
 
             var newValue = e.Values.FirstOrDefault();
-            var isNear = newValue < PrevValue;
+            var isNear = newValue < MaxRange;
 
             this.ProximityState = isNear;
 

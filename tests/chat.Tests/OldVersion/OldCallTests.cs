@@ -76,6 +76,15 @@ namespace chat.Tests.OldVersion
         }
 
         [Fact]
+        public void AnAudioCallThatRingsWhileThePhoneIsAtTheEarDarkensTheScreen()
+        {
+            LogIn("ann@acme.example", "secret123", "activity Chat.Droid.Views.ThreadsView");
+            global::Device.Device.Run(Host, "phone near");
+            Call(bob.Token, "call", new {userId = ann, video = false, provider = "agora"});
+            WaitFor("(screen dark)");
+        }
+
+        [Fact]
         public void TheAgoraChannelKeyIsTheDynamicKeyOfVersion4()
         {
             // Agora's sample inputs; the signature is HMAC-SHA1 over "ACS", the app id, time stamp, salt, channel, and
