@@ -302,9 +302,13 @@ namespace chat.Droid.Framework
 
                 var bmOptions = new BitmapFactory.Options { InJustDecodeBounds = true };
                 BitmapFactory.DecodeFile(mediaData.Path, bmOptions);
+                if (bmOptions.OutWidth <= 0)
+                {
+                    return BadImage()?.Copy();
+                }
                 // Keeps the aspect ratio for a column one third of the screen wide. Example: a
                 // 4000x3000 photo with a 360 px column gives a height of 270 px. OutWidth is 0
-                // when the file cannot be decoded, which makes this divide by zero.
+                // when the file cannot be decoded, so such a file gets the placeholder image.
                 var columnHeight = bmOptions.OutHeight * columnWidth / bmOptions.OutWidth;
 
                 // RGB565 halves memory per pixel compared with ARGB8888; thumbnails do not need
@@ -315,6 +319,10 @@ namespace chat.Droid.Framework
                 // sample size has been chosen.
                 bmOptions.InJustDecodeBounds = false;
                 var bm = BitmapFactory.DecodeFile(mediaData.Path, bmOptions);
+                if (bm == null)
+                {
+                    return BadImage()?.Copy();
+                }
 
                 var skBm = bm.ToSKBitmap();
                 // The Android bitmap is freed as soon as its pixels are in the SkiaSharp copy, so
@@ -1116,6 +1124,7 @@ namespace chat.Droid.Framework
                 dataSource.AddImage(id, path, mimeType, dateModified);
             }
             Log.Debug("finished");
+            cursor.Close();
 
             uri = MediaStore.Video.Media.ExternalContentUri;
 
@@ -1130,6 +1139,8 @@ namespace chat.Droid.Framework
 
                 dataSource.AddVideo(id, path, mimeType, dateModified);
             }
+
+            cursor.Close();
 
             dataSource.OrderData();
 
