@@ -232,7 +232,8 @@ namespace chat.Droid.Framework
 			var paint2 = new Paint(PaintFlags.AntiAlias);
 			paint2.SetStyle(Paint.Style.Fill);
 			// DstOver places the shadow behind the shapes already drawn.
-			paint2.SetColorFilter(new PorterDuffColorFilter(Android.Graphics.Color.ParseColor("#88000000"), PorterDuff.Mode.DstOver));
+			paint2.Color = Android.Graphics.Color.ParseColor("#88000000");
+			paint2.SetXfermode(new PorterDuffXfermode(PorterDuff.Mode.DstOver));
 
 			var dropshadow = new RectF(0, 0, bitmap.Width, bitmap.Height);
 			dropshadow.Offset(strokeOffset, strokeOffset);
