@@ -149,9 +149,20 @@ namespace chat.Droid.Framework
                 }
             }
 
-            // Orientation comes from the EXIF data at uri.Path, and the decoded image is rotated
+            // Orientation comes from the EXIF data of the attachment, and the decoded image is rotated
             // to match.
-            ExifInterface exif = new ExifInterface(uri.Path);
+            ExifInterface exif;
+            if (uri.Scheme == "content")
+            {
+                using (var exifStream = context.ContentResolver.OpenInputStream(uri))
+                {
+                    exif = new ExifInterface(exifStream);
+                }
+            }
+            else
+            {
+                exif = new ExifInterface(uri.Path);
+            }
             stream.Seek(0, SeekOrigin.Begin);
             using (SKBitmap img = SKBitmap.Decode(stream))
             using (SKBitmap rotated = SKBitmapUtils.RotateIfNeeded(img, ApplicationUtilities.OrientationFromFilePath(exif)))
