@@ -536,8 +536,8 @@ namespace chat.Droid.Framework
 
         /// <summary>
         /// The Subject is returned before the dialog is built, because the build is posted to the
-        /// main thread. It emits only once a button is tapped; other ways of closing it end with no
-        /// value and no completion.
+        /// main thread. It emits only once a button is tapped; other ways of closing it complete it
+        /// with no value.
         /// </summary>
         public static IObservable<CalraRen.Chat.Utils.ObservableExtensions.DialogOptions> ShowPopup(
             Context context,
@@ -589,6 +589,7 @@ namespace chat.Droid.Framework
                     AlertDialog.Builder alertBuilder = new AlertDialog.Builder(context);
                     alertBuilder.SetView(infView);
                     var dlg = alertBuilder.Create();
+                    dlg.SetOnDismissListener(new DismissListener(result.OnCompleted));
                     if (hasPopupStyler)
                     {
                         // Only a styler can block dismissal; without one the dialog keeps the
