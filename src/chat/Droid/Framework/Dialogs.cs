@@ -68,7 +68,7 @@ namespace chat.Droid.Framework
                 title = msg;
                 dlg = DialogHelper.ShowProgressDialog(activity, title);
             }, _ => {
-                dlg.Dismiss();
+                dlg?.Dismiss();
             });
 
             return msgObserver;
