@@ -59,7 +59,7 @@ namespace chat.Droid.Framework
                     var canvas = new Canvas(b);
                     var paint = new Paint();
                     var blendSource = new PorterDuffXfermode(PorterDuff.Mode.Src);
-                    var blendOver = new PorterDuffXfermode(PorterDuff.Mode.SrcAtop);
+                    var blendOver = new PorterDuffXfermode(PorterDuff.Mode.SrcOver);
                     paint.SetXfermode(blendSource);
    
                     anim.Frames.ForEach(x =>  //add frames
