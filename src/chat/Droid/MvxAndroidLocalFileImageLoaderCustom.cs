@@ -40,7 +40,7 @@ namespace Chat.Droid
 
         /// <summary>
         /// A "res:" path loads a drawable by name; any other path decodes a file. A missing
-        /// resource or file gives a null update, and reading its Bitmap throws.
+        /// resource or file gives a null update, which yields an image holding no bitmap.
         /// </summary>
         public async Task<MvxImage<Bitmap>> Load(string localPath, bool shouldCache, int maxWidth, int maxHeight)
         {
@@ -54,7 +54,7 @@ namespace Chat.Droid
             {
                 bitmapUpdate = LoadBitmap(localPath);
             }
-            return new MvxAndroidImage(bitmapUpdate.Bitmap);
+            return new MvxAndroidImage(bitmapUpdate == null ? null : bitmapUpdate.Bitmap);
         }
 
         private BitmapUpdate LoadBitmap(string localPath)
