@@ -251,6 +251,7 @@ namespace Chat.Droid.Services
 					_isRecordingInProgress = false;
 				}
 
+				_recorder.Release();
 				_recorder.Dispose();
 			}
 		}
@@ -403,7 +404,7 @@ namespace Chat.Droid.Services
 
 		public IntPtr Handle
 		{
-			get { return Handle; }
+			get { return IntPtr.Zero; }
 		}
 
 		public void Dispose()
