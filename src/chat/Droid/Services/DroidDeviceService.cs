@@ -570,7 +570,7 @@ namespace Chat.Droid.Services
 			if(tags != null)
 			foreach (var t in tags)
 			{
-				ex.Data.Add(t, t);
+				ex.Data[t] = t;
 			}
 
 			Mvx.TaggedTrace ("[DS]","INTERNAL SYSTEM ERROR\ntags:{0}\n{1}", tags != null ? String.Join(",", tags) : string.Empty, StringHelper.Format(ex));
