@@ -83,8 +83,6 @@ namespace Chat.Droid.Services
 
          using (new WriteLock(_lockObject, "StartConnection"))
          {
-            _currentServer = string.Empty;
-
             if (_websocket != null && _currentServer != uri)
             {
                Mvx.TaggedTrace(MvxTraceLevel.Diagnostic, "[WS]", "StartConnection had a previous socket to a different server, cleaning");
@@ -94,7 +92,13 @@ namespace Chat.Droid.Services
                _websocket.Error -= WebSocketServiceError;
                _websocket.MessageReceived -= WebSocketServiceMessageReceived;
 
+               if (_websocket.State == global::WebSocket4Net.WebSocketState.Open)
+               {
+                  _websocket.Close();
+               }
+
                _websocket = null;
+               _currentServer = string.Empty;
             }
 
             if (_websocket == null)
