@@ -69,8 +69,8 @@ namespace Chat.Droid
             Mvx.TaggedTrace(TAG, String.Format("Notification dismissed for groupId: {0}", groupId));
         }
 
-        // This override does not call base.OnReceive. As a result the Airship callbacks above are
-        // not dispatched from here, and every action is only traced.
+        // This override traces every action and passes Airship broadcasts on to base.OnReceive so
+        // the Airship callbacks above are dispatched; boot actions are only traced.
         public override void OnReceive(Context context, Intent intent)
         {
             if (intent.Action == Intent.ActionBootCompleted)
@@ -88,10 +88,12 @@ namespace Chat.Droid
             if (intent.Action == "com.urbanairship.push.RECEIVED")
             {
                 Mvx.TaggedTrace(TAG, "OnPushReceived");
+                base.OnReceive(context, intent);
                 return;
             }
 
             Mvx.TaggedTrace(TAG, String.Format("intent.Action is {0}", intent.Action));
+            base.OnReceive(context, intent);
         }
     }
 }
