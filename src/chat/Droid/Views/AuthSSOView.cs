@@ -198,10 +198,9 @@ namespace Chat.Droid.Views
                 view.LoadUrl("javascript:storeUrl(\"" + _authStartUrl + "\")");
             }
 
-            // Matched case-sensitively here, but ShouldOverrideUrlLoading lowercases the url
-            // before the same check, so a mixed-case finish url hides the spinner there without
-            // the token ever being read here.
-            if (url.Contains(ViewModelInstance.AuthFinish))
+            // Matched on the lowercased url, as in ShouldOverrideUrlLoading, so a finish url that
+            // hides the web view there also has its token read here.
+            if (url.ToLowerInvariant().Contains(ViewModelInstance.AuthFinish))
             {
                 var callback = new StringCallback();
                 view.EvaluateJavascript("document.getElementById('jwtToken').value", callback);
