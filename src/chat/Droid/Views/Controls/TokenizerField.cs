@@ -103,9 +103,9 @@ namespace Chat.Droid.Views.Controls
             set 
             {
                 _inputEnabled = value;
-                _newTokenTextField.Enabled = _inputEnabled;
+                if (_newTokenTextField != null) _newTokenTextField.Enabled = _inputEnabled;
                 Enabled = _inputEnabled;
-                if (!_inputEnabled)
+                if (!_inputEnabled && _newTokenTextField != null)
                 {
                     SetInput(false);
                 }
@@ -256,6 +256,7 @@ namespace Chat.Droid.Views.Controls
             _newTokenTextField = new EditTextWithBackspace(Context);
             _newTokenTextField.SetBackgroundColor(Color.Transparent);
             _newTokenTextField.Text = FakeSpace;
+            _newTokenTextField.Enabled = _inputEnabled;
             const int imeActionDone = 6;
             const int imeFlag = 268435456;
             const int imeAction = imeActionDone | imeFlag;
