@@ -111,6 +111,20 @@ namespace chat.Tests.OldVersion
         }
 
         [Fact]
+        public void AnAwayReplyShowsAfterTheColleagueItNamesChangesName()
+        {
+            var (bob, bobId) = Register("bob@acme.example", "Bob");
+            var (cara, caraId) = Register("cara@acme.example", "Cara");
+            var (ann, _) = Register("ann@acme.example", "Ann");
+            Call(bob, "saveAway", new {enabled = true, text = "Out today.", start = System.DateTime.Now.AddHours(-1), end = System.DateTime.Now.AddHours(1), escalate = true, escalationUserId = caraId});
+            Call(ann, "send", new {groupId = Chat(ann, bobId), kind = "Text", text = "Hi Bob"});
+            Call(cara, "saveProfile", new {firstName = "Cara", lastName = "Ruiz"});
+            LogIn("ann@acme.example", "secret123", "ThreadTitle \"Bob Diaz\"");
+            Host.SelectItem("threadViews_listView", 0);
+            WaitFor("\"Out today. For urgent matters, contact Cara Diaz.\"");
+        }
+
+        [Fact]
         public void APollAnsweredReachesItsSender()
         {
             Register("bob@acme.example", "Bob");

@@ -389,7 +389,7 @@ namespace Chat.Droid.Views.DataAdapters
 				}
                 // Makes the escalation contact's name inside DisplayBody clickable, opening the
                 // escalation chat. IndexOf returns -1 when the name is not in the text, and then
-                // SetSpan gets a negative start.
+                // no span is set.
                 if (holder.AwayMessageView != null && holder.Message.EscalationContact != null)
                 {
                     var displayBody = holder.Message.DisplayBody;
@@ -401,7 +401,8 @@ namespace Chat.Droid.Views.DataAdapters
                         Click = () => {viewModel.NavigateToEscalationChat.Execute(holder.Message); }
                     };
                     var ss = new SpannableString(displayBody);
-                    ss.SetSpan(buttonSpan,boldTextindex, boldTextindex + contact.Name.Length, 0);
+                    if (boldTextindex >= 0)
+                        ss.SetSpan(buttonSpan,boldTextindex, boldTextindex + contact.Name.Length, 0);
 	                // LinkMovementMethod is needed for ClickableSpan to receive taps.
 	                holder.AwayMessageView.MovementMethod = LinkMovementMethod.Instance;
                     holder.AwayMessageView.TextFormatted = ss;
@@ -569,11 +570,11 @@ namespace Chat.Droid.Views.DataAdapters
 		}
 
 		/// <summary>
-		/// Keeps the visible row in place when data changes. The index is shifted by
-		/// NumberOfPreviousMessagesToFetch because older messages are assumed to be inserted above
-		/// it. For example, if row 3 is at the top and 20 messages are fetched, the list scrolls to
-		/// row 23 with the same pixel offset. When the list is at the very top (index 0), no
-		/// adjustment is made.
+		/// Keeps the visible row in place when data changes: the first row on screen that is still in
+		/// the list afterwards (a date row is made anew) keeps its offset, whether rows came above it
+		/// (an older page) or only below it (a new message). For example, if row 3 is at the top and
+		/// 20 rows come above it, the list scrolls to row 23 with the same pixel offset. When the list
+		/// is at the very top (index 0), no adjustment is made.
 		/// </summary>
 		public override void NotifyDataSetChanged(NotifyCollectionChangedEventArgs e) 
 		{
@@ -581,12 +582,17 @@ namespace Chat.Droid.Views.DataAdapters
 			int index = _listView.FirstVisiblePosition;
 			View v = _listView.GetChildAt(0);
 			int top = (v == null) ? 0 : (v.Top - _listView.PaddingTop);
+			var shown = new List<object>();
+			for (int i = 0; i < _listView.ChildCount; i++)
+				shown.Add((_listView.GetChildAt(i) as IMvxListItemView)?.DataContext);
 
 			base.NotifyDataSetChanged(e);
 
 			if (index > 0) 
 			{
-				index += ChatConstants.NumberOfPreviousMessagesToFetch;
+				int kept = shown.FindIndex(row => row != null && GetPosition(row) >= 0);
+				if (kept >= 0)
+					index = GetPosition(shown[kept]) - kept;
 				_listView.SetSelectionFromTop(index, top);
 			}
 		}
