@@ -174,9 +174,9 @@ namespace Chat.Droid.Views
         private void HideKeyboard()
         {
             InputMethodManager imm = (InputMethodManager)GetSystemService(Context.InputMethodService);
-            // Needs a focused view for its window token; it is called just after focus is cleared
-            // from the name field.
-            imm.HideSoftInputFromWindow(CurrentFocus.WindowToken, 0);
+            // Uses the focused view's window token, or the window's own view when nothing has
+            // focus, as happens just after focus is cleared from the name field.
+            imm.HideSoftInputFromWindow((CurrentFocus ?? Window.DecorView).WindowToken, 0);
         }        
     }
 }
