@@ -151,11 +151,13 @@ namespace com.fentalor.taltazo.android.v3
 	        launchIntent.SetAction($"{category};{appGroup}");
 			
             launchIntent.AddCategory(Intent.CategoryLauncher);
-            // The request code is "group" parsed as an int, so a missing or non-numeric group
-            // throws here, unlike GetNextId, which tolerates it.
+            // The request code is "group" parsed as an int; a missing or non-numeric group
+            // gives 0, as in GetNextId.
+            int requestCode;
+            int.TryParse(appGroup, out requestCode);
             var resultActivity = PendingIntent.GetActivity(
                 global::Android.App.Application.Context,
-                int.Parse(appGroup),
+                requestCode,
                 launchIntent,
                 PendingIntentFlags.UpdateCurrent
             );
