@@ -39,10 +39,10 @@ namespace chat.Droid.App.VerifyEmail
         {
             base.OnCreate(savedInstanceState);
 
-            emailVerificationVmWR = new WeakReference<EmailVerificationVm>(new EmailVerificationVm(ChatApp.Instance.AccountManager));
+            emailVerificationVm = new EmailVerificationVm(ChatApp.Instance.AccountManager);
+            emailVerificationVmWR = new WeakReference<EmailVerificationVm>(emailVerificationVm);
             // Only the strong field keeps the view model alive; the weak reference adds nothing
             // beyond it.
-            emailVerificationVmWR.TryGetTarget(out emailVerificationVm);
 
             // Only a true result closes the screen; a false result leaves it open so the user can
             // retry or resend.
