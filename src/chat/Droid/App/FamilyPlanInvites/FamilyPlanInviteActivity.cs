@@ -36,11 +36,8 @@ namespace chat.Droid.App.FamilyPlanInvites
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            familyPlanVmWR = new WeakReference<FamilyPlanVm>(new FamilyPlanVm(ChatApp.Instance.Platform.Popups));
-
-            // The weak reference holds the only other link to the new view model, so the strong
-            // FamilyPlanVm field is what keeps it alive for the activity's lifetime.
-            familyPlanVmWR.TryGetTarget(out FamilyPlanVm);
+            FamilyPlanVm = new FamilyPlanVm(ChatApp.Instance.Platform.Popups);
+            familyPlanVmWR = new WeakReference<FamilyPlanVm>(FamilyPlanVm);
             SetContentView(Resource.Layout.layout_fampplaninvite);
 
             var layoutMain = FindViewById<LinearLayout>(Resource.Id.main_linearLayout);
