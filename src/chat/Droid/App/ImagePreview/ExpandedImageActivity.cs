@@ -52,8 +52,8 @@ namespace chat.Droid.App.ImagePreview
 
             // The view is created and attached right away, so the weak reference's target is
             // strongly held by the layout once AddView runs.
-            sivAttmWR = new WeakReference<ScaleImageView>(new ScaleImageView(this));
-            sivAttmWR.TryGetTarget(out var sivAttm);
+            var sivAttm = new ScaleImageView(this);
+            sivAttmWR = new WeakReference<ScaleImageView>(sivAttm);
             var llAttm = FindViewById<LinearLayout>(Resource.Id.llAttm);
             llAttm.AddView(sivAttm);
             // The params are adjusted in place after AddView, so the image view fills the
