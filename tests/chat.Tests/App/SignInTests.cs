@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Net.Http.Json;
+using Android.Views.InputMethods;
 using CalraRen.Chat;
 using Server;
 using Xunit;
@@ -88,6 +89,18 @@ namespace chat.Tests.App
             Step("Enter the code sent to your phone by text message.", ("etVerificationCode", "000000"));
             Assert.Contains("The code is not correct.", Host.DescribeScreen());
             Host.PressDialogButton("positive");
+            Step("activity chat.Droid.App.Main.MainActivity", ("etVerificationCode", LastCode(Phone)));
+        }
+
+        [Fact]
+        public void AKeyboardActionWithoutAKeyEventOnEachStepIsIgnored()
+        {
+            NewDevice();
+            Host.PressImeAction("etEmail", ImeAction.ImeNull);
+            Step("Welcome Back", ("etEmail", "ann@example.com"));
+            Host.PressImeAction("etPassword", ImeAction.ImeNull);
+            Step("Verification", ("etPassword", Password));
+            Host.PressImeAction("etVerificationCode", ImeAction.ImeNull);
             Step("activity chat.Droid.App.Main.MainActivity", ("etVerificationCode", LastCode(Phone)));
         }
 

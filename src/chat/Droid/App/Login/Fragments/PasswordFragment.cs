@@ -116,7 +116,7 @@ namespace chat.Droid.App.Login.Fragments
             {
                 // Accepts the keyboard's Done action, or a hardware Enter key on key-down only, so
                 // one press logs in once.
-                if (e.ActionId == ImeAction.Done || (e.ActionId == ImeAction.ImeNull &&
+                if (e.ActionId == ImeAction.Done || (e.ActionId == ImeAction.ImeNull && e.Event != null &&
                                                          e.Event.KeyCode == Keycode.Enter &&
                                                          e.Event.Action == KeyEventActions.Down))
                 {
