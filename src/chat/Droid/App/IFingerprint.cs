@@ -7,16 +7,12 @@ namespace chat.Droid.App
     /// Common shape for the system and Samsung readers. Results arrive through the two observables
     /// between StartScanner and StopScanner.
     /// </summary>
-    public interface IFingerprint
+    public partial interface IFingerprint
     {
         IObservable<Unit> WhenAuthenticated { get; }
         IObservable<Unit> WhenFail { get; }
 
         bool IsSupported { get; }
         bool IsAvailable { get; }
-
-        void StartScanner();
-
-        void StopScanner();
     }
 }

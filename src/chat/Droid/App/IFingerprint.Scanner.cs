@@ -9,14 +9,9 @@ namespace chat.Droid.App
     /// Scanning runs between StartScanner and StopScanner, and each result is reported through the
     /// observables.
     /// </summary>
-    public interface IFingerprint
+    public partial interface IFingerprint
     {
         void StartScanner();
         void StopScanner();
-
-        bool IsSupported { get; }
-        bool IsAvailable { get; }
-        IObservable<Unit> WhenAuthenticated { get; }
-        IObservable<Unit> WhenFail { get; }
     }
 }
