@@ -27,7 +27,7 @@ using RecyclerView = Android.Support.V7.Widget.RecyclerView;
 
 namespace chat.Droid.App.Main {
     [Activity(Label = "InviteContactsActivity", Theme = "@style/DraneNexTheme")]
-    public class InviteContactsActivity : JalneLioActivity {
+    public class InviteContactsActivity : EvdavanBaseActivity {
         private const int ResultNewContact =  1;
         private INativeContacts contactsVM;
         private ListAdapter<string> contactsAdapter;
