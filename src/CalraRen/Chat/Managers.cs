@@ -182,7 +182,7 @@ namespace CalraRen.Chat
         {
             var salt = RandomNumberGenerator.GetBytes(16);
             var keys = EvdavanCrypto.DeriveKeys(password, salt, EvdavanCrypto.DefaultIterations);
-            var dataKey = NorleRex.NewKey();
+            var dataKey = CryptoUtils.NewKey();
             var keyPair = EvdavanCrypto.GenerateKeyPair();
             var answer = await evdavanApp.Command("register", new
             {

@@ -145,7 +145,7 @@ namespace CalraRen.Chat
         /// </summary>
         public ArchiveItem[] NewKey(Account account, string keyId, IEnumerable<(string Email, string PublicKey)> users)
         {
-            var key = NorleRex.NewKey();
+            var key = CryptoUtils.NewKey();
             SaveKey(account, keyId, key);
             return users.Select(x => ArchiveItem.FromArchiveStorage(0, 0, keyId,
                 EvdavanCrypto.Base64UrlEncode(EvdavanCrypto.PublicKeyEncrypt(EvdavanCrypto.Base64UrlDecode(x.PublicKey), key)),

@@ -59,7 +59,7 @@ namespace chat.Droid.App
             {
                 // New key material is generated here and imported; on the Android key store it is
                 // limited to CBC with PKCS7 padding.
-                var keyMaterial = NorleRex.NewKey();
+                var keyMaterial = CryptoUtils.NewKey();
                 encryptionKey = new SecretKeySpec(keyMaterial, "AES");
                 encryptionKeyEntry = new KeyStore.SecretKeyEntry(encryptionKey);
                 KeyStore.IProtectionParameter protectParam = null;
@@ -78,10 +78,10 @@ namespace chat.Droid.App
             var cipher = Cipher.GetInstance(AESMode);
             // A fresh IV per write is stored ahead of the ciphertext, so the saved value is
             // Base64Url(IV || ciphertext).
-            var cipherIv = NorleRex.NewAes256Iv();
+            var cipherIv = CryptoUtils.NewAes256Iv();
             cipher.Init(CipherMode.EncryptMode, encryptionKey, new IvParameterSpec(cipherIv));
             var encryptData = cipher.DoFinal(data);
-            var encryptedData = NorleRex.Base64UrlEncode(cipherIv.Concat(encryptData).ToArray());
+            var encryptedData = CryptoUtils.Base64UrlEncode(cipherIv.Concat(encryptData).ToArray());
             var sharedPreferencesEditor = PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit();
             sharedPreferencesEditor.PutString(email, encryptedData);
             // Apply writes asynchronously; a read right afterwards still sees the new value in
@@ -100,7 +100,7 @@ namespace chat.Droid.App
                 string encryptedData = PreferenceManager.GetDefaultSharedPreferences(Application.Context).GetString(email, "");
                 if (!string.IsNullOrEmpty(encryptedData))
                 {
-                    byte[] data = NorleRex.Base64UrlDecode(encryptedData);
+                    byte[] data = CryptoUtils.Base64UrlDecode(encryptedData);
                     if (data.Length >= 16)
                     {
                         var decryptionKey = keyStore.GetKey(EvdavanKeystoreKeyAlias, null);

@@ -66,7 +66,7 @@ namespace chat.Shared.Models
             item.SetState(UploadState.Uploading, 0);
             try
             {
-                var key = NorleRex.NewKey();
+                var key = CryptoUtils.NewKey();
                 var id = await new GalleryCache().Upload(key, new MemoryStream(item.Body));
                 if (item.Cancelled)
                 {

@@ -71,7 +71,7 @@ namespace CalraRen.Chat.UI.Chat
         /// </summary>
         public async Task<ChatMessageAttachment> Upload(IAttachment attachment)
         {
-            var key = NorleRex.NewKey();
+            var key = CryptoUtils.NewKey();
             return new ChatMessageAttachment
             {
                 Id = await Upload(key, await attachment.BodyAsync()),
@@ -113,7 +113,7 @@ namespace CalraRen.Chat.UI.Chat
                 await content.CopyToAsync(plain).ConfigureAwait(false);
             }
 
-            id = id ?? EvdavanCrypto.Base64UrlEncode(NorleRex.NewKey());
+            id = id ?? EvdavanCrypto.Base64UrlEncode(CryptoUtils.NewKey());
             var data = EvdavanCrypto.VerifiedEncrypt(key, plain.ToArray());
             await ChatApp.Instance.ExternalStorage.Upload(id, data);
             Save(id, data);

@@ -5,7 +5,7 @@ namespace CalraRen.Chat.Crypto
     /// <summary>
     /// Random key material for the platform's key store.
     /// </summary>
-    public static class NorleRex
+    public static class CryptoUtils
     {
         /// <summary>
         /// A random 256-bit AES key.
