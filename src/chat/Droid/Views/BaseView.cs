@@ -285,9 +285,7 @@ namespace Chat.Droid.Views
 
 		int ToPix(float dp)
 		{
-			var metrics = Resources;
-
-			return (int)(int)TypedValue.ApplyDimension(ComplexUnitType.Dip, dp, Resources.DisplayMetrics);
+			return (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, dp, Resources.DisplayMetrics);
 		}
 
 		void ApplyBlurredBackground()
