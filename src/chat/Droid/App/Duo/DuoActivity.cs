@@ -229,8 +229,8 @@ namespace chat.Droid.App.Duo
         {
             base.OnActivityResult(requestCode, resultCode, data);
 
-            // Only cancellation of request code 55 closes this screen; other results are ignored.
-            if (resultCode == Result.Canceled && requestCode == 55)
+            // Only cancellation of request code EnrollClicked closes this screen; other results are ignored.
+            if (resultCode == Result.Canceled && requestCode == AndroidPlatform.EnrollClicked)
             {
                 Finish();
             }
