@@ -429,9 +429,9 @@ namespace chat.Droid.App.EditProfile.Fragments
                         if (sKBitmap != null)
                         {
                             var intent = CropActivity.IntentForImage(Activity, sKBitmap);
-                            // 3 is the CropPicture code, so the cropped image returns to the case
+                            // The CropPicture code brings the cropped image back to the case
                             // below.
-                            StartActivityForResult(intent, 3);
+                            StartActivityForResult(intent, CropPicture);
                         }
                     }
                     break;
