@@ -92,6 +92,11 @@ namespace chat.Tests.OldVersion
             Host.TypeText("LoginPasswordText", "dirsecret1");
             Host.Tap("SsoButton");
             WaitFor("activity Chat.Droid.Views.ThreadsView");
+
+            // The profile is eve's; it loads after the conversations, so no request of this phone is
+            // left open when the test ends (its failure would show on the next test's phone).
+            Host.Tap("ThreadsProfileButton");
+            WaitFor("\"eve@acme.example\"");
         }
 
         /// <summary>
