@@ -36,17 +36,17 @@ namespace chat.Droid.App.TwoFactorAuthentication
             this.SetupToolbar("security_two_factor_title".Tr(), showToolbar: true);
 
             twoFactorAuthenticationBody = SupportFragmentManager.FindFragmentByTag(FragmentKey) as TwoFactorAuthenticationBodyFragment;
-            // A fragment already restored by tag is reused, so the extras and the enforcement
-            // dialog are only handled on first creation.
+            vmKey = Intent.GetStringExtra("2FaVmKey");
+            calledByEnforcement = Intent.GetBooleanExtra("CalledByEnforcements", false);
+            // A fragment already restored by tag is reused, so its arguments and the enforcement
+            // dialog are only set up on first creation.
             if (twoFactorAuthenticationBody == null)
             {
                 twoFactorAuthenticationBody = new TwoFactorAuthenticationBodyFragment();
                 var args = new Bundle();
-                vmKey = Intent.GetStringExtra("2FaVmKey");
                 args.PutString("2FaVmKey", vmKey);
                 twoFactorAuthenticationBody.Arguments = args;
 
-                calledByEnforcement = Intent.GetBooleanExtra("CalledByEnforcements", false);
                 if (calledByEnforcement)
                 {
                     ChatApp.Instance.EnterpriseManager.DisplayEnforcementDialog();
