@@ -112,6 +112,18 @@ namespace chat.Tests.App
         }
 
         [Fact]
+        public void TheTwoFactorScreenClosesWithoutACrashWhenItsProcessEndedAndNoOneIsSignedIn()
+        {
+            OpenTwoFactorScreen();
+            WaitFor("two_factor_first_option_switch");
+            var kept = Host.EndProcessKeepingTask();
+            Host.Dispose();
+            Host = global::Device.Device.Boot(DeviceDir, keptTask: kept);
+            Host.BringToFront();
+            WaitFor("(no activity)");
+        }
+
+        [Fact]
         public void AnOrganisationThatRequiresTwoFactorHasItSetUpAfterSignIn()
         {
             Admin("enterprise-invite", new {email = Email, domain = "acme.example", companyName = "Acme"});

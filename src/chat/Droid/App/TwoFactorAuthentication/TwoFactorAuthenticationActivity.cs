@@ -61,7 +61,7 @@ namespace chat.Droid.App.TwoFactorAuthentication
         {
             base.Finish();
             ApplicationUtilities.GetInstance(this).RemoveObject(vmKey);
-            twoFactorAuthenticationBody.RetainInstance = false;
+            twoFactorAuthenticationBody?.RetainInstance = false;
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)
