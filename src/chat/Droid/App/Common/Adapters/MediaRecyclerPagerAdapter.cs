@@ -548,15 +548,15 @@ namespace chat.Droid.App.Common.Adapters
 
             /// <summary>
             /// On a load error this client stops its own timer, disposes the client it was chained
-            /// to, and installs a new client with a fresh timer. From then on, reloads use that new
-            /// client's Reload, not the Reload set on this one.
+            /// to, and installs a new client with a fresh timer. The new client takes this one's
+            /// Reload, so its timer goes on retrying until the content shows.
             /// </summary>
             public override void OnReceivedError(WebView view, IWebResourceRequest request, WebResourceError error)
             {
                 base.OnReceivedError(view, request, error);
                 this.Cleanup();
                 this.touchWebViewClient?.Dispose();
-                this.touchWebViewClient = new TouchWebViewClient(this.swipe, this.touchWebViewClient);
+                this.touchWebViewClient = new TouchWebViewClient(this.swipe, this.touchWebViewClient) { Reload = this.Reload };
                 view.SetWebViewClient(this.touchWebViewClient);
                 if (view.Settings.BuiltInZoomControls)
                 {
