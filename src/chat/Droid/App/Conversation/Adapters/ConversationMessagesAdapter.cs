@@ -630,15 +630,15 @@ namespace chat.Droid.App.Conversation.Adapters
         {
             //we try to load the message image
             var imageKey = message.Attachment.ThumbnailImageName;
+            // This message takes its place in contentAttachments here, in the order the messages
+            // ask for their thumbnails, whatever order the loads finish in. Places past the end
+            // of the list load null.
+            var attmPosition = contentAttmPosition++;
             imageCache.GetImageCacheTask(imageKey).LoadStream(() => conversationVM.GetThumbnail(message.Attachment))
                 .OnLoad(() => {
-                    // Attachments are taken in the order the loads finish, not by this message.
-                    // contentAttmPosition advances once per load, so results depend on the loads
-                    // completing in the same order as contentAttachments. Loads past the end of
-                    // the list return null.
-                    if (contentAttmPosition < contentAttachments.Count)
+                    if (attmPosition < contentAttachments.Count)
                     {
-                        IAttachment attachment = contentAttachments[contentAttmPosition++];
+                        IAttachment attachment = contentAttachments[attmPosition];
                         if (attachment is ContentAttachment _ca)
                         {
                             if (message.Attachment.AttachmentType() == ChatAttachmentType.Image)
