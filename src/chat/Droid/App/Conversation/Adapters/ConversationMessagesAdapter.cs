@@ -674,11 +674,12 @@ namespace chat.Droid.App.Conversation.Adapters
                                                 })
                                                 //we want to keep receiving updates until we finish downloading, so
                                                 //we only exit when the result is a completed state
-                                            .TakeWhile(x => !x.Status.IsCompleted());
+                                            .TakeWhile(x => !x.Status.IsCompleted())
+                                            .DefaultIfEmpty().Wait();
                                     }
 
-                                    // The transfer observable is built here but returned at once,
-                                    // so this returns whatever bitmap holds at that moment.
+                                    // The loader runs off the UI thread, so it waits above for the
+                                    // download to end; bitmap is set only if it completed.
                                     return bitmap;
                                 }
                             }
