@@ -145,6 +145,12 @@ namespace Java.Security
             entries = ReadAll(Type);
         }
 
+        /// <summary>Writes the entries to the stream (they are kept in the data folder as well).</summary>
+        public void Store(Stream stream, char[] password)
+        {
+            JsonSerializer.Serialize(stream, Entries);
+        }
+
         internal static Dictionary<string, StoredKey> ReadAll(string type)
         {
             lock (FileLock)

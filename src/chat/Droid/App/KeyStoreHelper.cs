@@ -25,16 +25,28 @@ namespace chat.Droid.App
         const string EvdavanKeystoreKeyAlias = "com.calraren.chat.key";
         static CalraRen.Chat.Logging.Logger log = new CalraRen.Chat.Logging.Logger(typeof(KeyStoreHelper));
         /// <summary>
-        /// The Android key store is used from API 23; earlier versions use BouncyCastle.
+        /// The Android key store is used from API 23; earlier versions use BouncyCastle, whose key
+        /// store lives in memory and is saved to a file of the app's own.
         /// </summary>
         static string KeystoreProvider = Build.VERSION.SdkInt >= BuildVersionCodes.M ? "AndroidKeyStore" : "BouncyCastle";
+        const string BouncyCastleKeystoreFile = "keystore.bks";
         KeyStore keyStore;
 
         public KeyStoreHelper()
         {
             keyStore = KeyStore.GetInstance(KeystoreProvider);
       
-            keyStore.Load(null);
+            if (KeystoreProvider == "BouncyCastle" && new Java.IO.File(Application.Context.FilesDir, BouncyCastleKeystoreFile).Exists())
+            {
+                using (var stream = Application.Context.OpenFileInput(BouncyCastleKeystoreFile))
+                {
+                    keyStore.Load(stream, null);
+                }
+            }
+            else
+            {
+                keyStore.Load(null);
+            }
         }
 
         private void StoreData(string email, byte[] data)
@@ -73,6 +85,13 @@ namespace chat.Droid.App
                         .Build();
                 }
                 keyStore.SetEntry(EvdavanKeystoreKeyAlias, encryptionKeyEntry, protectParam);
+                if (KeystoreProvider == "BouncyCastle")
+                {
+                    using (var stream = Application.Context.OpenFileOutput(BouncyCastleKeystoreFile, FileCreationMode.Private))
+                    {
+                        keyStore.Store(stream, null);
+                    }
+                }
             }
 
             var cipher = Cipher.GetInstance(AESMode);
