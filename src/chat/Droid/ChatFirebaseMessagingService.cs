@@ -225,9 +225,9 @@ namespace chat.Droid
 				intent.PutExtra(KeyId, eventInfo);
 			}
 			intent.AddFlags(ActivityFlags.ClearTop);
-			// Request code 0 with OneShot means a later notification's intent may stand in for an
-			// earlier one's extras.
-			return PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+			// A request code of the category and info each, so a later notification's intent does
+			// not stand in for an earlier one's extras.
+			return PendingIntent.GetActivity(this, (eventCategory + eventInfo).GetHashCode(), intent, PendingIntentFlags.OneShot);
 		}
 
 		Android.Net.Uri GetNotificationSound

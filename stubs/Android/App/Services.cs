@@ -130,10 +130,22 @@ namespace Android.App
         Immutable = 67108864,
     }
 
+    /// <summary>
+    /// A pending intent, kept by the host as the system keeps it: a second request with the same kind, request code, intent
+    /// (Intent.FilterEquals, extras aside) and flags gets the first one back, with its extras unless UpdateCurrent replaces
+    /// them or CancelCurrent makes a new one; a OneShot one is cancelled once sent, and a cancelled one starts nothing.
+    /// </summary>
     public sealed class PendingIntent : Java.Lang.Object
     {
-        private PendingIntent(Context context, Intent intent, PendingIntentFlags flags)
+        private const PendingIntentFlags RequestOnly = PendingIntentFlags.NoCreate | PendingIntentFlags.CancelCurrent | PendingIntentFlags.UpdateCurrent;
+        private readonly string kind;
+        private readonly int requestCode;
+        private bool cancelled;
+
+        private PendingIntent(string kind, Context context, int requestCode, Intent intent, PendingIntentFlags flags)
         {
+            this.kind = kind;
+            this.requestCode = requestCode;
             Context = context;
             Intent = intent;
             Flags = flags;
@@ -147,21 +159,69 @@ namespace Android.App
 
         public string CreatorPackage => Context?.PackageName;
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent(context, new Intent(intent), flags);
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => Get("activity", context, requestCode, intent, flags);
 
-        public static PendingIntent GetService(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent(context, new Intent(intent), flags);
+        public static PendingIntent GetService(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => Get("service", context, requestCode, intent, flags);
 
-        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => new PendingIntent(context, new Intent(intent), flags);
+        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => Get("broadcast", context, requestCode, intent, flags);
+
+        private static PendingIntent Get(string kind, Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            var kept = AndroidHost.Current.PendingIntents;
+            lock (kept)
+            {
+                var existing = kept.FirstOrDefault(p => p.kind == kind && p.requestCode == requestCode && (p.Flags & ~RequestOnly) == (flags & ~RequestOnly)
+                    && p.CreatorPackage == context?.PackageName && p.Intent.FilterEquals(intent));
+                if (existing != null && flags.HasFlag(PendingIntentFlags.CancelCurrent))
+                {
+                    existing.Cancel();
+                    existing = null;
+                }
+                if (existing != null)
+                {
+                    if (flags.HasFlag(PendingIntentFlags.UpdateCurrent))
+                    {
+                        existing.Intent.ReplaceExtras(intent.Extras);
+                    }
+                    return existing;
+                }
+                if (flags.HasFlag(PendingIntentFlags.NoCreate))
+                {
+                    return null;
+                }
+                var created = new PendingIntent(kind, context, requestCode, new Intent(intent), flags);
+                kept.Add(created);
+                return created;
+            }
+        }
 
         /// <summary>Starts the activity, as tapping a notification does.</summary>
         public void Send()
         {
+            if (cancelled)
+            {
+                throw new CanceledException();
+            }
+            if (Flags.HasFlag(PendingIntentFlags.OneShot))
+            {
+                Cancel();
+            }
             var intent = new Intent(Intent);
             intent.AddFlags(ActivityFlags.NewTask);
             AndroidHost.Current.StartActivity(AndroidHost.Current.Application, intent, -1, null);
         }
 
         public void Cancel()
+        {
+            var kept = AndroidHost.Current.PendingIntents;
+            lock (kept)
+            {
+                cancelled = true;
+                kept.Remove(this);
+            }
+        }
+
+        public class CanceledException : Java.Lang.Exception
         {
         }
     }
@@ -362,6 +422,9 @@ namespace Android.App
 
     public sealed partial class AndroidHost
     {
+        /// <summary>The pending intents the app created and nobody cancelled yet.</summary>
+        internal List<PendingIntent> PendingIntents { get; } = new List<PendingIntent>();
+
         internal void PostNotification(int id, Notification notification)
         {
             lock (Notifications)
@@ -401,7 +464,17 @@ namespace Android.App
                     Notifications.Remove(id);
                 }
             }
-            Invoke(() => n.ContentIntent?.Send());
+            Invoke(() =>
+            {
+                try
+                {
+                    n.ContentIntent?.Send();
+                }
+                catch (PendingIntent.CanceledException)
+                {
+                    // The status bar starts nothing for a cancelled intent.
+                }
+            });
             WaitForIdle();
             return true;
         }

@@ -190,6 +190,10 @@ namespace Android.Content
 
         public bool HasCategory(string category) => categories.Contains(category);
 
+        /// <summary>The same intent for resolving and for matching pending intents: action, data, type, package, component and categories; extras aside.</summary>
+        public bool FilterEquals(Intent other) => other != null && Action == other.Action && DataString == other.DataString && Type == other.Type
+            && Package == other.Package && Component?.FlattenToString() == other.Component?.FlattenToString() && new HashSet<string>(categories).SetEquals(other.categories);
+
         public Intent SetPackage(string packageName)
         {
             Package = packageName;

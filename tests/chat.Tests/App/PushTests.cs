@@ -63,6 +63,22 @@ namespace chat.Tests.App
         }
 
         [Fact]
+        public void OfTwoInvitationsAcceptedWhileAwayTheLaterOpensItsOwnConversation()
+        {
+            var cara = CreateAccount("cara@example.com", Password, "+15550003333", "Cara Diaz");
+            var dan = CreateAccount("dan@example.com", Password, "+15550004444", "Dan Moss");
+            SignIn("bob@example.com", Password);
+            Host.Home();
+            MakeContacts(ChatApp.Instance.AccountManager.CurrentAccount, cara);
+            WaitFor("notification [0] DraneNex: cara@example.com accepted your invitation.");
+            MakeContacts(ChatApp.Instance.AccountManager.CurrentAccount, dan);
+            WaitFor("notification [1] DraneNex: dan@example.com accepted your invitation.");
+            Host.Wait(1000);
+            Host.OpenNotificationAt(1);
+            Assert.Contains("\"Dan Moss\"", WaitFor("activity chat.Droid.App.Conversation.ConversationActivity"));
+        }
+
+        [Fact]
         public void ADeletedTokenIsReplacedOnTheServerAndPushesReachTheNewOne()
         {
             var cara = CreateAccount("cara@example.com", Password, "+15550003333", "Cara Diaz");
