@@ -44,8 +44,7 @@ namespace chat.Droid.Framework
 
         /// <summary>
         /// Adapter for image-and-label rows. Rows are reused through the view's Tag holder; an item
-        /// that is not a Tuple&lt;string, Bitmap&gt; leaves convertView untouched, which may be
-        /// null.
+        /// that is not a Tuple&lt;string, Bitmap&gt; shows its text with no image.
         /// </summary>
         private class DialogListAdapter : BaseAdapter
         {
@@ -98,26 +97,24 @@ namespace chat.Droid.Framework
                 this.view = convertView;
                 DialogViewHolder holder = null;
                 
-                if (this.list[position] is Tuple<String, Bitmap> listItem)
+                var listItem = this.list[position] as Tuple<String, Bitmap>;
+                if (this.view != null)
                 {
-                    if (this.view != null)
-                    {
-                        holder = this.view.Tag as DialogViewHolder;
-                    }
-
-                    if (holder == null)
-                    {
-                        holder = new DialogViewHolder();
-                        var inflator = LayoutInflater.From(parent.Context);
-                        this.view = inflator.Inflate(Resource.Layout.dialog_item, parent, false);
-                        holder.IvImg = this.view.FindViewById<ImageView>(Resource.Id.logoSplash);
-                        holder.TvSelector = this.view.FindViewById<TextView>(Resource.Id.textView_selector);
-                        this.view.Tag = holder;
-                    }
-
-                    holder.TvSelector.Text = listItem.Item1;
-                    holder.IvImg.SetImageBitmap(listItem.Item2);
+                    holder = this.view.Tag as DialogViewHolder;
                 }
+
+                if (holder == null)
+                {
+                    holder = new DialogViewHolder();
+                    var inflator = LayoutInflater.From(parent.Context);
+                    this.view = inflator.Inflate(Resource.Layout.dialog_item, parent, false);
+                    holder.IvImg = this.view.FindViewById<ImageView>(Resource.Id.logoSplash);
+                    holder.TvSelector = this.view.FindViewById<TextView>(Resource.Id.textView_selector);
+                    this.view.Tag = holder;
+                }
+
+                holder.TvSelector.Text = listItem != null ? listItem.Item1 : this.list[position]?.ToString();
+                holder.IvImg.SetImageBitmap(listItem?.Item2);
 
                 return holder;
             }
@@ -258,7 +255,7 @@ namespace chat.Droid.Framework
                 builder.SetTitle(title);
 
                 // A string array uses the built-in list; any other element type goes through
-                // DialogListAdapter, which only fills rows for Tuple<string, Bitmap> items.
+                // DialogListAdapter, which shows Tuple<string, Bitmap> items with their image.
                 if (items is String[] stringItems)
                 {
                     builder.SetItems(stringItems, (s, e) => { observer.OnNext(e.Which); });
