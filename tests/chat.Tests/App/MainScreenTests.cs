@@ -1,4 +1,7 @@
+using System;
+using System.Threading;
 using CalraRen.Chat;
+using Server;
 using Xunit;
 
 namespace chat.Tests.App
@@ -83,6 +86,50 @@ namespace chat.Tests.App
             WaitFor("\"Privacy Policy\"");
             Host.Tap("Privacy Policy");
             Assert.Contains("TextView #android:text1 \"Privacy Policy\"", WaitFor("XmlParserActivity"));
+        }
+
+        /// <summary>
+        /// The server holds the first sync after sign-in while the main screen goes to the
+        /// background; back in front, before or after the sync ended, the screen shows no progress
+        /// once it ended.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheMainScreenBackInFrontShowsNoProgressOnceTheFirstSyncEnded(bool endedInBackground)
+        {
+            Host.SelectMenuItem("nav_logout");
+            WaitFor("Welcome Back");
+            var store = Server.Services.GetService(typeof(ServerProgram).Assembly.GetType("Server.Store"));
+            var gate = store.GetType().GetField("Gate").GetValue(store);
+            var (held, release) = (new ManualResetEventSlim(), new ManualResetEventSlim());
+            using var login = ChatApp.Instance.AccountManager.WhenLogin.Subscribe(_ =>
+            {
+                new Thread(() => { lock (gate) { held.Set(); release.Wait(); } }).Start();
+                held.Wait();
+            });
+            try
+            {
+                Step("ProgressOverlay #main_progress_overlay", ("etPassword", "correct horse 42"));
+                Host.Home();
+                if (!endedInBackground)
+                {
+                    Host.BringToFront();
+                }
+            }
+            finally
+            {
+                release.Set();
+            }
+            for (var i = 0; i < 100 && ChatApp.Instance.Sync.SyncStatus != SyncStatus.Enforcements; i++)
+            {
+                Host.Wait(100);
+            }
+            if (endedInBackground)
+            {
+                Host.BringToFront();
+            }
+            Assert.DoesNotContain("main_progress_overlay", WaitFor("TextView \"ENCRYPTION ON\""));
         }
 
         [Fact]

@@ -730,6 +730,7 @@ namespace chat.Droid.App.Main
                 //comes from resume
                 if (ChatApp.Instance.Sync.SyncStatus == SyncStatus.Enforcements)
                 {
+                    ShowProgress(false);
                     ResolveEnforcement();
                 }
             }
@@ -739,7 +740,6 @@ namespace chat.Droid.App.Main
                 // them when the running or next sync gets there.
                 if (ChatApp.Instance.Sync.SyncStatus != SyncStatus.Enforcements)
                 {
-                    alreadyLaunched = true;
                     if (ChatApp.Instance.Sync.SyncStatus == SyncStatus.Syncing)
                     {
                         ShowProgress(true);
@@ -760,6 +760,7 @@ namespace chat.Droid.App.Main
                                         ShowProgress(true);
                                         break;
                                     case SyncStatus.Enforcements:
+                                        alreadyLaunched = true;
                                         ShowProgress(false);
                                         ResolveEnforcement();
                                         break;
