@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using CalraRen.Chat;
+using CalraRen.Chat.Model;
 using SkiaSharp;
 using Xunit;
 
@@ -46,6 +48,20 @@ namespace chat.Tests.App
                     File.WriteAllBytes(path, png.ToArray());
                 }
             }
+            return path;
+        }
+
+        /// <summary>
+        /// A video in the device's folder: the MP4 boxes of one second of 64x64.
+        /// </summary>
+        private string Video(string name)
+        {
+            static byte[] Be(int v) => new[] {(byte) (v >> 24), (byte) (v >> 16), (byte) (v >> 8), (byte) v};
+            static byte[] Box(string type, params byte[][] body) =>
+                Be(8 + body.Sum(b => b.Length)).Concat(Encoding.ASCII.GetBytes(type)).Concat(body.SelectMany(b => b)).ToArray();
+            var path = Path.Combine(DeviceDir, name);
+            File.WriteAllBytes(path, Box("moov", Box("mvhd", new byte[12], Be(1000), Be(1000), new byte[80]),
+                Box("trak", Box("tkhd", new byte[76], Be(64 << 16), Be(64 << 16)), Box("mdia", Box("hdlr", new byte[8], Encoding.ASCII.GetBytes("vide"), new byte[12])))));
             return path;
         }
 
@@ -146,6 +162,15 @@ namespace chat.Tests.App
             Host.Tap("Bob Reed");
             WaitFor("ConversationActivity");
             WaitFor("SKCanvasView #skcvAnimation");
+        }
+
+        [Fact]
+        public void AVideoPickedFromOutsideThePhonesMediaIsUploadedAsAVideo()
+        {
+            Host.Tap("new_fab_main");
+            Host.Pick(Video("clip.mp4"));
+            WaitFor("snackbar: Files Uploaded");
+            Assert.Equal(ChatAttachmentType.Video, ChatApp.Instance.Sync.Storage.GetAllGalleryItems().Single().AttachmentType());
         }
 
         /// <summary>

@@ -425,12 +425,11 @@ namespace chat.Droid.App.Main.Fragments
                 if (fileName == null)
                 {
                     var uriString = uri.ToString();
-                    // Without a gallery match, the name is the last URI segment, and the type is
-                    // guessed from whether the URI text contains "mpeg". For example,
-                    // ".../video/media/42" becomes "42.jpg" unless "mpeg" appears somewhere in the
-                    // URI.
+                    // Without a gallery match, the name is the last URI segment, and the item is a
+                    // video when the content resolver types it as one or the URI text contains
+                    // "mpeg", else a photo. For example, ".../video/media/42" becomes "42.mp4".
                     fileName = uriString.Substring(uriString.LastIndexOf('/') + 1);
-                    if (uriString.Contains("mpeg"))
+                    if (uriString.Contains("mpeg") || Activity.ContentResolver.GetType(uri)?.StartsWith("video/") == true)
                     {
                         mimeType = "video/mp4";
                         fileName += ".mp4";
