@@ -65,6 +65,17 @@ namespace chat.Tests.App
         }
 
         [Fact]
+        public void AnOrganisationInviteShowingAtHomeShowsAfterBack()
+        {
+            Admin("enterprise-invite", new {email = "ann@example.com", domain = "acme.example", companyName = "Acme"});
+            SignIn("ann@example.com", Password);
+            WaitFor("\"You've Been Invited to Join Acme.\"");
+            Host.Home();
+            Host.BringToFront();
+            WaitFor("\"You've Been Invited to Join Acme.\"");
+        }
+
+        [Fact]
         public void ADeclinedOrganisationInviteIsAnswered()
         {
             Admin("enterprise-invite", new {email = "ann@example.com", domain = "acme.example", companyName = "Acme"});

@@ -156,12 +156,12 @@ namespace chat.Droid.App.Main
                 conversationsVM = ApplicationUtilities.GetInstance(this)
                     .RetrieveObject<IConversations>(savedInstanceState.GetString(ConversationsVmGuidKey));
 
-                // The dialog is dismissed in OnSaveInstanceState and stored as an object. Here it
-                // is reshown on the new activity instance.
-                entInvitesDialog = ApplicationUtilities.GetInstance(this).RetrieveObject<AlertDialog>(savedInstanceState.GetString(EnterpriseDialogKey));
-                if (entInvitesDialog != null)
+                // The invite of a dialog left showing is stored in OnSaveInstanceState. Here the
+                // dialog is built again on the new activity instance.
+                var enterpriseInvite = ApplicationUtilities.GetInstance(this).RetrieveObject<IEnterpriseInvite>(savedInstanceState.GetString(EnterpriseDialogKey));
+                if (enterpriseInvite != null)
                 {
-                    entInvitesDialog.Show();
+                    ShowEnterpriseInvitesPopup(enterpriseInvite);
                 }
             }
 
@@ -437,12 +437,12 @@ namespace chat.Droid.App.Main
             profileVmKey = ApplicationUtilities.GetInstance(this).SaveObject(UploadsQueue);
             outState.PutString(UploadsQueueKey, profileVmKey);
 
-            // Dismissed before saving so the window does not leak with the old activity. OnCreate
-            // shows it again.
+            // Only the invite is saved: the dialog stays up while this activity lives, OnDestroy
+            // dismisses it so the window does not leak with the old activity, and OnCreate builds
+            // it again.
             if (entInvitesDialog != null && entInvitesDialog.IsShowing)
             {
-                entInvitesDialog.Dismiss();
-                profileVmKey = ApplicationUtilities.GetInstance(this).SaveObject(entInvitesDialog);
+                profileVmKey = ApplicationUtilities.GetInstance(this).SaveObject(entInvite);
                 outState.PutString(EnterpriseDialogKey, profileVmKey);
             }
             outState.PutString(ActivityTitleKey, SupportActionBar.Title);
@@ -596,8 +596,10 @@ namespace chat.Droid.App.Main
         }
         
         AlertDialog entInvitesDialog;
+        IEnterpriseInvite entInvite;
         private void ShowEnterpriseInvitesPopup(IEnterpriseInvite iei)
         {
+            entInvite = iei;
             var builder = new AlertDialog.Builder(this);
             var minDialogWidth = Resources.DisplayMetrics.WidthPixels / 3;
             var dialogView = LayoutInflater.FromContext(this).Inflate(Resource.Layout.enterprise_invite_popup, null);
@@ -783,6 +785,12 @@ namespace chat.Droid.App.Main
 
             uploadDisposables.Dispose();
             uploadDisposables = new CompositeDisposable();
+        }
+
+        protected override void OnDestroy()
+        {
+            entInvitesDialog?.Dismiss();
+            base.OnDestroy();
         }
 
         /// <summary>
