@@ -80,5 +80,21 @@ namespace chat.Tests.App
             Host.SelectMenuItem("miDone");
             Assert.Contains("#android:text1 \"Bob Reed, Cara Diaz\"", WaitFor(Conversation));
         }
+
+        [Fact]
+        public void AContactFoundAfterAnotherWasChosenIsNotShownChosen()
+        {
+            Host.Tap("new_fab_main");
+            WaitFor("\"Cara Diaz\"");
+            Host.Tap("Start a Group Chat");
+            Host.Tap("Cara Diaz");
+            WaitFor("#android:text1 \"1\"");
+            Host.Tap("android:search_button");
+            Host.TypeText("android:search_src_text", "Bob");
+            Host.Wait(1000);
+            var screen = WaitFor("\"Bob Reed\"");
+            Assert.DoesNotContain("Cara Diaz", screen);
+            Assert.Contains("ImageView #imgItemAvatar\n", screen);
+        }
     }
 }

@@ -274,10 +274,15 @@ namespace chat.Droid.App.Common.Adapters
                             invitedContactHolder.ContactAvatar.SetAvatar(contact);
                             new ContactHelper().VerticalCenterName(invitedContactHolder.ItemView, contact.ContactStatusString);
 
-                            // Contacts already chosen in the activity are drawn as selected.
+                            // Contacts already chosen in the activity are drawn as selected; the
+                            // others lose the check mark a recycled row may still show.
                             if (!contactIds.Where(x => x == contact.Id).Select(x => x).IsEmpty())
                             {
                                 ApplicationUtilities.SetupContentItemView(context, rl, "cm", contact.DisplayName, false, ApplicationUtilities.GetInstance(invitedContactHolder.ItemView.Context).CurrentTheme.ActionBackgroundColor, ApplicationUtilities.SemiTransparentBlackThemeColor, true);
+                            }
+                            else
+                            {
+                                rl.FindViewById<ImageView>(Resource.Id.imgItemAvatar).SetImageBitmap(null);
                             }
 
                             invitedContactHolder.ContactName.SetText(ssb, TextView.BufferType.Spannable);
