@@ -50,6 +50,7 @@ namespace chat.Droid.App.Main.Adapters
 			holder.IvAvatar.SetImageBitmap(bmp);
 			holder.TvInfo.Text = "upload_progress_caps".Tr();
 			holder.TvName.Text = item.OriginalFileName;
+			holder.PbProgress.Progress = (int)(item.PercentComplete * 100);
 			// A row bound again shows its item afresh; a failed one hears its state again.
 			holder.HideRetry?.Invoke();
 		}
