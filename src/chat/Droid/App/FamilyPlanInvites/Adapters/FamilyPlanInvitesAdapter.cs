@@ -23,6 +23,7 @@ namespace chat.Droid.App.FamilyPlanInvites.Adapters
     public class FamilyPlanInvitesAdapter : RecyclerView.Adapter
     {
         readonly ImageCache<SKBitmap> imageCache = ChatApp.Instance.Platform.ImageCache;
+        readonly TaskGuard taskGuard = new TaskGuard();
 
         public FamilyPlanInvitesAdapter(FamilyPlanInviteActivity familyPlanInviteActivity)
         {
@@ -48,9 +49,10 @@ namespace chat.Droid.App.FamilyPlanInvites.Adapters
                     vh.IvMore.Visibility = ViewStates.Gone;
                 }
 
-                // Avatars load asynchronously, so a late result may land on a holder that has
-                // already been rebound to another position.
-                imageCache.LoadUserPicTask(item.AvatarInfo, UserpicTransform.Medium).Consumer(x => vh.ContactAvatar.SetImageBitmap(x.ToBitmap()));
+                // Avatars load asynchronously; the guard drops a late result for an earlier bind
+                // of this holder.
+                taskGuard.LockPasscode(vh.ContactAvatar.GetHashCode());
+                imageCache.LoadUserPicTask(item.AvatarInfo, UserpicTransform.Medium).TaskGuard(taskGuard, vh.ContactAvatar.GetHashCode()).Consumer(x => vh.ContactAvatar.SetImageBitmap(x.ToBitmap()));
             }
         }
 
