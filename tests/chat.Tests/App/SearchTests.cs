@@ -96,5 +96,24 @@ namespace chat.Tests.App
             Assert.DoesNotContain("Cara Diaz", screen);
             Assert.Contains("ImageView #imgItemAvatar\n", screen);
         }
+
+        [Fact]
+        public void APhoneContactFoundAfterAnotherWasChosenIsNotShownChosen()
+        {
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DeviceDir, "contacts.json"),
+                "[{\"id\": \"7\", \"name\": \"Bobby Reed\", \"email\": \"bob@example.com\"}, {\"id\": \"8\", \"name\": \"Cara D\", \"email\": \"cara@example.com\"}]");
+            Host.SelectItem("vpMainContent", 1);
+            WaitFor("\"Cara Diaz\"");
+            Host.Tap("new_fab_main");
+            WaitFor("InviteContactsActivity");
+            Host.SelectMenuItem("search");
+            Host.TypeText("android:search_src_text", "Bobby");
+            WaitFor("#tvContactName \"Bobby Reed\"");
+            Host.Tap("Bobby Reed");
+            WaitFor("#tvContactName \"Bobby Reed\" selected");
+            Host.TypeText("android:search_src_text", "Cara D");
+            var screen = WaitFor("#tvContactName \"Cara D\"");
+            Assert.Contains("ImageView #imgAvatar image\n          ImageView #imgItemAvatar\n", screen);
+        }
     }
 }

@@ -307,6 +307,13 @@ namespace chat.Droid.App.Common.Adapters
                             nativeContactHolder.ContactStatusMessage.Selected = false;
 
                             nativeContactHolder.ContactAvatar.SetAvatar(contact);
+                            // A phone contact not chosen in the activity gets back the avatar and
+                            // loses the check mark that its recycled row may show for a chosen one.
+                            if (contactIds.Where(x => x == contact.Id).Select(x => x).IsEmpty())
+                            {
+                                nativeContactHolder.ContactAvatar.Visibility = ViewStates.Visible;
+                                nativeContactHolder.ItemView.FindViewById<ImageView>(Resource.Id.imgItemAvatar).SetImageBitmap(null);
+                            }
                             // Only the last row is set; a recycled holder that hid its divider
                             // keeps it hidden.
                             if (position == ItemCount - 1)
