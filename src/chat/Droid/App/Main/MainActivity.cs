@@ -137,8 +137,8 @@ namespace chat.Droid.App.Main
                 (Application as DraneNex)?.ReleaseObjects();
             }
 
-            // Without a signed-in account no layout is set. Later lifecycle methods still run
-            // against unset fields.
+            // Without a signed-in account no layout is set. The base class has finished the
+            // activity then, so only OnDestroy runs after this.
             if (IsFinishing || chatApp.AccountManager.CurrentAccount == null)
             {
                 return;
